@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using App.Resources;
+
+namespace OBRIVIA.briroRa
+{
+    public static class Settings
+    {
+        public class AuthType
+        {
+            public string Node {
+              get {
+                    return _uri;
+                } 
+            }
+            public string FriendlyName {
+                get{
+                    return _friendlyName;
+                }
+            }
+            public string Name {
+                get{
+                    return _name;
+                }
+            }
+
+            private readonly string _uri;
+            private readonly string _friendlyName;
+            private readonly string _name;
+
+            public AuthType(string node, string friendlyName, string name)
+            {
+                _uri = node;
+                _friendlyName = friendlyName;
+                _name = name;
+            }
+        }
+
+        public static string issueInstant
+        {
+            get
+            {
+                return DateTime.UtcNow.ToString(StringTable.Text50());
+            }
+        }
+
+        public static string currentDate
+        {
+            get{
+               return DateTime.UtcNow.ToString(StringTable.Text50());
+            }
+        }
+
+        public static string clockSkew = StringTable.Text67();
+        public static string LoA = StringTable.Text68();
+        public static string signMethod = StringTable.Text69();
+        public static string digestMethod = StringTable.Text70();
+        public static string canonicalizationMethod = StringTable.Text71();
+        public static bool forceAuth = true;
+        public static bool relayState = false;
+
+        private static Dictionary<string, AuthType> _authTypes = new Dictionary<string, AuthType>();
+
+        public static Dictionary<string, AuthType> authTypes{
+            get {
+                if(_authTypes.Count == 0) {
+                    _authTypes.Add(StringTable.Text51(), new AuthType(StringTable.Text52(), StringTable.Text53(), StringTable.Text54()));
+                    _authTypes.Add(StringTable.Text55(), new AuthType(StringTable.Text52(), StringTable.Text56(), StringTable.Text57()));
+                    _authTypes.Add(StringTable.Text58(), new AuthType(StringTable.Text52(), StringTable.Text59(), StringTable.Text60()));
+                    _authTypes.Add(StringTable.Text52(), new AuthType(StringTable.Text52(), StringTable.Text61(), StringTable.Text62()));
+                    _authTypes.Add(StringTable.Text63(), new AuthType(StringTable.Text64(), StringTable.Text65(), StringTable.Text66()));
+                }
+                return _authTypes;
+            }
+        }
+
+    }
+}

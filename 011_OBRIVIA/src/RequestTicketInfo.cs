@@ -1,0 +1,18 @@
+using System;
+using flxEntity;
+
+namespace OBRIVIA
+{
+    public class RequestTicketInfo
+    {
+        public String BearerToken;
+        public String BaseAddress;
+
+        /// <summary>
+        /// Leaves both fields null until a caller assigns them.
+        /// </summary>
+        public RequestTicketInfo()
+        {
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using DevExpress.Utils;
+using OBRIVIA;
+using OBRIVIA.Abh;
+using OBRIVIA.Data;
+using OBRIVIA.Interfaces.SignalR.Events;
+using OBRIVIA.Objects;
+using OBRIVIA.Processing;
+using OBRIVIA.Utilities.General;
+
+namespace OBRIVIA
+{
+    /// <summary>
+    /// Main process class
+    /// </summary>
+    public partial class SysProcess
+    {
+        public static bool SaveObriviaAuth(EntityObject Entity, string WebhookId, dynamic Request, ref ProcessManager.ProcessHelper Ret)
+        {
+            try
+            {
+
+                if (Util.IsBlank(Request.Params["access_token"]))
+                {
+                    throw new ArgumentException("Can't find access_token in current request");
+
+                }
+            
+                if (Util.IsBlank(Request.Params["expires_in"]))
+                {
+                    throw new ArgumentException("Can't find expires_in in current request");
+                }
+
+                //--- Save token ---
+
+                EntityObject SysToken = new EntityObject("sysToken", Ret.ConfToken);
+                DataManager dm = new DataManager(Ret.ConfToken.ConfConnString, Ret.ConfToken.ConfDBType);
+               
+               
+
+                BaseCollection Params = new BaseCollection();
+                Params.Add("Id", Request.Params["sender_Id"]);
+                Params.Add("TokenType", "external_obrivia");
+                Params.Add("AccessToken", Request.Params["access_token"]);
+                Params.Add("RefreshToken", Request.Params["refresh_token"]);
+
+                Params.Add("RefreshData", DBNull.Value);
+                Params.Add("Scope", DBNull.Value);
+                Params.Add("ExpiryDate", DateTime.Now.AddSeconds(Request.Params["expires_in"]));
+
+                Params.Add("AppName", WebhookId);
+
+                dm.ExecuteStored("pNet_SaveToken", Params);
+                if (dm.LastException != null)
+                {
+                    throw dm.LastException;
+                }
+
+                EventHelper Eveh = new EventHelper(eEventClass.Process, eEventType.Info);
+                Dictionary<string, object> eveSender = new Dictionary<string, object>(); 
+                eveSender.Add("AppName", WebhookId);
+                eveSender.Add("AccessToken", Request.Params["access_token"]);
+                Eveh.sender = eveSender;
+                Eveh.masterIdentity = "authorizedPage";
+
+                OBRIVIA.SignalR.Events.FireGenericUserIDEvent(Eveh, Request.Params["sender_Id"]);
+                
+            }
+            catch (Exception ex)
+            {
+                Ret.Success = false;
+                Ret.LastException = ex;
+            }
+
+
+            return Ret.Success;
+        }
+
+    }
+}

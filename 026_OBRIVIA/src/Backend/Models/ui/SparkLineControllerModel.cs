@@ -1,0 +1,16 @@
+namespace OBRIVIA.Backend.Models.ui
+{
+    public class SparkLineControllerModel
+    {
+        /// <summary>
+        /// Identifies the record, module and page for which sparkline HTML is requested.
+        /// </summary>
+        public class GetHTML
+        {
+            public string ObjectName { get; set; }
+            public string ObjectWhere { get; set; }
+            public string ModuleName { get; set; }
+            public string PageName { get; set; }
+        }
+    }
+}

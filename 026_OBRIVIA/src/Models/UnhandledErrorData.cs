@@ -1,0 +1,13 @@
+using OBRIVIA.Utilities.Backend.Updater.Exceptions;
+
+namespace OBRIVIA.Models
+{
+	/// <summary>
+	/// Error body with only a required status code and message.
+	/// </summary>
+	public class UnhandledErrorData
+	{
+		public required int StatusCode { get; set; }
+		public required string Message { get; set; }
+	}
+}
