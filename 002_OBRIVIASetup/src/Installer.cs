@@ -49,7 +49,7 @@ namespace OBRIVIA.Setup
       // Each call replaces the shared tracker, so anyone polling TrackProgress after this point
       // sees only this run's status; an earlier caller holding the old instance stops seeing
       // updates.
-      _tracker = new TrackingService() { Status = TrackingStatus.Running };
+      _tracker = new TrackingService() { Status = TrackingStatus.InProgress };
       try
       {
         var connString = new SqlConnectionStringBuilder()
@@ -97,14 +97,14 @@ namespace OBRIVIA.Setup
 
               if (dm.UpdateAvailable)
               {
-                response.ConfirmationMessage = $"The database {requestedDbName} already exists and its version is lower than that of the application.{Environment.NewLine}Do you want to update it?";
-                response.Action = ConfigureDatabaseAction.UpdateAndUse;
+                response.ConfirmationMessage = $"The database {requestedDbName} already exists and its version is lower than that of the application.{System.Environment.NewLine}Do you want to update it?";
+                response.Action = ConfigureDatabaseAction.update;
                 _tracker.Status = TrackingStatus.Completed;
                 return response;
               }
 
-              response.ConfirmationMessage = $"The database {requestedDbName} already exists.{Environment.NewLine}Are you sure you want to use it?";
-              response.Action = ConfigureDatabaseAction.UseExisting;
+              response.ConfirmationMessage = $"The database {requestedDbName} already exists.{System.Environment.NewLine}Are you sure you want to use it?";
+              response.Action = ConfigureDatabaseAction.confirm;
               _tracker.Status = TrackingStatus.Completed;
               return response;
             }
@@ -170,13 +170,13 @@ namespace OBRIVIA.Setup
       }
       catch (Exception)
       {
-        _tracker.Status = TrackingStatus.Error;
+        _tracker.Status = TrackingStatus.Failed;
         throw;
       }
       finally
       {
         //Cleanup source folder
-        var contentPath = PathUtils.BuildContentPath(metadata.PackageId, AvailableNuGetPackages.ObriviaPlatformBackend);
+        var contentPath = PathUtils.BuildContentPath(metadata.PackageId, AvailableNuGetPackages.DATABASE);
 
         if (Directory.Exists(contentPath))
           Directory.Delete(contentPath, true);

@@ -82,7 +82,7 @@ namespace OBRIVIA.Setup
         #region public methods
         public async Task<bool> UpdateDatabase()
         {
-            _tracker.Status = TrackingStatus.Working;
+            _tracker.Status = TrackingStatus.InProgress;
             try
             {
                 if (_dataModels != null && _dataModels.Count > 0)
@@ -106,7 +106,7 @@ namespace OBRIVIA.Setup
                     // databases under their original names.
                     SwitchDatabaseNames(modelsToSwitch);
                 }
-                _tracker.Status = TrackingStatus.Success;
+                _tracker.Status = TrackingStatus.Completed;
                 return true;
             }
             catch (Exception e)
@@ -129,7 +129,7 @@ namespace OBRIVIA.Setup
                             // nothing else remains the original exception message is kept.
                             if (msg.Number != 72045)
                             {
-                                message += "msg.Message" + Environment.NewLine;
+                                message += "msg.Message" + System.Environment.NewLine;
                             }
                         }
                     }
@@ -139,7 +139,7 @@ namespace OBRIVIA.Setup
                     }
                     e = new DacServicesException(message);
                 }
-                _tracker.Status = TrackingStatus.Error;
+                _tracker.Status = TrackingStatus.Failed;
                 // Rollback runs before the rethrow so versioned copies are dropped even when the
                 // caller does not handle the error.
                 UndoChanges();
@@ -149,7 +149,7 @@ namespace OBRIVIA.Setup
             {
                 // Removes the extracted configuration package content whether the update succeeded
                 // or failed.
-                string tempPath = PathUtils.BuildContentPath(_metadata.PackageId, AvailableNuGetPackages.Conf);
+                string tempPath = PathUtils.BuildContentPath(_metadata.PackageId, AvailableNuGetPackages.DATABASE);
                 if (Directory.Exists(tempPath)) Directory.Delete(tempPath, true);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Office.Interop.Excel;
+using Range = Microsoft.Office.Interop.Excel.Range;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Utilities.General;
 

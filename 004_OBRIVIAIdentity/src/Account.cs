@@ -1,15 +1,15 @@
-using OBRIVIA.Authentication.Identity;
+using cyriMex.Identity;
 using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Localization;
 using OBRIVIA.Mails;
+using OBRIVIA.Models.Identity;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Web;
-using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.Owin;
+using Microsoft.AspNetCore.Identity;
 using System;
 using System.Linq;
 using System.Net.Mail;
@@ -22,6 +22,79 @@ namespace OBRIVIA.Identity
     /// </summary>
     public class Account
     {
+        private static HttpContext CurrentContext => ((IHttpContextAccessor)ServiceProvider.GetService(typeof(IHttpContextAccessor)))?.HttpContext;
+
+        /// <summary>
+        /// The request's user manager; like the OWIN one it replaced, it needs a live HttpContext.
+        /// </summary>
+        private static ApplicationUserManager<ApplicationUser> UserManager => (ApplicationUserManager<ApplicationUser>)CurrentContext.RequestServices.GetService(typeof(ApplicationUserManager<ApplicationUser>));
+
+        /// <summary>
+        /// The language and the translated texts of a sign-in page. Each entry of request.Texts
+        /// comes back under its own key, translated into the preferred language.
+        /// </summary>
+        public static AccountModelInfo AccountModelInfo(AuthInfoRequest request)
+        {
+            var info = new AccountModelInfo();
+            if (request.PreferredLanguage != AvailableLanguages.Undefined)
+                info.LoginLanguage = request.PreferredLanguage;
+
+            var tr = new Translator(info.LoginLanguage.ToStringValue());
+            foreach (var text in request.Texts)
+                info.Translations[text.Key] = tr.Translate(text.Value, eTranslation_Areas.Identity);
+
+            return info;
+        }
+
+        /// <summary>
+        /// Shows only the first character of the address before the @; blank or malformed
+        /// addresses come back as they are.
+        /// </summary>
+        public static string CensorEmail(string email)
+        {
+            int at = email?.IndexOf('@') ?? -1;
+            if (at < 1)
+                return email;
+            return email.Substring(0, 1) + new string('*', at - 1) + email.Substring(at);
+        }
+
+        /// <summary>
+        /// The body of the mail template of the context (Mails_Templates, name
+        /// identity{context}Template) with action in its {{Msg}}; without a template the body is
+        /// the action alone.
+        /// </summary>
+        public static string GetTemplate(AuthContext context, string action)
+        {
+            return Mail.GetMailTemplate("identity" + context + "Template", action, null);
+        }
+
+        /// <summary>
+        /// Replaces each {{key}} with its translated text, in the order of the texts, so a text may
+        /// carry placeholders that later entries fill.
+        /// </summary>
+        public static void ReplaceEmailTemplateTexts(ref string template, Dictionary<string, string> texts, Translator tr)
+        {
+            foreach (var text in texts)
+                template = template.Replace("{{" + text.Key + "}}", tr.Translate(text.Value, eTranslation_Areas.Identity));
+        }
+
+        /// <summary>
+        /// The images the templates embed, by placeholder: {{b64Logo}} is the logo of the default
+        /// interface, when its file is there.
+        /// </summary>
+        public static Dictionary<string, string> EmailImages
+        {
+            get
+            {
+                var images = new Dictionary<string, string>();
+                var logo = new DataManager("ConfConnectionString", false).GetValue("select Logo from Interfaces where InterfaceName = 'webdefault'");
+                string logoPath = ((ICurrent)ServiceProvider.GetService(typeof(ICurrent))).MapFrontPath(Util.IsBlank(logo) ? "~/img/logo.png" : logo.ToString());
+                if (File.Exists(logoPath))
+                    images.Add("{{b64Logo}}", Convert.ToBase64String(File.ReadAllBytes(logoPath)));
+                return images;
+            }
+        }
+
         /// <summary>
         /// Admin reset that does not need the current password. The user's own token is generated
         /// and consumed at once, so Identity's password validators still run on newPassword.
@@ -37,9 +110,10 @@ namespace OBRIVIA.Identity
                 if (newPassword == repeatPassword)
                 {
                     // Recogemos el manager mediante el contexto para recoger los datos de la magageUser y conexión
-                    var manager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
-                    string code = manager.GeneratePasswordResetToken(userId);
-                    var result = manager.ResetPassword(userId, code, newPassword);
+                    var manager = UserManager;
+                    var user = manager.FindByIdAsync(userId).Result;
+                    string code = manager.GeneratePasswordResetTokenAsync(user).Result;
+                    var result = manager.ResetPasswordAsync(user, code, newPassword).Result;
                     if (result.Succeeded)
                     {
                         // The must-change flag is cleared only after Identity accepted the new
@@ -58,7 +132,7 @@ namespace OBRIVIA.Identity
                     {
                         // Only the first Identity error is kept. Any further validation messages
                         // are dropped.
-                        ret.LastException = new ArgumentException(result.Errors.FirstOrDefault());
+                        ret.LastException = new ArgumentException(result.Errors.FirstOrDefault()?.Description);
                         ret.Success = false;
                     }
                 }
@@ -71,8 +145,8 @@ namespace OBRIVIA.Identity
             }
             catch (Exception ex)
             {
-                // Any exception, such as a missing HttpContext or OWIN context, is turned into a
-                // failed result instead of being rethrown.
+                // Any exception, such as a missing HttpContext, is turned into a failed result
+                // instead of being rethrown.
                 ret.Success = false;
                 ret.LastException = ex;
             }
@@ -103,13 +177,13 @@ namespace OBRIVIA.Identity
                         // an exact ordinal string compare before Identity is called.
                         if (lastPassword != newPassword)
                         {
-                            var manager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
-                            // signInManager is obtained from the OWIN context but nothing in this
-                            // method uses it.
-                            var signInManager = HttpContext.Current.GetOwinContext().Get<ApplicationSignInManager>();
+                            var manager = UserManager;
+                            // signInManager is obtained from the request's services but nothing in
+                            // this method uses it.
+                            var signInManager = CurrentContext.RequestServices.GetService(typeof(ApplicationSignInManager<ApplicationUser>));
                             // ChangePassword checks lastPassword against the stored hash, so a
                             // wrong old password comes back as a failed result, not an exception.
-                            var result = manager.ChangePassword(ret.ConfToken.UserSecurity.UserId, lastPassword, newPassword);
+                            var result = manager.ChangePasswordAsync(manager.FindByIdAsync(ret.ConfToken.UserSecurity.UserId).Result, lastPassword, newPassword).Result;
                             if (result.Succeeded)
                             {
                                 // Actuzalizamos el estado de la tabla de que no la cambiará
@@ -120,7 +194,7 @@ namespace OBRIVIA.Identity
                             }
                             else
                             {
-                                ret.LastException = new ArgumentException(result.Errors.FirstOrDefault());
+                                ret.LastException = new ArgumentException(result.Errors.FirstOrDefault()?.Description);
                                 ret.Success = false;
                             }
                         }
@@ -156,12 +230,11 @@ namespace OBRIVIA.Identity
 
             try
             {
-                if (HttpContext.Current != null)
+                if (CurrentContext != null)
                 {
                     // While the app is set to auto-create the Identity tables, creating users is
-                    // refused. The check runs only when there is an HttpContext, because the
-                    // setting is read through the application instance.
-                    if (Convert.ToBoolean(((dynamic)HttpContext.Current.ApplicationInstance).GetAppSetting("AutoCreateIdentityTables")))
+                    // refused. The check runs only when there is an HttpContext.
+                    if (Convert.ToBoolean(Config.AppSettings["AutoCreateIdentityTables"]?.Value))
                     {
                         throw new InvalidOperationException(_aliasTranslator.Translate(ComConstants.LITERAL_CREATE_SCRIPTS_NOT_AVAIABLE, eTranslation_Areas.Backend));
                     }
@@ -173,13 +246,13 @@ namespace OBRIVIA.Identity
                 // NullReferenceException is caught below as a failure.
                 string EMail = entity[ComConstants.COLUMN_EMAIL].ToString();
 
-                ApplicationUserManager manager;
-                if (HttpContext.Current == null)
+                ApplicationUserManager<ApplicationUser> manager;
+                if (CurrentContext == null)
                 {
-                    manager = ApplicationUserManager.Create(null);
+                    manager = (ApplicationUserManager<ApplicationUser>)ServiceProvider.Provider.CreateScope().ServiceProvider.GetService(typeof(ApplicationUserManager<ApplicationUser>));
                 }
                 else
-                    manager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
+                    manager = UserManager;
 
                 // Ceramos el usuario y encriptamos password
                 var user = new ApplicationUser()
@@ -200,7 +273,7 @@ namespace OBRIVIA.Identity
 
                 // TwoFactorEnabled is taken from the entity only when the two-factor e-mail
                 // setting exists and is non-empty. Otherwise the user keeps the default.
-                if (Config.AppSettings.Contains(GlobalVars.CONFIG_IDENTYTWOFACTOREMAIL) && !string.IsNullOrEmpty(Config.AppSettings[GlobalVars.CONFIG_IDENTYTWOFACTOREMAIL].Value))
+                if (Config.AppSettings.Contains("MFA_Type") && !string.IsNullOrEmpty(Config.AppSettings["MFA_Type"].Value))
                     user.TwoFactorEnabled = bool.Parse(entity[ComConstants.COLUMN_TWOFACTORAUTH].ToString());
 
                 // bool.Parse throws on anything other than "True" or "False" in either case. Empty
@@ -242,17 +315,17 @@ namespace OBRIVIA.Identity
                     // .Result blocks on the async validator. Validation runs here because the hash
                     // is set directly on the user, so Create receives no plain password to
                     // validate.
-                    var validationResult = Utils.getPasswordValidator().ValidateAsync(strPass);
+                    var validationResult = new PasswordValidator<ApplicationUser>().ValidateAsync(manager, user, strPass);
                     if (!validationResult.Result.Succeeded)
                     {
                         ret.Success = false;
-                        ret.LastException = new LocalizedException(validationResult.Result.Errors.FirstOrDefault(), LocalizedException.SeverityTypes.Error);
+                        ret.LastException = new LocalizedException(validationResult.Result.Errors.FirstOrDefault()?.Description, LocalizedException.SeverityTypes.Error);
                         return false;
                     }
 
                     // Si la validación está ok encriptamos el password
-                    var passwordHash = new PasswordHasher();
-                    var password = passwordHash.HashPassword(strPass);
+                    var passwordHash = new PasswordHasher<ApplicationUser>();
+                    var password = passwordHash.HashPassword(user, strPass);
 
                     user.PasswordHash = password;
                     // Confirming here is what suppresses the confirmation mail further down,
@@ -266,7 +339,7 @@ namespace OBRIVIA.Identity
 
                 // Create runs only after every field and the optional hash are set. The user id
                 // needed for the token exists only once Create has succeeded.
-                insertResult = manager.Create(user);
+                insertResult = manager.CreateAsync(user).Result;
 
                 if (insertResult.Succeeded)
                 {
@@ -275,13 +348,13 @@ namespace OBRIVIA.Identity
                     if (!Convert.ToBoolean(entity[ComConstants.COLUMN_PASSWORD_AUTOGENERATE]) && !UserName.Contains(ComConstants.LITERAL_EMAIL_INTERNAL))
                     {
                         // Preparamos el mail de confirmación                    
-                        string code = manager.GenerateEmailConfirmationToken(user.Id);
+                        string code = manager.GenerateEmailConfirmationTokenAsync(user).Result;
                         // The request may be null outside a web context.
                         // GetUserConfirmationRedirectUrl then has no request to build the link
                         // from.
                         HttpRequest request = null;
-                        if (HttpContext.Current != null)
-                            request = HttpContext.Current.Request;
+                        if (CurrentContext != null)
+                            request = CurrentContext.Request;
 
                         string link = IdentityHelper.GetUserConfirmationRedirectUrl(code, user.Id, request);
 
@@ -297,7 +370,7 @@ namespace OBRIVIA.Identity
                 else
                 {
                     ret.Success = false;
-                    ret.LastException = new LocalizedException(insertResult.Errors.FirstOrDefault(), LocalizedException.SeverityTypes.Error);
+                    ret.LastException = new LocalizedException(insertResult.Errors.FirstOrDefault()?.Description, LocalizedException.SeverityTypes.Error);
                     // If Identity rejects the user, the process stops here and no mail is sent.
                     return false; // Detenemos el proceso si no crea el usuario en Identity
                 }
@@ -313,7 +386,7 @@ namespace OBRIVIA.Identity
 
         /// <summary>
         /// Generates a new confirmation token for an existing user and mails it. This needs a live
-        /// HttpContext with an OWIN context.
+        /// HttpContext.
         /// </summary>
         public static bool ResendConfirmationToken(EntityObject entity, ref ProcessManager.ProcessHelper ret)
         {
@@ -322,9 +395,9 @@ namespace OBRIVIA.Identity
                 string strUserId = entity[ComConstants.COLUMN_ID].ToString();
                 string EMail = entity[ComConstants.COLUMN_EMAIL].ToString();
 
-                string callbackUrl = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>()
-                    .GenerateEmailConfirmationToken(strUserId);
-                string link = IdentityHelper.GetUserConfirmationRedirectUrl(callbackUrl, strUserId, HttpContext.Current.Request);
+                string callbackUrl = UserManager
+                    .GenerateEmailConfirmationTokenAsync(UserManager.FindByIdAsync(strUserId).Result).Result;
+                string link = IdentityHelper.GetUserConfirmationRedirectUrl(callbackUrl, strUserId, CurrentContext.Request);
                 string strUrl = link;
                 // The first format argument here is the password column, whereas NewUser passes
                 // the user name in that position.
@@ -373,9 +446,8 @@ namespace OBRIVIA.Identity
             var _aliasTranslator = new Translator(ret.ConfToken.UserSecurity.CultureId);
             try
             {
-                // Unlike NewUser, this check reads HttpContext.Current without a null test, so
-                // calling it outside a request throws and is reported as a failure.
-                if (Convert.ToBoolean(((dynamic)HttpContext.Current.ApplicationInstance).GetAppSetting("AutoCreateIdentityTables")))
+                // Unlike NewUser, this check runs whether or not there is a request.
+                if (Convert.ToBoolean(Config.AppSettings["AutoCreateIdentityTables"]?.Value))
                 {
                     throw new InvalidOperationException(_aliasTranslator.Translate(ComConstants.LITERAL_CREATE_SCRIPTS_NOT_AVAIABLE, eTranslation_Areas.Backend));
                 }

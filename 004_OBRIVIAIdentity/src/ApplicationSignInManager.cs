@@ -17,11 +17,9 @@ using System.Web;
 using OBRIVIA.Caching;
 using OBRIVIA.Data;
 using OBRIVIA.Objects;
-using OBRIVIA.Aspects;
+using PostSharp.Patterns.Diagnostics;
 using OBRIVIA.Web;
 using OBRIVIA.Processing;
-using OBRIVIA.Clave;
-using OBRIVIA.Session;
 using cyriMex.Identity;
 
 
@@ -73,10 +71,10 @@ namespace OBRIVIA.Identity
             }
         }
 
-        public async Task<ApplicationSigInResult> PasswordSignIn(string username, string password, bool isPersistent, bool shouldLockout, string token = "")
+        public async Task<ApplicationSigInResult> PasswordSignIn(string username, string password, bool isPersistent, bool lockoutOnFailure, string token = "")
         {
-            var loginResult = await CustomSignIn(username, password, isPersistent, shouldLockout, token);
-            if (loginResult.ErrorCode == LoginErrorCode.LoginErrorCodePasswordExpired || loginResult.ErrorCode == LoginErrorCode.LoginErrorCodeLoginsNotAllowed)
+            var loginResult = await CustomSignIn(username, password, isPersistent, lockoutOnFailure, token);
+            if (loginResult.ErrorCode == LoginErrorCode.PasswordExpired || loginResult.ErrorCode == LoginErrorCode.UserNotAllowed)
                 Logout();
             LogUserLogin(GetSignInStatus(loginResult), username);
             return loginResult;
@@ -88,7 +86,7 @@ namespace OBRIVIA.Identity
             var user = CustomUserManager.FindByEmailOrUserName(username);
             if (user == null)
             {
-                loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeUserNotFound;
+                loginResult.ErrorCode = LoginErrorCode.InvalidUsernameOrEmail;
                 return loginResult;
             }
 
@@ -111,7 +109,7 @@ namespace OBRIVIA.Identity
                 if (!forceResult.Succeeded)
                     return forceResult;
                 loginResult.ErrorMessage = reason;
-                loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeTwoFactorNotAvailable;
+                loginResult.ErrorCode = LoginErrorCode.DisabledMFA;
                 loginResult.RequiresTwoFactor = true;
                 return loginResult;
             }
@@ -121,7 +119,7 @@ namespace OBRIVIA.Identity
             var LoginType = GetLoginType(username, password, token);
             switch (LoginType)
             {
-                case LoginType.LoginTypeTOTP:
+                case LoginType.Token:
                     {
                         var forceResult = await ForceSignIn(user, isPersistent, false);
                         if (!forceResult.Succeeded)
@@ -130,7 +128,7 @@ namespace OBRIVIA.Identity
                         break;
                     }
 
-                case LoginType.LoginTypePassword:
+                case LoginType.SQL:
                     {
                         var result = PasswordSignInAsync(user, password, isPersistent, shouldLockout).Result;
                         GetSignInResult(ref loginResult, username, password, result);
@@ -138,11 +136,11 @@ namespace OBRIVIA.Identity
                         break;
                     }
 
-                case LoginType.LoginTypeWindows:
+                case LoginType.Net:
                     {
                         if (OperatingSystem.IsWindows())
                         {
-                            if (username.ToLower() == Security.GetWindowsIdentity()?.Name?.ToLower())
+                            if (username.ToLower() == Utilities.General.Security.GetWindowsIdentity()?.Name?.ToLower())
                             {
                                 var forceResult = await ForceSignIn(user, isPersistent, false);
                                 if (!forceResult.Succeeded)
@@ -155,7 +153,7 @@ namespace OBRIVIA.Identity
                         break;
                     }
 
-                case LoginType.LoginTypeLDAP:
+                case LoginType.LDAP:
                     {
                         var check = AuthenticateLDAP(username, password);
                         if (!check)
@@ -180,11 +178,11 @@ namespace OBRIVIA.Identity
             {
                 switch (loginResult.ErrorCode)
                 {
-                    case LoginErrorCode.LoginErrorCodeUserLockedOut:
+                    case LoginErrorCode.UserLockedOut:
                         loginResult.ErrorMessage = "The user is currently locked.";
                         break;
 
-                    case LoginErrorCode.LoginErrorCodeRequiresConfirmation:
+                    case LoginErrorCode.UserNotAllowed:
                         loginResult.ErrorMessage = "The user requires some type of confirmation to log in.";
                         break;
                 }
@@ -208,7 +206,7 @@ namespace OBRIVIA.Identity
 
             if (user == null)
             {
-                loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeUserNotFound;
+                loginResult.ErrorCode = LoginErrorCode.InvalidUsernameOrEmail;
                 loginResult.ErrorMessage = "Couldn't find your account.";
                 return loginResult;
             }
@@ -237,7 +235,7 @@ namespace OBRIVIA.Identity
         {
             if (user == null)
             {
-                return new ApplicationSigInResult { ErrorCode = LoginErrorCode.LoginErrorCodeUserNotFound, ErrorMessage = "Couldn't find your account." };
+                return new ApplicationSigInResult { ErrorCode = LoginErrorCode.InvalidUsernameOrEmail, ErrorMessage = "Couldn't find your account." };
             }
 
             var loginResult = new ApplicationSigInResult { User = user, RequiresTwoFactor = user.TwoFactorEnabled };
@@ -264,7 +262,7 @@ namespace OBRIVIA.Identity
             else if (loginResult.RequiresTwoFactor)
             {
                 loginResult.ErrorMessage = reason;
-                loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeTwoFactorNotAvailable;
+                loginResult.ErrorCode = LoginErrorCode.DisabledMFA;
                 SignInAsync(user, rememberMe).Wait();
             }
             else
@@ -282,7 +280,7 @@ namespace OBRIVIA.Identity
         {
             try
             {
-                var user = Security.GetIdentity(Context.User);
+                var user = Utilities.General.Security.getIdentity(Context.User);
                 if (Config.AppSettings.ContainsKey("AfterLogoffProcess") && !Util.IsBlank(Config.AppSettings["AfterLogoffProcess"].Value)
                     && user != null && !Util.IsBlank(user.Name) && user.Name != null
                     && MySession.UserSession(user.Name).ContainsKey("Conftoken"))
@@ -405,21 +403,21 @@ namespace OBRIVIA.Identity
         private LoginType GetLoginType(string username, string password, string token)
         {
             if (!Util.IsBlank(token))
-                return LoginType.LoginTypeTOTP;
+                return LoginType.Token;
             if (username.Contains("\\") && Util.IsBlank(password))
-                return LoginType.LoginTypeWindows;
+                return LoginType.Net;
             if (username.Contains("\\"))
-                return LoginType.LoginTypeLDAP;
-            return LoginType.LoginTypePassword;
+                return LoginType.LDAP;
+            return LoginType.SQL;
         }
 
         private SignInStatus GetSignInStatus(ApplicationSigInResult result)
         {
             if (result.RequiresTwoFactor)
-                return SignInStatus.TwoFactorAuthentication;
-            if (result.ErrorCode == LoginErrorCode.LoginErrorCodeNoError)
+                return SignInStatus.RequiresTwoFactor;
+            if (result.ErrorCode == LoginErrorCode.None)
                 return SignInStatus.Success;
-            if (result.ErrorCode == LoginErrorCode.LoginErrorCodeUserLockedOut)
+            if (result.ErrorCode == LoginErrorCode.UserLockedOut)
                 return SignInStatus.LockedOut;
             return SignInStatus.Failure;
         }
@@ -434,23 +432,23 @@ namespace OBRIVIA.Identity
             }
             else if (result.IsNotAllowed)
             {
-                loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeRequiresConfirmation;
+                loginResult.ErrorCode = LoginErrorCode.UserNotAllowed;
             }
             else if (result.IsLockedOut)
             {
-                loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeUserLockedOut;
+                loginResult.ErrorCode = LoginErrorCode.UserLockedOut;
             }
             else
             {
                 var user = CustomUserManager.FindByEmailOrUserName(username);
                 if (user == null)
                 {
-                    loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeUserNotFound;
+                    loginResult.ErrorCode = LoginErrorCode.InvalidUsernameOrEmail;
                 }
                 else
                 {
                     if (UserManager.CheckPasswordAsync(user, password).Result == false)
-                        loginResult.ErrorCode = LoginErrorCode.LoginErrorCodeInvalidPassword;
+                        loginResult.ErrorCode = LoginErrorCode.IncorrectPassword;
                 }
             }
         }

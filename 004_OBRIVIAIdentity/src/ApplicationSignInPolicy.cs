@@ -8,8 +8,8 @@ using OBRIVIA.Models.Identity;
 using OBRIVIA.Utilities;
 using OBRIVIA.Web;
 using Microsoft.AspNetCore.Http;
-using static OBRIVIA.Utilities.General;
-using OBRIVIA.Models.GlobalVars;
+using OBRIVIA.Utilities.General;
+using OBRIVIA.Configuration.Tokens;
 
 namespace OBRIVIA.Identity
 {
@@ -24,26 +24,26 @@ namespace OBRIVIA.Identity
             _current = current;
         }
 
-        public async Task<(bool IsPolicySatisfied, LoginErrorCode ErrorCode, string ErrorMessage)> CanUserSignInAsync(ApplicationUser user)
+        public async Task<(bool Allowed, LoginErrorCode Reason, string Message)> CanUserSignInAsync(ApplicationUser user)
         {
             string ip = _httpContextAccessor.HttpContext?.Connection.RemoteIpAddress?.ToString();
             if (!await CheckIPFromUserAsync(user.UserName, ip))
             {
-                return (false, LoginErrorCode.IPNotAllowed, "This IP is not allowed to log in.");
+                return (false, LoginErrorCode.IpNotAllowed, "This IP is not allowed to log in.");
             }
             
-            GlobalsInfo globals = GlobalVars.CreateConfToken(user.UserName);
+            ConfToken globals = GlobalVars.CreateConfToken(user.UserName);
             if (globals.UserSecurity.IsLocked)
             {
-                return (false, LoginErrorCode.LockedOut, "The user is currently locked.");
+                return (false, LoginErrorCode.UserLocked, "The user is currently locked.");
             }
 
             if (!CheckLoginSecurity(user, out string reason))
             {
-                return (false, LoginErrorCode.PolicyFailed, reason);
+                return (false, LoginErrorCode.NotLicensed, reason);
             }
 
-            return (true, LoginErrorCode.NoError, null);
+            return (true, LoginErrorCode.None, null);
         }
 
         private Task<bool> CheckIPFromUserAsync(string username, string ipAddress)
@@ -88,11 +88,11 @@ namespace OBRIVIA.Identity
             {
                 if (sMessageError.ToLower().Contains(" err cod "))
                 {
-                    reason = $"Error connection license server. Please use admin user to refresh connection.{Environment.NewLine}{Environment.NewLine}Error data:{Environment.NewLine}{sMessageError}{Environment.NewLine}";
+                    reason = $"Error connection license server. Please use admin user to refresh connection.{System.Environment.NewLine}{System.Environment.NewLine}Error data:{System.Environment.NewLine}{sMessageError}{System.Environment.NewLine}";
                 }
                 else
                 {
-                    reason = $"Invalid license.{Environment.NewLine}{sMessageError}{Environment.NewLine}Please contact with system administrator.";
+                    reason = $"Invalid license.{System.Environment.NewLine}{sMessageError}{System.Environment.NewLine}Please contact with system administrator.";
                 }
 
                 return false;

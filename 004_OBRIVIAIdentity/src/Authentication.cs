@@ -49,7 +49,7 @@ namespace OBRIVIA.Identity
                 model.TwoFactorProvider = mfaType;
             }
 
-            if (model.TwoFactorProvider != TwoFactorProviders.Disable 
+            if (model.TwoFactorProvider != TwoFactorProviders.None 
                 && httpContext != null 
                 && httpContext.Request.Cookies.ContainsKey(IdentityConstants.TwoFactorUserIdScheme))
             {
@@ -124,7 +124,7 @@ namespace OBRIVIA.Identity
                     EmailTexts["action"] = code;
                     EmailTexts["UserName"] = user.UserName;
                     EmailTexts["urlChangePassword"] = "";
-                    var template = Account.GetTemplate(AuthContext.Authentication2Factor, EmailTexts["action"]);
+                    var template = Account.GetTemplate(AuthContext.Auth, EmailTexts["action"]);
                     Account.ReplaceEmailTemplateTexts(ref template, EmailTexts, tr);
                     Mail.SendTemplateMail(user.Email, tr.Translate("Security Code", eTranslation_Areas.Identity), template, Account.EmailImages);
                 }
@@ -134,7 +134,7 @@ namespace OBRIVIA.Identity
                     var textMsg = tr.Translate("{0} is your security code.", eTranslation_Areas.Identity);
                     textMsg = string.Format(textMsg, code);
                     Exception ex = new();
-                    Sms.AbhSendSmsMFA(user.PhoneNumber, textMsg, ref ex);
+                    Sms.JalsaliaSendSmsMFA(user.PhoneNumber, textMsg, ref ex);
                 }
             }
             catch (Exception)

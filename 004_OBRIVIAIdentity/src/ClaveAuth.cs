@@ -2,7 +2,7 @@ using OBRIVIA.Exceptions;
 using OBRIVIA.Localization;
 using OBRIVIA.Objects;
 using OBRIVIA.Processing;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.briroRa;
 using System;
 using System.Collections.Generic;

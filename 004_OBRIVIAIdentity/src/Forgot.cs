@@ -60,7 +60,7 @@ namespace OBRIVIA.Identity
                 var user = userManager.FindByEmailOrUserName(username);
                 if (user == null || !userManager.IsEmailConfirmedAsync(user).Result)
                 {
-                    response.ErrorType = ForgotErrorCode.UserNotFound;
+                    response.ErrorType = ForgotErrorCode.InvalidUsernameOrEmail;
                     return response;
                 }
 
@@ -123,7 +123,7 @@ namespace OBRIVIA.Identity
                 { return; }
 
                 var action = "<a href=\"" + url + "\" target=\"_blank\">confirm account</a>";
-                var template = Account.GetTemplate(AuthContext.ForgotPassword, action);
+                var template = Account.GetTemplate(AuthContext.Forgot, action);
 
                 EmailTexts["link"] = url;
                 EmailTexts["UserName"] = user.UserName ?? "";

@@ -1,5 +1,4 @@
 using cyriMex.Identity;
-using OBRIVIA.Config;
 using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.briroRa;
@@ -7,7 +6,6 @@ using OBRIVIA.Localization;
 using OBRIVIA.Models.Identity;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Web;
-using IdentityCore;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Options;
@@ -41,11 +39,11 @@ namespace OBRIVIA.Identity
             {
                 response.SSO.Text = Config.AppSettings["aadButtonText"].Value.ToString();
                 response.SSO.Logo = Config.AppSettings["aadButtonLogo"].Value.ToString();
-                response.SSO.Type = AuthTypes.Msal;
+                response.SSO.Type = AuthTypes.SSO;
                 if (Config.AppSettings["aadRedirecturl"].Value.Contains("ClaveAuth"))
                 {
                     response.SSO.IsEnabled = Settings.CheckAppSettings(request.RequestId, request.GenerateCert, out string setting, out string postform, httpContext);
-                    response.SSO.Type = response.SSO.IsEnabled ? AuthTypes.Clave : AuthTypes.None;
+                    response.SSO.Type = response.SSO.IsEnabled ? AuthTypes.Clave : AuthTypes.Other;
                     if (response.SSO.IsEnabled)
                     {
                         response.SSO.PostForm = postform;
@@ -134,7 +132,7 @@ namespace OBRIVIA.Identity
                 var result = await signInManager.PasswordSignIn(request.Username, request.Password, request.RememberMe, lockoutOnFailure: true, "");
                 response.ApplySignInResult(result);
                 response.Username = request.Username;
-                if (response.RequiresTwoFactor && response.ErrorCode == LoginErrorCode.Success && result.User != null)
+                if (response.RequiresTwoFactor && response.ErrorCode == LoginErrorCode.None && result.User != null)
                 {
                     var verificationResponse = await Authentication.SendVerificationCode(result.User.Id, result.TwoFactorProvider.ToString(), request.RememberMe, request.CurrentLanguage.ToStringValue(), signInManager);
                     if (!verificationResponse.Succeeded)
@@ -177,8 +175,8 @@ namespace OBRIVIA.Identity
 
             try
             {
-                loginResult = signInManager.DirectSignIn(user, isPersistent: true);
-                if (loginResult.RequiresTwoFactor && loginResult.ErrorCode == LoginErrorCode.Success)
+                loginResult = signInManager.DirectSignIn(user, rememberMe: true);
+                if (loginResult.RequiresTwoFactor && loginResult.ErrorCode == LoginErrorCode.None)
                 {
                     var verificationResponse = await Authentication.SendVerificationCode(user.Id, loginResult.TwoFactorProvider.ToString(), true, lang, signInManager);
                     if (!verificationResponse.Succeeded)
@@ -217,11 +215,11 @@ namespace OBRIVIA.Identity
 
                 if (!result.Succeeded && result.Errors?.FirstOrDefault()?.Code.ToLower() == "passwordmismatch")
                 {
-                    response.ErrorCode = ChangePasswordErrorCode.PasswordMismatch;
+                    response.ErrorCode = ChangePasswordErrorCode.IncorrectPassword;
                 }
                 else if (!result.Succeeded)
                 {
-                    response.ErrorCode = ChangePasswordErrorCode.Custom;
+                    response.ErrorCode = ChangePasswordErrorCode.Undefined;
                     response.ErrorMessage = translator.Translate(result.Errors?.FirstOrDefault()?.Description, eTranslation_Areas.Account);
                 }
 

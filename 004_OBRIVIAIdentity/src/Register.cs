@@ -1,10 +1,9 @@
 using cyriMex.Identity;
-using OBRIVIA.Config;
+using static OBRIVIA.Config;
 using OBRIVIA.Localization;
 using OBRIVIA.Models.Identity;
 using OBRIVIA.Web;
 using OBRIVIA.Utilities.General;
-using IdentityCore;
 using Microsoft.AspNetCore.Identity;
 using System;
 using System.Collections.Generic;
@@ -68,7 +67,7 @@ namespace OBRIVIA.Identity
             catch (Exception ex)
             {
                 HandleRegisterError(ref response, regStep, request.CurrentLanguage.ToStringValue(), result);
-                if (response.ErrorType == CreateAccountError.Error)
+                if (response.ErrorType == CreateAccountError.Unknown)
                 {
                     throw;
                 }
@@ -110,14 +109,14 @@ namespace OBRIVIA.Identity
                     }
                     else
                     {
-                        response.ErrorType = ConfirmAccountError.EmailConfirmationFailed;
+                        response.ErrorType = ConfirmAccountError.TokenError;
                         response.ErrorDescription = confirmEmailResult.Errors.First().Description;
                     }
                 }
                 else
                 {
                     var translator = new Translator(lang);
-                    response.ErrorType = ConfirmAccountError.UserNotFound;
+                    response.ErrorType = ConfirmAccountError.AccountNotFound;
                     response.ErrorDescription = translator.Translate("Couldn't find your account.", eTranslation_Areas.Login);
                 }
                 return response;
@@ -132,23 +131,23 @@ namespace OBRIVIA.Identity
         {
             Translator translator = new Translator(lang);
 
-            response.ErrorType = CreateAccountError.Error;
+            response.ErrorType = CreateAccountError.Unknown;
             if (createResult != null && !createResult.Succeeded)
             {
-                response.ErrorType = CreateAccountError.UserCreationFailed;
+                response.ErrorType = CreateAccountError.AccountNotCreated;
                 response.ErrorDescription = createResult.Errors.First().Description;
                 return;
             }
 
             if (!MailClient.Validate())
             {
-                response.ErrorType = CreateAccountError.AccountCreatedMailNotConfigured;
+                response.ErrorType = CreateAccountError.SmtpNotConfigured;
                 return;
             }
 
             if (step == RegisterStep.AccountCreated)
             {
-                response.ErrorType = CreateAccountError.AccountCreatedMailSendError;
+                response.ErrorType = CreateAccountError.MailNotSent;
                 return;
             }
         }

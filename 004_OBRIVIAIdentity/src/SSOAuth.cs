@@ -2,7 +2,7 @@ using OBRIVIA.Exceptions;
 using OBRIVIA.Localization;
 using OBRIVIA.Objects;
 using OBRIVIA.Processing;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using System;
 using System.Collections.Generic;
 using System.Web;
@@ -110,6 +110,22 @@ namespace OBRIVIA.Identity
             ret.Success = true;
 
             return true;
+        }
+
+        /// <summary>
+        /// The Azure AD sign-in address that auto-login redirects to, built from the AAD settings
+        /// on first use like the logout address; empty while AAD_Url is not "true".
+        /// </summary>
+        public static string SSORedirectUrl
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(_AADLoginUrl))
+                {
+                    initAAD();
+                }
+                return _AADLoginUrl;
+            }
         }
 
         /// <summary>

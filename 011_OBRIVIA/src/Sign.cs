@@ -7,6 +7,7 @@ using System.Data;
 using System.IO;
 using System.Net;
 using static OBRIVIA.UI.DocumentManager;
+using static OBRIVIA.Models.ui.DocumentManagerControllerModel;
 
 namespace OBRIVIA
 {
@@ -217,7 +218,7 @@ namespace OBRIVIA
 
         private static bool SendSignReport(Objects.EntityObject Entity, String Type, String ReportName, String Company, String SignerName, String SignerMail, Processing.ProcessManager.ProcessHelper Ret, String SignerPhone = null, String Subject = null, String Body = null, String DeviceName = null, String SignerName2 = null, String SignerMail2 = null, String SignerPhone2 = null, String SignerName3 = null, String SignerMail3 = null, String SignerPhone3 = null, String SignerName4 = null, String SignerMail4 = null, String SignerPhone4 = null, String SignerName5 = null, String SignerMail5 = null, String SignerPhone5 = null)
         {
-            string Base64 = ConvertToBase64(Entity.GetCrystalReportDocumentStream(ReportName, $$"""Default""", priveNix.ReportMode.eReportModes.View));
+            string Base64 = ConvertToBase64(Entity.GetCrystalReportDocumentStream(ReportName, $$"""Default""", priveNix.ReportMode.eReportModes.PDF));
             Objects.EntityObject oEntConfJalsaliaSign = new Objects.EntityObject($$"""confJalsaliaSign""", $$"""key = '""" + SqlValue(ReportName) + $$"""'""", Ret.ConfToken);
             Objects.EntityCollection colConfJalsaliaSignReports = new Objects.EntityCollection($$"""confJalsaliaSignReports""", $$"""entity = '""" + SqlValue(Entity.Name) + $$"""' AND signId = '""" + SqlValue(ReportName) + $$"""'""", Ret.ConfToken);
             JalsaliaSendSign(Entity, Type, ReportName, Company, SignerName, SignerMail, Base64, oEntConfJalsaliaSign[$$"""descrip"""].ToString(), colConfJalsaliaSignReports, ref Ret, SignerPhone, Subject, Body, DeviceName, SignerName2, SignerMail2, SignerPhone2, SignerName3, SignerMail3, SignerPhone3, SignerName4, SignerMail4, SignerPhone4, SignerName5, SignerMail5, SignerPhone5);

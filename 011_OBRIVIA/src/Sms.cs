@@ -8,7 +8,6 @@ using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Web;
 using OBRIVIA.Exceptions;
-using OBRIVIA.Session;
 using OBRIVIA.Processing;
 using OBRIVIA.Objects;
 using OBRIVIA.Data;

@@ -35,7 +35,7 @@ namespace priveNix
             {
                 _TimerLogOn.Enabled = false;
                 System.Diagnostics.Process[] pro;
-                if (System.IO.Directory.Exists(System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(),"bin")))
+                if (!OperatingSystem.IsWindows() || System.IO.Directory.Exists(System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(),"bin")))
                 {
                     pro = System.Diagnostics.Process.GetProcessesByName("OBRIVIA.Backend");
                 }
@@ -74,11 +74,14 @@ namespace priveNix
                 PipeSecurity ps = null;
                 PipeAccessRule par = null;
                 pipeName = "Obrivia" + flxPID.ToString();
-                ps = new PipeSecurity();
-                par = new PipeAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes | PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.ReadPermissions | PipeAccessRights.Synchronize, System.Security.AccessControl.AccessControlType.Allow);
-                ps.AddAccessRule(par);
+                if (OperatingSystem.IsWindows())
+                {
+                    ps = new PipeSecurity();
+                    par = new PipeAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes | PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes | PipeAccessRights.ReadPermissions | PipeAccessRights.Synchronize, System.Security.AccessControl.AccessControlType.Allow);
+                    ps.AddAccessRule(par);
+                }
 
-                using (var pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.None, 65536, 65536, ps))
+                using (var pipeServer = OperatingSystem.IsWindows() ? NamedPipeServerStreamAcl.Create(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.None, 65536, 65536, ps) : new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.None, 65536, 65536))
                 {
                     pipeServer.WaitForConnection();
 

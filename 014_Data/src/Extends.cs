@@ -132,7 +132,7 @@ public class Extends
 
         private DataTable GetData()
         {
-            IApplication _app = (IApplication)ServiceProvider.GetService(typeof(IApplication));
+            IApplication _app = (IApplication)OBRIVIA.ServiceProvider.GetService(typeof(IApplication));
 
             System.Data.SqlClient.SqlCommand _cmd = new System.Data.SqlClient.SqlCommand("exec pNet_LoadLinkedServer");
             DataTable _dt = new DataTable();

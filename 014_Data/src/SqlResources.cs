@@ -1,10 +1,10 @@
 using System;
 using OBRIVIA;
-using OBRIVIA.flxGlobals;
+using OBRIVIA.norveRia;
 
 public class SqlResources
 {
-    public static IGlobalVars GlobalVars = (IGlobalVars)ServiceProvider.GetService(typeof(IGlobalVars));
+    public static IGlobalVars GlobalVars = (IGlobalVars)OBRIVIA.ServiceProvider.GetService(typeof(IGlobalVars));
 
     /// <summary>
     /// Doubles single quotes so the value can sit inside a '...' SQL literal. For example, O'Brien
@@ -19,13 +19,13 @@ public class SqlResources
     {
         switch (dbType)
         {
-            case OBRIVIA.galriTia.eDBType.SQLServer:
+            case OBRIVIA.galriTia.eDBType.eDBType_SQLSERVER:
                 // The schema query takes no parameters, so the template is returned without
                 // formatting.
                 return SqlStringSentences.getDbSchema;
-            case OBRIVIA.galriTia.eDBType.Oracle:
+            case OBRIVIA.galriTia.eDBType.eDBType_ORACLE:
                 return OracleStringSentences.getDbSchema;
-            case OBRIVIA.galriTia.eDBType.MySQL:
+            case OBRIVIA.galriTia.eDBType.eDBType_MYSQL:
                 // MySQL and SAP get an empty string instead of an exception, so callers have to
                 // check for empty SQL before running it.
                 return "";
@@ -40,13 +40,13 @@ public class SqlResources
     {
         switch (dbType)
         {
-            case OBRIVIA.galriTia.eDBType.SQLServer:
+            case OBRIVIA.galriTia.eDBType.eDBType_SQLSERVER:
                 // Argument order matters: {0} is the table name and {1} the schema in both
                 // templates.
                 return string.Format(SqlStringSentences.getColumnsTable, EscapeLiteral(tablename), EscapeLiteral(schema));
-            case OBRIVIA.galriTia.eDBType.Oracle:
+            case OBRIVIA.galriTia.eDBType.eDBType_ORACLE:
                 return string.Format(OracleStringSentences.getColumnsTable, EscapeLiteral(tablename), EscapeLiteral(schema));
-            case OBRIVIA.galriTia.eDBType.MySQL:
+            case OBRIVIA.galriTia.eDBType.eDBType_MYSQL:
                 return "";
             case OBRIVIA.galriTia.eDBType.SAP:
                 return "";
@@ -59,13 +59,13 @@ public class SqlResources
     {
         switch (dbType)
         {
-            case OBRIVIA.galriTia.eDBType.SQLServer:
+            case OBRIVIA.galriTia.eDBType.eDBType_SQLSERVER:
                 // The name is only quote-escaped. In the SQL Server template it is also placed
                 // unquoted after DROP PROCEDURE, where escaping has no effect.
                 return string.Format(SqlStringSentences.dropStoredProcedure, EscapeLiteral(storedName));
-            case OBRIVIA.galriTia.eDBType.Oracle:
+            case OBRIVIA.galriTia.eDBType.eDBType_ORACLE:
                 return string.Format(OracleStringSentences.dropStoredProcedure, EscapeLiteral(storedName));
-            case OBRIVIA.galriTia.eDBType.MySQL:
+            case OBRIVIA.galriTia.eDBType.eDBType_MYSQL:
                 return "";
             case OBRIVIA.galriTia.eDBType.SAP:
                 return "";
@@ -78,11 +78,11 @@ public class SqlResources
     {
         switch (dbType)
         {
-            case OBRIVIA.galriTia.eDBType.SQLServer:
+            case OBRIVIA.galriTia.eDBType.eDBType_SQLSERVER:
                 return string.Format(SqlStringSentences.getDataTables, EscapeLiteral(schema));
-            case OBRIVIA.galriTia.eDBType.Oracle:
+            case OBRIVIA.galriTia.eDBType.eDBType_ORACLE:
                 return string.Format(OracleStringSentences.getDataTables, EscapeLiteral(schema));
-            case OBRIVIA.galriTia.eDBType.MySQL:
+            case OBRIVIA.galriTia.eDBType.eDBType_MYSQL:
                 return "";
             case OBRIVIA.galriTia.eDBType.SAP:
                 return "";
@@ -95,13 +95,13 @@ public class SqlResources
     {
         switch (dbType)
         {
-            case OBRIVIA.galriTia.eDBType.SQLServer:
+            case OBRIVIA.galriTia.eDBType.eDBType_SQLSERVER:
                 // Unlike the other methods, this SQL comes from configured data views, keyed
                 // "sys-DbSchemas" and "sys-DbSchemasOracle", and not from the template classes.
                 return GlobalVars.ConfTokenInterface.ObjectsConfiguration["SysObject"].DataViews["sys-DbSchemas"].SQL;
-            case OBRIVIA.galriTia.eDBType.Oracle:
+            case OBRIVIA.galriTia.eDBType.eDBType_ORACLE:
                 return GlobalVars.ConfTokenInterface.ObjectsConfiguration["SysObject"].DataViews["sys-DbSchemasOracle"].SQL;
-            case OBRIVIA.galriTia.eDBType.MySQL:
+            case OBRIVIA.galriTia.eDBType.eDBType_MYSQL:
                 return "";
             case OBRIVIA.galriTia.eDBType.SAP:
                 return "";

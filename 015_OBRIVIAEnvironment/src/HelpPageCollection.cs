@@ -3,7 +3,6 @@ using System.Data;
 using System.Text.Json.Serialization;
 
 using OBRIVIA.Data;
-using OBRIVIA.Debug;
 using OBRIVIA.Exceptions;
 using OBRIVIA.galriTia;
 using OBRIVIA.Localization;

@@ -106,7 +106,7 @@ namespace OBRIVIA.Environment
                 }
                 catch (Exception ex)
                 {
-                    throw new LocalizedException(ex, "Error creating New Master Table derived from DataColumn", LocalizedException.SeverityTypes.Crytical);
+                    throw new LocalizedException(ex, "Error creating New Master Table derived from DataColumn", LocalizedException.SeverityTypes.Critical);
                 }
             }
         }
@@ -437,7 +437,7 @@ namespace OBRIVIA.Environment
                     ret.Append(" and ");
                 }
                 mfd = TableFields[prop.name];
-                ret.Append(string.Format(DM.OpenQuote + "{0}" + DM.CloseQuote + " = {1}", prop.name, SQLUtilities.FormatField(Type.GetType(mfd.DataType), prop.Value, galriTia.eDBType.MSSQL, true, true)));
+                ret.Append(string.Format(DM.OpenQuote + "{0}" + DM.CloseQuote + " = {1}", prop.name, SQLUtilities.FormatField(Type.GetType(mfd.DataType), prop.Value, galriTia.eDBType.eDBType_SQLSERVER, true, true)));
             }
             DM.Close();
             return ret.ToString();
@@ -456,7 +456,7 @@ namespace OBRIVIA.Environment
                     {
                         ret.Append(",");
                     }
-                    ret.Append(string.Format(DM.OpenQuote + "{0}" + DM.CloseQuote + " = {1}", prop.name, SQLUtilities.FormatField(Type.GetType(mfd.DataType), prop.Value, galriTia.eDBType.MSSQL, true, true)));
+                    ret.Append(string.Format(DM.OpenQuote + "{0}" + DM.CloseQuote + " = {1}", prop.name, SQLUtilities.FormatField(Type.GetType(mfd.DataType), prop.Value, galriTia.eDBType.eDBType_SQLSERVER, true, true)));
                 }
             }
             DM.Close();
@@ -480,7 +480,7 @@ namespace OBRIVIA.Environment
                     { sqlValues.Append(","); }
 
                     sqlFields.Append(string.Format(DM.OpenQuote + "{0}" + DM.CloseQuote, prop.name));
-                    sqlValues.Append(string.Format("{1}", prop.name, SQLUtilities.FormatField(Type.GetType(mfd.DataType), prop.Value, galriTia.eDBType.MSSQL, true, true)));
+                    sqlValues.Append(string.Format("{1}", prop.name, SQLUtilities.FormatField(Type.GetType(mfd.DataType), prop.Value, galriTia.eDBType.eDBType_SQLSERVER, true, true)));
                 }
             }
             DM.Close();

@@ -68,7 +68,7 @@ namespace OBRIVIA.Environment
             }
             catch (Exception ex)
             {
-                throw new LocalizedException(ex, "Error Loading Module pagers definition.", LocalizedException.SeverityTypes.Crytical);
+                throw new LocalizedException(ex, "Error Loading Module pagers definition.", LocalizedException.SeverityTypes.Critical);
             }
             finally
             {

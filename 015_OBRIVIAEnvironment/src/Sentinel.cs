@@ -40,8 +40,21 @@ namespace OBRIVIA.Environment
             /// Use critical value for errors encountered that will prevent the completion of a process.
             ///  e.g., the application cannot connect to a database.
             /// </summary>
-            Critical = 2
+            Critical = 2,
+            Medium = 3,
+            Warning = 4,
+            Error = 5,
+            Debug = 6,
+            Information = 7,
+            Exception = 8,
+            BlackList = 9,
+            GreyList = 10
         }
+
+        /// <summary>
+        /// Where the logged error was raised; stored as an integer in the error log.
+        /// </summary>
+        public enum eErrorLevel { Blacklist, DataAccess, ProcessExecution, WebController }
 
         #endregion
 
@@ -163,7 +176,7 @@ namespace OBRIVIA.Environment
         /// <param name="UserName">Use associated with the error</param>
         /// <param name="UserId">User id associated with the error</param>
         /// <param name="MoreInfo">Additional information about the error</param>
-        public static void logControllerErrors(Exception exc ,eErrorSeverity Severity, string ControllerName, string ObjectName, string ObjectWhere, string ConnStringId, string ProcessName, string UserName, string UserId, string MoreInfo)
+        public static void logControllerErrors(Exception exc ,eErrorSeverity Severity, string ControllerName, string ObjectName, string ObjectWhere, string ConnStringId, string ProcessName, string UserName, string UserId, string MoreInfo="")
         {
             try
             {

@@ -1,7 +1,7 @@
 using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.galriTia;
-using OBRIVIA.flxEnvironment;
+using OBRIVIA.elvavelEnvironment;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -47,6 +47,10 @@ namespace OBRIVIA.Environment
         /// Search Page
         /// </summary>
         [StringValue("search")]
-        Search = 7
+        Search = 7,
+        /// <summary>
+        /// Any page type
+        /// </summary>
+        Any = -1
     }
 }

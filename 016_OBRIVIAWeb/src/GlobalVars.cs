@@ -43,7 +43,7 @@ namespace OBRIVIA.Web
             {
                 // The version is read from the database only once; a blank result leaves the field
                 // blank, so every later read queries again.
-                if(Utilities.General.Util.IsBlank(_Version))
+                if(OBRIVIA.Utilities.General.Util.IsBlank(_Version))
                 {
                     DataManager aDataManager = new DataManager();
                     _Version = aDataManager.GetValue("select dbo.fNet_GetCurrentVersion()").ToString();
@@ -71,7 +71,7 @@ namespace OBRIVIA.Web
                 // letter case; otherwise the caller gets null.
                 string aCurrentUsername;
                 aCurrentUsername = ((ICurrent)ServiceProvider.GetService(typeof(ICurrent))).Username;
-                if (Utilities.General.Util.IsBlank(aCurrentUsername))
+                if (OBRIVIA.Utilities.General.Util.IsBlank(aCurrentUsername))
                 {
                     if (Config.AppSettings.Contains("AllowGuest") &&
                         Config.AppSettings["AllowGuest"].Value.ToString().ToLower() == "true")
@@ -201,7 +201,7 @@ namespace OBRIVIA.Web
         public static string GetPath()
         {
             // A non-blank AppPath setting overrides the path taken from the current token.
-            if (Config.AppSettings.Contains("AppPath") && Utilities.General.Util.IsBlank(Config.AppSettings["AppPath"].Value) == false)
+            if (Config.AppSettings.Contains("AppPath") && OBRIVIA.Utilities.General.Util.IsBlank(Config.AppSettings["AppPath"].Value) == false)
                 return Config.AppSettings["AppPath"].Value.ToString();
             return ConfToken.AppFullPath;
         }

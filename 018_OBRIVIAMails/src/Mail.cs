@@ -9,7 +9,6 @@ using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Security;
 using OBRIVIA.Web;
-using OBRIVIA.Objects.Business;
 using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Processing;
 using OBRIVIA.Utilities.General;

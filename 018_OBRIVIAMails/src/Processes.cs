@@ -9,7 +9,7 @@ using OBRIVIA.Data;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Security;
 using OBRIVIA.Processing;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Web;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using OBRIVIA.Localization;
-using OBRIVIA.Backend.Models.ui.ListControllerModel;
+using static OBRIVIA.Backend.Models.ui.ListControllerModel;
 
 namespace OBRIVIA.Objects.Settings
 {

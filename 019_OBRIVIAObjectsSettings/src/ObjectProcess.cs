@@ -1,4 +1,3 @@
-using OBRIVIA.Settings;
 using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Localization;

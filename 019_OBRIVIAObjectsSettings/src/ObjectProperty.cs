@@ -1,4 +1,5 @@
 using OBRIVIA.Data;
+using OBRIVIA.Caching;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Localization;
 using OBRIVIA.Utilities.Cryptography;
@@ -1287,7 +1288,7 @@ namespace OBRIVIA.Objects.Settings
                     {
                         dt = dm.DataTable(sqlSent);
                     }
-                    _Dropdownvalues = SQLUtilities.DataTableToList(dt);
+                    _Dropdownvalues = SQLUtilities.DataTableToList(dt, aconftoken);
 
                 }
 

@@ -1,5 +1,6 @@
-using OBRIVIA.Backend.Models.ui.ListControllerModel;
+using static OBRIVIA.Backend.Models.ui.ListControllerModel;
 using OBRIVIA.Data;
+using OBRIVIA.Caching;
 using OBRIVIA.Exceptions;
 using OBRIVIA.priveNix;
 using OBRIVIA.Localization;

@@ -1,5 +1,4 @@
 using System;
-using OBRIVIA.Settings;
 using OBRIVIA.Data;
 using OBRIVIA.Localization;
 using OBRIVIA.Utilities.General;

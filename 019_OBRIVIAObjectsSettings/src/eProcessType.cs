@@ -1,5 +1,3 @@
-using OBRIVIA.Utilities.Extensions;
-
 namespace OBRIVIA.Objects.Settings
 {
     public enum eProcessType

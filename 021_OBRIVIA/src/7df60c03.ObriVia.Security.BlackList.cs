@@ -1,17 +1,15 @@
 namespace OBRIVIA;
 
 using OBRIVIA.Utilities.General;
-using OBRIVIA.ObriViaIoC;
-using OBRIVIA.Config.IO;
 using System.Collections.Generic;
 using OBRIVIA.Caching;
+using OBRIVIA.Interfaces.Datamanager;
 
 using System;
 using System.Collections;
 using System.Text.RegularExpressions;
 using System.Data;
 using System.Data.SqlClient;
-using OBRIVIA.Dao;
 
 
 #region Class BlackList

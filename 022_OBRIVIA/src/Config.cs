@@ -4,9 +4,6 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 using Microsoft.Extensions.Caching.Memory;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Utilities.Authentication;
-using OBRIVIA.Utilities.System;
-using OBRIVIA.Utilities.Data;
 
 namespace OBRIVIA
 {

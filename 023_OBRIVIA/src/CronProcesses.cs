@@ -9,7 +9,6 @@ using System.Text;
 using OBRIVIA.Processing;
 using System.Xml.Serialization;
 using OBRIVIA.Objects;
-using OBRIVIA.Objects.OldCloud;
 using System.Net.Mail;
 using OBRIVIA.Mails;
 using OBRIVIA.Utilities.General;
@@ -21,7 +20,6 @@ using OBRIVIA.Exceptions;
 using Quartz;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
-using OBRIVIA.Resources.Multitenant;
 
 namespace OBRIVIA
 {
@@ -154,7 +152,7 @@ namespace OBRIVIA
                         {
                             try
                             {
-                                if (OBRIVIA.Mails.Sms.AbhSendSms(Entity, item["Phone"].ToString(), item["Text"].ToString(), ref Ret))
+                                if (OBRIVIA.Sms.JalsaliaSendSms(Entity, item["Phone"].ToString(), item["Text"].ToString(), ref Ret))
                                 {
                                     SendOK.Add(item["Id"].ToString(), item["Id"]);
                                 }
@@ -448,7 +446,7 @@ namespace OBRIVIA
                     {
                         // Line breaks are stripped so that an address list built over several
                         // lines is kept as a single line.
-                        olm["To"] = row["To"].ToString().Replace(Environment.NewLine, "");
+                        olm["To"] = row["To"].ToString().Replace(System.Environment.NewLine, "");
                     }
                     else
                     {
@@ -458,14 +456,14 @@ namespace OBRIVIA
                     {
                         if (!Util.IsBlank(row["CC"]))
                         {
-                            olm["CC"] = row["CC"].ToString().Replace(Environment.NewLine, "");
+                            olm["CC"] = row["CC"].ToString().Replace(System.Environment.NewLine, "");
                         }
                     }
                     if (dt.Columns.Contains("CCO"))
                     {
                         if (!Util.IsBlank(row["CCO"]))
                         {
-                            olm["CCO"] = row["CCO"].ToString().Replace(Environment.NewLine, "");
+                            olm["CCO"] = row["CCO"].ToString().Replace(System.Environment.NewLine, "");
                         }
                     }
                     if (dt.Columns.Contains("Subject"))

@@ -660,7 +660,7 @@ namespace OBRIVIA
             // The x-ms- headers appear here in name order (blob-type, date, version) with the same
             // values sent below. Adding an x-ms- header means inserting it here in sorted
             // position.
-            string HeaderResource = $"x-ms-blob-type:{blobType}" + Environment.NewLine + $"x-ms-date:{xmsdate}" + Environment.NewLine + $"x-ms-version:{versionUrl}";
+            string HeaderResource = $"x-ms-blob-type:{blobType}" + System.Environment.NewLine + $"x-ms-date:{xmsdate}" + System.Environment.NewLine + $"x-ms-version:{versionUrl}";
             headerItem = new HeaderApi { Name = "x-ms-blob-type", Value = blobType };
             headers.Add(headerItem);
             headerItem = new HeaderApi { Name = "x-ms-date", Value = xmsdate };
@@ -704,7 +704,7 @@ namespace OBRIVIA
             string UrlResource = $"/{StorageName}/{ContainerName}/{Regex.Replace(fileNameWeb, " ", "%20")}";
             // Header block in name order: date, delete-snapshots, version. The delete-snapshots
             // value signed here must equal the header sent below.
-            string HeaderResource = $"x-ms-date:{xmsdate}" + Environment.NewLine + $"x-ms-delete-snapshots:{"include"}" + Environment.NewLine + $"x-ms-version:{versionUrl}";
+            string HeaderResource = $"x-ms-date:{xmsdate}" + System.Environment.NewLine + $"x-ms-delete-snapshots:{"include"}" + System.Environment.NewLine + $"x-ms-version:{versionUrl}";
             headerItem = new HeaderApi { Name = "x-ms-date", Value = xmsdate };
             headers.Add(headerItem);
             headerItem = new HeaderApi { Name = "x-ms-version", Value = versionUrl };
@@ -743,8 +743,8 @@ namespace OBRIVIA
                 // The canonical resource for a container listing puts its query parameters on
                 // their own "name:value" lines after the path, sorted by name, so comp comes
                 // before restype. The request URL below must carry the same two parameters.
-                string UrlResource = "/" + StorageName + "/" + ContainerName + Environment.NewLine + "comp:list" + Environment.NewLine + "restype:container";
-                string HeaderResource = $"x-ms-date:{xmsdate}" + Environment.NewLine + $"x-ms-version:{versionUrl}";
+                string UrlResource = "/" + StorageName + "/" + ContainerName + System.Environment.NewLine + "comp:list" + System.Environment.NewLine + "restype:container";
+                string HeaderResource = $"x-ms-date:{xmsdate}" + System.Environment.NewLine + $"x-ms-version:{versionUrl}";
                 headerItem = new HeaderApi { Name = "x-ms-date", Value = xmsdate };
                 headers.Add(headerItem);
                 headerItem = new HeaderApi { Name = "x-ms-version", Value = versionUrl };
@@ -789,8 +789,8 @@ namespace OBRIVIA
                 var versionUrl = "2020-02-10";
                 // Account-level listing: the resource path is the account followed by "/", then
                 // the comp parameter on its own line, matching the "/?comp=list" URL.
-                string UrlResource = "/" + StorageName + "/" + Environment.NewLine + "comp:list";
-                string HeaderResource = $"x-ms-date:{xmsdate}" + Environment.NewLine + $"x-ms-version:{versionUrl}";
+                string UrlResource = "/" + StorageName + "/" + System.Environment.NewLine + "comp:list";
+                string HeaderResource = $"x-ms-date:{xmsdate}" + System.Environment.NewLine + $"x-ms-version:{versionUrl}";
                 headerItem = new HeaderApi { Name = "x-ms-date", Value = xmsdate };
                 headers.Add(headerItem);
                 headerItem = new HeaderApi { Name = "x-ms-version", Value = versionUrl };
@@ -839,7 +839,7 @@ namespace OBRIVIA
                 var xmsdate = DateToExpire.GetDateTimeFormats()[125];
                 var versionUrl = "2020-02-10";
                 string UrlResource = $"/{StorageName}/{ContainerName}/{Regex.Replace(BlobName, " ", "%20")}";
-                string HeaderResource = $"x-ms-blob-type:{blobType}" + Environment.NewLine + $"x-ms-date:{xmsdate}" + Environment.NewLine + $"x-ms-version:{versionUrl}";
+                string HeaderResource = $"x-ms-blob-type:{blobType}" + System.Environment.NewLine + $"x-ms-date:{xmsdate}" + System.Environment.NewLine + $"x-ms-version:{versionUrl}";
                 headerItem = new HeaderApi { Name = "x-ms-blob-type", Value = blobType };
                 headers.Add(headerItem);
                 headerItem = new HeaderApi { Name = "x-ms-date", Value = xmsdate };
@@ -895,7 +895,7 @@ namespace OBRIVIA
             // fields, the x-ms- header block, then the canonical resource. A blank length or type
             // still leaves its empty line, so later fields keep their positions. For a DELETE the
             // length line is empty and the type line holds "application/json".
-            return Method + Environment.NewLine + Environment.NewLine + Environment.NewLine + (OBRIVIA.Utilities.General.Util.IsBlank(ContentLength) ? "" : ContentLength.ToString()) + Environment.NewLine + Environment.NewLine + (OBRIVIA.Utilities.General.Util.IsBlank(ContentType) ? "" : ContentType.ToString()) + Environment.NewLine + Environment.NewLine + Environment.NewLine + Environment.NewLine + Environment.NewLine + Environment.NewLine + Environment.NewLine + (OBRIVIA.Utilities.General.Util.IsBlank(HeaderResource) ? "" : HeaderResource.ToString()) + Environment.NewLine + UrlResource;
+            return Method + System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine + (OBRIVIA.Utilities.General.Util.IsBlank(ContentLength) ? "" : ContentLength.ToString()) + System.Environment.NewLine + System.Environment.NewLine + (OBRIVIA.Utilities.General.Util.IsBlank(ContentType) ? "" : ContentType.ToString()) + System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine + (OBRIVIA.Utilities.General.Util.IsBlank(HeaderResource) ? "" : HeaderResource.ToString()) + System.Environment.NewLine + UrlResource;
         }
         /// <summary>
         /// Returns a query string that starts with "?" and is appended directly after the blob

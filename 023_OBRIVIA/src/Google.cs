@@ -1,5 +1,4 @@
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Globals;
 using OBRIVIA.Processing;
 using OBRIVIA.Web;
 using OBRIVIA.Data;
@@ -12,16 +11,13 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Data;
-using Config = OBRIVIA.Configuration.Configurator;
 using OBRIVIA.Configuration.Tokens;
 using System.Data.Common;
 using System.Data.SqlClient;
-using SystemInfo = OBRIVIA.Configuration.Generator.Environment.SystemInfo;
 using OBRIVIA.Localization;
 using OBRIVIA.Objects;
 using OBRIVIA.GoogleResourceTypes;
 using System.Text.Json;
-using static OBRIVIA.Localization.Methods;
 
 namespace OBRIVIA
 {
@@ -682,12 +678,12 @@ namespace OBRIVIA
                 // deleteEvent set and a blank id, the event falls through and is created instead.
                 if (deleteEvent & !Util.IsBlank(googleEvent.id))
                 {
-                    body += string.Concat("--batch_foobarbaz", Environment.NewLine,
-                    "Content-Type: application/http", Environment.NewLine,
-                    string.Format("Content-ID: <item{0}:{1}/>", i, calendarId), Environment.NewLine,
-                    Environment.NewLine,
+                    body += string.Concat("--batch_foobarbaz", System.Environment.NewLine,
+                    "Content-Type: application/http", System.Environment.NewLine,
+                    string.Format("Content-ID: <item{0}:{1}/>", i, calendarId), System.Environment.NewLine,
+                    System.Environment.NewLine,
                     string.Format("DELETE /calendar/v3/calendars/{0}/events/{1} ", calendarId, googleEvent.id),
-                    Environment.NewLine, Environment.NewLine);
+                    System.Environment.NewLine, System.Environment.NewLine);
                 }
                 else
                 {
@@ -713,25 +709,25 @@ namespace OBRIVIA
                     // Otherwise the event is PUT over the existing one with that id.
                     if (Util.IsBlank(googleEvent.id))
                     {
-                        body += string.Concat("--batch_foobarbaz", Environment.NewLine,
-                        "Content-Type: application/http", Environment.NewLine,
-                        string.Format("Content-ID: <item{0}:{1}/>", i, calendarId), Environment.NewLine,
-                        Environment.NewLine,
+                        body += string.Concat("--batch_foobarbaz", System.Environment.NewLine,
+                        "Content-Type: application/http", System.Environment.NewLine,
+                        string.Format("Content-ID: <item{0}:{1}/>", i, calendarId), System.Environment.NewLine,
+                        System.Environment.NewLine,
                         "POST /calendar/v3/calendars/", calendarId, "/events",
-                        Environment.NewLine, "Content-Type: application/ json",
-                        Environment.NewLine, Environment.NewLine, googleEventString,
-                        Environment.NewLine, Environment.NewLine);
+                        System.Environment.NewLine, "Content-Type: application/ json",
+                        System.Environment.NewLine, System.Environment.NewLine, googleEventString,
+                        System.Environment.NewLine, System.Environment.NewLine);
                     }
                     else
                     {
-                        body += string.Concat("--batch_foobarbaz", Environment.NewLine,
-                         "Content-Type: application/http", Environment.NewLine,
-                         string.Format("Content-ID: <item{0}:{1}/>", i, calendarId), Environment.NewLine,
-                         Environment.NewLine,
+                        body += string.Concat("--batch_foobarbaz", System.Environment.NewLine,
+                         "Content-Type: application/http", System.Environment.NewLine,
+                         string.Format("Content-ID: <item{0}:{1}/>", i, calendarId), System.Environment.NewLine,
+                         System.Environment.NewLine,
                         "PUT /calendar/v3/calendars/", calendarId, "/events/", googleEvent.id,
-                        Environment.NewLine, "Content-Type: application/json",
-                        Environment.NewLine, Environment.NewLine, googleEventString,
-                        Environment.NewLine, Environment.NewLine);
+                        System.Environment.NewLine, "Content-Type: application/json",
+                        System.Environment.NewLine, System.Environment.NewLine, googleEventString,
+                        System.Environment.NewLine, System.Environment.NewLine);
                     }
 
                 }

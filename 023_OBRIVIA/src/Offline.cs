@@ -6,7 +6,6 @@ using System.Text;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OBRIVIA.Entities;
 using OBRIVIA.Processing;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Objects;
@@ -394,7 +393,7 @@ namespace OBRIVIA
                                     if (i._isInserted == "1" || i._isInserted.ToLower() == "true")
                                     {
                                         i.B64 = System.Text.RegularExpressions.Regex.Replace(i.B64, @"^data:[a-zA-Z\-]+\/[a-zA-Z\-]+;base64,", string.Empty);
-                                        OBRIVIA.UI.DocumentManager_FLX.SetDocument(object_Name, "", i.ObjectId, i.Name, "diskfile", i.B64, null, null, null, "upload", i.CategoryId, false, false, Ret.ConfToken);
+                                        OBRIVIA.UI.DocumentManager_ELVAVEL.SetDocument(object_Name, "", i.ObjectId, i.Name, "diskfile", i.B64, null, null, null, "upload", i.CategoryId, false, false, Ret.ConfToken);
                                     }
                                     if (i._isDeleted == "1" || i._isDeleted.ToLower() == "true")
                                     {
@@ -440,7 +439,7 @@ namespace OBRIVIA
                                     if (i._isInserted == "1" || i._isInserted.ToLower() == "true")
                                     {
                                         i.B64 = System.Text.RegularExpressions.Regex.Replace(i.B64, @"^data:[a-zA-Z\-]+\/[a-zA-Z\-]+;base64,", string.Empty);
-                                        OBRIVIA.UI.ImageManager_FLX.SetImage(object_Name, "", i.ObjectId, i.Name, i.B64, false, Ret.ConfToken, i.ImageClassId, i.CreationDate, i.Descrip);
+                                        OBRIVIA.UI.ImageManager_ELVAVEL.SetImage(object_Name, "", i.ObjectId, i.Name, i.B64, false, Ret.ConfToken, i.ImageClassId, i.CreationDate, i.Descrip);
                                     }
                                     if (i._isDeleted == "1" || i._isDeleted.ToLower() == "true")
                                     {

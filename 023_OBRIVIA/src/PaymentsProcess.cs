@@ -77,8 +77,8 @@ namespace OBRIVIA {
 				string url = siteURL + "/Webhooks/RedSys";
 				// The OK and KO pages carry the configured message, or an English default when
 				// none is set.
-				var m_sOkURL = URL.GeObjectUrlByType(URL.PageType.List, Entity.Name, Entity.Where, "", Util.IsBlank(m_sSuccessMessage) ? "Successful payment" : m_sSuccessMessage, "").Substring(1);
-				var m_sKOURL = URL.GeObjectUrlByType(URL.PageType.List, Entity.Name, Entity.Where, "", "", Util.IsBlank(m_sErrorMessage) ? "Payment made incorrectly" : m_sErrorMessage).Substring(1);
+				var m_sOkURL = URL.GeObjecttUrlByType(URL.PageType.list, Entity.Name, Entity.Where, "", Util.IsBlank(m_sSuccessMessage) ? "Successful payment" : m_sSuccessMessage, "").Substring(1);
+				var m_sKOURL = URL.GeObjecttUrlByType(URL.PageType.list, Entity.Name, Entity.Where, "", "", Util.IsBlank(m_sErrorMessage) ? "Payment made incorrectly" : m_sErrorMessage).Substring(1);
 				var urlOK = siteURL + m_sOkURL;
 				var urlKO = siteURL + m_sKOURL;
 

@@ -2,12 +2,9 @@
 using OBRIVIA;
 using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
-using OBRIVIA.Extensions;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
-using OBRIVIA.Report;
-using OBRIVIA.SignalR.Hubs;
 using OBRIVIA.Utilities.General;
 using System;
 using System.Data;
@@ -109,7 +106,7 @@ namespace OBRIVIA {
 							};
 							// Line endings are unified before splitting, so lone \r or mixed
 							// sequences still let the GO pattern match line by line.
-							string commandText = Regex.Replace(r["Script"].ToString(), @"(\r\n|\n\r|\n|\r)", Environment.NewLine);
+							string commandText = Regex.Replace(r["Script"].ToString(), @"(\r\n|\n\r|\n|\r)", System.Environment.NewLine);
 							// Batches are split on lines holding only GO, in any case, so
 							// "a\nGO\nb" runs a and then b.
 							string[] commands = Regex.Split(commandText, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);

@@ -8,26 +8,12 @@ using System.Text.Json.Serialization;
 
 using OBRIVIA.Localization;
 using OBRIVIA.Objects;
-using OBRIVIA.STERR;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.STDATA;
-using OBRIVIA.Data.DataManager;
-using OBRIVIA.Data.Database;
+using static OBRIVIA.Data.DataManager;
 using OBRIVIA.UI;
-using OBRIVIA.UI.XtraReport;
-using OBRIVIA.UI.DxFilter;
-using OBRIVIA.UI.XtraReport.Data;
-using OBRIVIA.Data.Parsing;
 using OBRIVIA.Security;
-using OBRIVIA.Dal.Pgd;
-using OBRIVIA.Mail;
-using OBRIVIA.Barcodes;
 using OBRIVIA.Processing;
-using OBRIVIA.Globals;
-using OBRIVIA.UI.XtraReport;
-using OBRIVIA.Signal;
-using OBRIVIA.Sql;
 using OBRIVIA.Utilities;
 using System.Data.SqlClient;
 using System.Net.Mail;
@@ -35,10 +21,7 @@ using System.Transactions;
 using RestSharp;
 using Newtonsoft.Json.Linq;
 
-using OBRIVIA.Data.XDocumentManager.XtraReport;
-using OBRIVIA.Globals.Security;
 using System.Threading.Channels;
-using OBRIVIA.UI.XtraReport.Data.Sharding;
 using OBRIVIA.SendinBlueResourcesTypes;
 
 namespace OBRIVIA
@@ -1212,21 +1195,21 @@ namespace OBRIVIA
             var request = new RestRequest();
             if (MethodType == "POST")
             {
-                request.Method = Method.Post;
+                request.Method = Method.POST;
             }
             else if (MethodType == "PUT")
             {
-                request.Method = Method.Put;
+                request.Method = Method.PUT;
             }
             else if (MethodType == "DELETE")
             {
-                request.Method = Method.Delete;
+                request.Method = Method.DELETE;
             }
             else
             {
                 // Any MethodType other than the exact upper-case "POST", "PUT" or "DELETE",
                 // including "post" or an empty string, is sent as GET.
-                request.Method = Method.Get;
+                request.Method = Method.GET;
             }
             // Headers are added in list order. Every caller puts the api-key header last, after
             // Accept and, for calls with a body, Content-Type.
@@ -1255,7 +1238,7 @@ namespace OBRIVIA
             // of throwing. A true result from the public methods therefore only means a request
             // was sent, and callers must inspect the response status and content to know whether
             // the service accepted it.
-            RestResponse response = client.ExecuteAsync(request).Result;
+            RestResponse response = (RestResponse)client.ExecuteAsync(request).Result;
             return response;
         }
         #endregion

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DevExpress.Utils;
 using OBRIVIA;
-using OBRIVIA.Abh;
 using OBRIVIA.Data;
 using OBRIVIA.Interfaces.SignalR.Events;
 using OBRIVIA.Objects;

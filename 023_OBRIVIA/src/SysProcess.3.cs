@@ -1,4 +1,3 @@
-using OBRIVIA.ObjectManager;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Utilities.General;
@@ -11,15 +10,11 @@ using Newtonsoft.Json;
 using OBRIVIA.Data;
 using Microsoft.Extensions.FileSystemGlobbing.Internal;
 using DocumentFormat.OpenXml.Wordprocessing;
-using OBRIVIA.Session;
 using OBRIVIA.Web;
 using System.Buffers.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using OBRIVIA.UI.Process.Web;
 using OBRIVIA.Processing;
-using OBRIVIA.Security.Api.Methods.Profiles;
-using OBRIVIA.Security.Api.Methods;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Hosting.Internal;
 using System.Diagnostics;
@@ -27,24 +22,14 @@ using Microsoft.AspNetCore.Http;
 using OBRIVIA.Caching;
 using OBRIVIA.UI;
 using OBRIVIA.Localization;
-using OBRIVIA.Utilities.Caching;
-using static OBRIVIA.LineManager.WebAPI.Methods.SendLineMessage2;
 using System.Security.Cryptography.X509Certificates;
 using OBRIVIA.Configuration;
 using OBRIVIA.Exceptions;
-using static OBRIVIA.LineManager.WebAPI.Methods.GetGroupMemberCount;
 using System.Net.NetworkInformation;
 using Microsoft.Extensions.Logging;
-using static OBRIVIA.LineManager.WebAPI.Methods.GetGroupSummary;
-using static OBRIVIA.UI.UIComponent;
-using OBRIVIA.AbhProcess.SystemProcesses;
-using OBRIVIA.Localization.LocationManager.LocationWeb.API.Methods.GetCities;
-using OBRIVIA.Printing;
 using OBRIVIA.Security;
 using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Processing;
-using OBRIVIA.AI;
-using OBRIVIA.Configuration.Boards;
 using System.Runtime.CompilerServices;
 using DocumentFormat.OpenXml.Drawing.Charts;
 using Microsoft.AspNetCore.Http.HttpResults;
@@ -52,7 +37,7 @@ using Microsoft.AspNetCore.Http.HttpResults;
 
 namespace OBRIVIA
 {
-    public class SysProcess
+    public partial class SysProcess
     {
         #region "UpdateQuickSetting"
          

@@ -9,7 +9,7 @@ using System.IO.Compression;
 using System.Text.RegularExpressions;
 using System.Collections.Specialized;
 
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Web;
 
 namespace OBRIVIA
@@ -124,9 +124,9 @@ namespace OBRIVIA
                             else
                             {
                                 withoutCreate.Append(s);
-                                withoutCreate.Append(Environment.NewLine);
+                                withoutCreate.Append(System.Environment.NewLine);
                                 withoutCreate.Append("GO");
-                                withoutCreate.Append(Environment.NewLine);
+                                withoutCreate.Append(System.Environment.NewLine);
                             }
                         }
                         else if (s.Contains("FOREIGN KEY"))
@@ -149,7 +149,7 @@ namespace OBRIVIA
                                     // a leading space.
                                     if (constraintsMatchCollection.Count > 0)
                                     {
-                                        combined = combined.Insert(idx - 1, "," + Environment.NewLine + " " + foreignKeyMatch.Value.Replace("\r\n", " "));
+                                        combined = combined.Insert(idx - 1, "," + System.Environment.NewLine + " " + foreignKeyMatch.Value.Replace("\r\n", " "));
                                     }
                                     else
                                     {
@@ -159,25 +159,25 @@ namespace OBRIVIA
                                 else
                                 {
                                     withoutCreate.Append(s);
-                                    withoutCreate.Append(Environment.NewLine);
+                                    withoutCreate.Append(System.Environment.NewLine);
                                     withoutCreate.Append("GO");
-                                    withoutCreate.Append(Environment.NewLine);
+                                    withoutCreate.Append(System.Environment.NewLine);
                                 }
                             }
                             else
                             {
                                 withoutCreate.Append(s);
-                                withoutCreate.Append(Environment.NewLine);
+                                withoutCreate.Append(System.Environment.NewLine);
                                 withoutCreate.Append("GO");
-                                withoutCreate.Append(Environment.NewLine);
+                                withoutCreate.Append(System.Environment.NewLine);
                             }
                         }
                         else
                         {
                             withoutCreate.Append(s);
-                            withoutCreate.Append(Environment.NewLine);
+                            withoutCreate.Append(System.Environment.NewLine);
                             withoutCreate.Append("GO");
-                            withoutCreate.Append(Environment.NewLine);
+                            withoutCreate.Append(System.Environment.NewLine);
                         }
                     }
                     else if (s.StartsWith("CREATE") && s.Contains("INDEX"))
@@ -186,23 +186,23 @@ namespace OBRIVIA
                         // carries no filegroup or WITH options.
                         withoutCreate.Append(Regex.Replace(s, regex1, ""));
 
-                        withoutCreate.Append(Environment.NewLine);
+                        withoutCreate.Append(System.Environment.NewLine);
                         withoutCreate.Append("GO");
-                        withoutCreate.Append(Environment.NewLine);
+                        withoutCreate.Append(System.Environment.NewLine);
                     }
                     else
                     {
                         withoutCreate.Append(s);
-                        withoutCreate.Append(Environment.NewLine);
+                        withoutCreate.Append(System.Environment.NewLine);
                         withoutCreate.Append("GO");
-                        withoutCreate.Append(Environment.NewLine);
+                        withoutCreate.Append(System.Environment.NewLine);
                     }
                 }
             }
 
             // The output order is the folded CREATE TABLE, then GO, then every remaining
             // statement, each followed by GO. An existing file with the same name is overwritten.
-            File.WriteAllText(Path.Combine(folder, file + ".sql"), combined + "GO" + Environment.NewLine + withoutCreate.ToString());
+            File.WriteAllText(Path.Combine(folder, file + ".sql"), combined + "GO" + System.Environment.NewLine + withoutCreate.ToString());
         }
 
         /// <summary>
@@ -223,9 +223,9 @@ namespace OBRIVIA
                 else
                 {
                     Script.Append(s);
-                    Script.Append(Environment.NewLine);
+                    Script.Append(System.Environment.NewLine);
                     Script.Append("GO");
-                    Script.Append(Environment.NewLine);
+                    Script.Append(System.Environment.NewLine);
                 }
             }
             File.WriteAllText(Path.Combine(folder, file + ".sql"), Script.ToString());

@@ -9,7 +9,7 @@ using OBRIVIA.Web;
 
 namespace OBRIVIA
 {
-    public class SysProcess
+    public partial class SysProcess
     {
         /// <summary>
         /// This runs pNet_OfflineCloneObject on the configuration connection with the five string

@@ -9,30 +9,21 @@ using Newtonsoft.Json.Linq;
 using OBRIVIA.Localization;
 using OBRIVIA.Configuration.Tokens;
 using OBRIVIA.Objects;
-using OBRIVIA.Processing.ProcessManager;
-using OBRIVIA.Entity.PBI;
-using OBRIVIA.Entity.Generics;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Security;
-using OBRIVIA.Entity;
 using System.Xml.Linq;
 using System.Linq;
 using RestSharp;
-using OBRIVIA.Modules.Google.Handlers;
-using OBRIVIA.Entity.Ext.SendGrid;
-using OBRIVIA.Entity.SendGrid;
-using OBRIVIA.Entity.SendGrid.Attributes;
 using OBRIVIA.Utilities.General;
 using System.Web;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Entity.Mailchimp;
-using OBRIVIA.Modules.Google.Entities.YouTube;
 using OBRIVIA.Caching;
 using OBRIVIA.Exceptions;
 using System.Data.Common;
 
 namespace OBRIVIA
 {
-    public class SysProcess
+    public partial class SysProcess
     {
         public static bool ImportDevExpressERP(EntityObject Entity, string Path, bool Overwrite, ProcessHelper Ret, string Reports = null)
         {

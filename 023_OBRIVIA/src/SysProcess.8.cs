@@ -1,22 +1,14 @@
 using OBRIVIA.Configuration.Tokens;
-using OBRIVIA.Configuration.XmlObjects;
-using OBRIVIA.Configuration.XmlObjects.Common.Gui;
 using OBRIVIA.Data;
-using OBRIVIA.Entities;
 using OBRIVIA.Exceptions;
-using OBRIVIA.Globals.Extensions;
 using OBRIVIA.Interfaces;
 using OBRIVIA.Interfaces.SignalR.Events;
-using OBRIVIA.Loggin;
 using OBRIVIA.Objects;
 using OBRIVIA.Processing;
 using OBRIVIA.Security;
 using OBRIVIA.SignalR;
-using OBRIVIA.SmartQuotes;
 using OBRIVIA.UI;
-using OBRIVIA.UI.GridView;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Utilities.Security;
 using OBRIVIA.Utilities.SQL;
 using Microsoft.Extensions.Caching.Memory;
 using Newtonsoft.Json;
@@ -219,7 +211,7 @@ namespace OBRIVIA
         {
             try
             {
-                Navigation.RefreshNodes();
+                Ret.ConfToken.UserSecurity.Profile.ActiveInterface().refreshNodes(Ret.ConfToken.UserSecurity);
                 Ret.Success = true;
             }
             catch (Exception ex)
@@ -247,7 +239,7 @@ namespace OBRIVIA
             DataManager dm = new(Ret.ConfToken.UserSecurity.ConnectionStrings[ConnStringId]);
 
             // Remplazar GOs
-            string[] scriptParts = Regex.Split(Regex.Replace(Script, "(\\r\\n|\\n\\r|\\n|\\r)", Environment.NewLine), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
+            string[] scriptParts = Regex.Split(Regex.Replace(Script, "(\\r\\n|\\n\\r|\\n|\\r)", System.Environment.NewLine), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
             Script = string.Join(";", scriptParts);
             string NOCHECK = "", CHECK = "";
 
@@ -260,17 +252,17 @@ namespace OBRIVIA
                 // for every listed table.
                 string wm = "\\b" + Regex.Escape(managerName) + "\\b";
                 Script = Regex.Replace(Script, wm, "[" + managerName + "]");
-                NOCHECK += $"ALTER TABLE [{managerName}] NOCHECK CONSTRAINT ALL;" + Environment.NewLine;
-                CHECK += $"ALTER TABLE [{managerName}] CHECK CONSTRAINT ALL;" + Environment.NewLine;
+                NOCHECK += $"ALTER TABLE [{managerName}] NOCHECK CONSTRAINT ALL;" + System.Environment.NewLine;
+                CHECK += $"ALTER TABLE [{managerName}] CHECK CONSTRAINT ALL;" + System.Environment.NewLine;
             }
 
 
             // Inserciones y cambiar GOs en inserciones
             if (!Util.IsBlank(Inserts) && Inserts.ToLower() != "{{inserts}}")
             {
-                scriptParts = Regex.Split(Regex.Replace(Inserts, "(\\r\\n|\\n\\r|\\n|\\r)", Environment.NewLine), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
+                scriptParts = Regex.Split(Regex.Replace(Inserts, "(\\r\\n|\\n\\r|\\n|\\r)", System.Environment.NewLine), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
                 Inserts = string.Join(";", scriptParts);
-                Script = $"{Script}{Environment.NewLine}{NOCHECK}{Inserts}{Environment.NewLine}{CHECK}";
+                Script = $"{Script}{System.Environment.NewLine}{NOCHECK}{Inserts}{System.Environment.NewLine}{CHECK}";
             }
             dm.KeepOpen = true;
             dm.BeginTrans();

@@ -7,10 +7,8 @@ using OBRIVIA.Localization;
 using OBRIVIA.Web;
 using OBRIVIA.Security;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Utilities.Security;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Objects;
-using OBRIVIA.Settings;
 using System.Data;
 using System.Configuration;
 
@@ -241,14 +239,14 @@ namespace OBRIVIA
 
             // Despite the name, every line ends with an HTML break tag as well as a newline.
             // Values are not encoded here, unlike in BodyHTML.
-            return string.Format(lTranslator.Translate("Name", eTranslation_Areas.Web) + ": {0}" + "<BR>" + Environment.NewLine +
-                           lTranslator.Translate("Company", eTranslation_Areas.Web) + ": {1}" + "<BR>" + Environment.NewLine +
-                           lTranslator.Translate("Address", eTranslation_Areas.Web) + ": {2}" + "<BR>" + Environment.NewLine +
-                           lTranslator.Translate("Phone", eTranslation_Areas.Web) + ": {3}" + "<BR>" + Environment.NewLine +
-                           lTranslator.Translate("Mobile", eTranslation_Areas.Web) + ": {4}" + "<BR>" + Environment.NewLine +
-                           lTranslator.Translate("Fax", eTranslation_Areas.Web) + ": {5}" + "<BR>" + Environment.NewLine +
-                           lTranslator.Translate("Mail", eTranslation_Areas.Web) + ": {6}" + "<BR>" + Environment.NewLine +
-                           lTranslator.Translate("Web", eTranslation_Areas.Web) + ": {7}" + "<BR>" + Environment.NewLine,
+            return string.Format(lTranslator.Translate("Name", eTranslation_Areas.Web) + ": {0}" + "<BR>" + System.Environment.NewLine +
+                           lTranslator.Translate("Company", eTranslation_Areas.Web) + ": {1}" + "<BR>" + System.Environment.NewLine +
+                           lTranslator.Translate("Address", eTranslation_Areas.Web) + ": {2}" + "<BR>" + System.Environment.NewLine +
+                           lTranslator.Translate("Phone", eTranslation_Areas.Web) + ": {3}" + "<BR>" + System.Environment.NewLine +
+                           lTranslator.Translate("Mobile", eTranslation_Areas.Web) + ": {4}" + "<BR>" + System.Environment.NewLine +
+                           lTranslator.Translate("Fax", eTranslation_Areas.Web) + ": {5}" + "<BR>" + System.Environment.NewLine +
+                           lTranslator.Translate("Mail", eTranslation_Areas.Web) + ": {6}" + "<BR>" + System.Environment.NewLine +
+                           lTranslator.Translate("Web", eTranslation_Areas.Web) + ": {7}" + "<BR>" + System.Environment.NewLine,
                     FirstName + " " + LastName,
                     CompanyName,
                     StreetAddress + ";" + City + ";" + Zip + ";" + CountryName,
@@ -266,34 +264,34 @@ namespace OBRIVIA
             // Every field is HTML-encoded before formatting, so markup in contact data shows as
             // text. The full name also fills the page title.
             return string.Format(
-                "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 3.2//EN\">" + Environment.NewLine +
-                "<HTML>" + Environment.NewLine +
-                "<HEAD>" + Environment.NewLine +
-                "<META HTTP-EQUIV=\"Content-Type\" CONTENT=\"text/html; charset=utf-8\">" + Environment.NewLine +
-                "<META NAME=\"Generator\" CONTENT=\"MS Exchange Server version 6.5.7652.24\">" + Environment.NewLine +
-                "<TITLE>{0}</TITLE>" + Environment.NewLine +
-                "</HEAD>" + Environment.NewLine +
-                "<BODY>" + Environment.NewLine + "<!-- Converted from text/plain format -->" + Environment.NewLine +
+                "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 3.2//EN\">" + System.Environment.NewLine +
+                "<HTML>" + System.Environment.NewLine +
+                "<HEAD>" + System.Environment.NewLine +
+                "<META HTTP-EQUIV=\"Content-Type\" CONTENT=\"text/html; charset=utf-8\">" + System.Environment.NewLine +
+                "<META NAME=\"Generator\" CONTENT=\"MS Exchange Server version 6.5.7652.24\">" + System.Environment.NewLine +
+                "<TITLE>{0}</TITLE>" + System.Environment.NewLine +
+                "</HEAD>" + System.Environment.NewLine +
+                "<BODY>" + System.Environment.NewLine + "<!-- Converted from text/plain format -->" + System.Environment.NewLine +
 
-                "<P><FONT SIZE=2>" + Environment.NewLine +
+                "<P><FONT SIZE=2>" + System.Environment.NewLine +
 
-                lTranslator.Translate("Name", eTranslation_Areas.Web) + ": {0}" + "<BR>" + Environment.NewLine +
-                lTranslator.Translate("Company", eTranslation_Areas.Web) + ": {1}" + "<BR>" + Environment.NewLine +
-                lTranslator.Translate("Address", eTranslation_Areas.Web) + ": {2}" + "<BR>" + Environment.NewLine +
-                lTranslator.Translate("Phone", eTranslation_Areas.Web) + ": {3}" + "<BR>" + Environment.NewLine +
-                lTranslator.Translate("Mobile", eTranslation_Areas.Web) + ": {4}" + "<BR>" + Environment.NewLine +
-                lTranslator.Translate("Fax", eTranslation_Areas.Web) + ": {5}" + "<BR>" + Environment.NewLine +
-                lTranslator.Translate("Mail", eTranslation_Areas.Web) + ": {6}" + "<BR>" + Environment.NewLine +
-                lTranslator.Translate("Web", eTranslation_Areas.Web) + ": {7}" + "<BR>" + Environment.NewLine +
+                lTranslator.Translate("Name", eTranslation_Areas.Web) + ": {0}" + "<BR>" + System.Environment.NewLine +
+                lTranslator.Translate("Company", eTranslation_Areas.Web) + ": {1}" + "<BR>" + System.Environment.NewLine +
+                lTranslator.Translate("Address", eTranslation_Areas.Web) + ": {2}" + "<BR>" + System.Environment.NewLine +
+                lTranslator.Translate("Phone", eTranslation_Areas.Web) + ": {3}" + "<BR>" + System.Environment.NewLine +
+                lTranslator.Translate("Mobile", eTranslation_Areas.Web) + ": {4}" + "<BR>" + System.Environment.NewLine +
+                lTranslator.Translate("Fax", eTranslation_Areas.Web) + ": {5}" + "<BR>" + System.Environment.NewLine +
+                lTranslator.Translate("Mail", eTranslation_Areas.Web) + ": {6}" + "<BR>" + System.Environment.NewLine +
+                lTranslator.Translate("Web", eTranslation_Areas.Web) + ": {7}" + "<BR>" + System.Environment.NewLine +
 
-                "<BR>" + Environment.NewLine +
-                "*~*~*~*~*~*~*~*~*~*<BR>" + Environment.NewLine +
-                "<BR>" + Environment.NewLine +
+                "<BR>" + System.Environment.NewLine +
+                "*~*~*~*~*~*~*~*~*~*<BR>" + System.Environment.NewLine +
+                "<BR>" + System.Environment.NewLine +
 
-                "</FONT>" + Environment.NewLine +
-                "</P>" + Environment.NewLine + Environment.NewLine +
+                "</FONT>" + System.Environment.NewLine +
+                "</P>" + System.Environment.NewLine + System.Environment.NewLine +
 
-                "</BODY>" + Environment.NewLine +
+                "</BODY>" + System.Environment.NewLine +
                 "</HTML>",
 
                 System.Net.WebUtility.HtmlEncode(FirstName + " " + LastName),

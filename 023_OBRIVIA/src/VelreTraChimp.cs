@@ -15,7 +15,7 @@ using OBRIVIA.Localization;
 using static OBRIVIA.Objects.Settings.ObjectSettings;
 using static OBRIVIA.Localization.Translator;
 using System.Text;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 
 namespace OBRIVIA
 {

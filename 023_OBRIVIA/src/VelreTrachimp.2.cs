@@ -2,7 +2,7 @@ using OBRIVIA.Data;
 using OBRIVIA.Localization;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Utilities.General;
 using MailChimp.Net;
 using MailChimp.Net.Interfaces;

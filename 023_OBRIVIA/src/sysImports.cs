@@ -245,7 +245,7 @@ namespace OBRIVIA
             if (cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
             {
                 // For shared strings the cell value is an index into the shared string table.
-                return doc.WorkbookPart.SharedStringTablePart.SharedStringTable.ChildElements.GetItem(Int32.Parse(value)).InnerText;
+                return doc.WorkbookPart.SharedStringTablePart.SharedStringTable.ChildElements[Int32.Parse(value)].InnerText;
             }
             else if (cell.DataType != null && cell.DataType.Value == CellValues.String)
             {

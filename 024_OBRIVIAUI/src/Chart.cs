@@ -3,7 +3,6 @@ using OBRIVIA.Exceptions;
 using OBRIVIA.galriTia;
 using OBRIVIA.Localization;
 using OBRIVIA.Objects;
-using OBRIVIA.Session;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Utilities.SQL;
 using OBRIVIA.Web;

@@ -5,7 +5,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using OBRIVIA.Backend.Models.ui.ChatterControllerModel;
+using static OBRIVIA.Backend.Models.ui.ChatterControllerModel;
 using OBRIVIA.Caching;
 using OBRIVIA.Data;
 using OBRIVIA.Environment;
@@ -13,14 +13,11 @@ using OBRIVIA.Exceptions;
 using OBRIVIA.Interfaces.SignalR.Events;
 using OBRIVIA.Localization;
 using OBRIVIA.Mails;
-using OBRIVIA.Models.ui.DocumentManagerControllerModel;
+using static OBRIVIA.Models.ui.DocumentManagerControllerModel;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Search;
-using OBRIVIA.Session.UserManager;
-using OBRIVIA.UI.Settings;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Web.GlobalVars;
+using OBRIVIA.Web;
 using Microsoft.AspNetCore.Html;
 using Exception = System.Exception;
 
@@ -517,7 +514,7 @@ public class Chatter
                         {
                             try
                             {
-                                Mail.SendTemplateMail(user.email.ToString(), notifTitle, template);
+                                Mail.SendTemplateMail(user.email.ToString(), notifTitle, template, template, "");
                             }
                             catch (Exception)
                             {

@@ -138,11 +138,11 @@ namespace OBRIVIA.UI
                 // Redirects to the appropriate method based on the service mode
                 if (configResult.mode == "obrivia")
                 {
-                    return DocumentManager_ELVAVEL.SetDocument(ObjectName, "", ObjectId, DocumentName, DocumentType, Base64, CloudId, CloudLink, DownloadLink, DocAction, configResult.DefaultCategoryId, PartialUpload, IgnoreIfExists: IgnoreIfExists, ConfToken: ConfToken, CategoryId: CategoryId,LastProcessName, LastAfterProcessName, FileSizeBytes);
+                    return DocumentManager_ELVAVEL.SetDocument(ObjectName, "", ObjectId, DocumentName, DocumentType, Base64, CloudId, CloudLink, DownloadLink, DocAction, configResult.DefaultCategoryId, PartialUpload, ignoreIfExists: IgnoreIfExists, confToken: ConfToken, categoryId: CategoryId,LastProcessName, LastAfterProcessName, FileSizeBytes);
                 }
                 else
                 {
-                    return DocumentManager_ERP.SetDocument(ObjectName, configResult.ERPObjectName, ObjectId, DocumentName, DocumentType, Base64, CloudId, CloudLink, DownloadLink, DocAction, configResult.DefaultCategoryId, false, IgnoreIfExists: IgnoreIfExists, ConfToken: ConfToken, CategoryId: CategoryId, LastProcessName, LastAfterProcessName, FileSizeBytes);
+                    return DocumentManager_ERP.SetDocument(ObjectName, configResult.ERPObjectName, ObjectId, DocumentName, DocumentType, Base64, CloudId, CloudLink, DownloadLink, DocAction, configResult.DefaultCategoryId, false, ignoreIfExists: IgnoreIfExists, confToken: ConfToken, categoryId: CategoryId, LastProcessName, LastAfterProcessName, FileSizeBytes);
                 }
             }
             catch (Exception)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net.Mail;
 using System.Runtime;
@@ -834,7 +835,7 @@ namespace OBRIVIA.UI
                     }
                 }
 
-                if (!Mail.SendTemplateMail(mailTo.ToString(), mailSubject.ToString(), mailBody.ToString(), mailBody.ToString(), "", mAttachments, CC: CC != null ? CC.ToString() : null))
+                if (!Mail.SendTemplateMail(mailTo.ToString(), mailSubject.ToString(), mailBody.ToString(), mailBody.ToString(), "", mAttachments, "", null, CC: CC != null ? CC.ToString() : null))
                 {
                     docResult.documentError = true;
                     throw new LocalizedException("No se ha podido enviar el correo");

@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Net.Mail;
 using System.Web;
-using DevExpress.XtraPrinting;
 using OBRIVIA.Data;
 using OBRIVIA.Environment;
 using OBRIVIA.Exceptions;
@@ -18,15 +17,11 @@ using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
 using OBRIVIA.Utilities;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Utilities.Json;
 using OBRIVIA.Utilities.SQL;
 using OBRIVIA.Web;
 using OBRIVIA.Security;
-using OBRIVIA.Code;
 using Newtonsoft.Json;
 using System.Linq;
-using OBRIVIA.DataObjects;
-using OBRIVIA.Actions;
 using System.Net.Http;
 
 
@@ -97,7 +92,7 @@ namespace OBRIVIA.UI
                                     return _result;
                                 }
                                 string path = GetDocumentPath(objectName, objectId, doc["Id"].ToString());
-                                if (File.Exists(path))
+                                if (System.IO.File.Exists(path))
                                 {
                                     ZipFileExtensions.CreateEntryFromFile(arc, path, Path.GetFileName(path));
                                 }
@@ -119,7 +114,7 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.ERROR, "DocumentManager", objectName, objectId, "ConfConnectionString", "DownloadAllDocumentsERP", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "DocumentManager", objectName, objectId, "ConfConnectionString", "DownloadAllDocumentsERP", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId);
                 throw new LocalizedException(ex, "Error downloading all documents.", LocalizedException.SeverityTypes.Alert);
             }
         }
@@ -389,9 +384,9 @@ namespace OBRIVIA.UI
                             string oldpath = r["DownloadLink"].ToString();
                             if (!Util.IsBlank(oldpath))
                             {
-                                if (File.Exists(oldpath))
+                                if (System.IO.File.Exists(oldpath))
                                 {
-                                    File.Delete(oldpath);
+                                    System.IO.File.Delete(oldpath);
                                 }
                             }
                         }
@@ -503,7 +498,7 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.ERROR, "DocumentManager", objectName, objectId, "confconnectionstring", "sendSelectedDocumentsERP", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "DocumentManager", objectName, objectId, "confconnectionstring", "sendSelectedDocumentsERP", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId);
 
                 throw new LocalizedException(ex, "Error sending document.", LocalizedException.SeverityTypes.Alert);
             }
@@ -618,7 +613,7 @@ namespace OBRIVIA.UI
                             {
                                 Directory.CreateDirectory(folder);
                             }
-                            File.WriteAllBytes(path, stream);
+                            System.IO.File.WriteAllBytes(path, stream);
                             return true;
                         });
 

@@ -6,7 +6,7 @@ using System.Data;
 using System.Data.Common;
 using System.Text.Json;
 using System.Reflection;
-using OBRIVIA.Backend.Models.ui.EditControllerModel;
+using static OBRIVIA.Backend.Models.ui.EditControllerModel;
 using OBRIVIA.Web;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Utilities.General;
@@ -14,7 +14,8 @@ using OBRIVIA.Utilities.SQL;
 using OBRIVIA.Environment;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Processing.ProcessManager;
+using OBRIVIA.Processing;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Data;
 using OBRIVIA.Localization;
 
@@ -366,7 +367,7 @@ namespace OBRIVIA.UI
 			}
 			
 
-			if (Proc.Config.TypeId == eProcessType.DLL)
+			if (Proc.Config.TypeId == eProcessType.Dllprocess)
 			{
 				string f = GlobalVars.ConfToken.MapBackPath(Proc.Config.File);
 
@@ -422,7 +423,7 @@ namespace OBRIVIA.UI
 				}
 				return d;
 			}
-			else if (Proc.Config.TypeId == eProcessType.Stored)
+			else if (Proc.Config.TypeId == eProcessType.StoredProcedure)
 			{
 				string Value1;
 				if (ActionSender.Entity != null)
@@ -1392,7 +1393,7 @@ namespace OBRIVIA.UI
 								ProcessManager.LogExternalAction(GlobalVars.ConfToken, Start, End, "Properties size and position Updated", "ResizeProperties", "sysReportParams", string.Format("Reports_Params.ReportName='{0}'", Name));
 								break;
 							default:
-								GlobalVars.ConfToken.ObjectsConfiguration.Reload(Name, ObjectSettings.eReloadType.CleanCache);
+								GlobalVars.ConfToken.ObjectsConfiguration.Reload(Name, ObjectSettings.eReloadType.Properties);
 								ProcessManager.LogExternalAction(GlobalVars.ConfToken, Start, End, "Properties size and position Updated", "ResizeProperties", "sysObjectProperties", string.Format("Objects_Properties.ObjectName='{0}'", Name));
 								break;
 						}
@@ -1456,7 +1457,7 @@ namespace OBRIVIA.UI
 							Params.Add("Above", Above);
 							if (Dm.ExecuteStored("pNet_CreatePropertySeparator", Params))
 							{
-								GlobalVars.ConfToken.ObjectsConfiguration.Reload(Name, ObjectSettings.eReloadType.CleanCache);
+								GlobalVars.ConfToken.ObjectsConfiguration.Reload(Name, ObjectSettings.eReloadType.Properties);
 								return true;
 							}
 							else
@@ -1472,7 +1473,7 @@ namespace OBRIVIA.UI
 			}
 			catch (Exception e)
 			{
-				Sentinel.logControllerErrors(e, Sentinel.eErrorSeverity.Informational, "EditController", "", "", "ConfConnectionString", "InsertSeparator", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId, Mode);
+				Sentinel.logControllerErrors(e, Sentinel.eErrorSeverity.Information, "EditController", "", "", "ConfConnectionString", "InsertSeparator", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId, Mode);
 				throw new LocalizedException(e, LocalizedException.SeverityTypes.Critical);
 			}
 			finally
@@ -1522,7 +1523,7 @@ namespace OBRIVIA.UI
 							Params.Add("Above", Above);
 							if (Dm.ExecuteStored("pNet_CreatePropertyPlaceHolder", Params))
 							{
-								GlobalVars.ConfToken.ObjectsConfiguration.Reload(Name, ObjectSettings.eReloadType.CleanCache);
+								GlobalVars.ConfToken.ObjectsConfiguration.Reload(Name, ObjectSettings.eReloadType.Properties);
 								return true;
 							}
 							else
@@ -1538,7 +1539,7 @@ namespace OBRIVIA.UI
 			}
 			catch (Exception e)
 			{
-				Sentinel.logControllerErrors(e, Sentinel.eErrorSeverity.Informational, "EditController", "", "", "ConfConnectionString", "InsertPlaceHolder", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId, Mode);
+				Sentinel.logControllerErrors(e, Sentinel.eErrorSeverity.Information, "EditController", "", "", "ConfConnectionString", "InsertPlaceHolder", GlobalVars.ConfToken.UserSecurity.UserName, GlobalVars.ConfToken.UserSecurity.UserId, Mode);
 				throw new LocalizedException(e, LocalizedException.SeverityTypes.Critical);
 			}
 			finally
@@ -2820,7 +2821,7 @@ namespace OBRIVIA.UI
 						}
 						else
                         {
-							GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectName, ObjectSettings.eReloadType.CleanCache);
+							GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectName, ObjectSettings.eReloadType.Properties);
 							ProcessManager.LogExternalAction(GlobalVars.ConfToken, Starttime, Endtime, "Dependencies configuration Updated", "saveDependenciesConfig", "sysObjectProperty", "Objects_Properties.ObjectName='" + ObjectName + "' and Objects_Properties.PropertyName='" + PropertyName + "'");
 						}
 						return true;
@@ -2881,7 +2882,7 @@ namespace OBRIVIA.UI
 					if (Dm.ExecuteStored(storeName, Params))
 					{
 						DateTime Endtime = DateTime.Now;
-						GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectName, ObjectSettings.eReloadType.List);
+						GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectName, ObjectSettings.eReloadType.Filters);
 						ProcessManager.LogExternalAction(GlobalVars.ConfToken, Starttime, Endtime, "Dependencies filter configuration Updated", "SaveFilterDependenciesConfig", "sysGenericSearchProperty", "Objects_Search_Properties.ObjectName='" + ObjectName + "' and Objects_Search_Properties.PropertyName='" + PropertyName + "' and Objects_Search_Properties.SearchId='" + SearchId + "'");
 						return true;
 					}

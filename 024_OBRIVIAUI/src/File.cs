@@ -11,7 +11,7 @@ namespace OBRIVIA.UI
         public static FileResult SaveFile(String Mode, String ObjectName, String PropertyName, String Base64, String Name, Utilities.General.KeyValuePairs[] FormValues)
         {
             Objects.Settings.ObjectProperty op;
-            Security.Impersonate ip = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate ip = new OBRIVIA.Security.Impersonate();
             Data.DataManager dm = null;
             FileResult results;
 

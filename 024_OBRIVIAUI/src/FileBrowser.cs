@@ -263,7 +263,7 @@ namespace OBRIVIA.UI
 
         public static Boolean AppendToDocument(String ObjectName, String ObjectWhere, String ModuleName, String DocumentName, String CurrentPath, String Base64, Boolean LastAppend)
         {
-            Security.Impersonate ip = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate ip = new OBRIVIA.Security.Impersonate();
 
             try
             {
@@ -288,7 +288,7 @@ namespace OBRIVIA.UI
 
         public static DocumentResult RemoveDocument(String ObjectName, String ObjectWhere, String ModuleName)
         {
-            Security.Impersonate ip = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate ip = new OBRIVIA.Security.Impersonate();
 
             try
             {

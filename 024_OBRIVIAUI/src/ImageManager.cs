@@ -4,15 +4,11 @@ using OBRIVIA.Data;
 using System.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Security;
-using OBRIVIA.UI.API;
-using OBRIVIA.UI.ERP;
-using OBRIVIA.UI.FLX;
-using OBRIVIA.UI.V2;
 using OBRIVIA.Utilities;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Web;
 using norbeDor.Models.ui;
-using norbeDor.Models.ui.ImageManagerControllerModel;
+using static norbeDor.Models.ui.ImageManagerControllerModel;
 using System.Linq;
 using OBRIVIA.Configuration.Tokens;
 using System.Data.Common;
@@ -27,7 +23,7 @@ namespace OBRIVIA.UI
 			string Mode = GetConfigObj(ObjectName).mode;
 			if(!Util.IsNull(AdditionalWhere) && AdditionalWhere.Contains("\"")) AdditionalWhere = AdditionalWhere.Replace("\"", "'");
             if (Mode == "obrivia")
-				return ImageManager_FLX.GetImages(ObjectId, ObjectName, ImageId,AdditionalWhere,imageClassId);
+				return ImageManager_ELVAVEL.GetImages(ObjectId, ObjectName, ImageId,AdditionalWhere,imageClassId);
 			else
 				return ImageManager_ERP.GetImages(ObjectId, ObjectName, ImageId, AdditionalWhere, imageClassId);
 		}
@@ -35,21 +31,21 @@ namespace OBRIVIA.UI
 		{ 
 			ConfigResult configObj = GetConfigObj(ObjectName);
 			if(configObj.mode == "obrivia")
-				return ImageManager_FLX.SetImage(ObjectName,"", ObjectId, Name, Base64, IgnoreIfExists,ConfToken,imageClassId,creationDate, LastProcessName, LastAfterProcessName);
+				return ImageManager_ELVAVEL.SetImage(ObjectName,"", ObjectId, Name, Base64, IgnoreIfExists,ConfToken,imageClassId,creationDate, "", LastProcessName, LastAfterProcessName);
 			else
-                return ImageManager_ERP.SetImage(ObjectName,configObj.ERPObjectName, ObjectId, Name, Base64, IgnoreIfExists,ConfToken, imageClassId, LastProcessName, LastAfterProcessName);			
+                return ImageManager_ERP.SetImage(ObjectName,configObj.ERPObjectName, ObjectId, Name, Base64, IgnoreIfExists,ConfToken, imageClassId, creationDate, "", LastProcessName, LastAfterProcessName);			
 		}
 		public static ImageResult RemoveImage(string ImageId, string ObjectName, string LastProcessName=null, string LastAfterProcessName=null)
 		{
 			if(GetConfigObj(ObjectName).mode == "obrivia")
-				return ImageManager_FLX.RemoveImage(ImageId, LastProcessName, LastAfterProcessName);
+				return ImageManager_ELVAVEL.RemoveImage(ImageId, ObjectName, LastProcessName, LastAfterProcessName);
 			else 
 				return ImageManager_ERP.RemoveImage(ImageId, ObjectName, LastProcessName, LastAfterProcessName); 
 		}
 		public static  ImageResult UpdateImage(string ImageId, bool MainImage, int OrderNumber, string ObjectName)
 		{
 			if(GetConfigObj(ObjectName).mode == "obrivia")
-				return ImageManager_FLX.UpdateImage(ImageId,MainImage,OrderNumber);
+				return ImageManager_ELVAVEL.UpdateImage(ImageId,MainImage,OrderNumber, ObjectName);
 			else 
 				return ImageManager_ERP.UpdateImage(ImageId, MainImage, OrderNumber, ObjectName); 
 		}
@@ -87,7 +83,7 @@ namespace OBRIVIA.UI
 			if (!Util.IsNull(AdditionalWhere) && AdditionalWhere.Contains("\"")) AdditionalWhere = AdditionalWhere.Replace("\"", "'");
 
 			if (configObj.mode == "obrivia")
-				return ImageManager_FLX.RemoveAllImages(ObjectName, "", ObjectId, AdditionalWhere, imageClassId);
+				return ImageManager_ELVAVEL.RemoveAllImages(ObjectName, "", ObjectId, AdditionalWhere, imageClassId);
 			else
 				return ImageManager_ERP.RemoveAllImages(ObjectName, configObj.ERPObjectName, ObjectId, AdditionalWhere, imageClassId);
 		}
@@ -98,7 +94,7 @@ namespace OBRIVIA.UI
 			if (!Util.IsNull(AdditionalWhere) && AdditionalWhere.Contains("\"")) AdditionalWhere = AdditionalWhere.Replace("\"", "'");
 
 			if (configObj.mode == "obrivia")
-				return ImageManager_FLX.DownloadAllImages(ObjectName, "", ObjectId, AdditionalWhere, imageClassId);
+				return ImageManager_ELVAVEL.DownloadAllImages(ObjectName, "", ObjectId, AdditionalWhere, imageClassId);
 			else
 				return ImageManager_ERP.DownloadAllImages(ObjectName, configObj.ERPObjectName, ObjectId, AdditionalWhere, imageClassId);
 		}
@@ -122,20 +118,18 @@ namespace OBRIVIA.UI
             try
             {                
                 DataManager dm = new DataManager("ConfConnectionString", false, null, null, null);
-				using(var cmd = dm.CmdSQL("SELECT TOP 1 * FROM Objects_Images_Settings WHERE ObjectName = @ObjectName"))
-				{
-					cmd.Parameters.Add(dm.SetParameter(cmd, "@ObjectName", ObjectName));
+				List<DbParameter> prms = new List<DbParameter> { dm._connector.GetDbParameter("@ObjectName", DbType.String, 128) };
+				prms[0].Value = ObjectName;
 
-					DataTable ds = dm.DataTable(cmd);
-					if (ds.Rows.Count > 0)
+				DataTable ds = dm.DataTable("SELECT TOP 1 * FROM Objects_Images_Settings WHERE ObjectName = @ObjectName", prms);
+				if (ds.Rows.Count > 0)
+				{
+					ConfigResult sr = new ConfigResult
 					{
-						ConfigResult sr = new ConfigResult
-						{
-							mode = ds.Rows[0]["TypeId"].ToString().ToLower(),
-							ERPObjectName = ds.Rows[0]["ERPObjectName"].ToString().ToLower()
-						};
-						return sr;
-					}
+						mode = ds.Rows[0]["TypeId"].ToString().ToLower(),
+						ERPObjectName = ds.Rows[0]["ERPObjectName"].ToString().ToLower()
+					};
+					return sr;
 				}
 				return null;
 			}

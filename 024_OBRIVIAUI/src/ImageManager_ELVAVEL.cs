@@ -18,9 +18,8 @@ using OBRIVIA.Objects.Settings;
 using OBRIVIA.Utilities;
 using OBRIVIA.Objects;
 using System.IO;
-using OBRIVIA.norbeDor.Models.ui.ImageManagerControllerModel;
+using static norbeDor.Models.ui.ImageManagerControllerModel;
 using System.Text.RegularExpressions;
-using static OBRIVIA.norbeDor.Models.ui.ImageManagerControllerModel.ImageResult;
 
 namespace OBRIVIA.UI
 {
@@ -77,7 +76,7 @@ namespace OBRIVIA.UI
                                     return imageResult;
                                 }
                                 string path = GlobalVars.ConfToken.MapImagePath(image["Path"].ToString());
-                                if (File.Exists(path))
+                                if (System.IO.File.Exists(path))
                                 {
                                     zipArchive.CreateEntryFromFile(path, Path.GetFileName(path));
                                 }
@@ -87,9 +86,9 @@ namespace OBRIVIA.UI
                         {
                             Directory.CreateDirectory(folder);
                         }
-                        if (File.Exists(folder + name))
+                        if (System.IO.File.Exists(folder + name))
                         {
-                            File.Delete(folder + name);
+                            System.IO.File.Delete(folder + name);
                         }
                         using (FileStream file = new FileStream(folder + name, FileMode.Create))
                         {
@@ -252,9 +251,9 @@ namespace OBRIVIA.UI
                         if ((int)image.DataManager.GetValue("Select COUNT(*) from Objects_Images Where Objects_Images.[Path] = '" + SqlValue(path) + "'") == 0)
                         {
 
-                            if (File.Exists(GlobalVars.ConfToken.MapImagePath(path)))
+                            if (System.IO.File.Exists(GlobalVars.ConfToken.MapImagePath(path)))
                             {
-                                File.Delete(GlobalVars.ConfToken.MapImagePath(path));
+                                System.IO.File.Delete(GlobalVars.ConfToken.MapImagePath(path));
                             }
                         }
                     }
@@ -330,9 +329,9 @@ namespace OBRIVIA.UI
                         imageResult.imageError = false;
                         if ((int)image.DataManager.GetValue("Select COUNT(*) from Objects_Images Where Objects_Images.[Path] = '" + SqlValue(path) + "'") == 0)
                         {
-                            if (File.Exists(GlobalVars.ConfToken.MapImagePath(path)))
+                            if (System.IO.File.Exists(GlobalVars.ConfToken.MapImagePath(path)))
                             {
-                                File.Delete(GlobalVars.ConfToken.MapImagePath(path));
+                                System.IO.File.Delete(GlobalVars.ConfToken.MapImagePath(path));
                             }
                         }
                         return true;
@@ -515,7 +514,7 @@ namespace OBRIVIA.UI
                         }
 
                         int count = 0;
-                        while (File.Exists(currentConfToken.MapImagePath(rootPath + newName + fileExtension)))
+                        while (System.IO.File.Exists(currentConfToken.MapImagePath(rootPath + newName + fileExtension)))
                         {
                             if (ignoreIfExists)
                             {
@@ -568,9 +567,9 @@ namespace OBRIVIA.UI
                             return false;
                         }
 
-                        File.WriteAllBytes(currentConfToken.MapImagePath(filePath), stream);
+                        System.IO.File.WriteAllBytes(currentConfToken.MapImagePath(filePath), stream);
 
-                        if (!File.Exists(currentConfToken.MapImagePath(filePath)))
+                        if (!System.IO.File.Exists(currentConfToken.MapImagePath(filePath)))
                         {
                             imageResult.imageError = true;
                             return false;

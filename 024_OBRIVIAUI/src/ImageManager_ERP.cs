@@ -87,15 +87,15 @@ namespace OBRIVIA.UI
 
                                 string fileName = pathImage + image["NombreFichero"].ToString();
 
-                                if (File.Exists(fileName))
+                                if (System.IO.File.Exists(fileName))
                                     archive.CreateEntryFromFile(fileName, Path.GetFileName(fileName));
                             }
                         }
 
                         if (!Directory.Exists(folder)) Directory.CreateDirectory(folder);
 
-                        if (File.Exists(folder + name))
-                            File.Delete(folder + name);
+                        if (System.IO.File.Exists(folder + name))
+                            System.IO.File.Delete(folder + name);
 
                         using (var fileStream = new FileStream(folder + name, FileMode.Create))
                         {
@@ -118,8 +118,8 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.error, "ImageManager", objectName, objectId, "ConfConnectionString", "DownloadAllImagesERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
-                throw new LocalizedException(ex, "Error downloading all images.", Exceptions.LocalizedException.SeverityTypes.error, null);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "ImageManager", objectName, objectId, "ConfConnectionString", "DownloadAllImagesERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
+                throw new LocalizedException(ex, "Error downloading all images.", Exceptions.LocalizedException.SeverityTypes.Error, null);
             }
         }
 
@@ -193,8 +193,8 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.error, "ImageManager", objectName, objectId, "ConfConnectionString", "GetImagesERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
-                throw new LocalizedException(ex, LocalizedException.SeverityTypes.error);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "ImageManager", objectName, objectId, "ConfConnectionString", "GetImagesERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
+                throw new LocalizedException(ex, LocalizedException.SeverityTypes.Error);
             }
         }
 
@@ -264,8 +264,8 @@ namespace OBRIVIA.UI
                             return imageResult;
                         }
 
-                        if (File.Exists(path + fileName))
-                            File.Delete(path + fileName);
+                        if (System.IO.File.Exists(path + fileName))
+                            System.IO.File.Delete(path + fileName);
                     }
 
                     imageResult.imageError = false;
@@ -275,8 +275,8 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.error, "ImageManager", objectName, objectId, "ConfConnectionString", "RemoveAllImagesERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
-                throw new LocalizedException(ex, "Error removing all images.", Exceptions.LocalizedException.SeverityTypes.error, null);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "ImageManager", objectName, objectId, "ConfConnectionString", "RemoveAllImagesERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
+                throw new LocalizedException(ex, "Error removing all images.", Exceptions.LocalizedException.SeverityTypes.Error, null);
             }
         }
 
@@ -337,8 +337,8 @@ namespace OBRIVIA.UI
 
                     image.DataManager.ExecuteSql($"UPDATE Objetos_Imagenes SET Orden = Orden - 1 WHERE Objeto = '{image["Objeto"].ToString()}' AND IdDocObjeto = {image["IdDocObjeto"].ToString()} AND Orden > {image["Orden"].ToString()}");
 
-                    if (File.Exists(path + fileName))
-                        File.Delete(path + fileName);
+                    if (System.IO.File.Exists(path + fileName))
+                        System.IO.File.Delete(path + fileName);
 
                     if (!Util.IsBlank(image.LastReturnvalues.JSCode))
                     {
@@ -351,8 +351,8 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.error, "ImageManager", "RENRAVIA_Imagen", imageId, "ConfConnectionString", "RemoveImageERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
-                throw new LocalizedException(ex, "Error removing image.", Exceptions.LocalizedException.SeverityTypes.error, null);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "ImageManager", "RENRAVIA_Imagen", imageId, "ConfConnectionString", "RemoveImageERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
+                throw new LocalizedException(ex, "Error removing image.", Exceptions.LocalizedException.SeverityTypes.Error, null);
             }
         }
 
@@ -385,7 +385,7 @@ namespace OBRIVIA.UI
                 string newName = name;
 
                 if (!fileExtensions.Contains(fileExtension) && extesions != ".*")
-                    throw new LocalizedException("File extension not accepted.", Exceptions.LocalizedException.SeverityTypes.error, null);
+                    throw new LocalizedException("File extension not accepted.", Exceptions.LocalizedException.SeverityTypes.Error, null);
 
                 string rootPath = image.DataManager.GetValue("select valor from Lornevan_configuracion where Parametro like 'PATHIMAGENES'").ToString();
                 if (string.IsNullOrEmpty(rootPath))
@@ -457,7 +457,7 @@ namespace OBRIVIA.UI
 
                             int imageCount = 0;
 
-                            while (File.Exists(rootPath + newName + fileExtension))
+                            while (System.IO.File.Exists(rootPath + newName + fileExtension))
                             {
                                 if (ignoreIfExists)
                                 {
@@ -500,9 +500,9 @@ namespace OBRIVIA.UI
                                 return false;
                             }
 
-                            File.WriteAllBytes(fileName, stream);
+                            System.IO.File.WriteAllBytes(fileName, stream);
 
-                            if (!File.Exists(fileName))
+                            if (!System.IO.File.Exists(fileName))
                             {
                                 imageResult.imageError = true;
                                 return false;
@@ -578,7 +578,7 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.error, "ImageManager", objectName, objectId, "ConfConnectionString", "SetImageERP", conftoken.UserSecurity.UserName, conftoken.UserSecurity.UserId);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "ImageManager", objectName, objectId, "ConfConnectionString", "SetImageERP", conftoken.UserSecurity.UserName, conftoken.UserSecurity.UserId);
                 throw;
             }
         }
@@ -651,8 +651,8 @@ namespace OBRIVIA.UI
             }
             catch (Exception ex)
             {
-                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.error, "ImageManager", "RENRAVIA_Imagen", imageId, "ConfConnectionString", "UpdateImageERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
-                throw new LocalizedException(ex, "Error updating image.", Exceptions.LocalizedException.SeverityTypes.error, null);
+                Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "ImageManager", "RENRAVIA_Imagen", imageId, "ConfConnectionString", "UpdateImageERP", Web.GlobalVars.ConfToken.UserSecurity.UserName, Web.GlobalVars.ConfToken.UserSecurity.UserId);
+                throw new LocalizedException(ex, "Error updating image.", Exceptions.LocalizedException.SeverityTypes.Error, null);
             }
         }
     }

@@ -173,7 +173,7 @@ namespace OBRIVIA.UI
                                                 string Base64, bool IgnoreIfExists = false, Configuration.Tokens.ConfToken ConfToken = null, string imageClassId = "")
         {
 
-            Security.Impersonate impersonate = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate impersonate = new OBRIVIA.Security.Impersonate();
 
             byte[] stream;
 
@@ -402,7 +402,7 @@ namespace OBRIVIA.UI
 
         private static ImageResult RemoveImageELVAVEL(String ImageId)
         {
-            Security.Impersonate impersonate = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate impersonate = new OBRIVIA.Security.Impersonate();
 
             try
             {
@@ -567,7 +567,7 @@ namespace OBRIVIA.UI
 
         private static ImageResult RemoveAllImagesELVAVEL(string ObjectName, string ObjectId, string AdditionalWhere = null, string imageClassId = "")
         {
-            Security.Impersonate impersonate = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate impersonate = new OBRIVIA.Security.Impersonate();
             try
             {
                 ImageResult imageResult = new ImageResult();
@@ -661,7 +661,7 @@ namespace OBRIVIA.UI
         {
             ImageResult imageResult = new ImageResult();
 
-            Security.Impersonate impersonate = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate impersonate = new OBRIVIA.Security.Impersonate();
 
             try
             {

@@ -160,7 +160,7 @@ namespace OBRIVIA.UI
                 //Get Search filters
                 if (!Util.IsBlank(searchId) && filterValues != null)
                 {
-                    EntityObject searchObj = new EntityObject("sysGenericSearch", "SearchId = " + SQLUtilities.FormatField(typeof(string), searchId, eDBType.SQLServer), Web.GlobalVars.ConfToken);
+                    EntityObject searchObj = new EntityObject("sysGenericSearch", "SearchId = " + SQLUtilities.FormatField(typeof(string), searchId, eDBType.eDBType_SQLSERVER), Web.GlobalVars.ConfToken);
                     CardWhere = Filtering.Search.GetSearchWhere(Convert.ToString(searchId), searchObj["Type"].ToString(), filterValues, CollectionCards.Name, Web.GlobalVars.ConfToken.UserSecurity.UserId);
                     if (!Util.IsBlank(CardWhere))
                     {
@@ -294,7 +294,7 @@ namespace OBRIVIA.UI
                 //Get Search filters
                 if (!Util.IsBlank(searchId) && filterValues != null)
                 {
-                    EntityObject searchObj = new EntityObject("sysGenericSearch", "SearchId = " + SQLUtilities.FormatField(typeof(string), searchId, eDBType.SQLServer), Web.GlobalVars.ConfToken);
+                    EntityObject searchObj = new EntityObject("sysGenericSearch", "SearchId = " + SQLUtilities.FormatField(typeof(string), searchId, eDBType.eDBType_SQLSERVER), Web.GlobalVars.ConfToken);
                     if (Util.IsBlank(CardWhere))
                         CardWhere = Filtering.Search.GetSearchWhere(Convert.ToString(searchId), searchObj["Type"].ToString(), filterValues, CollectionCards.Name, Web.GlobalVars.ConfToken.UserSecurity.UserId);
                     else

@@ -1,6 +1,6 @@
 using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
-using OBRIVIA.User.Interface.UserNavigateNodes;
+using static OBRIVIA.User.Interface.UserNavigateNodes;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Web;
 using System;

@@ -7,7 +7,6 @@ using System.Text;
 using OBRIVIA.Web;
 using OBRIVIA.Utilities.SQL;
 using OBRIVIA.Environment;
-using OBRIVIA.Objects.Acciones;
 using OBRIVIA.Localization;
 using OBRIVIA.Objects.Settings;
 

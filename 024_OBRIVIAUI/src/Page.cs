@@ -15,14 +15,12 @@ using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
 using OBRIVIA.SignalR;
-using OBRIVIA.Utilities.Crypto;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Utilities.SQL;
 using OBRIVIA.Web;
 using System.Text.RegularExpressions;
 using OBRIVIA.Backend.Models.ui;
 using OBRIVIA.Interfaces.SignalR.Events;
-using OBRIVIA.Utilities.DataManager;
 
 namespace OBRIVIA.UI
 {

@@ -1,14 +1,9 @@
-using DevExpress.DataAccess.Native.EFCore;
 using DevExpress.DataAccess.Sql;
-using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;
 using OBRIVIA.Data;
-using OBRIVIA.DataManager.Dispatcher.Internal;
 using OBRIVIA.priveNix;
 using OBRIVIA.Objects;
-using OBRIVIA.Objects.Configuration;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.SQLServer;
 using OBRIVIA.Utilities;
 using OBRIVIA.Utilities.Cryptography;
 using OBRIVIA.Utilities.General;
@@ -106,7 +101,7 @@ namespace OBRIVIA.UI
 
                 string reportId = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(ReportParams.ToString()));
 
-                using (IServiceScope scope = ServiceProvider.CreateScope())
+                using (IServiceScope scope = ServiceProvider.Provider.CreateScope())
                 {
                     IServiceProvider provider = scope.ServiceProvider;
                     IReportProvider reportProvider = provider.GetRequiredService<IReportProvider>();
@@ -143,7 +138,7 @@ namespace OBRIVIA.UI
         public static ReportExcelHelper GetReportExcel(string ObjectName, string ObjectWhere, string ReportName, string AdditionalWhere = null, string Params = null, string Defaults = null)
         {
             Report.ReportExcelHelper ReportExcel = new ReportExcelHelper();
-            Security.Impersonate Impersonater = new Security.Impersonate();
+            OBRIVIA.Security.Impersonate Impersonater = new OBRIVIA.Security.Impersonate();
             try
             {
                 var _params = !Util.IsBlank(Params) ? JsonConvert.DeserializeObject<OBRIVIA.Utilities.General.KeyValuePairs[]>(Params) ?? Array.Empty<OBRIVIA.Utilities.General.KeyValuePairs>() : Array.Empty<OBRIVIA.Utilities.General.KeyValuePairs>();
@@ -517,10 +512,10 @@ namespace OBRIVIA.UI
                                 case OBRIVIA.priveNix.ReportMode.eReportModes.PDF:
                                     report.ExportToPdf(stream);
                                     break;
-                                case OBRIVIA.priveNix.ReportMode.eReportModes.Excel:
+                                case OBRIVIA.priveNix.ReportMode.eReportModes.EXCEL:
                                     report.ExportToXlsx(stream);
                                     break;
-                                case OBRIVIA.priveNix.ReportMode.eReportModes.Word:
+                                case OBRIVIA.priveNix.ReportMode.eReportModes.WORD:
                                     report.ExportToDocx(stream);
                                     break;
                             }

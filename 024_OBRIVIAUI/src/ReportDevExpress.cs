@@ -12,12 +12,11 @@ using System.Xml.Linq;
 using DevExpress.DataAccess;
 using DevExpress.DataAccess.ConnectionParameters;
 using DevExpress.DataAccess.Sql;
-using DevExpress.DataAccess.Sql.DataApi;
 using DevExpress.XtraReports.Parameters;
 using DevExpress.XtraReports.UI;
 using OBRIVIA.Backend.Models.ui;
 using OBRIVIA.Caching;
-using OBRIVIA.Config;
+using static OBRIVIA.Config;
 using OBRIVIA.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.priveNix;
@@ -26,9 +25,9 @@ using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Processing;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Web;
-using OBRIVIA.priveNix.ReportMode;
+using static OBRIVIA.priveNix.ReportMode;
 using System.Security.Cryptography;
 using DevExpressDesignerModel = OBRIVIA.Backend.Models.ui.ReportControllerModel.DevExpressDesignerModel;
 using DevExpressConnection = OBRIVIA.Backend.Models.ui.ReportControllerModel.DevExpressConnection;
@@ -82,7 +81,7 @@ namespace OBRIVIA.UI
                 // Intenta cargar el archivo como un documento XML
                 try
                 {
-                    BrisaVio.Load(reportPath);
+                    XDocument.Load(reportPath);
                 }
                 catch (Exception ex)
                 {
@@ -590,12 +589,12 @@ namespace OBRIVIA.UI
 
             switch (type)
             {
-                case eDBType.oracle:
+                case eDBType.eDBType_ORACLE:
                     return "ODPManaged";
 
-                case eDBType.mssql:
+                case eDBType.eDBType_SQLSERVER:
                     return "MSSqlServer";
-                case eDBType.mysql:
+                case eDBType.eDBType_MYSQL:
                     return "MySql";
                 default:
                     return "Not Supported";
@@ -665,6 +664,30 @@ namespace OBRIVIA.UI
                     Console.WriteLine($"Error loading report file: {ex.Message}");
                 }
                 return new XtraReport();
+            }
+        }
+
+        /// <summary>
+        /// Narrows the report to the entity's rows: the query that feeds the report (its DataMember
+        /// in its SQL data source) becomes a custom query, its own SQL or else the entity's table,
+        /// with the entity's where added, read through the entity's connection.
+        /// </summary>
+        private static void replaceSqlSentence(XtraReport report, string where, string tableName, string connStringId)
+        {
+            SqlDataSource dataSource = report.DataSource as SqlDataSource;
+            if (dataSource == null)
+                return;
+
+            dataSource.ConnectionName = connStringId;
+            for (int i = 0; i < dataSource.Queries.Count; i++)
+            {
+                SqlQuery query = dataSource.Queries[i];
+                if (!Util.IsBlank(report.DataMember) && query.Name != report.DataMember)
+                    continue;
+
+                CustomSqlQuery newQuery = cloneSqlQuery(query);
+                newQuery.Sql = (query is CustomSqlQuery customQuery ? customQuery.Sql : "SELECT * FROM " + tableName).AddWhere(where, true);
+                dataSource.Queries[i] = newQuery;
             }
         }
 

@@ -8,7 +8,6 @@ using OBRIVIA.Utilities.SQL;
 using OBRIVIA.Localization;
 using OBRIVIA.Exceptions;
 
-using OBRIVIA.Web.UI;
 using OBRIVIA.Backend.Models.ui;
 using Newtonsoft.Json;
 using OBRIVIA.Security;

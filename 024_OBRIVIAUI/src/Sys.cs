@@ -10,17 +10,13 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Serialization;
 using OBRIVIA;
-using OBRIVIA.Backend.Models.Entities.SysControllerModel;
+using static OBRIVIA.Backend.Models.Entities.SysControllerModel;
 using OBRIVIA.Caching;
 using OBRIVIA.Data;
-using OBRIVIA.Data.Drivers.SqlServer;
 using OBRIVIA.Environment;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Filtering;
-using OBRIVIA.Mail;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Properties;
-using OBRIVIA.Session;
 using OBRIVIA.Utilities;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Utilities.SQL;
@@ -28,24 +24,15 @@ using OBRIVIA.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Configuration.Json;
 using Microsoft.Extensions.DependencyInjection;
-using OBRIVIA.Utilities.FireAndForget;
-using OBRIVIA.Utilities.MicroServices;
-using OBRIVIA.Data.Drivers;
 using OBRIVIA.Utilities.Updater;
-using OBRIVIA.DependencyInjection;
-using OBRIVIA.Web.ModuleDefinitions.ApiControllers;
-using ReportDevExpress = OBRIVIA.Backend.Reports.Base.ReportDevExpress;
+using ReportDevExpress = OBRIVIA.UI.ReportDevExpress;
 using System.Text.RegularExpressions;
 using OBRIVIA.Utilities.Updater.Helpers;
-using DevExpress.Data.Async;
-using DevExpress.Xpo.Logger;
-using OBRIVIA.Configuration.SystemObjects;
 using OBRIVIA.Objects;
 using OBRIVIA.Configuration.Tokens;
 using System.Text.Json;
 using OBRIVIA.Utilities.Updater.Models;
 using OBRIVIA.Models.Setup;
-using OBRIVIA.Exceptions.OBRIVIAExceptions;
 
 namespace OBRIVIA.UI
 {
@@ -134,7 +121,7 @@ namespace OBRIVIA.UI
 							string[] RealKeys = ViewKeys.Split('|');
 							foreach (string RealKey in RealKeys)
 							{
-								FieldSettings tmpKey = new FieldSettings(dmConn, RealKey, Schema, true, (RealKeys.Length == 1), false, typeof(int), false, NewOriginName);
+								FieldSettings tmpKey = new FieldSettings(dmConn, RealKey, Schema, true, (RealKeys.Length == 1), false, typeof(int), false, NewOriginName, -1);
 								Keys.Add(tmpKey);
 							}
 							if (!dmConn.CreateTable(NewOriginName, Schema, Keys))
@@ -799,7 +786,7 @@ namespace OBRIVIA.UI
 
 				if (dm.ExecuteStored("pNet_SaveObjects_Search", Params))
 				{
-					GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectModifying, Objects.Settings.ObjectSettings.eReloadType.onlysearchsettings);
+					GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectModifying, Objects.Settings.ObjectSettings.eReloadType.Filters);
 					GlobalVars.ConfToken.ObjectsConfiguration[ObjectModifying].SearchSettings(); //Forzar la recarga del objectsettings aqui o de lo contrario quedará en cache viejo.
 					return Params["SearchId"].ToString();
 				}
@@ -852,7 +839,7 @@ namespace OBRIVIA.UI
 							}
 							if (dm.ExecuteStored("pNet_SaveView", Params))
 							{
-								GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectName, Objects.Settings.ObjectSettings.eReloadType.onlyviews); //Forzar la recarga del objectsettings aqui o de lo contrario quedará en cache viejo.
+								GlobalVars.ConfToken.ObjectsConfiguration.Reload(ObjectName, Objects.Settings.ObjectSettings.eReloadType.Views); //Forzar la recarga del objectsettings aqui o de lo contrario quedará en cache viejo.
 								// The view is read back after the reload, so the returned settings
 								// are those the procedure actually stored.
 								return GlobalVars.ConfToken.ObjectsConfiguration[ObjectName].DataViews[ViewName];
@@ -1094,14 +1081,14 @@ namespace OBRIVIA.UI
 					foreach (VersionPendingChangeHelper value in changes)
 					{
 						// Only revised differences are written. The stored ManualValue is non-null
-						// only when the action is ManualValue.
+						// only when the action is ApplyManualValue.
 						if (value.Revised)
 						{
 							string SQL = "UPDATE Versions_Differences SET Revised=1,Action=@Action,ManualValue=@Value WHERE DifferenceId=@DifId";
 							List<DbParameter> Params = new List<DbParameter>();
 							Params.Add(new SqlParameter("@Action", SqlDbType.Int) { Value = value.ActionId });
 							object vValue = DBNull.Value;
-							if (value.ActionId == eDifferenceActionType.ManualValue)
+							if (value.ActionId == eDifferenceActionType.ApplyManualValue)
 							{
 								vValue = value.ManualValue;
 							}
@@ -1217,7 +1204,7 @@ namespace OBRIVIA.UI
 					UpdaterDirectoryType.Backup,
 					infoProvider.PhysicalPath,
 					projectName: null,
-					context: UpdaterRequestContext.Null);
+					context: UpdaterRequestContext.NONE);
 				result.Backend.UpdaterVersion = UpdateHelper.GetUpdaterVersion(updaterFolderPath, out string updaterError);
 				// updaterError is added even when it is empty, so ErrorMessages may contain empty
 				// entries.
@@ -1325,7 +1312,7 @@ namespace OBRIVIA.UI
 			try
 			{
 				var infoProvider = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
-				var metadata = infoProvider.GetMetadata(MetadataRetrievalScenario.FromFile);
+				var metadata = infoProvider.GetMetadata(MetadataRetrievalScenario.UpdateApplication);
 
 				result.CurrentVersion = metadata.CurrentVersion;
 				result.LatestVersion = metadata.CurrentVersion;

@@ -15,8 +15,6 @@ using OBRIVIA.Utilities.General;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Web;
 using OBRIVIA.Utilities.SQL;
-using OBRIVIA.Utilities.Exceptions;
-using OBRIVIA.Utilities.Context;
 
 namespace OBRIVIA.UI
 {
@@ -35,7 +33,7 @@ namespace OBRIVIA.UI
 
                 Utils.GetModuleInfo(ref ObjectName, ref ObjectWhere, ModuleName, PageName, null);
 
-                ModuleSettings moduleSettings = GlobalVars.ConfToken.EnvironmentSettings.GetModule(ModuleName);
+                ModuleDefinition moduleSettings = GlobalVars.ConfToken.EnvironmentSettings.GetModule(ModuleName);
 
                 return new TimelineHelper(ObjectName, ObjectWhere, moduleSettings.TimelineSettingName, SearchId, FilterValues, moduleSettings.Toolbar);
 
@@ -55,7 +53,7 @@ namespace OBRIVIA.UI
         {
             if (!Util.IsBlank(searchId) && filterValues != null)
             {
-                EntityObject searchEntity = new EntityObject("sysGenericSearch", "SearchId = " + SQLUtilities.FormatField(typeof(string), searchId, eDBType.MsSql, true, true, ""), GlobalVars.ConfToken);
+                EntityObject searchEntity = new EntityObject("sysGenericSearch", "SearchId = " + SQLUtilities.FormatField(typeof(string), searchId, eDBType.eDBType_SQLSERVER, true, true, ""), GlobalVars.ConfToken);
                 string filterType = searchEntity["Type"].ToString();
                 return Filtering.Search.GetSearchWhere(Convert.ToString(searchId), filterType, filterValues, timelineSettingEntityCollection.Name, GlobalVars.ConfToken.UserSecurity.UserId);
             }
@@ -214,7 +212,7 @@ namespace OBRIVIA.UI
                 }
                 catch (Exception ex)
                 {
-                    ex.ThrowLocalizedException();
+                    LocalizedException.ThrowLocalizedException(ex);
                 }
             }
         }

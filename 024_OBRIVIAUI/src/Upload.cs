@@ -3,7 +3,6 @@ using System.IO;
 using System.Data;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Utilities.Logger;
 using OBRIVIA.Security;
 using OBRIVIA.Localization;
 using OBRIVIA.Data;

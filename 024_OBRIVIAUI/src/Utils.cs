@@ -4,11 +4,9 @@ using OBRIVIA.Environment;
 using OBRIVIA.Web;
 using OBRIVIA.Objects;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Utilities.Logger;
 using OBRIVIA.Security;
 using OBRIVIA.Localization;
 using OBRIVIA.Exceptions;
-using OBRIVIA.Utilities.Json;
 using OBRIVIA.Data;
 using OBRIVIA.Processing;
 using Newtonsoft.Json;
@@ -206,14 +204,14 @@ namespace OBRIVIA.UI
                   Directory.CreateDirectory(GlobalVars.ConfToken.MapFrontPath(RootPath));
                }
                string n2 = Name;
-               while (File.Exists(GlobalVars.ConfToken.MapFrontPath(RootPath + n2)))
+               while (System.IO.File.Exists(GlobalVars.ConfToken.MapFrontPath(RootPath + n2)))
                {
                   n = n + 1;
                   n2 = Name.Substring(0, Name.LastIndexOf(".")) + "_" + n.ToString() + Name.Substring(Name.LastIndexOf(".")).ToLower();
                }
                // Save file
                byte[] data = Convert.FromBase64String(Base64);
-               File.WriteAllBytes(GlobalVars.ConfToken.MapFrontPath(RootPath + n2), data);
+               System.IO.File.WriteAllBytes(GlobalVars.ConfToken.MapFrontPath(RootPath + n2), data);
                return RootPath + n2;
             case "SettingsPath":
                if (!Directory.Exists(GlobalVars.ConfToken.MapDocumentPath(RootPath)))
@@ -221,14 +219,14 @@ namespace OBRIVIA.UI
                   Directory.CreateDirectory(GlobalVars.ConfToken.MapDocumentPath(RootPath));
                }
                n2 = Name;
-               while (File.Exists(GlobalVars.ConfToken.MapDocumentPath(RootPath + n2)))
+               while (System.IO.File.Exists(GlobalVars.ConfToken.MapDocumentPath(RootPath + n2)))
                {
                   n = n + 1;
                   n2 = Name.Substring(0, Name.LastIndexOf(".")) + "_" + n.ToString() + Name.Substring(Name.LastIndexOf(".")).ToLower();
                }
                // Save file
                data = Convert.FromBase64String(Base64);
-               File.WriteAllBytes(GlobalVars.ConfToken.MapDocumentPath(RootPath + n2), data);
+               System.IO.File.WriteAllBytes(GlobalVars.ConfToken.MapDocumentPath(RootPath + n2), data);
                return RootPath + n2;
             case "AbsolutePath":
                if (!Directory.Exists(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath)))
@@ -236,14 +234,14 @@ namespace OBRIVIA.UI
                   Directory.CreateDirectory(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath));
                }
                n2 = Name;
-               while (File.Exists(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2))
+               while (System.IO.File.Exists(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2))
                {
                   n = n + 1;
                   n2 = Name.Substring(0, Name.LastIndexOf(".")) + "_" + n.ToString() + Name.Substring(Name.LastIndexOf(".")).ToLower();
                }
                // Save file
                data = Convert.FromBase64String(Base64);
-               File.WriteAllBytes(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2, data);
+               System.IO.File.WriteAllBytes(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2, data);
                return (RootPathType == "AbsolutePath") ? n2 : GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2;
             case "FullPath":
                if (!Directory.Exists(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath)))
@@ -251,14 +249,14 @@ namespace OBRIVIA.UI
                   Directory.CreateDirectory(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath));
                }
                n2 = Name;
-               while (File.Exists(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2))
+               while (System.IO.File.Exists(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2))
                {
                   n = n + 1;
                   n2 = Name.Substring(0, Name.LastIndexOf(".")) + "_" + n.ToString() + Name.Substring(Name.LastIndexOf(".")).ToLower();
                }
                // Save file
                data = Convert.FromBase64String(Base64);
-               File.WriteAllBytes(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2, data);
+               System.IO.File.WriteAllBytes(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2, data);
                return  GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(RootPath) + n2;
             default:
                throw (new OBRIVIA.Exceptions.LocalizedException("Error Root Path Type", LocalizedException.SeverityTypes.Exception));

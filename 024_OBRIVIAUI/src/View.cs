@@ -16,8 +16,6 @@ using OBRIVIA.Localization;
 using OBRIVIA.Data;
 using OBRIVIA.Utilities.Cryptography;
 using OBRIVIA.Utilities.SQL;
-using OBRIVIA.Cache;
-using OBRIVIA.Signal;
 
 namespace OBRIVIA.UI
 {

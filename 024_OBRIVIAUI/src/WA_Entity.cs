@@ -5,8 +5,7 @@ using OBRIVIA.Exceptions;
 using OBRIVIA.Localization;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Processing.ProcessManager;
-using OBRIVIA.Security.BO;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Utilities.SQL;
 using OBRIVIA.Web;
@@ -520,7 +519,7 @@ namespace OBRIVIA.UI
         /// Transforms EntityHelper in WebApi
         /// </summary>
         /// <returns></returns>
-        private static WebApiHelper EntityToWebapi(EntityHelper data)
+        private static WebApiHelper EntityToWebapi(Entity.EntityHelper data)
         {
             WebApiHelper response = new WebApiHelper();
 

@@ -35,6 +35,50 @@ namespace OBRIVIA.Utilities.General
 
         private static int rnd;
 
+        /// <summary>
+        /// True when the "DecryptFiles" setting is on: file columns then come back as their stored
+        /// value instead of a download link.
+        /// </summary>
+        public static bool DecryptFiles(OBRIVIA.Configuration.Tokens.ConfToken ConfToken)
+        {
+            return OBRIVIA.Config.AppSettings.Contains("DecryptFiles") && ConvertToBoolean(OBRIVIA.Config.AppSettings["DecryptFiles"].Value);
+        }
+
+        /// <summary>
+        /// The image file as a data URI, e.g. "data:image/png;base64,…"; empty when the file is
+        /// missing.
+        /// </summary>
+        public static string GetStorageImage(string path)
+        {
+            if (IsBlank(path) || !File.Exists(path))
+                return "";
+            string extension = Path.GetExtension(path).TrimStart('.').ToLower();
+            return "data:image/" + (extension == "jpg" ? "jpeg" : extension) + ";base64," + Convert.ToBase64String(File.ReadAllBytes(path));
+        }
+
+        /// <summary>
+        /// True when a connection opens with the connection string. The provider is the one the
+        /// application's connection strings give for the same string; none means SQL Server.
+        /// </summary>
+        public static bool TestDatabaseConnection(string connectionString)
+        {
+            try
+            {
+                OBRIVIA.IApplication application = (OBRIVIA.IApplication)OBRIVIA.ServiceProvider.GetService(typeof(OBRIVIA.IApplication));
+                string providerName = application?.ConnectionStrings.Values.FirstOrDefault(c => c.ConnectionString == connectionString)?.ProviderName;
+                OBRIVIA.Data.DataManager dm = new OBRIVIA.Data.DataManager(connectionString, providerName);
+                using (System.Data.Common.DbConnection connection = dm._connector.GetDbConnection(connectionString))
+                {
+                    connection.Open();
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
         public static string SafeReplace(string input, string find, string replace, bool matchWholeWord)
         {
             string textToFind = matchWholeWord ? string.Format(@"\b{0}\b", find) : find;
@@ -727,7 +771,7 @@ namespace OBRIVIA.Utilities.General
             string msg = ex.Message;
             if (ex.InnerException != null)
             {
-                msg = msg + Environment.NewLine + "InnerException: " + Environment.NewLine + ReadInnerExceptions(ex.InnerException);
+                msg = msg + System.Environment.NewLine + "InnerException: " + System.Environment.NewLine + ReadInnerExceptions(ex.InnerException);
             }
             return msg;
         }
@@ -1252,6 +1296,144 @@ namespace OBRIVIA.Utilities.General
         {
             string executableName = Process.GetCurrentProcess().ProcessName;
             return executableName.Equals("devenv", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The project name from the settings file, normalized as NormalizeString does; null when
+        /// the file does not set it.
+        /// </summary>
+        public static string ProjectName
+        {
+            get
+            {
+                string projectName = ReadJsonValue("ProjectName");
+                return IsBlank(projectName) ? null : NormalizeString(projectName);
+            }
+        }
+
+        /// <summary>
+        /// Makes a name safe for file and database names: accents are removed, every character
+        /// that is not a letter or a digit becomes an underscore, and the result is lower case.
+        /// For example "Tienda Pérez" gives "tienda_perez".
+        /// </summary>
+        public static string NormalizeString(string text)
+        {
+            if (text == null)
+                return null;
+            StringBuilder sb = new StringBuilder();
+            foreach (char ch in text.Normalize(NormalizationForm.FormD))
+            {
+                if (CharUnicodeInfo.GetUnicodeCategory(ch) != UnicodeCategory.NonSpacingMark)
+                    sb.Append(char.IsLetterOrDigit(ch) ? ch : '_');
+            }
+            return sb.ToString().Normalize(NormalizationForm.FormC).ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// Reads a value from the program's settings file (appsettings.json). The key is a path
+        /// with ':' between levels, as in "MailSettings:Configured"; a section comes back as its
+        /// JSON text. Null when the key is not in the file.
+        /// </summary>
+        public static string ReadJsonValue(string key)
+        {
+            JToken token = JObject.Parse(File.ReadAllText(SettingsFile()));
+            foreach (string part in key.Split(':'))
+            {
+                token = token is JObject obj ? obj[part] : null;
+            }
+            return token?.ToString();
+        }
+
+        /// <summary>
+        /// Writes a value into the program's settings file (appsettings.json), or into
+        /// settingsFile when one is given. The key is a path with ':' between levels; missing
+        /// levels are created, and an existing value is replaced.
+        /// </summary>
+        public static void UpdateJson(string key, object value, string settingsFile = null)
+        {
+            string file = settingsFile ?? SettingsFile();
+            JObject json = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+            string[] parts = key.Split(':');
+            JObject parent = json;
+            for (int i = 0; i < parts.Length - 1; i++)
+            {
+                if (parent[parts[i]] is not JObject child)
+                {
+                    child = new JObject();
+                    parent[parts[i]] = child;
+                }
+                parent = child;
+            }
+            parent[parts[parts.Length - 1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            File.WriteAllText(file, json.ToString(Newtonsoft.Json.Formatting.Indented));
+        }
+
+        /// <summary>
+        /// The settings file the program loaded: the last appsettings.json among its JSON
+        /// configuration sources.
+        /// </summary>
+        private static string SettingsFile()
+        {
+            var configuration = (Microsoft.Extensions.Configuration.IConfigurationRoot)OBRIVIA.ServiceProvider.GetService(typeof(Microsoft.Extensions.Configuration.IConfiguration));
+            var settingsFile = configuration.Providers.OfType<Microsoft.Extensions.Configuration.Json.JsonConfigurationProvider>()
+                .Select(p => p.Source.FileProvider?.GetFileInfo(p.Source.Path))
+                .LastOrDefault(fi => fi != null && fi.Exists && fi.Name == "appsettings.json");
+            if (settingsFile == null)
+                throw new FileNotFoundException("The program's settings file appsettings.json was not found.");
+            return settingsFile.PhysicalPath;
+        }
+
+        /// <summary>
+        /// The databases the application deploys and updates, as the configuration database lists
+        /// them in DbConnectionStrings (one per ConnStringId), each with the connection string of
+        /// the same name from the settings. With connectionName only that entry is read. The
+        /// configuration database's own entry (ConfConnectionString) is left out of a full read
+        /// unless loadConfDatabase is set. UpdateAvailable is true when the configuration
+        /// database's version (fNet_GetCurrentVersion) is lower than the application's.
+        /// </summary>
+        public static List<DatabaseModel> LoadDataModels(string confConnectionString, string connectionName = null, bool loadConfDatabase = false)
+        {
+            var models = new List<DatabaseModel>();
+            var configuration = (Microsoft.Extensions.Configuration.IConfiguration)OBRIVIA.ServiceProvider.GetService(typeof(Microsoft.Extensions.Configuration.IConfiguration));
+            var appInfo = (OBRIVIA.IApplicationInfoProvider)OBRIVIA.ServiceProvider.GetService(typeof(OBRIVIA.IApplicationInfoProvider));
+
+            using (var cnn = new System.Data.SqlClient.SqlConnection(confConnectionString))
+            {
+                cnn.Open();
+
+                string dbVersion;
+                using (var cmd = new System.Data.SqlClient.SqlCommand("select dbo.fNet_GetCurrentVersion()", cnn))
+                {
+                    dbVersion = cmd.ExecuteScalar()?.ToString();
+                }
+                bool updateAvailable = !IsBlank(dbVersion) && OBRIVIA.Utilities.Updater.Helpers.NugetHelper.CompareVersions(appInfo.CurrentProductVersion, dbVersion) > 0;
+
+                using (var cmd = new System.Data.SqlClient.SqlCommand("SELECT ConnStringId, UpdateDataModel, BackupDataModel, DacPacName FROM DbConnectionStrings WHERE @connStringId IS NULL OR ConnStringId = @connStringId", cnn))
+                {
+                    cmd.Parameters.AddWithValue("@connStringId", (object)connectionName ?? DBNull.Value);
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            var model = new DatabaseModel()
+                            {
+                                Name = reader["ConnStringId"].ToString(),
+                                UpdateDataModel = ConvertToBoolean(reader["UpdateDataModel"]),
+                                BackupDataModel = ConvertToBoolean(reader["BackupDataModel"]),
+                                DacPacName = IsBlank(reader["DacPacName"]) ? null : reader["DacPacName"].ToString(),
+                                UpdateAvailable = updateAvailable
+                            };
+                            if (connectionName == null && model.IsConf && !loadConfDatabase)
+                                continue;
+                            model.ConnectionString = model.IsConf ? confConnectionString : configuration.GetSection("ConnectionStrings")[model.Name];
+                            models.Add(model);
+                        }
+                    }
+                }
+                cnn.Close();
+            }
+
+            return models;
         }
     }
 }

@@ -12,13 +12,11 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-using Obrivia.Tracer;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using PostSharp.Aspects;
-using PostSharp.Extensibility;
 using PostSharp.Serialization;
 
 namespace OBRIVIA.Utilities.General

@@ -151,6 +151,14 @@ namespace OBRIVIA.Utilities.SQL
             }
         }
 
+        /// <summary>
+        /// The first value that the sentence reads from the configuration database.
+        /// </summary>
+        public static object GetValueSQL(string SqlSentence)
+        {
+            return new OBRIVIA.Data.DataManager("ConfConnectionString").GetValue(SqlSentence);
+        }
+
         public static object ParseSQLValue(object val, string type, bool withQuotes = false)
         {
             type = type.ToLower();
@@ -339,7 +347,7 @@ namespace OBRIVIA.Utilities.SQL
             }
         }
 
-        public static List<BaseCollection> DataTableToList(DataTable dt, object ConfToken, bool WithoutUTC = false)
+        public static List<BaseCollection> DataTableToList(DataTable dt, object ConfToken = null, bool WithoutUTC = false)
         {
             try
 
@@ -1018,7 +1026,7 @@ namespace OBRIVIA.Utilities.SQL
                 if (Util.IsBlank(aWhere))
                     return aSql;
 
-                aSql = aSql.Trim().Replace(Environment.NewLine, StringTable.Text0());
+                aSql = aSql.Trim().Replace(System.Environment.NewLine, StringTable.Text0());
                 aWhere = aWhere.Trim();
                 if (rxWhere.Match(aSql).Success || !rxCheck.Match(aSql).Success)
                 {
@@ -1088,12 +1096,12 @@ namespace OBRIVIA.Utilities.SQL
             }
         }
 
-        public static string FormatField(object aValue, eDBType aDBType = eDBType.MSSQL, bool aEscapeQuotes = true, bool Nvarchar = true)
+        public static string FormatField(object aValue, eDBType aDBType = eDBType.eDBType_SQLSERVER, bool aEscapeQuotes = true, bool Nvarchar = true)
         {
             return FormatField(aValue.GetType(), aValue, aDBType, aEscapeQuotes, Nvarchar, StringTable.Text10()).ToString();
         }
 
-        public static string FormatField(Type aType, object aValue, eDBType aDBType = eDBType.MSSQL, bool aEscapeQuotes = true, bool Nvarchar = true, string controlType = "")
+        public static string FormatField(Type aType, object aValue, eDBType aDBType = eDBType.eDBType_SQLSERVER, bool aEscapeQuotes = true, bool Nvarchar = true, string controlType = "")
         {
             return FormatField(Type.GetTypeCode(aType), aValue, aDBType, aEscapeQuotes, Nvarchar, controlType).ToString();
         }
@@ -1154,7 +1162,7 @@ namespace OBRIVIA.Utilities.SQL
                     break;
             }
 
-            return FormatField(MyType, aValue, eDBType.MSSQL, aEscapeQuotes, Nvarchar, controlType).ToString();
+            return FormatField(MyType, aValue, eDBType.eDBType_SQLSERVER, aEscapeQuotes, Nvarchar, controlType).ToString();
         }
 
         public static string FormatField(DbType aDbType, object aValue, bool aEscapeQuotes = true, bool Nvarchar = true, string controlType = "")
@@ -1209,10 +1217,10 @@ namespace OBRIVIA.Utilities.SQL
                     break;
             }
 
-            return FormatField(MyType, aValue, eDBType.MSSQL, aEscapeQuotes, Nvarchar, controlType).ToString();
+            return FormatField(MyType, aValue, eDBType.eDBType_SQLSERVER, aEscapeQuotes, Nvarchar, controlType).ToString();
         }
 
-        public static string FormatField(TypeCode aTypeCode, object aValue, eDBType aDBType = eDBType.MSSQL, bool aEscapeQuotes = true, bool Nvarchar = true, string controlType = "")
+        public static string FormatField(TypeCode aTypeCode, object aValue, eDBType aDBType = eDBType.eDBType_SQLSERVER, bool aEscapeQuotes = true, bool Nvarchar = true, string controlType = "")
         {
             if (Convert.IsDBNull(aValue) || Util.IsBlank(aValue))
                 return StringTable.Text34();
@@ -1222,18 +1230,18 @@ namespace OBRIVIA.Utilities.SQL
                 case TypeCode.DateTime:
                     switch (aDBType)
                     {
-                        case eDBType.MSSQL:
+                        case eDBType.eDBType_SQLSERVER:
                             var MyDate = Convert.ToDateTime(aValue);
                             return StringTable.Text5() + MyDate.ToString(StringTable.Text42()) + StringTable.Text5();
 
-                        case eDBType.MySQL:
+                        case eDBType.eDBType_MYSQL:
                             var MyDate2 = Convert.ToDateTime(aValue);
                             if (MyDate2.TimeOfDay == TimeSpan.Zero)
                                 return StringTable.Text144() + MyDate2.ToString(StringTable.Text36()) + StringTable.Text145();
                             else
                                 return StringTable.Text146() + MyDate2.ToString(StringTable.Text42()) + StringTable.Text147();
 
-                        case eDBType.Oracle:
+                        case eDBType.eDBType_ORACLE:
                             throw new ArgumentException(StringTable.Text148());
 
                         case eDBType.Postgres:

@@ -12,7 +12,6 @@ using OBRIVIA.Environment;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Interfaces.SignalR.Events;
 using OBRIVIA.Localization;
-using OBRIVIA.Localization.Dictionaries;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
@@ -262,7 +261,7 @@ namespace Obrivia
                 return request;
             }
 
-            if (((JObject)(((JArray)response["choices"])[0]))["message"].ContainsKey("tool_calls"))
+            if (((JObject)((JObject)(((JArray)response["choices"])[0]))["message"]).ContainsKey("tool_calls"))
             {
                 // In case is a tool, return the tool call response
                 isTool = true;
@@ -695,7 +694,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
 
             // Parse user variables;
             var finalSysPrompt = context.UserSecurity.ParseDefaultVars(returnValue);
-            finalSysPrompt = context.UserSecurity.ParseKeyPairsValues(finalSysPrompt, defaults: defaults);
+            finalSysPrompt = context.UserSecurity.ParseKeyPairsValues(finalSysPrompt, defaults);
 
             return finalSysPrompt;
         }
@@ -891,7 +890,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                 badMapping = badMapping.Remove(badMapping.Length - 1);
                 // send notification
                 badMapping = $"{badMapping}<br /> <br />{translator.Translate("Please fix those columns or remove then from the definition if they are not required", eTranslation_Areas.Global)}.{Environment.NewLine}";
-                ((ISignalRProvider)ServiceProvider.Provider.GetService(typeof(ISignalRProvider))).FireGenericUserEvent(new EventHelper(eEventClass.Process, eEventType.Error)
+                ((ISignalRProvider)OBRIVIA.ServiceProvider.Provider.GetService(typeof(ISignalRProvider))).FireGenericUserEvent(new EventHelper(eEventClass.Process, eEventType.Error)
                 {
                     sender = null,
                     masterIdentity = userInfo[0]["CG_ASSISTANT_ID"].ToString(),
@@ -2019,7 +2018,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
             {
                 var searchTask = BrisaVio.Features.WebSearch.SearchInWeb(mind, assistant, tool, optIndex, rawResponse, messages);
                 searchTask.Wait();
-                if (searchTask.Result.Message.Content[0].Content == ChatGPTAssistant.NoResultsFromWebMsg)
+                if (searchTask.Result.Message.Content[0].Content.EndsWith(ChatGPTAssistant.NoResultsFromWebMsg))
                 {
                     var tempTranslator = new Translator();
                     searchTask.Result.Message.Content = ChatMessage.SetTextContent(tempTranslator.Translate("Sorry, we could not find information about your requested topic right now", eTranslation_Areas.Global));

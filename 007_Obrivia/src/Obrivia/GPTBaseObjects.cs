@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using OBRIVIA.Utilities.General;
-using OBRIVIA.Web.GlobalVars;
+using static OBRIVIA.Web.GlobalVars;
 using Newtonsoft.Json.Linq;
 using OBRIVIA.Data;
 using OBRIVIA.Caching;

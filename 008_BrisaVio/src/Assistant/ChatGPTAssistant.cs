@@ -12,6 +12,11 @@ namespace BrisaVio.Assistant
 	/// </summary>
 	public class ChatGPTAssistant
 	{
+		/// <summary>
+		/// What a web search gives back when it finds nothing it can read.
+		/// </summary>
+		public const string NoResultsFromWebMsg = "No extraible content found";
+
 		public string AssistantId { get; set; }
 
 

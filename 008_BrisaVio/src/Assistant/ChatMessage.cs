@@ -7,6 +7,10 @@ namespace BrisaVio.Assistant
 {
 	public class ChatMessage
 	{
+		public const string SYS_ROLE = "system";
+		public const string USER_ROLE = "user";
+		public const string TOOL_ROLE = "tool";
+
 		private string? _role;
 		private ChatMessageContent[]? _content;
 		private bool _isTool;

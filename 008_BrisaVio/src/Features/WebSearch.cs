@@ -165,7 +165,7 @@ namespace BrisaVio.Features
                     playwright?.Dispose();
                 }
             }
-            return "No extraible content found";
+            return ChatGPTAssistant.NoResultsFromWebMsg;
         }
 
         private static string ExtractWebInfo(IBrowser browser, JToken resource)

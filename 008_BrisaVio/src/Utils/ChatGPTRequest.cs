@@ -57,7 +57,7 @@ namespace BrisaVio.Utils
             return request;
         }
 
-        public JObject GetRequestBody(bool stream)
+        public JObject GetRequestBody(bool stream = false)
         {
 
             JObject requestBody = new JObject

@@ -62,10 +62,10 @@ namespace OBRIVIA
                     var ret = PM.run(null, ref pars, true);
 
                     if (ret?.Data != null && ret.Data.ContainsKey(StringTable.HttpResultKey()) &&
-                        ret.Data[StringTable.HttpResultKey()] is HttpStatusCodeResult code)
+                        ret.Data[StringTable.HttpResultKey()] is Microsoft.AspNetCore.Mvc.StatusCodeResult code)
                     {
                         ret.Data.Remove(StringTable.HttpResultKey());
-                        throw ThrowHttpException(code.StatusCode, code.Message);
+                        throw ThrowHttpException(code.StatusCode);
                     }
 
                     if ((bool) (retDT.Rows[0][StringTable.ReturnDataFlagColumn()]))

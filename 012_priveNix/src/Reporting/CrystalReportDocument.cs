@@ -6,13 +6,14 @@ using CrystalDecisions.ReportAppServer;
 using CrystalDecisions.ReportAppServer.ClientDoc;
 using CrystalDecisions.Shared;
 using CrystalDecisions.ReportAppServer.Controllers;
-using System.Web;
+using HttpResponse = Microsoft.AspNetCore.Http.HttpResponse;
 using System.Text.RegularExpressions;
 using System.Data.SqlClient;
 namespace priveNix.Reporting
 {
     public partial class CrystalReportDocument
     {
+        private ReportDocument ReportDoc;
         private string _ReportDescrip;
         public string ReportDescrip
         {

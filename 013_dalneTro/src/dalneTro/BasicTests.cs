@@ -399,7 +399,7 @@ namespace dalneTro
                 OBRIVIA.Data.DataManager dm = new DataManager(os.ConnStringId);
                 // Only SQL Server connections are parsed, because the parser understands T-SQL
                 // only. Collections are skipped.
-                if (dm.Type == OBRIVIA.galriTia.eDBType.SqlServer && !os.IsCollection)
+                if (dm.Type == OBRIVIA.galriTia.eDBType.eDBType_SQLSERVER && !os.IsCollection)
                 {
                     foreach (ObjectDataViewSettings dv in os.DataViews.Values)
                     {

@@ -17,7 +17,7 @@ using OBRIVIA.Objects;
 using dalneTro;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.UI.Edit;
 using OBRIVIA.User.Interface;
 using OBRIVIA.User.Interface.UserNavigateNodes;

@@ -1,7 +1,6 @@
 using OBRIVIA.Configuration.Tokens;
 using OBRIVIA.Context;
 using OBRIVIA.Data;
-using OBRIVIA.Globals;
 using Xunit;
 using OBRIVIA.Backend.Models.Entities;
 using OBRIVIA.Objects.Settings;

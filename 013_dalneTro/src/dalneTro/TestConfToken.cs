@@ -29,7 +29,7 @@ internal class TestCategoryAttribute : System.Attribute
 /// </summary>
 public class TestConfToken
 {
-    public ServiceProvider ServiceProvider { get; private set; }
+    public Microsoft.Extensions.DependencyInjection.ServiceProvider ServiceProvider { get; private set; }
     public ConfToken ?_conftoken { get; private set; }
     public Mock<IHttpContextAccessor> httpContextAccessor { get; private set; }
     public TestConfToken()

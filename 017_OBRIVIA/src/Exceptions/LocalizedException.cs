@@ -15,7 +15,16 @@ namespace OBRIVIA.Exceptions
         {
             Warning = 0,
             Security = 1,
-            Error = 2
+            Error = 2,
+            Critical = 3,
+            Important = 4,
+            Alert = 5,
+            Fatal = 6,
+            Exception = 7,
+            High = 8,
+            Medium = 9,
+            Requirement = 10,
+            Unauthorized = 11
         };
         public SeverityTypes Severity = SeverityTypes.Error;
 
@@ -52,6 +61,21 @@ namespace OBRIVIA.Exceptions
         {
             this.Title = new Translator().Translate(Title, eTranslation_Areas.Exceptions);
             this.Severity = Severity;
+            LogException();
+        }
+
+        /// <summary>
+        /// The message is translated first, then its {0}, {1} … take the arguments.
+        /// </summary>
+        public LocalizedException(Exception InnerException, String Message, params object[] Args)
+            : base(String.Format(new Translator().Translate(Message, eTranslation_Areas.Exceptions), Args), InnerException)
+        {
+            LogException();
+        }
+
+        public LocalizedException(String Message, params object[] Args)
+            : base(String.Format(new Translator().Translate(Message, eTranslation_Areas.Exceptions), Args))
+        {
             LogException();
         }
 

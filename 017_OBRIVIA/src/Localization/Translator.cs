@@ -55,7 +55,89 @@ namespace OBRIVIA.Localization
         [StringValue("Account")]
         Account = 19,
         [StringValue("Pages")]
-        Pages = 20
+        Pages = 20,
+        [StringValue("Web")]
+        Web = 21,
+        [StringValue("Settings")]
+        Settings = 22,
+        [StringValue("App")]
+        App = 23,
+        [StringValue("Login")]
+        Login = 24,
+        [StringValue("USR")]
+        USR = 25,
+        [StringValue("Backend")]
+        Backend = 26,
+        [StringValue("REPORT")]
+        REPORT = 27,
+        [StringValue("Scripting")]
+        Scripting = 28,
+        [StringValue("Node_Text")]
+        Node_Text = 29,
+        [StringValue("Processes")]
+        Processes = 30,
+        [StringValue("Identity")]
+        Identity = 31,
+        [StringValue("Toolbar")]
+        Toolbar = 32,
+        [StringValue("Template")]
+        Template = 33,
+        [StringValue("Planners")]
+        Planners = 34,
+        [StringValue("Object")]
+        Object = 35,
+        [StringValue("Enums")]
+        Enums = 36,
+        [StringValue("BaseArea")]
+        BaseArea = 37,
+        [StringValue("ui_Reports")]
+        ui_Reports = 38,
+        [StringValue("NONE")]
+        NONE = 39,
+        [StringValue("Module")]
+        Module = 40,
+        [StringValue("Mods")]
+        Mods = 41,
+        [StringValue("KeyMain")]
+        KeyMain = 42,
+        [StringValue("Global")]
+        Global = 43,
+        [StringValue("Control")]
+        Control = 44,
+        [StringValue("shared")]
+        shared = 45,
+        [StringValue("eModuleName")]
+        eModuleName = 46,
+        [StringValue("Users")]
+        Users = 47,
+        [StringValue("USERDEFINEDCONTENT")]
+        USERDEFINEDCONTENT = 48,
+        [StringValue("Question")]
+        Question = 49,
+        [StringValue("Page")]
+        Page = 50,
+        [StringValue("OFFLINE")]
+        OFFLINE = 51,
+        [StringValue("None")]
+        None = 52,
+        [StringValue("ModuleToolbar")]
+        ModuleToolbar = 53,
+        [StringValue("Message")]
+        Message = 54,
+        [StringValue("MENUS")]
+        MENUS = 55,
+        [StringValue("General")]
+        General = 56,
+        [StringValue("CustomWebSite")]
+        CustomWebSite = 57,
+        [StringValue("Controller")]
+        Controller = 58,
+        [StringValue("Config")]
+        Config = 59,
+        [StringValue("Api")]
+        Api = 60,
+        [StringValue("Ai")]
+        Ai = 61
     }
 
     public class Translator
@@ -91,7 +173,7 @@ namespace OBRIVIA.Localization
         /// Never throws: null becomes an empty string, and any failure returns the input text
         /// unchanged.
         /// </summary>
-        public string Translate(String aText, eTranslation_Areas Area)
+        public string Translate(String aText, eTranslation_Areas Area = eTranslation_Areas.General)
         {
             aText = aText ?? "";
             try

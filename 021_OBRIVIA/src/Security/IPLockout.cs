@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using OBRIVIA.Caching;
+using OBRIVIA.Interfaces.Datamanager;
 using OBRIVIA.Utilities.General;
 
 namespace OBRIVIA.Security

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using OBRIVIA.Utilities.Cryptography;
 using OBRIVIA.Utilities.General;
-using galriTia.ELVAVEL;
 
 namespace OBRIVIA.Security
 {

@@ -652,7 +652,7 @@ namespace OBRIVIA.Security
     }
     #endregion
     #region Object
-    public bool CanUpdateObject(IObjectSettings ObjectSettings, string ObjectWhere, DataManager lDm)
+    public bool CanUpdateObject(IObjectSettings ObjectSettings, string ObjectWhere = "", DataManager lDm = null)
     {
       try
       {
@@ -681,7 +681,7 @@ namespace OBRIVIA.Security
       catch (Exception exc) { throw new LocalizedException(exc, string.Format("Error checking can Update Security Filter {0}", ObjectName), LocalizedException.SeverityTypes.Critical, null); }
     }
 
-    public bool CanInsertObject(IObjectSettings ObjectSettings, string ObjectWhere, DataManager lDm, string dataSentence = null)
+    public bool CanInsertObject(IObjectSettings ObjectSettings, string ObjectWhere = "", DataManager lDm = null, string dataSentence = null)
     {
       try
       {
@@ -701,7 +701,7 @@ namespace OBRIVIA.Security
       catch (Exception exc) { throw new LocalizedException(exc, "Error checking can Insert {0}", ObjectSettings.ObjectName); }
     }
 
-    public bool CanDeleteObject(IObjectSettings ObjectSettings, string ObjectWhere, DataManager lDm)
+    public bool CanDeleteObject(IObjectSettings ObjectSettings, string ObjectWhere = "", DataManager lDm = null)
     {
       try
       {

@@ -2,11 +2,9 @@ using System;
 using System.Data.SqlClient;
 using OBRIVIA.Caching;
 using OBRIVIA.Exceptions;
-using OBRIVIA.Managers;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Parsers;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Security;
 
 namespace OBRIVIA.ObjectProcesses

@@ -1,10 +1,8 @@
 using System;
 using OBRIVIA.Caching;
 using OBRIVIA.Exceptions;
-using OBRIVIA.Managers;
 using OBRIVIA.Objects;
-using OBRIVIA.Objects.Db;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 
 namespace OBRIVIA.ObjectProcesses
 {

@@ -1,9 +1,8 @@
 using OBRIVIA.Caching;
 using OBRIVIA.Exceptions;
-using OBRIVIA.Managers;
 using OBRIVIA.Objects;
 using OBRIVIA.Objects.Settings;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 using OBRIVIA.Security;
 using System;
 using System.Data.SqlClient;

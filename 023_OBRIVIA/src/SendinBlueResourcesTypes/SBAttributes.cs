@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using OBRIVIA.Web;
-using OBRIVIA.Utilities.Security;
 using OBRIVIA.Objects;
 using OBRIVIA.Processing;
-using OBRIVIA.Settings;
-using OBRIVIA.Processing.ProcessManager;
+using static OBRIVIA.Processing.ProcessManager;
 
 namespace OBRIVIA.SendinBlueResourcesTypes
 {

@@ -501,6 +501,22 @@ namespace OBRIVIA.Context
             return Config.AppSettings;
         }
 
+        /// <summary>
+        /// The platform's version: this assembly's.
+        /// </summary>
+        public string getCurrentObriviaVersion()
+        {
+            return typeof(Current).Assembly.GetName().Version?.ToString();
+        }
+
+        /// <summary>
+        /// The running program's version.
+        /// </summary>
+        public string getCurrentProductVersion()
+        {
+            return System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString();
+        }
+
         public string getCurrentProjectName()
         {
             lock (currentProjectNameLock)

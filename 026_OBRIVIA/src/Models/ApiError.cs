@@ -14,6 +14,8 @@ public sealed record ApiError([property: JsonPropertyName("Content")] object Con
 	/// A null message becomes empty, so Content is not null on this path.
 	/// </summary>
 	public ApiError(string message) : this(message ?? string.Empty, ErrorType.Message) { }
+	public ApiError(AjaxErrorData data) : this(data, ErrorType.Ajax) { }
+	public ApiError(UnhandledErrorData data) : this(data, ErrorType.Unhandled) { }
 
 	public static ApiError FromMessage(string message) => new(message, ErrorType.Message);
 	public static ApiError FromAjax(AjaxErrorData data) => new(data, ErrorType.Ajax);

@@ -24,7 +24,7 @@ public readonly struct Result<T>
 		Cookies = cookies;
 	}
 
-	public static Result<T> Ok(T value, List<string>? cookies) => new(true, value, null, cookies);
+	public static Result<T> Ok(T value, List<string>? cookies = null) => new(true, value, null, cookies);
 	/// <summary>
 	/// Failures never carry cookies.
 	/// </summary>

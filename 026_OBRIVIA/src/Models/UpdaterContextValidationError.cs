@@ -1,6 +1,5 @@
 using System.Net;
 
-using OBRIVIA.Utilities.Backend.Updater.Exceptions;
 
 namespace OBRIVIA.Models;
 

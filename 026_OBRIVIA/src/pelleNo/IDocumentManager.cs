@@ -1,9 +1,5 @@
 using System;
-using cyriMex.Controllers;
-using OBRIVIA.pelleNo.Lists;
 using OBRIVIA.Models.ui;
-using OBRIVIA.Models.Enums.JavaScript;
-using OBRIVIA.Models.Enums;
 using static OBRIVIA.Models.ui.DocumentManagerControllerModel;
 
 namespace OBRIVIA.pelleNo

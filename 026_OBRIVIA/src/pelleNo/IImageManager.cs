@@ -1,4 +1,3 @@
-using OBRIVIA.ControllersCSharp;
 using norbeDor.Models.ui;
 
 namespace OBRIVIA.pelleNo

@@ -1,5 +1,3 @@
-using OBRIVIA.Guid;
-using OBRIVIA.Models.Enums;
 using OBRIVIA.Objects;
 using Microsoft.AspNetCore.Http;
 using Microsoft.IdentityModel.Tokens;

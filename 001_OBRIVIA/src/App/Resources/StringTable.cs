@@ -1,4 +1,4 @@
-namespace App.Resources {
+namespace OBRIVIA.briroRa {
 	using System.Runtime.InteropServices;
 	using System.Text;
 

@@ -4,7 +4,7 @@ using System.Xml;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
-using App.Resources;
+using OBRIVIA.Caching;
 
 namespace OBRIVIA.briroRa
 {
@@ -90,7 +90,7 @@ namespace OBRIVIA.briroRa
         //Carga el certificado desde la ruta especificada en la configuración
         public static X509Certificate2 CreateCert(){
             try {
-                X509Certificate2 cert = new X509Certificate2(Current.MapPath(Config.AppSettings[StringTable.Text5()].Value), Config.AppSettings[StringTable.Text6()].Value);
+                X509Certificate2 cert = new X509Certificate2(Current.MapBackPath(Config.AppSettings[StringTable.Text5()].Value), Config.AppSettings[StringTable.Text6()].Value);
                 return cert;
             } catch(Exception ex) {
                 throw ex;
@@ -101,7 +101,7 @@ namespace OBRIVIA.briroRa
             try {
                 CspParameters csp_params = new CspParameters();
                 csp_params.KeyContainerName = StringTable.Text7();
-                X509Certificate2 cert = new X509Certificate2(Current.MapPath(Config.AppSettings[StringTable.Text5()].Value), Config.AppSettings[StringTable.Text6()].Value);
+                X509Certificate2 cert = new X509Certificate2(Current.MapBackPath(Config.AppSettings[StringTable.Text5()].Value), Config.AppSettings[StringTable.Text6()].Value);
                 var rsaPrivateKey = (RSACryptoServiceProvider)cert.PrivateKey;
                 CspKeyContainerInfo info = rsaPrivateKey.CspKeyContainerInfo;
                 CspParameters rsaParams = new CspParameters(PROV_RSA_AES) {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography.Xml;
 using System.Xml;
-using App.Resources;
 
 namespace OBRIVIA.briroRa
 {

@@ -411,7 +411,7 @@ namespace OBRIVIA.Utilities.Updater.Helpers
                 ?? throw new FileNotFoundException(".nuspec not found in package.");
 
             using var stream = nuspecEntry.Open();
-            var doc = BrisaVio.Load(stream);
+            var doc = System.Xml.Linq.XDocument.Load(stream);
 
             var releaseNote = doc.Descendants().FirstOrDefault(x => x.Name.LocalName == "releaseNotes");
 

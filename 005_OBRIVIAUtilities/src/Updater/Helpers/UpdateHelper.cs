@@ -38,7 +38,7 @@ public static class UpdateHelper
     /// </param>
     /// <param name="errorCode">
     /// The <see cref="UpdaterErrorCode"/> indicating the type of error that triggered the rollback.
-    /// Defaults to <see cref="UpdaterErrorCode.None"/>.
+    /// Defaults to <see cref="UpdaterErrorCode.NONE"/>.
     /// </param>
     /// <exception cref="ArgumentNullException">
     /// Thrown if <paramref name="request"/> or its required components are null.
@@ -46,15 +46,15 @@ public static class UpdateHelper
     /// <remarks>
     /// This method initiates the external updater executable as part of the update or rollback process.
     /// </remarks>
-    public static void Run(UpdaterUpdateRequest request, UpdaterOperation operation, string physicalPath, IMemoryCache memoryCache, UpdaterOperation failedOperation = UpdaterOperation.None, UpdaterErrorCode errorCode = UpdaterErrorCode.None)
+    public static void Run(UpdaterUpdateRequest request, UpdaterOperation operation, string physicalPath, IMemoryCache memoryCache, UpdaterOperation failedOperation = UpdaterOperation.None, UpdaterErrorCode errorCode = UpdaterErrorCode.NONE)
     {
         // Metadata is required by every operation because the project name comes from it.
         ArgumentNullException.ThrowIfNull(request.Metadata, nameof(request.Metadata));
-        if (operation == UpdaterOperation.Update || operation == UpdaterOperation.Rollback)
+        if (operation == UpdaterOperation.Start || operation == UpdaterOperation.Rollback)
             ArgumentNullException.ThrowIfNull(request.CompanionApp, nameof(request.CompanionApp));
         // Update requests always run the updater with the Update action. The operation tells the
         // updater whether it is applying or rolling back.
-        Run(request, UpdaterAction.Update, operation, request.Metadata.ProjectName, physicalPath, memoryCache, failedOperation, errorCode);
+        Run(request, UpdaterAction.UpdateVersion, operation, request.Metadata.ProjectName, physicalPath, memoryCache, failedOperation, errorCode);
     }
 
     /// <summary>
@@ -78,7 +78,7 @@ public static class UpdateHelper
     /// </param>
     /// <param name="errorCode">
     /// The <see cref="UpdaterErrorCode"/> indicating the specific error that occurred.
-    /// Defaults to <see cref="UpdaterErrorCode.None"/>.
+    /// Defaults to <see cref="UpdaterErrorCode.NONE"/>.
     /// </param>
     /// <exception cref="ArgumentNullException">
     /// Thrown if <paramref name="request"/> or required fields (like <c>ProjectName</c>) are null.
@@ -86,18 +86,18 @@ public static class UpdateHelper
     /// <remarks>
     /// This method triggers the external updater executable with the provided switch metadata and context.
     /// </remarks>
-    public static void Run(UpdaterSwitchRequest request, UpdaterOperation operation, string physicalPath, IMemoryCache memoryCache, UpdaterOperation failedOperation = UpdaterOperation.None, UpdaterErrorCode errorCode = UpdaterErrorCode.None)
+    public static void Run(UpdaterSwitchRequest request, UpdaterOperation operation, string physicalPath, IMemoryCache memoryCache, UpdaterOperation failedOperation = UpdaterOperation.None, UpdaterErrorCode errorCode = UpdaterErrorCode.NONE)
     {
         ArgumentNullException.ThrowIfNull(request.ProjectName, nameof(request.ProjectName));
         // Version fields and the companion app are required only for update and rollback. Other
         // operations pass without them.
-        if (operation == UpdaterOperation.Update || operation == UpdaterOperation.Rollback)
+        if (operation == UpdaterOperation.Start || operation == UpdaterOperation.Rollback)
         {
             ArgumentNullException.ThrowIfNull(request.CurrentVersion, nameof(request.CurrentVersion));
             ArgumentNullException.ThrowIfNull(request.Version, nameof(request.Version));
             ArgumentNullException.ThrowIfNull(request.CompanionApp, nameof(request.CompanionApp));
         }
-        Run(request, UpdaterAction.Switch, operation, request.ProjectName, physicalPath, memoryCache, failedOperation, errorCode);
+        Run(request, UpdaterAction.SwitchVersion, operation, request.ProjectName, physicalPath, memoryCache, failedOperation, errorCode);
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ public static class UpdateHelper
     {
         ArgumentNullException.ThrowIfNull(request.Version, nameof(request.Version));
         // Deletion never carries a failed operation or error code.
-        Run(request, UpdaterAction.Delete, operation, request.ProjectName, physicalPath, memoryCache, UpdaterOperation.None, UpdaterErrorCode.None);
+        Run(request, UpdaterAction.DeleteVersion, operation, request.ProjectName, physicalPath, memoryCache, UpdaterOperation.None, UpdaterErrorCode.NONE);
     }
 
     /// <summary>
@@ -360,7 +360,7 @@ public static class UpdateHelper
     /// <exception cref="InvalidOperationException">
     /// Thrown when the updater execution fails due to I/O or serialization errors.
     /// </exception>
-    private static void Run(object request, UpdaterAction action, UpdaterOperation operation, string projectName, string physicalPath, IMemoryCache memoryCache, UpdaterOperation failedOperation = UpdaterOperation.None, UpdaterErrorCode errorCode = UpdaterErrorCode.None)
+    private static void Run(object request, UpdaterAction action, UpdaterOperation operation, string projectName, string physicalPath, IMemoryCache memoryCache, UpdaterOperation failedOperation = UpdaterOperation.None, UpdaterErrorCode errorCode = UpdaterErrorCode.NONE)
     {
         try
         {
@@ -436,8 +436,8 @@ public static class UpdateHelper
     /// <exception cref="FileNotFoundException">Thrown when the updater executable is missing after preparation.</exception>
     private static string GenerateTempUpdater(string physicalPath, string projectName, UpdaterRequestContext context)
     {
-        string tempUpdaterPath = PathUtils.BuildUpdaterFolderPath(UpdaterDirectoryType.Updater, physicalPath);
-        string projectUpdaterPath = PathUtils.BuildUpdaterFolderPath(UpdaterDirectoryType.Project, null, projectName, context);
+        string tempUpdaterPath = PathUtils.BuildUpdaterFolderPath(UpdaterDirectoryType.Normal, physicalPath);
+        string projectUpdaterPath = PathUtils.BuildUpdaterFolderPath(UpdaterDirectoryType.Temporary, null, projectName, context);
 
         bool requiresCopy = false;
 
@@ -496,7 +496,7 @@ public static class UpdateHelper
     /// </exception>
     private static bool ReplaceUpdaterIfNeeded(string physicalPath, string contentPath, NuGetVersion latestVersion)
     {
-        string updaterPath = PathUtils.BuildUpdaterFolderPath(UpdaterDirectoryType.Updater, physicalPath);
+        string updaterPath = PathUtils.BuildUpdaterFolderPath(UpdaterDirectoryType.Normal, physicalPath);
         string backupPath = PathUtils.BuildUpdaterFolderPath(UpdaterDirectoryType.Backup, physicalPath);
         try
         {

@@ -55,8 +55,8 @@ namespace OBRIVIA.Utilities.Updater.Utils
 
             return type switch
             {
-                UpdaterDirectoryType.Updater => Path.Combine(physicalPath!, "updater"),
-                UpdaterDirectoryType.DotUpdater => Path.Combine(physicalPath!, ".updater"),
+                UpdaterDirectoryType.Normal => Path.Combine(physicalPath!, "updater"),
+                UpdaterDirectoryType.Backup => Path.Combine(physicalPath!, ".updater"),
                 UpdaterDirectoryType.Temporary => Path.Combine(Path.GetTempPath(), BuildTempUpdaterFolderName(projectName, context)),
                 _ => throw new ArgumentOutOfRangeException(nameof(type), $"Unsupported folder type: {type}")
             };

@@ -1,8 +1,7 @@
 using OBRIVIA.Data;
 using OBRIVIA.Interfaces.SignalR.Events;
 using OBRIVIA.Utilities.General;
-using Microsoft.AspNet.SignalR;
-using Microsoft.AspNet.SignalR.Hubs;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using System;
@@ -44,8 +43,8 @@ namespace ObriVia.SignalR
         }
     }
     /// <summary>
-    /// Sends events from outside a hub call, so each method gets the hub context from GlobalHost
-    /// instead of using a Hub instance.
+    /// Sends events from outside a hub call, so each method gets the hub context from the service
+    /// provider instead of using a Hub instance.
     /// </summary>
     public class Events
     {
@@ -60,14 +59,14 @@ namespace ObriVia.SignalR
 
         public static void FireGenericUserEvent(OBRIVIA.Interfaces.SignalR.Events.EventHelper eventInfo, string UserName)
         {
-            IHubContext objHub = Microsoft.AspNet.SignalR.GlobalHost.ConnectionManager.GetHubContext<genericHub>();
+            IHubContext<genericHub> objHub = (IHubContext<genericHub>)OBRIVIA.ServiceProvider.GetService(typeof(IHubContext<genericHub>));
 
             // One user can hold several connections, and each matching connection gets the event.
             // The names are lower-cased on both sides, so the match ignores case.
             foreach (KeyValuePair<string, OnlineUser> item in (Dictionary<string, OnlineUser>)OnlineUsers)
             {
                 if (item.Value != null && Operators.CompareString(item.Value.Username.ToLower(), UserName.ToLower(), false) == 0)
-                    NewLateBinding.LateCall(((IHubConnectionContext<object>)objHub.Clients).Client(item.Key), null, Strings.StringDecoder.ClientEventName(), new object[] { eventInfo }, null, null, null, true);
+                    objHub.Clients.Client(item.Key).SendAsync(Strings.StringDecoder.ClientEventName(), eventInfo);
             }
         }
 
@@ -81,12 +80,12 @@ namespace ObriVia.SignalR
             // Nothing is sent when no connected user has this id.
             if (Operators.CompareString(UserName, Strings.StringDecoder.UnknownUserName(), false) != 0)
             {
-                IHubContext objHub = Microsoft.AspNet.SignalR.GlobalHost.ConnectionManager.GetHubContext<genericHub>();
+                IHubContext<genericHub> objHub = (IHubContext<genericHub>)OBRIVIA.ServiceProvider.GetService(typeof(IHubContext<genericHub>));
 
                 foreach (KeyValuePair<string, OnlineUser> item in (Dictionary<string, OnlineUser>)OnlineUsers)
                 {
                     if (item.Value != null && Operators.CompareString(item.Value.Username.ToLower(), UserName.ToLower(), false) == 0)
-                        NewLateBinding.LateCall(((IHubConnectionContext<object>)objHub.Clients).Client(item.Key), null, Strings.StringDecoder.ClientEventName(), new object[] { eventInfo }, null, null, null, true);
+                        objHub.Clients.Client(item.Key).SendAsync(Strings.StringDecoder.ClientEventName(), eventInfo);
                 }
             }
         }
@@ -107,9 +106,9 @@ namespace ObriVia.SignalR
 
         public static void FireGenericAllUserEvent(OBRIVIA.Interfaces.SignalR.Events.EventHelper eventInfo)
         {
-            IHubContext objHub = Microsoft.AspNet.SignalR.GlobalHost.ConnectionManager.GetHubContext<genericHub>();
+            IHubContext<genericHub> objHub = (IHubContext<genericHub>)OBRIVIA.ServiceProvider.GetService(typeof(IHubContext<genericHub>));
             // Goes to every connected client, whether or not it has called Connect.
-            NewLateBinding.LateCall(((IHubConnectionContext<object>)objHub.Clients).All, null, Strings.StringDecoder.ClientEventName(), new object[] { eventInfo }, null, null, null, true);
+            objHub.Clients.All.SendAsync(Strings.StringDecoder.ClientEventName(), eventInfo);
         }
     }
 
@@ -123,7 +122,7 @@ namespace ObriVia.SignalR
         /// </summary>
         public void allUsersMessage(string message)
         {
-            NewLateBinding.LateCall(((IHubConnectionContext<object>)Clients).All, null, Strings.StringDecoder.AllUsersMessageName(), new object[] { OBRIVIA.Utilities.General.Security.getIdentity(Context.Request.User).Name, message }, null, null, null, true);
+            Clients.All.SendAsync(Strings.StringDecoder.AllUsersMessageName(), OBRIVIA.Utilities.General.Security.getIdentity(Context.User).Name, message);
         }
 
         /// <summary>
@@ -132,17 +131,21 @@ namespace ObriVia.SignalR
         /// </summary>
         public void Connect()
         {
-            if (OBRIVIA.Utilities.General.Security.getIdentity(Context.Request.User) != null)
+            if (OBRIVIA.Utilities.General.Security.getIdentity(Context.User) != null)
             {
                 // The constructor queries the database, so it runs before the lock to keep that
                 // call out of the critical section.
-                OnlineUser user = new OnlineUser(OBRIVIA.Utilities.General.Security.getIdentity(Context.Request.User).Name, Context.ConnectionId);
+                OnlineUser user = new OnlineUser(OBRIVIA.Utilities.General.Security.getIdentity(Context.User).Name, Context.ConnectionId);
                 lock (locked)
                     ConnectedUsers.Add(Context.ConnectionId, user);
             }
         }
 
-        public override System.Threading.Tasks.Task OnReconnected()
+        /// <summary>
+        /// ASP.NET Core SignalR has no server-side reconnect event, so a client that reconnects
+        /// calls this itself, as it calls Connect.
+        /// </summary>
+        public System.Threading.Tasks.Task OnReconnected()
         {
             // Removes and adds again under one lock so the entry is replaced by a profile loaded
             // fresh from the database.
@@ -152,17 +155,17 @@ namespace ObriVia.SignalR
                 {
                     ConnectedUsers.Remove(Context.ConnectionId);
                 }
-                OnlineUser user = new OnlineUser(OBRIVIA.Utilities.General.Security.getIdentity(Context.Request.User).Name, Context.ConnectionId);
+                OnlineUser user = new OnlineUser(OBRIVIA.Utilities.General.Security.getIdentity(Context.User).Name, Context.ConnectionId);
                 // Always true after the removal above, because both steps hold the same lock.
                 if (!(ConnectedUsers.ContainsKey(Context.ConnectionId)))
                 {
                     ConnectedUsers.Add(Context.ConnectionId, user);
                 }
             }
-            return base.OnReconnected();
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
-        public override System.Threading.Tasks.Task OnDisconnected(bool stopCalled)
+        public override System.Threading.Tasks.Task OnDisconnectedAsync(Exception exception)
         {
             // Clients that never called Connect have no entry, so there is nothing to remove for
             // them.
@@ -171,7 +174,7 @@ namespace ObriVia.SignalR
                 lock (locked)
                     ConnectedUsers.Remove(Context.ConnectionId);
             }
-            return base.OnDisconnected(stopCalled);
+            return base.OnDisconnectedAsync(exception);
         }
     }
 

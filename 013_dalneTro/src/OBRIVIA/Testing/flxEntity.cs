@@ -1,7 +1,6 @@
 using System;
 using OBRIVIA.Configuration.Tokens;
 using OBRIVIA.Objects;
-using OBRIVIA.Testing.Shared;
 using OBRIVIA.Utilities.General;
 using Xunit;
 
@@ -30,7 +29,7 @@ namespace OBRIVIA.Testing
             if (!Util.IsBlank(text))
                 ret = text + " " + ret;
             if (ex.InnerException != null)
-                ret = ret + (FormatedExceptions ? "<br/>" : Environment.NewLine) + "---------" + (FormatedExceptions ? "<br/>" : Environment.NewLine)
+                ret = ret + (FormatedExceptions ? "<br/>" : System.Environment.NewLine) + "---------" + (FormatedExceptions ? "<br/>" : System.Environment.NewLine)
                     + ReadInnerExceptions(ex.InnerException);
 
             return ret;

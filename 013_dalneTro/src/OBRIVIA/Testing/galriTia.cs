@@ -1,6 +1,5 @@
 using System;
 using OBRIVIA.Data;
-using OBRIVIA.Testing.Shared;
 using Microsoft.Extensions.Configuration;
 using Xunit;
 using OBRIVIA.Utilities;

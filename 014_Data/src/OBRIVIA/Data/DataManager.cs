@@ -25,8 +25,11 @@ namespace OBRIVIA.Data;
 /// connector. It holds at most one shared connection (_Con) and one transaction, so an instance
 /// must not be used from several threads at once.
 /// </summary>
-public class DataManager : MarshalByRefObject
+public class DataManager : MarshalByRefObject, IDisposable
 {
+    /// <summary>Name of the configuration database's connection string.</summary>
+    public const string ConfConnectionString = "ConfConnectionString";
+
     private readonly IConfiguration _configuration;
     private eDBType _DBType;
     private string _innerSchema;
@@ -154,10 +157,10 @@ public class DataManager : MarshalByRefObject
             {
                 switch (_DBType)
                 {
-                    case eDBType.SqlServer:
+                    case eDBType.eDBType_SQLSERVER:
                         _innerSchema = "dbo";
                         break;
-                    case eDBType.Oracle:
+                    case eDBType.eDBType_ORACLE:
                         // Takes the text after the first '=' of the first segment mentioning "user
                         // id". A string with no such segment throws a NullReferenceException here.
                         _innerSchema = _ConnectString.Split(';').FirstOrDefault(item => item.ToLower().Contains("user id")).Split('=')[1];
@@ -282,7 +285,7 @@ public class DataManager : MarshalByRefObject
             {
                 String clustered = "";
                 // CLUSTERED is SQL Server/MySQL syntax, so it is left out for Oracle.
-                if (this._DBType != eDBType.Oracle)
+                if (this._DBType != eDBType.eDBType_ORACLE)
                 {
                     clustered = "CLUSTERED";
                 }
@@ -377,17 +380,17 @@ public class DataManager : MarshalByRefObject
     public static eDBType GetDBType(string ProviderName)
     {
         if (Util.IsBlank(ProviderName) || ProviderName.ToLower().Contains("system.data.sqlclient"))
-                return eDBType.SqlServer;
+                return eDBType.eDBType_SQLSERVER;
             else
             {
                 if (ProviderName.ToLower().Contains("mysql.data.mysqlclient"))
-                    return eDBType.MySql;
+                    return eDBType.eDBType_MYSQL;
                 else
                 {
                     if (ProviderName.ToLower().Contains("oracle.manageddataaccess.client"))
-                        return eDBType.Oracle;
+                        return eDBType.eDBType_ORACLE;
                     else
-                        return eDBType.OleDb;
+                        return eDBType.eDBType_OLEDB;
                 }
             }
     }
@@ -490,6 +493,12 @@ public class DataManager : MarshalByRefObject
     public string ConvertFunctionString(DbType datatype, String datafield)
     {
         return _connector.ConvertFunctionString(datatype, datafield);
+    }
+
+    /// <summary>Closes the shared connection, as Close does.</summary>
+    public void Dispose()
+    {
+        Close();
     }
 
     public void Close()
@@ -760,7 +769,7 @@ public class DataManager : MarshalByRefObject
                     mCommand.Connection.Open();
                 }
 
-                if (Type == eDBType.SqlServer)
+                if (Type == eDBType.eDBType_SQLSERVER)
                 {
                     return ((SqlCommand)mCommand).ExecuteXmlReader();
                 }
@@ -1295,6 +1304,8 @@ public class DataManager : MarshalByRefObject
         return Util.ConvertToBoolean(_execute_stored(aStored, aList, false, ref aExists));
     }
 
+    public bool ExecuteStored(string aStored) => ExecuteStored(aStored, new BaseCollection());
+
     public bool ExecuteStored(string aStored, BaseCollection aList)
     {
         bool aExists = true;
@@ -1371,19 +1382,19 @@ public class DataManager : MarshalByRefObject
     {
         switch (_DBType)
         {
-            case eDBType.SqlServer:
+            case eDBType.eDBType_SQLSERVER:
                 _connector = new SqlServerConnector();
                 break;
 
-            case eDBType.MySql:
+            case eDBType.eDBType_MYSQL:
                 _connector = new MySqlConnector();
                 break;
 
-            case eDBType.Oracle:
+            case eDBType.eDBType_ORACLE:
                 _connector = new OracleConnector();
                 break;
 
-            case eDBType.OleDb:
+            case eDBType.eDBType_OLEDB:
                 throw new ArgumentException("DataManager.SetConnector:OLE DB databases not implemented");
         }
     }
@@ -2016,15 +2027,15 @@ public class DataManager : MarshalByRefObject
 
             Type PType ;
 
-            if (Type == eDBType.SqlServer)
+            if (Type == eDBType.eDBType_SQLSERVER)
             {
                 PType = typeof(SqlParameter);
             }
-            else if (Type == eDBType.Oracle)
+            else if (Type == eDBType.eDBType_ORACLE)
             {
                 PType = typeof(OracleParameter);
             }
-            else if (Type == eDBType.MySql)
+            else if (Type == eDBType.eDBType_MYSQL)
             {
                 PType = typeof(MySqlParameter);
             }
@@ -2684,15 +2695,15 @@ public class DataManager : MarshalByRefObject
             DbConnection dbConnection = this._connector.GetDbConnection(csSqlServer);
 
             // Info messages fill ErrorMessage, which later callers read as a failure signal.
-            if (this._DBType == eDBType.SqlServer)
+            if (this._DBType == eDBType.eDBType_SQLSERVER)
             {
                 ((SqlConnection)dbConnection).InfoMessage += new SqlInfoMessageEventHandler(this.OnInfoMessage);
             }
-            else if (_DBType == eDBType.MySql)
+            else if (_DBType == eDBType.eDBType_MYSQL)
             {
                 ((MySqlConnection)dbConnection).InfoMessage += new MySqlInfoMessageEventHandler(this.OnInfoMessageMySql);
             }
-            else if (_DBType == eDBType.Oracle)
+            else if (_DBType == eDBType.eDBType_ORACLE)
             {
                 ((OracleConnection)dbConnection).InfoMessage += new OracleInfoMessageEventHandler(this.OnInfoMessageOracle);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Data.Common;
 using System.Collections;
 using OBRIVIA.Interfaces.Datamanager;
-using OBRIVIA.elvavelSettings;
 using OBRIVIA.Exceptions;
 using OBRIVIA.Utilities.General;
 using OBRIVIA.Interfaces;

@@ -1,4 +1,3 @@
-using OBRIVIA.Croquis.Data;
 using OBRIVIA.Utilities.General;
 using MySql.Data.MySqlClient;
 using System;

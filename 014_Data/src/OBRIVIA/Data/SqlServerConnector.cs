@@ -320,6 +320,35 @@ namespace OBRIVIA.Data
         }
 
         /// <summary>
+        /// True when the sentence is a single EXEC of a stored procedure; gives its name and the
+        /// number of parameters it is called with.
+        /// </summary>
+        public bool IsStored(string sentence, ref string lerror, ref string procedureName, ref int parameters)
+        {
+            try
+            {
+                lerror = "";
+                var fragment = AnalizeSQL(sentence);
+                if (!CheckType(fragment, "ExecuteStatement", ref lerror))
+                    return false;
+                var execute = (ExecuteStatement)fragment.Batches[0].Statements[0];
+                if (!(execute.ExecuteSpecification.ExecutableEntity is ExecutableProcedureReference procedure))
+                {
+                    lerror = "Not a stored procedure call";
+                    return false;
+                }
+                procedureName = procedure.ProcedureReference.ProcedureReference.Name.BaseIdentifier.Value;
+                parameters = procedure.Parameters.Count;
+                return true;
+            }
+            catch (Exception e)
+            {
+                lerror = e.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Accepts exactly one batch holding exactly one statement whose ScriptDom type name
         /// contains SQLType. For example, "SELECT 1; SELECT 2" fails with "Too many SQL
         /// statements".
@@ -640,7 +669,7 @@ namespace OBRIVIA.Data
                 }
 
                 // One line per SqlError, in the order the server reported them.
-                sErrors.Append(SErr + Environment.NewLine);
+                sErrors.Append(SErr + System.Environment.NewLine);
             }
             return new Exception(sErrors.ToString(), e);
         }

@@ -5,14 +5,9 @@ using System.Data.Common;
 using System.Data.SqlClient;
 
 using OBRIVIA.Utilities.General;
-using Encrypter;
 using OBRIVIA.Interfaces;
 
-using Utils.General;
 
-using static OBRIVIA.Utilities.General.Utils;
-using static OBRIVIA.Utilities.General.Debugger;
-using Encrypter.Encryption;
 
 
 namespace OBRIVIA.Data

@@ -166,7 +166,7 @@ namespace OBRIVIA.Filtering
                     {
                         case "check":
                             // Oracle stores this check value as Int16, other databases as Boolean.
-                            tmpDbType = dm.Type == eDBType.Oracle ? DbType.Int16 : DbType.Boolean;
+                            tmpDbType = dm.Type == eDBType.eDBType_ORACLE ? DbType.Int16 : DbType.Boolean;
                             tmpSize = 1;
                             CurCond = string.Format(" " + dm.OpenQuote + "{0}" + dm.CloseQuote + "." + dm.OpenQuote + "{1}" + dm.CloseQuote + " = {2} ", tableName, valueField, prmName + ParamNum + "|" + (int)tmpDbType + "|" + tmpSize + "|" + dm.parseBoolean(ConditionValue) + "~}") + System.Environment.NewLine;
                             ParamNum++;

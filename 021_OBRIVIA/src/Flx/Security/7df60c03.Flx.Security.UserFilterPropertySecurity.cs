@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-namespace Flx.Security
+namespace Security
 {
     /// <summary>
     /// Very simple class

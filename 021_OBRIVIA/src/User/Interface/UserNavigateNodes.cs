@@ -35,13 +35,17 @@ namespace OBRIVIA.User.Interface
             [StringValue("master_table")] MasterTable,
             [StringValue("wc")] WebComponent,
             [StringValue("help")] HelpLink,
-            [StringValue("separator")] Separator
+            [StringValue("separator")] Separator,
+            [StringValue("activities")] ActivitesScreen,
+            [StringValue("reportviewer")] ReportViewerScreen,
+            [StringValue("relations")] RelationsScreen,
+            [StringValue("entity")] EntityScreen
         }
 
         public enum ePluginType
         {
-            js,
-            css,
+            Js,
+            Css,
         }
         #endregion
 
@@ -158,7 +162,7 @@ namespace OBRIVIA.User.Interface
                 {
                     NavigationNode node;
                     if (!Util.IsBlank(NodeId))
-                        tbNodes.RowFilter = "nodeId=" + SQLUtilities.FormatField(typeof(string), NodeId, eDBType.None, true);
+                        tbNodes.RowFilter = "nodeId=" + SQLUtilities.FormatField(typeof(string), NodeId, eDBType.Unknown, true);
 
                     foreach (DataRowView row in tbNodes)
                     {
@@ -261,7 +265,7 @@ namespace OBRIVIA.User.Interface
                     // itself, so the parent passes the same security check and is added only when
                     // IncludeParentNode is set. Setting RowFilter here replaces any filter a
                     // caller left on the shared view.
-                    tbNodes.RowFilter = "parentNodeId=" + SQLUtilities.FormatField(typeof(string), ParentNodeId, eDBType.None, true) +" or NodeId=" + SQLUtilities.FormatField(typeof(string), ParentNodeId, eDBType.None, true);
+                    tbNodes.RowFilter = "parentNodeId=" + SQLUtilities.FormatField(typeof(string), ParentNodeId, eDBType.Unknown, true) +" or NodeId=" + SQLUtilities.FormatField(typeof(string), ParentNodeId, eDBType.Unknown, true);
                     NavigationNode node;
                     var _tr = new Translator();
            

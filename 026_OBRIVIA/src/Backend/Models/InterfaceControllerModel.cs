@@ -1,4 +1,4 @@
-using OBRIVIA.flxEnvironment;
+using OBRIVIA.elvavelEnvironment;
 using System.Collections.Generic;
 
 namespace OBRIVIA.Backend.Models

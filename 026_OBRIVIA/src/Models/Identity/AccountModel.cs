@@ -1,6 +1,5 @@
 using cyriMex.Identity;
 using OBRIVIA.Models.Identity;
-using OBRIVIA.ObjectModel.Action;
 using System;
 using System.Security.Cryptography.X509Certificates;
 

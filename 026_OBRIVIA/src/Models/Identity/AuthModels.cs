@@ -21,6 +21,8 @@ namespace OBRIVIA.Models.Identity
         /// Refers to the Clave sign-in flow, also used in UserCreationType and AuthTypes.
         /// </summary>
         ClaveRequestInvalid,
+        PasswordExpired,
+        VoiceSendError,
     }
 
     public enum UserCreationType
@@ -53,6 +55,7 @@ namespace OBRIVIA.Models.Identity
         EmailConfirmed,                 // Email confirmed successfully.
         EmailVerificationUserNotFound,  // Email verification failed because user not found.
         EmailVerificationFailed,        // Email verification failed because token is invalid or expired.
+        AddingUser,                     // Account being created.
     }
 
     /// <summary>

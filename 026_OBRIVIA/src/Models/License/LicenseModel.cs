@@ -1,4 +1,3 @@
-using OBRIVIA.Utilities.Extensions;
 using System;
 using System.ComponentModel;
 using System.Reflection;

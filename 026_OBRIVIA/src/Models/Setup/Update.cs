@@ -1,5 +1,4 @@
 using System;
-using Application.Models.FormsUI.Administration;
 
 namespace OBRIVIA.Models.Setup
 {

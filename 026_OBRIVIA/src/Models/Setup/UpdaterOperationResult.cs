@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using OBRIVIA.Utilities.Backend.Updater.Exceptions;
 
 namespace OBRIVIA.Models.Setup;
 

@@ -1,4 +1,3 @@
-using OBRIVIA.Utilities.Backend.Updater.Exceptions;
 
 namespace OBRIVIA.Models.Setup;
 

@@ -36,8 +36,8 @@ namespace cyriMex.Identity
 
         public string MailAccountId { get; set; }
 
-        public string FlxInsertedBy { get; set; }
-        public string FlxUpdatedBy { get; set; }
+        public string elvavelInsertedBy { get; set; }
+        public string elvavelUpdatedBy { get; set; }
 
     }
 

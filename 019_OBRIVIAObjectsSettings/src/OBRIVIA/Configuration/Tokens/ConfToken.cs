@@ -1,4 +1,5 @@
 using OBRIVIA.Data;
+using OBRIVIA.Caching;
 using OBRIVIA.Environment;
 using OBRIVIA.Exceptions;
 using OBRIVIA.galriTia;

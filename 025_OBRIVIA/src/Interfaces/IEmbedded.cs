@@ -1,0 +1,7 @@
+namespace OBRIVIA.Interfaces.Embedded
+{
+    public interface IEmbedded
+    {
+        string getAssemblyLocation();
+    }
+}
