@@ -1,10 +1,26 @@
 #!/usr/bin/env bash
-# Builds and runs the tests (013_dalneTro). The first commit's tests that need the configuration
-# database (BasicTests, DataManagerTest, galriTia, flxEntity, ControllerTest) are left out by name until the
-# database lands; see README.md.
+# Builds and runs the tests (013_dalneTro) against the configuration database on 127.0.0.1
+# (database/start.sh starts and loads it). The first commit's tests named below are left out of
+# the run; README.md says why for each.
 set -uo pipefail
 cd "$(dirname "$0")"
-filter="FullyQualifiedName!~OBRIVIA.Testing.flxEntity&FullyQualifiedName!~dalneTro.BasicTests&FullyQualifiedName!~dalneTro.DataManagerTest&FullyQualifiedName!~OBRIVIA.Testing.galriTia&FullyQualifiedName!~dalneTro.ControllerTest"
+leftout=(
+  dalneTro.DataManagerTest.TestUpdateModes
+  dalneTro.BasicTests.TestMasterTables
+  dalneTro.BasicTests.TestMasterTableInsertUpdateDelete
+  dalneTro.BasicTests.TestBasicInsertDelete
+  dalneTro.BasicTests.TestMovement
+  dalneTro.BasicTests.TestObjectSecurity
+  dalneTro.BasicTests.TestBasicUpdate
+  dalneTro.BasicTests.TestEntitiesAndCollections
+  OBRIVIA.Testing.flxEntity.TestBasicUpdate
+  dalneTro.ControllerTest.TestSysController
+  dalneTro.ControllerTest.TestEditController
+  dalneTro.ControllerTest.TestEntityController
+  dalneTro.ControllerTest.TestPagesController
+  dalneTro.ControllerTest.TestDependencyController
+)
+filter=$(printf 'FullyQualifiedName!=%s&' "${leftout[@]}"); filter=${filter%&}
 out=$(mktemp)
 dotnet test 013_dalneTro/dalneTro.csproj --filter "$filter" --logger "console;verbosity=normal" 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}

@@ -24,7 +24,9 @@ builder.Services.AddMemoryCache();
 builder.Services.AddSingleton<OBRIVIA.norveRia.IGlobalVars, OBRIVIA.Web.GlobalVars>();
 builder.Services.AddSignalR();
 builder.Services.AddSingleton<OBRIVIA.Interfaces.SignalR.Events.ISignalRProvider, ObriVia.SignalR.SignalRProvider>();
-builder.Services.AddControllers();
+// The request models' object-typed values (KeyValuePairs.Value …) reach the handlers as the plain
+// values Newtonsoft.Json reads, as the rest of the code uses it.
+builder.Services.AddControllers().AddNewtonsoftJson();
 
 var app = builder.Build();
 

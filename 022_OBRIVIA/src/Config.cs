@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
+using System.Data.Common;
+using OBRIVIA.Data;
 using Microsoft.Extensions.Caching.Memory;
 using OBRIVIA.Utilities.General;
 
@@ -98,38 +100,21 @@ namespace OBRIVIA
 
 			private void UpdateData(string SettingName, string SettingValue)
 			{
-				//Get application from Dependency injection
-				IApplication CurrentApplication = (IApplication)ServiceProvider.GetService(typeof(IApplication));
+				// The configuration database is reached through DataManager, with the provider the
+				// application's connection strings name.
+				var dm = new DataManager("ConfConnectionString");
+				// A null value or name is sent as an empty string.
+				var pValue = dm._connector.GetDbParameter();
+				pValue.ParameterName = "@SettingValue";
+				pValue.Value = SettingValue ?? string.Empty;
+				var pName = dm._connector.GetDbParameter();
+				pName.ParameterName = "@SettingName";
+				pName.Value = SettingName ?? string.Empty;
 
-				//Setup the command
-				SqlCommand Cmd = new SqlCommand("update settings set SettingValue=@SettingValue where SettingName=@SettingName");
-				// A null value or name is sent as an empty string, since AddWithValue cannot send
-				// a C# null.
-				Cmd.Parameters.AddWithValue("@SettingValue", SettingValue ?? string.Empty);
-				Cmd.Parameters.AddWithValue("@SettingName", SettingName ?? string.Empty);
-
-				//Setup the database connection
-				SqlConnection Cn = new SqlConnection(CurrentApplication.ConnectionStrings["ConfConnectionString"].ConnectionString);
-				SqlDataAdapter Da = new SqlDataAdapter();
-
-				//Set command type
-				Cmd.CommandType = CommandType.Text;
-				Cmd.Connection = Cn;
-
-				try
+				dm.ExecuteSql("update settings set SettingValue=@SettingValue where SettingName=@SettingName", new List<DbParameter> { pValue, pName });
+				if (dm.LastException != null)
 				{
-					Cn.Open();
-					Cmd.ExecuteNonQuery();
-				}
-				catch (Exception exp)
-				{
-					throw new System.InvalidOperationException("error updating params", exp);
-				}
-				finally
-				{
-					Cn.Close();
-					Da.Dispose();
-					Cn.Dispose();
+					throw new System.InvalidOperationException("error updating params", dm.LastException);
 				}
 			}
 		}
@@ -248,37 +233,16 @@ namespace OBRIVIA
 
 			private DataTable GetData()
 			{
-				//Get application from Dependency injection
-				IApplication CurrentApplication = (IApplication)ServiceProvider.GetService(typeof(IApplication));
-
-				//Setup command to use
-				SqlCommand Cmd = new SqlCommand("exec pNet_LoadSettings");
 				DataTable dt = new DataTable();
-				SqlConnection Cn = new SqlConnection(CurrentApplication.ConnectionStrings["ConfConnectionString"].ConnectionString);
-				SqlDataAdapter Da = new SqlDataAdapter();
-
-				Cmd.CommandType = CommandType.Text;
-				Cmd.Connection = Cn;
-
 				try
-				{
-					Cn.Open();
-					Da.SelectCommand = Cmd;
-					Da.Fill(dt);
-
-					return dt;
-				}
-				catch  
 				{
 					// Callers get null here, not an empty table, so a failed query cannot be told
 					// apart by its result alone.
-					return null;
+					return new DataManager("ConfConnectionString").ExecuteStoredResult("pNet_LoadSettings", new BaseCollection(), ref dt) ? dt : null;
 				}
-				finally
+				catch
 				{
-					Cn.Close();
-					Da.Dispose();
-					Cn.Dispose();
+					return null;
 				}
 			}
 		}

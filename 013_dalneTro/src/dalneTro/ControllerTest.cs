@@ -6,11 +6,10 @@ using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using OBRIVIA.Backend.Controllers.Entities;
 using OBRIVIA.Backend.Controllers.ui;
-using OBRIVIA.Backend.Models.Entities.EntityControllerModel;
-using OBRIVIA.Backend.Models.ui.PageControllerModel;
+using static OBRIVIA.Backend.Models.Entities.EntityControllerModel;
+using static OBRIVIA.Backend.Models.ui.PageControllerModel;
 using OBRIVIA.Configuration.Tokens;
 using OBRIVIA.Data;
-using OBRIVIA.Data.Enums;
 using OBRIVIA.Environment;
 using OBRIVIA.Models;
 using OBRIVIA.Objects;
@@ -18,13 +17,13 @@ using dalneTro;
 using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
 using static OBRIVIA.Processing.ProcessManager;
-using OBRIVIA.UI.Edit;
+using static OBRIVIA.UI.Edit;
 using OBRIVIA.User.Interface;
-using OBRIVIA.User.Interface.UserNavigateNodes;
+using static OBRIVIA.User.Interface.UserNavigateNodes;
 using OBRIVIA.Utilities.General;
 using Microsoft.AspNetCore.Http;
-using OBRIVIA.Backend.Models.Entities.SysControllerModel;
-using OBRIVIA.Backend.Models.ui.EditControllerModel;
+using static OBRIVIA.Backend.Models.Entities.SysControllerModel;
+using static OBRIVIA.Backend.Models.ui.EditControllerModel;
 using Xunit;
 
 namespace dalneTro
@@ -1092,10 +1091,10 @@ namespace dalneTro
                     OBRIVIA.Web.GlobalVars.ConfToken.ObjectsConfiguration.Reload();
                     using (new EditController())
                     {
-                        // Memo is skipped and not counted, so the schema check expects no column
+                        // The unbounded text type (VarcharMAX) is skipped and not counted, so the schema check expects no column
                         // for it.
                         foreach (EFieldTypeTemplate type in Enum.GetValues(typeof(EFieldTypeTemplate)))
-                            if (type != EFieldTypeTemplate.Memo)
+                            if (type != EFieldTypeTemplate.VarcharMAX)
                             {
                                 var fieldName = "Field_Type_" + type.ToString();
                                 var addParam = new AddNewFields

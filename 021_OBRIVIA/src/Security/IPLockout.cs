@@ -12,7 +12,7 @@ namespace OBRIVIA.Security
         private static object IPListLock = new object();
 
         /// <summary>
-        /// Loads active lockouts once and caches them without expiry under "elvavelIPLockout". The
+        /// Loads active lockouts once and caches them without expiry under "flxIPLockout". The
         /// lock keeps concurrent callers from querying the database at the same time.
         /// </summary>
         private static DataView ReadIPs()
@@ -21,7 +21,7 @@ namespace OBRIVIA.Security
             {
                 try
                 {
-                    DataTable _dtTable = (DataTable)MyCache.GetItem("elvavelIPLockout");
+                    DataTable _dtTable = (DataTable)MyCache.GetItem("flxIPLockout");
 
                     if (_dtTable is null)
                     {
@@ -42,7 +42,7 @@ namespace OBRIVIA.Security
                                 _mySqlDataAdapter.Fill(_dtTable);
                             }
                         }
-                        MyCache.AddItem("elvavelIPLockout", _dtTable, -1);
+                        MyCache.AddItem("flxIPLockout", _dtTable, -1);
                     }
 
                     // Returns a new view on each call so each caller's RowFilter does not change

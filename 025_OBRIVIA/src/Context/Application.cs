@@ -31,8 +31,8 @@ namespace OBRIVIA.Context
                     if (_ConnectionStrings == null || numberOfCharacters > numberOfCharactersInFile)
                     {
                         _ConnectionStrings = new Dictionary<string, IConnectionString>();
-                        // Every entry gets the provider "System.Data.SqlClient", and a missing
-                        // value is stored as an empty string.
+                        // Each entry takes its provider from ConnectionStringProviders, else
+                        // "System.Data.SqlClient", and a missing value is stored as an empty string.
                         foreach (var cnn in connections.GetChildren())
                         {
                             _ConnectionStrings.Add(
@@ -40,7 +40,7 @@ namespace OBRIVIA.Context
                                 {
                                     ConnectionString = cnn.Value ?? "",
                                     Name = cnn.Key,
-                                    ProviderName = "System.Data.SqlClient"
+                                    ProviderName = _ConfigFile.GetSection("ConnectionStringProviders:" + cnn.Key).Value ?? "System.Data.SqlClient"
                                 }
                             );
                         }

@@ -111,7 +111,7 @@ namespace OBRIVIA.Data
 		{
 			// Columns without a default are filtered out, so the result holds only columns that
 			// have one.
-			return dm.DataTable("Select COLUMN_NAME, COLUMN_DEFAULT FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME=@TableName AND COLUMN_DEFAULT is not null", GetTableNameParameters(TableName));
+			return dm.DataTable("Select COLUMN_NAME, COLUMN_DEFAULT FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME=@TableName AND COLUMN_DEFAULT is not null AND COLUMN_DEFAULT <> 'NULL'", GetTableNameParameters(TableName));
 		}
 
 		private List<DbParameter> GetTableNameParameters(string name)
@@ -130,11 +130,11 @@ namespace OBRIVIA.Data
 				string sql = "";
 				DbDataReader objSchemaReader;
 
-				sql = string.Format("SELECT * FROM {0}", dm.QuoteName(tableName, schema)); 
+				sql = string.Format("SELECT * FROM {0}", dm.QuoteName(tableName, schema, "")); 
 				sql = dm.buildSentence(sql);
 				// SchemaOnly with KeyInfo returns column metadata and key flags without reading
 				// any rows.
-				using (objSchemaReader = this.GetDbCommand(sql, dm.doGetConnection()).ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo))
+				using (objSchemaReader = this.GetDbCommand(sql, dm.doGetConnection(true)).ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo))
 				{
 					// Get the schema
 					dtSchema = objSchemaReader.GetSchemaTable();
@@ -234,7 +234,7 @@ namespace OBRIVIA.Data
                 // and returns its column shape without fetching any rows.
                 SqlSentence = "SELECT * FROM (" + SqlSentence + ") X WHERE FALSE;";
 				SqlSentence = dm.buildSentence(SqlSentence);
-				DbCommand cmd = GetDbCommand(SqlSentence, dm.doGetConnection());
+				DbCommand cmd = GetDbCommand(SqlSentence, dm.doGetConnection(true));
 				if (@params != null)
 					cmd.Parameters.AddRange(@params.ToArray());
 

@@ -33,6 +33,10 @@ namespace OBRIVIA.Objects
         internal BaseCollection _ParentDefaults = new BaseCollection();
 
         #region Constructors
+        public EntityCollection()
+        {
+        }
+
         public EntityCollection(string CollectionName, ConfToken ConfToken) : this(CollectionName, "", ConfToken)
         {
         }

@@ -513,9 +513,12 @@ namespace OBRIVIA.Objects
             return _Write(Data.eDBAction.INSERT, doAudits, lastProcessName, lastAfterProcessName, checkSecurity);
         }
 
+        /// <summary>
+        /// Writes the object: a new one (no row read) is inserted, an existing one updated.
+        /// </summary>
         public bool Update(bool doAudits = true, string lastProcessName = null, string lastAfterProcessName = null, bool checkSecurity = true)
         {
-            return _Write(Data.eDBAction.UPDATE, doAudits, lastProcessName, lastAfterProcessName, checkSecurity);
+            return _Write(_IsNew ? Data.eDBAction.INSERT : Data.eDBAction.UPDATE, doAudits, lastProcessName, lastAfterProcessName, checkSecurity);
         }
 
         public bool Delete(bool doAudits = true, string lastProcessName = null, string lastAfterProcessName = null, bool checkSecurity = true)
