@@ -5,6 +5,7 @@ using Xunit;
 
 namespace dalneTro.Tests
 {
+    [Collection("TestConfToken Collection")]
     public class Part025_Context
     {
         [Fact]
