@@ -18,7 +18,6 @@ leftout=(
   dalneTro.ControllerTest.TestEditController
   dalneTro.ControllerTest.TestEntityController
   dalneTro.ControllerTest.TestPagesController
-  dalneTro.ControllerTest.TestDependencyController
 )
 filter=$(printf 'FullyQualifiedName!=%s&' "${leftout[@]}"); filter=${filter%&}
 out=$(mktemp)

@@ -4,6 +4,8 @@ using OBRIVIA.Context;
 using OBRIVIA.Interfaces.Datamanager;
 using OBRIVIA.Interfaces.Embedded;
 using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
 
 // The web program's start: the same services that the test fixture (013 TestConfToken) registers,
 // the controllers, and the static service provider that the code resolves services through.
@@ -20,10 +22,43 @@ builder.Services.AddSingleton<IDataProtectionProvider>(provider => DataProtectio
 builder.Services.AddSingleton<IApplication, Application>();
 builder.Services.AddSingleton<ICurrent, Current>();
 builder.Services.AddSingleton<IEmbedded, Embedded>();
+builder.Services.AddSingleton<IApplicationInfoProvider, ApplicationInfoProvider>();
+builder.Services.AddSingleton<OBRIVIA.Models.Setup.IInstallService, OBRIVIA.Setup.InstallService>();
+builder.Services.AddSingleton<OBRIVIA.Models.Setup.IUpdateService, OBRIVIA.Setup.UpdateService>();
+builder.Services.AddSingleton<DevExpress.XtraReports.Services.IReportProvider, OBRIVIA.UI.ReportProvider>();
 builder.Services.AddMemoryCache();
 builder.Services.AddSingleton<OBRIVIA.norveRia.IGlobalVars, OBRIVIA.Web.GlobalVars>();
 builder.Services.AddSignalR();
 builder.Services.AddSingleton<OBRIVIA.Interfaces.SignalR.Events.ISignalRProvider, ObriVia.SignalR.SignalRProvider>();
+// Sign-in: Identity's users on the configuration database (EF Core, MariaDB), the platform's user
+// and sign-in managers with its sign-in policy (licence and IP checks), and the bearer tokens that
+// a sign-in issues, signed with the installation's JwtSettings:SecretKey; a request that carries
+// one is the request of that user.
+string identityConnection = builder.Configuration.GetConnectionString("ConfConnectionString");
+builder.Services.AddDbContext<cyriMex.Identity.AppIdentityDbContext>(options => options.UseMySql(identityConnection, ServerVersion.AutoDetect(identityConnection)));
+builder.Services.AddScoped<OBRIVIA.Models.Identity.ISignInPolicy, OBRIVIA.Identity.ApplicationSignInPolicy>();
+builder.Services.AddIdentity<cyriMex.Identity.ApplicationUser, IdentityRole>()
+    .AddEntityFrameworkStores<cyriMex.Identity.AppIdentityDbContext>()
+    .AddUserManager<OBRIVIA.Identity.ApplicationUserManager<cyriMex.Identity.ApplicationUser>>()
+    .AddSignInManager<OBRIVIA.Identity.ApplicationSignInManager<cyriMex.Identity.ApplicationUser>>()
+    .AddDefaultTokenProviders();
+builder.Services.AddScoped<OBRIVIA.Identity.ITokenClaimsService, cyriMex.Identity.IdentityTokenClaimService>();
+// The mails the sign-in pages send (and any other sent with Config.MailClient) go through the
+// SMTP server of the MailSettings.
+builder.Services.AddSingleton<IMailClient, OBRIVIA.Mails.SmtpMailClient>();
+string jwtKey = builder.Configuration["JwtSettings:SecretKey"];
+builder.Services.AddAuthentication(options =>
+    {
+        options.DefaultAuthenticateScheme = Microsoft.AspNetCore.Authentication.JwtBearer.JwtBearerDefaults.AuthenticationScheme;
+        options.DefaultChallengeScheme = Microsoft.AspNetCore.Authentication.JwtBearer.JwtBearerDefaults.AuthenticationScheme;
+    })
+    .AddJwtBearer(options => options.TokenValidationParameters = new Microsoft.IdentityModel.Tokens.TokenValidationParameters
+    {
+        // Without a key no token is issued, and none is accepted.
+        IssuerSigningKey = string.IsNullOrEmpty(jwtKey) ? null : new Microsoft.IdentityModel.Tokens.SymmetricSecurityKey(System.Text.Encoding.ASCII.GetBytes(jwtKey)),
+        ValidateIssuer = false,
+        ValidateAudience = false
+    });
 // The request models' object-typed values (KeyValuePairs.Value …) reach the handlers as the plain
 // values Newtonsoft.Json reads, as the rest of the code uses it.
 builder.Services.AddControllers().AddNewtonsoftJson();
@@ -32,7 +67,15 @@ var app = builder.Build();
 
 OBRIVIA.ServiceProvider.Initialize(app.Services);
 
+app.UseAuthentication();
+app.UseAuthorization();
+
 app.MapControllers();
 app.MapHub<ObriVia.SignalR.genericHub>("/signalr");
+
+// The scheduled jobs (pNet_LoadJobs) start with the program, beside it. JobScheduler keeps them in
+// its SQL Server job store (Jobs_Qrtz_* tables), so on another database the start fails and says so.
+_ = Task.Run(() => OBRIVIA.QuartzSheduler.JobScheduler.Start(new OBRIVIA.Data.DataManager("ConfConnectionString", false, null, null, null)))
+    .ContinueWith(t => app.Logger.LogError(t.Exception.GetBaseException(), "The job scheduler did not start"), TaskContinuationOptions.OnlyOnFaulted);
 
 app.Run();

@@ -23,11 +23,14 @@ INSERT INTO `Settings` (`SettingName`, `SettingValue`) VALUES
   ('aadLoginEnabled', 'false'),
   ('aadRedirecturl', ''),
   ('aadTenant', ''),
+  ('apiSignPass', ''),
   ('AutoCreateIdentityTables', 'false'),
+  ('AutoUpdateBeta', 'false'),
   ('AutoUpdateCheckInterval', '0'),
   ('AutoUpdateEnable', 'false'),
   ('AutoUpdateLastCheckTimeStamp', '0'),
   ('AutoUpdatePackageId', ''),
+  ('AutoUpdateURL', ''),
   ('Azure_ContainerName', ''),
   ('Azure_FormRecognizer_EndPoint', ''),
   ('Azure_FormRecognizer_SubscriptionKey', ''),
@@ -55,6 +58,7 @@ INSERT INTO `Settings` (`SettingName`, `SettingValue`) VALUES
   ('LDAPDefaultRole', ''),
   ('MFA_cookie_duration', '0'),
   ('MFA_Type', ''),
+  ('OverrideUpdateVersion', ''),
   ('Passbook_AppleWWDRCACertificatePath', ''),
   ('Passbook_CertificatePassword', ''),
   ('Passbook_CertificatePath', ''),
@@ -73,7 +77,7 @@ INSERT INTO `Settings` (`SettingName`, `SettingValue`) VALUES
   ('SendinBlueIntegration', 'false'),
   ('SmptDeliveryFormat', ''),
   ('Translate', 'false'),
-  ('UserRegistrationDefaultCultureId', ''),
+  ('UserRegistrationDefaultCultureId', 'en-gb'),
   ('UserRegistrationDefaultProfile', ''),
   ('UserRegistrationDefaultRole', ''),
   ('WebAPI_Enabled', 'false');
@@ -181,3 +185,8 @@ INSERT INTO `Master_Tables` (`TableName`, `Descrip`, `ConnStringId`) VALUES
 -- The job 013 BasicTests.TestObjectSecurity reads through sysJob (inactive: the scheduler does not load it).
 INSERT INTO `Jobs` (`JobName`, `JobGroup`, `Descrip`, `Active`) VALUES
   ('UpdateNoticeBadge', 'OBRIVIA', 'Update notice badge', 0);
+
+-- The default template types the code reads by name (EnvironmentSettings.DefaultTemplates: 024 Edit's
+-- generic edit, list and parameter forms, List's generic list).
+INSERT INTO `Templates_Types` (`TypeId`) VALUES
+  ('edit'), ('list'), ('process_params'), ('report_params');

@@ -80,6 +80,13 @@ BEGIN
   SET `RETURN_VALUE` = 1;
 END$$
 
+-- Account.UnlockUser: ends the user's lockout
+CREATE PROCEDURE `pNet_UnlockUser`(OUT `RETURN_VALUE` INT, IN `UserId` VARCHAR(128))
+BEGIN
+  UPDATE `AspNetUsers` u SET u.`LockoutEnd` = NULL, u.`AccessFailedCount` = 0, u.`Locked` = 0 WHERE u.`Id` = UserId;
+  SET `RETURN_VALUE` = 1;
+END$$
+
 -- ApplicationSignInManager.LogUserLogin
 CREATE PROCEDURE `pNet_UserLoginLog`(OUT `RETURN_VALUE` INT, IN `UserName` VARCHAR(128), IN `IP` VARCHAR(128), IN `Browser` VARCHAR(4000), IN `Culture` VARCHAR(128), IN `Success` TINYINT(1), IN `ResultCode` VARCHAR(128), INOUT `CausesLockout` TINYINT(1))
 BEGIN
@@ -1410,7 +1417,7 @@ CREATE PROCEDURE `pNet_LoadPendingOutboxMails`(OUT `RETURN_VALUE` INT)
 BEGIN
   SELECT m.`Id`, m.`To`, m.`Subject`, m.`Body`, m.`FromEmail`, m.`ReplyTo`, m.`CC`, m.`FromName`, m.`CCO`
     FROM `Outbox_Mails` m WHERE m.`Status` = 0 ORDER BY m.`CreationDate`;
-  SELECT a.`MailId` AS `Id`, a.`Path`, a.`FileName`
+  SELECT a.`MailId`, a.`Path`, a.`FileName`
     FROM `Outbox_Mails_Attachments` a JOIN `Outbox_Mails` m ON m.`Id` = a.`MailId` WHERE m.`Status` = 0;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1725,6 +1732,57 @@ BEGIN
   SELECT u.`Id`, u.`UserName`, u.`Email`, u.`Name`, u.`SurName`, u.`NickName`, u.`CultureId`, u.`Avatar` FROM `AspNetUsers` u WHERE u.`Id` = `User`;
   SELECT l.`Date`, l.`Latitude`, l.`Longitude` FROM `Offline_Locations` l WHERE l.`UserId` = `User` ORDER BY l.`Date` DESC LIMIT 1;
   SELECT a.`AppName`, a.`Descrip`, a.`Logo`, a.`SyncDataProcessName` FROM `Offline_Apps` a WHERE a.`AppName` = AppName;
+  SET `RETURN_VALUE` = 1;
+END$$
+
+-- 007 BrisaVioProvider.ChatGPTUserCanExec: 1 when the user may use the assistant
+CREATE PROCEDURE `CG_ASSISTANT_SP_VLD_ACCESS`(OUT `RETURN_VALUE` INT, IN `CG_ASSISTANT_ID` VARCHAR(128), IN `USR_CODE` VARCHAR(128))
+BEGIN
+  SET `RETURN_VALUE` = EXISTS(SELECT 1 FROM `CG_ASSISTANT_USERS` u WHERE u.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID AND u.`USR_CODE` = USR_CODE);
+END$$
+
+-- 007 BrisaVioProvider.LoadAssistantSettings: the assistant (CG_ASSIS), its knowledge bases (RAG), the tables it may query (USERINFO) and its buttons (BUTTONS)
+CREATE PROCEDURE `CG_ASSISTANT_SP_QRY_SETTINT`(OUT `RETURN_VALUE` INT, IN `CG_ASSISTANT_ID` VARCHAR(128))
+BEGIN
+  SELECT a.`CG_ASSISTANT_ID`, a.`CG_ASSISTANT_NAME`, a.`DESCRIP`, a.`CG_ASSISTANT_ROL`, a.`CG_PROFILE_PHOTO`, a.`CGP_API_URL`, a.`CGP_TOKEN`,
+         a.`CAS_MODEL`, a.`CAS_REASONING`, a.`CAS_VERBOSITY`, a.`CAS_TEMPERATURE`, a.`CG_INTROMSG`, a.`CAS_TOOLS`, a.`CAS_PROMPT`,
+         a.`CG_CALL_PROCESS`, a.`CG_HAS_DB_ACCESS`, a.`CAS_CAN_RAG`, a.`CAS_CAN_WEB`, a.`ENG_TOKEN_LIMIT`, a.`ENG_STRUCTURE`, a.`ENG_NAME`,
+         a.`USC_CONNECTION`, a.`CG_CONTEXT_LEVEL`
+    FROM `CG_ASSISTANT` a
+   WHERE a.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID;
+  SELECT r.`OBJ_RAGCONFIG_ID`, r.`RCF_FULLDOCUMENT`, r.`CGD_DESCRIP`, r.`CGD_DIMEMSIONS`, r.`CGD_RAG_CONFIG_ID`, r.`CGD_MODEL`,
+         r.`CGD_MIN_WORDSPERSEGMENT`, r.`CGD_VECTOR_THRESHOLD`, r.`OBJ_NAME`, r.`CGD_PROPERTIES_TO_SEARCH`
+    FROM `CG_ASSISTANT_RAG` r
+   WHERE r.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID;
+  SELECT t.`CG_ASSISTANT_ID`, t.`USC_CONNECTION`, t.`TABLE_CATALOG`
+    FROM `CG_ASSISTANT_TABLES` t
+   WHERE t.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID;
+  SELECT b.`CG_ASSISTANT_ID`, b.`CG_BUTTON_ID`, b.`CG_BUTTON_PROMPT`, b.`CG_BUTTON_ICON`, b.`CG_BUTTON_TITLE`
+    FROM `CG_ASSISTANT_BUTTONS` b
+   WHERE b.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID
+   ORDER BY b.`CG_BUTTON_ID`;
+  SET `RETURN_VALUE` = 1;
+END$$
+
+-- 007 BrisaVioProvider.ComposeBaseTools: the tools (TOOLS) and the parameters of each type of tool (DETAIL)
+CREATE PROCEDURE `CG_TOOL_SP_QRY_TOOLS`(OUT `RETURN_VALUE` INT)
+BEGIN
+  SELECT t.`CG_TOOL_ID`, t.`CG_TYPE_OF_TOOL`, t.`DESCRIP`, t.`CG_REQ`
+    FROM `CG_TOOL` t
+   ORDER BY t.`CG_TOOL_ID`;
+  SELECT d.`CG_TYPE_OF_TOOL`, d.`CG_NAME`, d.`CG_TYPE`, d.`DESCRIP`, d.`CG_REQ`
+    FROM `CG_TOOL_DETAIL` d
+   ORDER BY d.`CG_TYPE_OF_TOOL`, d.`CG_NAME`;
+  SET `RETURN_VALUE` = 1;
+END$$
+
+-- 007 BrisaVioProvider.ComposeBaseTools: the parameters of a type of tool
+CREATE PROCEDURE `CG_TOOL_SP_QRY_DETAIL`(OUT `RETURN_VALUE` INT, IN `CG_TYPE_OF_TOOL` VARCHAR(128))
+BEGIN
+  SELECT d.`CG_TYPE_OF_TOOL`, d.`CG_NAME`, d.`CG_TYPE`, d.`DESCRIP`, d.`CG_REQ`
+    FROM `CG_TOOL_DETAIL` d
+   WHERE d.`CG_TYPE_OF_TOOL` = CG_TYPE_OF_TOOL
+   ORDER BY d.`CG_NAME`;
   SET `RETURN_VALUE` = 1;
 END$$
 

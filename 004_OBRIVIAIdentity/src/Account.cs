@@ -27,7 +27,7 @@ namespace OBRIVIA.Identity
         /// <summary>
         /// The request's user manager; like the OWIN one it replaced, it needs a live HttpContext.
         /// </summary>
-        private static ApplicationUserManager<ApplicationUser> UserManager => (ApplicationUserManager<ApplicationUser>)CurrentContext.RequestServices.GetService(typeof(ApplicationUserManager<ApplicationUser>));
+        internal static ApplicationUserManager<ApplicationUser> UserManager => (ApplicationUserManager<ApplicationUser>)CurrentContext.RequestServices.GetService(typeof(ApplicationUserManager<ApplicationUser>));
 
         /// <summary>
         /// The language and the translated texts of a sign-in page. Each entry of request.Texts

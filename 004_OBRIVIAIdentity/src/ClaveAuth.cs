@@ -9,9 +9,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web;
 using System.Security.Cryptography.X509Certificates;
-using OBRIVIA.Authentication.Identity;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.AspNet.Identity;
+using cyriMex.Identity;
+using Microsoft.AspNetCore.Identity;
 using System.Xml;
 using System.Security.Cryptography;
 using OBRIVIA.Caching;
@@ -31,7 +30,7 @@ namespace OBRIVIA.Identity
                 // The restriction check runs before anything else, so a restricted action fails
                 // even when the entity allows inserts; the throw lands in the catch below and is
                 // returned through ret.LastException.
-                if (Convert.ToBoolean(((dynamic)HttpContext.Current.ApplicationInstance).IsActionRestricted("AOTHPYPAMP")))
+                if (IdentityHelper.IsActionRestricted("AOTHPYPAMP"))
                     throw new InvalidOperationException(oTrans.Translate("ACTION_NOT_ALLOWED", eTranslation_Areas.USR));
                 #region Check settings.
 
@@ -50,7 +49,7 @@ namespace OBRIVIA.Identity
                 #region Create User.
 
                 //create the ApplicationUserManager.
-                ApplicationUserManager userManager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
+                ApplicationUserManager<ApplicationUser> userManager = Account.UserManager;
 
                 //Create the ApplicationUser.
                 ApplicationUser user = new ApplicationUser()
@@ -72,7 +71,7 @@ namespace OBRIVIA.Identity
                 };
 
                 //Create the user.
-                IdentityResult IdEntityResult = userManager.Create(user);
+                IdentityResult IdEntityResult = userManager.CreateAsync(user).Result;
 
                 //Checks the creation of the User.
                 if (!IdEntityResult.Succeeded)

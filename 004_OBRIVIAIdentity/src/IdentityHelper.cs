@@ -15,5 +15,15 @@ namespace OBRIVIA.Identity
             string site = request == null ? "" : request.Scheme + "://" + request.Host + request.PathBase;
             return site + "/Account/Confirm?userId=" + HttpUtility.UrlEncode(userId) + "&token=" + HttpUtility.UrlEncode(code);
         }
+
+        /// <summary>
+        /// Whether the application restricts the action with this code. The application instance
+        /// that answered it under System.Web has no counterpart here, so the restriction can't be
+        /// evaluated, and an action that can't be cleared stays restricted.
+        /// </summary>
+        public static bool IsActionRestricted(string action)
+        {
+            return true;
+        }
     }
 }

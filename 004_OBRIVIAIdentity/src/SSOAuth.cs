@@ -6,9 +6,8 @@ using static OBRIVIA.Processing.ProcessManager;
 using System;
 using System.Collections.Generic;
 using System.Web;
-using OBRIVIA.Authentication.Identity;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.AspNet.Identity;
+using cyriMex.Identity;
+using Microsoft.AspNetCore.Identity;
 using OBRIVIA.Caching;
 
 namespace OBRIVIA.Identity
@@ -23,7 +22,7 @@ namespace OBRIVIA.Identity
             {
                 // The restriction check runs first and throws into the catch, so a restricted
                 // action always ends with ret.Success false and the exception stored.
-                if (Convert.ToBoolean(((dynamic)HttpContext.Current.ApplicationInstance).IsActionRestricted("AOTHPYPAMP")))
+                if (IdentityHelper.IsActionRestricted("AOTHPYPAMP"))
                     throw new InvalidOperationException(oTrans.Translate("ACTION_NOT_ALLOWED", eTranslation_Areas.USR));
                 #region Check settings.
 
@@ -41,7 +40,7 @@ namespace OBRIVIA.Identity
                 #region Create User.
 
                 //create the ApplicationUserManager.
-                ApplicationUserManager userManager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
+                ApplicationUserManager<ApplicationUser> userManager = Account.UserManager;
 
                 //Create the ApplicationUser.
                 ApplicationUser user = new ApplicationUser()
@@ -63,7 +62,7 @@ namespace OBRIVIA.Identity
                 };
 
                 //Create the user.
-                IdentityResult IdEntityResult = userManager.Create(user);
+                IdentityResult IdEntityResult = userManager.CreateAsync(user).Result;
 
                 //Checks the creation of the User.
                 if (!IdEntityResult.Succeeded)

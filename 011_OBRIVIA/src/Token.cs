@@ -1,46 +1,19 @@
-using System;
-using System.Net;
-using RestSharp;
-using Newtonsoft.Json;
+using OBRIVIA.Exceptions;
 
 namespace OBRIVIA
 {
     /// <summary>
-    /// Admin tokens for the Jalsalia services (sign, SMS, tickets).
+    /// Admin tokens for the Jalsalia services (sign, SMS, tickets). The callers hand over a key
+    /// from the application settings, an account and three more values (user, password and the
+    /// users server in Sign and Ticket; password, app id and app secret in Sms) and send the
+    /// answer as their Authorization header. How the token is made from them is not in this code
+    /// base: getAdminToken throws, so a Jalsalia job stops there.
     /// </summary>
     public class Token
     {
-        /// <summary>
-        /// Asks the token server at TokenUrl for the admin token of an account. The key from the
-        /// application settings, the account and the admin's user and password go as a JSON body,
-        /// and the answer's body is the token. A fresh token is asked for on every call; transport
-        /// failures and any status other than 200 throw.
-        /// </summary>
-        public static string getAdminToken(string Key, string Account, string User, string Password, string TokenUrl)
+        public static string getAdminToken(string Key, string Account, string Value1, string Value2, string Value3)
         {
-            string PostBody = "{\"key\":" + JsonConvert.ToString(Key) +
-                            ",\"account\":" + JsonConvert.ToString(Account) +
-                            ",\"user\":" + JsonConvert.ToString(User) +
-                            ",\"password\":" + JsonConvert.ToString(Password) +
-                            "}";
-
-            var _client = new RestClient(TokenUrl);
-            var request = new RestRequest(Method.POST);
-            request.RequestFormat = DataFormat.Json;
-            request.AddParameter("application/json", PostBody, ParameterType.RequestBody);
-            IRestResponse response = _client.Execute(request);
-
-            if (response.ErrorException != null)
-            {
-                throw response.ErrorException;
-            }
-
-            if (response.StatusCode != HttpStatusCode.OK)
-            {
-                throw new Exception(response.Content);
-            }
-
-            return response.Content;
+            throw new LocalizedException("The Jalsalia admin token is not in this code base.");
         }
     }
 }

@@ -45,7 +45,7 @@ namespace OBRIVIA.Mails
 
             DataManager dm = new DataManager("ConfConnectionString", false, null, null, null);
 
-            if ((int)dm.GetValue(string.Format("Select count(*) as Cuenta from Mails_Folders_Accounts where MailAccountId='{0}'", EscapeSql(EmailAccount.MailAccountId)), null) == 0)
+            if (Convert.ToInt32(dm.GetValue(string.Format("Select count(*) as Cuenta from Mails_Folders_Accounts where MailAccountId='{0}'", EscapeSql(EmailAccount.MailAccountId)), null)) == 0)
             {
                 using (Imap mailclient = new Imap())
                 {
@@ -104,7 +104,7 @@ namespace OBRIVIA.Mails
                     SyncError = Util.ConvertToBoolean(folder["Error"])
                 };
 
-                if ((int)dm.GetValue(string.Format("Select count(*) as Cuenta From Mails_Folders_Accounts INNER JOIN Mails_Folders ON Mails_Folders_Accounts.FolderId = Mails_Folders.FolderId where MailAccountId='{0}' and Parent='{1}'", EscapeSql(EmailAccount.MailAccountId), EscapeSql(folder["FolderId"])), null) > 0)
+                if (Convert.ToInt32(dm.GetValue(string.Format("Select count(*) as Cuenta From Mails_Folders_Accounts INNER JOIN Mails_Folders ON Mails_Folders_Accounts.FolderId = Mails_Folders.FolderId where MailAccountId='{0}' and Parent='{1}'", EscapeSql(EmailAccount.MailAccountId), EscapeSql(folder["FolderId"])), null)) > 0)
                 {
                     fld.Folders = GetFoldersSQL(EmailAccount, dm, folder["FolderId"].ToString());
                 }
@@ -1081,7 +1081,7 @@ namespace OBRIVIA.Mails
                 }
             }
 
-            if((int)dm.GetValue("Select COUNT(*) From Mails INNER JOIN Mails_Objects ON Mails.MessageId = Mails_Objects.MessageId Where Mails.HeaderMessageId = '" + EscapeSql(mailHeader.MessageId) + "'", null) > 0)
+            if(Convert.ToInt32(dm.GetValue("Select COUNT(*) From Mails INNER JOIN Mails_Objects ON Mails.MessageId = Mails_Objects.MessageId Where Mails.HeaderMessageId = '" + EscapeSql(mailHeader.MessageId) + "'", null)) > 0)
             {
                 mailHeader.IsLink = true;
             }
@@ -1128,14 +1128,14 @@ namespace OBRIVIA.Mails
 
             if (dm == null) dm = new DataManager("ConfConnectionString", false, null, null, null);
 
-            if ((int)dm.GetValue(string.Format("Select count(*) as Cuenta from Mails_Objects where MessageId='{0}' and ObjectName='{1}'", EscapeSql(MessageId), EscapeSql(Objectname)), null) == 0)
+            if (Convert.ToInt32(dm.GetValue(string.Format("Select count(*) as Cuenta from Mails_Objects where MessageId='{0}' and ObjectName='{1}'", EscapeSql(MessageId), EscapeSql(Objectname)), null)) == 0)
             {
                 IMail mail = email;
                 MailItem mailItem = _GetEmail(EmailAccount, MessageId, true, dm, mail);
 
-                if ((int)dm.GetValue(string.Format("Select count(*) as Cuenta from Mails where MessageId='{0}'", EscapeSql(MessageId)), null) > 0)
+                if (Convert.ToInt32(dm.GetValue(string.Format("Select count(*) as Cuenta from Mails where MessageId='{0}'", EscapeSql(MessageId)), null)) > 0)
                 {
-                    if ((int)dm.GetValue(string.Format("Select count(*) as Cuenta from Mails_Attachments where MessageId='{0}'", EscapeSql(MessageId)), null) == 0)
+                    if (Convert.ToInt32(dm.GetValue(string.Format("Select count(*) as Cuenta from Mails_Attachments where MessageId='{0}'", EscapeSql(MessageId)), null)) == 0)
                     {
                         DownloadAttachments(dm, mailItem, Objectname, MessageId, aConfToken);
                     }

@@ -65,7 +65,7 @@ namespace OBRIVIA.Mails
 
             if (!Convert.IsDBNull(Attachments))
             {
-                foreach (dynamic attach in JsonSerializer.Deserialize<List<object>>(Attachments.ToString()))
+                foreach (dynamic attach in JsonSerializer.Deserialize<List<Dictionary<string, object>>>(Attachments.ToString()))
                 {
                     if (attach != null)
                     {
@@ -183,7 +183,7 @@ namespace OBRIVIA.Mails
 
             if (!Convert.IsDBNull(Attachments))
             {
-                foreach (dynamic attach in JsonSerializer.Deserialize<List<object>>(Attachments.ToString()))
+                foreach (dynamic attach in JsonSerializer.Deserialize<List<Dictionary<string, object>>>(Attachments.ToString()))
                 {
                     if (attach != null)
                     {
@@ -300,7 +300,7 @@ namespace OBRIVIA.Mails
 
             if (!Convert.IsDBNull(Attachments))
             {
-                foreach (dynamic attach in JsonSerializer.Deserialize<List<object>>(Attachments.ToString()))
+                foreach (dynamic attach in JsonSerializer.Deserialize<List<Dictionary<string, object>>>(Attachments.ToString()))
                 {
                     if (attach != null)
                     {
@@ -609,7 +609,7 @@ namespace OBRIVIA.Mails
 
             if (!Convert.IsDBNull(Attachments))
             {
-                foreach (dynamic attach in JsonSerializer.Deserialize<List<object>>(Attachments.ToString()))
+                foreach (dynamic attach in JsonSerializer.Deserialize<List<Dictionary<string, object>>>(Attachments.ToString()))
                 {
                     if (attach != null)
                     {

@@ -177,7 +177,7 @@ namespace OBRIVIA
                                     }
                                 }
                             }
-                            JSONString += System.Text.Json.JsonSerializer.Serialize(dt) + ",";
+                            JSONString += Newtonsoft.Json.JsonConvert.SerializeObject(dt) + ",";
                         }
 
                         // Removes the trailing comma. A workbook with no sheets would remove the

@@ -129,7 +129,7 @@ namespace OBRIVIA.UI
 
             try
             {
-                String fullPath = RootPath + "\\" + NewFolderName;
+                String fullPath = System.IO.Path.Combine(RootPath, NewFolderName);
                 if(System.IO.Directory.Exists(fullPath))
                 {
                     throw new OBRIVIA.Exceptions.LocalizedException("Folder already exists", Exceptions.LocalizedException.SeverityTypes.Error, null);

@@ -216,7 +216,7 @@ public class Rss
 					{
 						Id = topVersionInfo.First()["id"].ToString(),
 						IconUrl = topVersionInfo.First()["iconUrl"].ToString(),
-						Versions = System.Text.Json.JsonSerializer.Serialize(topVersionInfo)
+						Versions = JsonConvert.SerializeObject(topVersionInfo)
 					};
 				}
 				else

@@ -31,5 +31,18 @@ namespace OBRIVIA.Backend.Controllers
                 });
             }
         }
+
+        /// <summary>
+        /// A service's HTTP answer, passed on as it came: its status code and its body.
+        /// </summary>
+        protected static ContentResult Answer(HttpResponseMessage message)
+        {
+            return new ContentResult
+            {
+                StatusCode = (int)message.StatusCode,
+                ContentType = message.Content.Headers.ContentType?.ToString(),
+                Content = message.Content.ReadAsStringAsync().GetAwaiter().GetResult()
+            };
+        }
     }
 }

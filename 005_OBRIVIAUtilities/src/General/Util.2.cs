@@ -677,12 +677,12 @@ namespace OBRIVIA.Utilities.General
                     // CopyTo does not overwrite, so copying into a folder that already has a file
                     // of the same name fails. The whole copy is then aborted, and files already
                     // copied are kept.
-                    fi.CopyTo(aDirDst.FullName + @"\" + fi.Name);
+                    fi.CopyTo(System.IO.Path.Combine(aDirDst.FullName, fi.Name));
                 }
 
                 foreach (DirectoryInfo di in aDirOrg.GetDirectories())
                 {
-                    DirectoryInfo xx = new DirectoryInfo(aDirDst.FullName + @"\" + di.Name);
+                    DirectoryInfo xx = new DirectoryInfo(System.IO.Path.Combine(aDirDst.FullName, di.Name));
                     DirCopy(di, xx);
                 }
             }

@@ -415,27 +415,27 @@ namespace Obrivia
 
                 mng.ExecuteStored("CG_QUEUE_SP_INS_RESPONSE", new BaseCollection()
                 {
-                    { "@RESPONSE_OPENAI_ID", reqId},
-                    { "@CG_CHAT_ID", chatId},
-                    { "@CG_CONVERSATIONTYPE", conversationType},
-                    { "@CGQ_USR_CODE", userId},
-                    { "@CG_ASSISTANT_ID", asst.AssistantId},
-                    { "@CGQ_MODEL", asst.Model},
-                    { "@CGQ_ROLE", asst.SystemPrompt},
-                    { "@CGQ_CONTENT", prompt},
-                    { "@CGQ_LASTUSERMSG", lastUserMsg},
-                    { "@API_RESPONSE", respMsg},
-                    { "@CGQ_MANUALRESPONSE", manualAnswer},
-                    { "@CGQ_TOOLCALL", toolCall},
-                    { "@CGQ_TOKENS_USED", totalTokens},
-                    { "@CGQ_QUEUE_TIME", calcAmount},
-                    { "@CCH_REQUESTBODY", requestBody},
-                    { "@CGQ_HTTP_RESULT", httpResult},
-                    { "@CGQ_HAS_ERROR", (res is not null && res.IsError || !string.IsNullOrEmpty(exceptionMessage))},
-                    { "@CGQ_ERROR_MSG", exceptionMessage},
-                    { "@CGQ_USERPHOTO", finalAvatar},
-                    { "@CGQ_USERDESCRIP", userDescription},
-                    { "@CG_ASSISTANT_NAME", asst.Name},
+                    { "RESPONSE_OPENAI_ID", reqId},
+                    { "CG_CHAT_ID", chatId},
+                    { "CG_CONVERSATIONTYPE", conversationType},
+                    { "CGQ_USR_CODE", userId},
+                    { "CG_ASSISTANT_ID", asst.AssistantId},
+                    { "CGQ_MODEL", asst.Model},
+                    { "CGQ_ROLE", asst.SystemPrompt},
+                    { "CGQ_CONTENT", prompt},
+                    { "CGQ_LASTUSERMSG", lastUserMsg},
+                    { "API_RESPONSE", respMsg},
+                    { "CGQ_MANUALRESPONSE", manualAnswer},
+                    { "CGQ_TOOLCALL", toolCall},
+                    { "CGQ_TOKENS_USED", totalTokens},
+                    { "CGQ_QUEUE_TIME", calcAmount},
+                    { "CCH_REQUESTBODY", requestBody},
+                    { "CGQ_HTTP_RESULT", httpResult},
+                    { "CGQ_HAS_ERROR", (res is not null && res.IsError || !string.IsNullOrEmpty(exceptionMessage))},
+                    { "CGQ_ERROR_MSG", exceptionMessage},
+                    { "CGQ_USERPHOTO", finalAvatar},
+                    { "CGQ_USERDESCRIP", userDescription},
+                    { "CG_ASSISTANT_NAME", asst.Name},
                 });
             }
             catch (Exception ex)
@@ -474,10 +474,10 @@ namespace Obrivia
             {
                 DataSet rDataSet = new DataSet();
                 var param = new BaseCollection();
-                param.Add("@CG_ASSISTANT_ID", assistantId);
+                param.Add("CG_ASSISTANT_ID", assistantId);
 
                 var assistantObj = new ChatGPTAssistant();
-                if (rDataManager.ExecuteStoredResult("CG_ASSISTANT_SP_QRY_SETTINT", param, ref rDataSet, "CG_ASSIS"))
+                if (rDataManager.ExecuteStoredResult("CG_ASSISTANT_SP_QRY_SETTINT", param, ref rDataSet, "CG_ASSIS,RAG,USERINFO,BUTTONS"))
                 {
                     Translator assistantTranslator = new Translator();
                     foreach (DataRow row in rDataSet.Tables["CG_ASSIS"].Rows)
@@ -645,7 +645,7 @@ In addition, if a object creation is not avalible, you can create it and populat
                 var mngr = new DataManager("DefaultConnection", false);
                 DataTable ProcessTable = new DataTable();
                 var param = new BaseCollection();
-                param.Add("@CG_ASSISTANT_ID", assistant.AssistantId);
+                param.Add("CG_ASSISTANT_ID", assistant.AssistantId);
                 mngr.ExecuteStoredResult("CG_ASSISTANT_FUNCTIONS__SP_QRY_EXPTOXLS", param, ref ProcessTable);
                 if (ProcessTable.Rows.Count > 0)
                 {
@@ -727,7 +727,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                 var returnValue = new List<ChatGPTTool>();
                 DataSet toolsDataSet = new DataSet();
                 var param = new BaseCollection();
-                if (rDataManager.ExecuteStoredResult("CG_TOOL_SP_QRY_TOOLS", param, ref toolsDataSet, "TOOLS"))
+                if (rDataManager.ExecuteStoredResult("CG_TOOL_SP_QRY_TOOLS", param, ref toolsDataSet, "TOOLS,DETAIL"))
                 {
                     if (toolsDataSet.Tables["TOOLS"].Rows.Count == 0)
                     {
@@ -742,7 +742,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                         if (availableInPrompText.Any(X => X == typeOfTool) || availableToolsArray.Any(x => x == row["CG_TOOL_ID"].ToString()))
                         {
                             param = new BaseCollection();
-                            param.Add("@CG_TYPE_OF_TOOL", typeOfTool);
+                            param.Add("CG_TYPE_OF_TOOL", typeOfTool);
                             if (rDataManager.ExecuteStored("CG_TOOL_SP_QRY_DETAIL", param))
                             {
                                 var tempTool = new ChatGPTTool();
@@ -838,8 +838,8 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
             {
 
                 BaseCollection param = new BaseCollection();
-                param.Add("@USC_CONNECTION", row["USC_CONNECTION"].ToString());
-                param.Add("@TABLE_CATALOG", row["TABLE_CATALOG"].ToString());
+                param.Add("USC_CONNECTION", row["USC_CONNECTION"].ToString());
+                param.Add("TABLE_CATALOG", row["TABLE_CATALOG"].ToString());
 
                 List<string> tableslist = new List<string>();
                 if (management.ExecuteStoredResult("usp_SYS_QRY_TABLESTRUCTURE", param, ref rDataSet, "sysTable"))
@@ -1091,9 +1091,9 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                 DataTable Fields = null;
                 var coll = new BaseCollection()
                 {
-                    { "@OBJ_100_ID",  Entity["OBJ_100_ID"]},
-                    { "@CG_ASSISTANT_ID",  Entity["CG_ASSISTANT_ID"] },
-                    { "@SHOW_ONLY_VISIBLE",  false }
+                    { "OBJ_100_ID",  Entity["OBJ_100_ID"]},
+                    { "CG_ASSISTANT_ID",  Entity["CG_ASSISTANT_ID"] },
+                    { "SHOW_ONLY_VISIBLE",  false }
                 };
                 ObjectPropertyCollection objProperty = new EntityObject(Entity["OBJ_100_ID"].ToString(), Ret.ConfToken).Properties();
 
@@ -1195,7 +1195,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
             {
                 DataSet rDataSet = null;
                 var param = new BaseCollection();
-                param.Add("@CG_ASSISTANT_ID", assistantId);
+                param.Add("CG_ASSISTANT_ID", assistantId);
                 if (rDataManager.ExecuteStoredResult("CG_ASSISTANT_SP_QRY_OBJTOOLS", param, ref rDataSet, "TOOLS"))
                 {
                     if (rDataSet == null || rDataSet.Tables.Count == 0)
@@ -1261,9 +1261,9 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                             DataSet rDataSet1 = new DataSet();
 
                             param = new BaseCollection();
-                            param.Add("@OBJ_100_ID", objEntity.Name);
-                            param.Add("@CG_ASSISTANT_ID", assistantId);
-                            param.Add("@SHOW_ONLY_VISIBLE", true);
+                            param.Add("OBJ_100_ID", objEntity.Name);
+                            param.Add("CG_ASSISTANT_ID", assistantId);
+                            param.Add("SHOW_ONLY_VISIBLE", true);
 
                             if (rDataManager.ExecuteStoredResult("CG_ASSISTANT_SP_QRY_OBJECTFIELDS", param, ref rDataSet1, "TOOLS"))
                             {
@@ -1373,7 +1373,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
             try
             {
                 var param = new BaseCollection();
-                param.Add("@CG_ASSISTANT_ID", assistantId);
+                param.Add("CG_ASSISTANT_ID", assistantId);
                 DataSet rDataSet = new DataSet();
 
                 if (!rDataManager.ExecuteStoredResult("CG_ASSISTANT_SP_QRY_PROCESS", param, ref rDataSet, "ASSISTPROCESS"))
@@ -1385,7 +1385,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                 {
 
                     param = new BaseCollection();
-                    param.Add("@PROCESSNAME", rRow["ENT_ENTITY"].ToString());
+                    param.Add("PROCESSNAME", rRow["ENT_ENTITY"].ToString());
                     DataSet functionFields = new DataSet();
                     if (rDataManager.ExecuteStoredResult("CG_ASSISTANT_SP_QRY_PROCESSFIELDS", param, ref functionFields, "FUNC"))
                     {
@@ -1869,8 +1869,8 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
 
                 var Coll = new BaseCollection()
                 {
-                    { "@CG_ASSISTANT_ID", settingId },
-                    { "@USR_CODE", userId }
+                    { "CG_ASSISTANT_ID", settingId },
+                    { "USR_CODE", userId }
                 };
 
 
@@ -2076,7 +2076,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
             {
                 var Coll = new BaseCollection()
                 {
-                    { "@CG_ASSISTANT_ID", fatherAssistantId },
+                    { "CG_ASSISTANT_ID", fatherAssistantId },
                     { "CGF_FUNCTION_NAME", sonAssistantId }
                 };
 

@@ -101,6 +101,8 @@ public class TestConfToken
         services.AddSingleton<ICurrent, Current>();
         services.AddSingleton<IMemoryCache, MemoryCache>();
         services.AddSingleton<IEmbedded, Embedded>();
+        services.AddSingleton<IApplicationInfoProvider, ApplicationInfoProvider>();
+        services.AddSingleton<OBRIVIA.Models.Setup.IUpdateService, OBRIVIA.Setup.UpdateService>();
         services.AddMemoryCache();
 
         ServiceProvider = services.BuildServiceProvider();

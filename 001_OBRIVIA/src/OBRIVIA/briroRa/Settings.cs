@@ -73,5 +73,18 @@ namespace OBRIVIA.briroRa
             }
         }
 
+        /// <summary>
+        /// Whether the Cl@ve sign-in is configured, with the post form of its request when it is.
+        /// The names of the settings it needs are in this part's hidden-string table, which is not
+        /// decoded here, so none can be checked: it answers "not configured", with setting naming
+        /// the Cl@ve sign-in and no post form.
+        /// </summary>
+        public static bool CheckAppSettings(string requestId, bool generateCert, out string setting, out string postform, Microsoft.AspNetCore.Http.HttpContext httpContext)
+        {
+            setting = "Cl@ve";
+            postform = null;
+            return false;
+        }
+
     }
 }

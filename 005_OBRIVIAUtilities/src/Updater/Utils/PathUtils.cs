@@ -16,14 +16,15 @@ namespace OBRIVIA.Utilities.Updater.Utils
     {
         /// <summary>
         /// Builds the base path of a NuGet package based on its namespace and type.
-        /// This path is typically under: C:\ObriviaPackages\{package}
+        /// This path is typically under: C:\ObriviaPackages\{package} (on other systems, under the
+        /// temporary folder).
         /// </summary>
         /// <param name="packageNamespace">The root namespace or project identifier.</param>
         /// <param name="packageType">The type of package (Backend, Frontend, Library, Database, Updater).</param>
         /// <returns>Full path for the package root directory.</returns>
         public static string BuildPackageBasePath(string packageNamespace, AvailableNuGetPackages packageType)
         {
-            return Path.Combine(Path.Combine("C:", "ObriviaPackages"), $"{packageNamespace}.{packageType.Name()}");
+            return Path.Combine(Path.Combine(OperatingSystem.IsWindows() ? @"C:\" : Path.GetTempPath(), "ObriviaPackages"), $"{packageNamespace}.{packageType.Name()}");
         }
 
         /// <summary>

@@ -389,8 +389,25 @@ namespace OBRIVIA.Objects
         public Template GetTemplateType(string TemplateType, int Page, int PageSize, string AdditionalWhere, List<galtaVex.PropertyOrder> OrderInfo, string ViewId = null, bool WithoutData = false, Dictionary<string, TemplateGroup> GroupsInfo = null, KeyValuePairs[] Defaults = null)
         {
             Template source = EntityObject._DefaultOfType(GetTemplateList(TemplateType), TemplateType);
-            Template t = source == null ? new Template { Id = "generic", ObjectName = _Name, TemplateType = TemplateType } : source.Clone();
+            Template t = source == null ? _GenericTemplate(TemplateType) : source.Clone();
             return _Fill(t, WithoutData, ref OrderInfo, Page, PageSize, AdditionalWhere, ViewId, GroupsInfo, Defaults);
+        }
+
+        /// <summary>
+        /// With none of the type, the generic template: the type's default template
+        /// (EnvironmentSettings.DefaultTemplates), as List builds it for a module with no collection.
+        /// </summary>
+        private Template _GenericTemplate(string TemplateType)
+        {
+            Template t = new Template { Id = "generic", ObjectName = _Name, TemplateType = TemplateType };
+            if (_ConfToken.EnvironmentSettings.DefaultTemplates.TryGetValue(TemplateType, out DefaultTemplate d))
+            {
+                t.Body = d.Body;
+                t.Header = d.Header;
+                t.Footer = d.Footer;
+                t.Description = d.Description;
+            }
+            return t;
         }
 
         /// <summary>

@@ -350,7 +350,9 @@ namespace OBRIVIA.Objects
                 _LastException = null;
                 if (UpdateType is not null && UpdateType != ObjectSettings.eUpdateType.Standard)
                 {
-                    return _ExecuteStored(Util.IsBlank(StoredProcName) ? _Configuration.InsertProcessName : StoredProcName, UpdateType);
+                    _ExecuteStored(Util.IsBlank(StoredProcName) ? _Configuration.InsertProcessName : StoredProcName, UpdateType);
+                    _IsNew = false;
+                    return true;
                 }
                 List<string> cols = new List<string>();
                 List<string> vals = new List<string>();
@@ -402,7 +404,6 @@ namespace OBRIVIA.Objects
                     _Execute(sql, prms);
                 }
                 _IsNew = false;
-                _Where = GetWhereKeys();
                 return true;
             }
             catch (Exception ex)
@@ -473,7 +474,9 @@ namespace OBRIVIA.Objects
                 _LastException = null;
                 if (UpdateType is not null && UpdateType != ObjectSettings.eUpdateType.Standard)
                 {
-                    return _ExecuteStored(Util.IsBlank(StoredProcName) ? _Configuration.DeleteProcessName : StoredProcName, UpdateType);
+                    _ExecuteStored(Util.IsBlank(StoredProcName) ? _Configuration.DeleteProcessName : StoredProcName, UpdateType);
+                    _IsNew = true;
+                    return true;
                 }
                 List<DbParameter> prms = new List<DbParameter>();
                 string sql = "DELETE FROM " + _QuotedTable(aTableName) + " WHERE " + _KeyWhereParams(prms);

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Text;
@@ -49,11 +50,13 @@ namespace cyriMex.Identity
     {
         private readonly UserManager<ApplicationUser> _userManager;
         private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly IConfiguration _configuration;
 
-        public IdentityTokenClaimService(UserManager<ApplicationUser> userManager, IHttpContextAccessor httpContextAccessor)
+        public IdentityTokenClaimService(UserManager<ApplicationUser> userManager, IHttpContextAccessor httpContextAccessor, IConfiguration configuration)
         {
             _userManager = userManager;
             _httpContextAccessor = httpContextAccessor;
+            _configuration = configuration;
         }
 
         /// <summary>
@@ -62,7 +65,8 @@ namespace cyriMex.Identity
         public async Task<string> GetTokenAsync(string userName)
         {
             var tokenHandler = new JwtSecurityTokenHandler();
-            var key = Encoding.ASCII.GetBytes("PLACEHOLDER_JWT_SIGNING_KEY_AT_LEAST_32_BYTES_LONG");
+            // The signing key is the installation's own (JwtSettings:SecretKey in the settings).
+            var key = Encoding.ASCII.GetBytes(_configuration["JwtSettings:SecretKey"] ?? "");
             var user = await _userManager.FindByNameAsync(userName);
             if (user == null)
                 throw new UserNotFoundException(userName);

@@ -1,4 +1,4 @@
-using OBRIVIA.fenriTro;
+using BrisaVio.Assistant;
 
 namespace OBRIVIA.Backend.Models.ui
 {
@@ -12,7 +12,7 @@ namespace OBRIVIA.Backend.Models.ui
 
         public class RequestChatGPT
         {
-            public ChatGPTSettingDefinition Chat { get; set; } = new ChatGPTSettingDefinition();
+            public ChatGPTAssistant Chat { get; set; } = new ChatGPTAssistant();
             /// <summary>
             /// Defaults to an empty string, so an omitted value is never null.
             /// </summary>

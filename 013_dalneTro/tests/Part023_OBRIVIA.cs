@@ -1,0 +1,334 @@
+using System.Data;
+using System.Data.Common;
+using System.Text;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Moq;
+using MySql.Data.MySqlClient;
+using OBRIVIA.Data;
+using OBRIVIA.Processing;
+using OBRIVIA.QuartzSheduler;
+using OBRIVIA.Utilities.General;
+using Quartz;
+using Xunit;
+
+namespace dalneTro.Tests
+{
+    /// <summary>
+    /// 023's process methods, run by name through ProcessManager as a process of the
+    /// configuration (ClassName, MethodName) calls them, and its scheduled job.
+    /// </summary>
+    [Collection("TestConfToken Collection")]
+    public class Part023_OBRIVIA
+    {
+        private readonly TestConfToken _fixture;
+
+        public Part023_OBRIVIA(TestConfToken fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private static List<DbParameter> Params((string Name, object Value)[] values) =>
+            values.Select(v => (DbParameter)new MySqlParameter(v.Name, v.Value ?? DBNull.Value)).ToList();
+
+        private static void Sql(string sentence, params (string Name, object Value)[] values)
+        {
+            var dm = new DataManager("ConfConnectionString");
+            try
+            {
+                dm.ExecuteSql(sentence, Params(values));
+                Assert.Null(dm.LastException);
+            }
+            finally
+            {
+                dm.Close();
+            }
+        }
+
+        private static DataTable Rows(string sentence, params (string Name, object Value)[] values)
+        {
+            var dm = new DataManager("ConfConnectionString");
+            try
+            {
+                return dm.DataTable(sentence, Params(values));
+            }
+            finally
+            {
+                dm.Close();
+            }
+        }
+
+        // A process of the configuration (TypeId 1, Dllprocess) that calls ClassName.MethodName.
+        private static void AddProcess(string name, string className, string methodName)
+        {
+            Sql("DELETE FROM Processes WHERE ProcessName=@n", ("@n", name));
+            Sql("INSERT INTO Processes (ProcessName, ProcessDescrip, TypeId, ClassName, MethodName, ConnStringId) VALUES (@n, @n, 1, @c, @m, 'ConfConnectionString')",
+                ("@n", name), ("@c", className), ("@m", methodName));
+        }
+
+        private static void RemoveProcess(string name) => Sql("DELETE FROM Processes WHERE ProcessName=@n", ("@n", name));
+
+        private ProcessManager.ProcessHelper Run(string name, params (string Key, object Value)[] values)
+        {
+            KeyValuePairs[] pars = values.Select(v => new KeyValuePairs(v.Key, v.Value)).ToArray();
+            return new ProcessManager(name, _fixture._conftoken).runProcessChain(null, pars);
+        }
+
+        [Fact]
+        public void ContextVariableIsSetByNameAndANullNameFails()
+        {
+            AddProcess("Part023.UpdateContextVar", "OBRIVIA.SysProcess", "UpdateContextVar");
+            try
+            {
+                var ret = Run("Part023.UpdateContextVar", ("contextName", "Part023"), ("Value", "it's"));
+                Assert.True(ret.Success);
+                Assert.Equal("it's", _fixture._conftoken.UserSecurity.DefaultVars["Part023"]);
+                Assert.Equal("obrivia.context[\"Part023\"]=\"it's\"", ret.JSCode);
+
+                var failed = Run("Part023.UpdateContextVar", ("Value", "x"));
+                Assert.False(failed.Success);
+                Assert.IsType<ArgumentNullException>(failed.LastException);
+            }
+            finally
+            {
+                _fixture._conftoken.UserSecurity.DefaultVars.Remove("Part023");
+                RemoveProcess("Part023.UpdateContextVar");
+            }
+        }
+
+        [Fact]
+        public void CronExpressionIsChecked()
+        {
+            AddProcess("Part023.CheckCronExpression", "OBRIVIA.CronProcesses", "CheckCronExpression");
+            try
+            {
+                var valid = Run("Part023.CheckCronExpression", ("cronExpression", "0 0/5 * * * ?"));
+                Assert.True(valid.Success);
+                Assert.Equal(true, valid.Data["Result"]);
+
+                // An invalid expression is an answer, not a failure of the process.
+                var invalid = Run("Part023.CheckCronExpression", ("cronExpression", "every five minutes"));
+                Assert.True(invalid.Success);
+                Assert.Equal(false, invalid.Data["Result"]);
+                Assert.False(Util.IsBlank(invalid.Data["Error"]));
+            }
+            finally
+            {
+                RemoveProcess("Part023.CheckCronExpression");
+            }
+        }
+
+        [Fact]
+        public void ScheduledJobRunsItsProcessAndLogsTheOutcome()
+        {
+            AddProcess("Part023.JobProcess", "OBRIVIA.SysProcess", "UpdateContextVar");
+            var context = new Mock<IJobExecutionContext>();
+            try
+            {
+                // The job's parameters are a JSON object, one process parameter per property.
+                context.Setup(c => c.JobDetail).Returns(JobScheduler.CreateJob("Part023Job", "Part023", "Part023.JobProcess", "{\"contextName\":\"Part023Job\",\"Value\":\"1\"}", "", "", "admin"));
+                new ProcessJob().Execute(context.Object).Wait();
+                var log = Rows("SELECT JobStart, JobEnd, HasError, Descrip FROM Jobs_Log WHERE JobName='Part023Job'");
+                Assert.Single(log.Rows);
+                Assert.NotEqual(DBNull.Value, log.Rows[0]["JobStart"]);
+                Assert.NotEqual(DBNull.Value, log.Rows[0]["JobEnd"]);
+                Assert.False(Util.ConvertToBoolean(log.Rows[0]["HasError"]));
+                Assert.Equal("Process Part023.JobProcess executed successfully.", log.Rows[0]["Descrip"]);
+
+                Sql("DELETE FROM Jobs_Log WHERE JobName='Part023Job'");
+                context.Setup(c => c.JobDetail).Returns(JobScheduler.CreateJob("Part023Job", "Part023", "Part023.NoSuchProcess", "", "", "", "admin"));
+                new ProcessJob().Execute(context.Object).Wait();
+                log = Rows("SELECT HasError, Descrip FROM Jobs_Log WHERE JobName='Part023Job'");
+                Assert.True(Util.ConvertToBoolean(log.Rows[0]["HasError"]));
+                Assert.Equal("Fail executing process Part023.NoSuchProcess: Process Part023.NoSuchProcess not found", log.Rows[0]["Descrip"]);
+            }
+            finally
+            {
+                Sql("DELETE FROM Jobs_Log WHERE JobName='Part023Job'");
+                RemoveProcess("Part023.JobProcess");
+            }
+        }
+
+        [Fact]
+        public void PendingScriptsRunInOrderUntilOneFails()
+        {
+            AddProcess("Part023.ExecScripts", "OBRIVIA.ScriptJob", "ExecScripts");
+            Sql("DELETE FROM Scripts_Jobs WHERE ScriptId LIKE 'Part023.%'");
+            Sql("INSERT INTO Scripts_Jobs (ScriptId, Script, ConnStringId, OriginId, ExecuteOrder, State) VALUES " +
+                "('Part023.1', @ok, 'ConfConnectionString', 0, 1, 'P'), ('Part023.2', @bad, 'ConfConnectionString', 0, 2, 'P'), ('Part023.3', @ok, 'ConfConnectionString', 0, 3, 'P')",
+                ("@ok", "UPDATE Scripts_Jobs SET OriginId = 0 WHERE 1 = 0\nGO\nUPDATE Scripts_Jobs SET OriginId = 0 WHERE 1 = 0"), ("@bad", "UPDATE Part023_NoSuchTable SET a = 1"));
+            try
+            {
+                var ret = Run("Part023.ExecScripts");
+                Assert.False(ret.Success);
+                Assert.Contains("Part023.2", ret.LastException.Message);
+                var scripts = Rows("SELECT ScriptId, State, EndDate, ErrorMessage FROM Scripts_Jobs WHERE ScriptId LIKE 'Part023.%' ORDER BY ScriptId");
+                Assert.Equal("S", scripts.Rows[0]["State"]);
+                Assert.NotEqual(DBNull.Value, scripts.Rows[0]["EndDate"]);
+                Assert.Equal("E", scripts.Rows[1]["State"]);
+                Assert.Contains("part023_nosuchtable", scripts.Rows[1]["ErrorMessage"].ToString(), StringComparison.OrdinalIgnoreCase);
+                Assert.Equal("P", scripts.Rows[2]["State"]);
+
+                // A script in error runs again on the next run.
+                Sql("UPDATE Scripts_Jobs SET Script = 'UPDATE Scripts_Jobs SET OriginId = 0 WHERE 1 = 0' WHERE ScriptId = 'Part023.2'");
+                Assert.True(Run("Part023.ExecScripts").Success);
+                Assert.Equal(3, Rows("SELECT ScriptId FROM Scripts_Jobs WHERE ScriptId LIKE 'Part023.%' AND State = 'S'").Rows.Count);
+            }
+            finally
+            {
+                Sql("DELETE FROM Scripts_Jobs WHERE ScriptId LIKE 'Part023.%'");
+                RemoveProcess("Part023.ExecScripts");
+            }
+        }
+
+        [Fact]
+        public void ExcelSheetIsImportedAsJsonAndTheFileRemoved()
+        {
+            AddProcess("Part023.ExcelToJSON", "OBRIVIA.SysImports", "ExcelToJSON");
+            string folder = Path.Combine(Path.GetTempPath(), "Part023_" + Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(folder, "import.xlsx");
+            Directory.CreateDirectory(folder);
+            WriteSheet(file, "Año 1", new[] { new[] { "Name", "Año" }, new[] { "first", "1" }, new[] { "second", "" } });
+            try
+            {
+                var ret = Run("Part023.ExcelToJSON", ("Path", file), ("SuccessDeleteFile", true), ("ErrorDeleteFile", false));
+                Assert.True(ret.Success);
+                Assert.Equal("{\"Ano1\": [{\"Name\":\"first\",\"Ano\":\"1\"},{\"Name\":\"second\",\"Ano\":null}]}", ret.Data["Result"]);
+                Assert.False(Directory.Exists(folder));
+
+                var missing = Run("Part023.ExcelToJSON", ("Path", file), ("SuccessDeleteFile", true), ("ErrorDeleteFile", true));
+                Assert.False(missing.Success);
+                Assert.StartsWith("Error import file", missing.LastException.Message);
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+                RemoveProcess("Part023.ExcelToJSON");
+            }
+        }
+
+        private static void WriteSheet(string file, string sheetName, string[][] rows)
+        {
+            using var doc = SpreadsheetDocument.Create(file, SpreadsheetDocumentType.Workbook);
+            var workbook = doc.AddWorkbookPart();
+            workbook.Workbook = new Workbook();
+            var worksheet = workbook.AddNewPart<WorksheetPart>();
+            var data = new SheetData();
+            for (int r = 0; r < rows.Length; r++)
+            {
+                var row = new Row { RowIndex = (uint)(r + 1) };
+                for (int c = 0; c < rows[r].Length; c++)
+                {
+                    row.Append(new Cell { CellReference = (char)('A' + c) + (r + 1).ToString(), DataType = CellValues.String, CellValue = new CellValue(rows[r][c]) });
+                }
+                data.Append(row);
+            }
+            worksheet.Worksheet = new Worksheet(data);
+            workbook.Workbook.AppendChild(new Sheets(new Sheet { Id = workbook.GetIdOfPart(worksheet), SheetId = 1, Name = sheetName }));
+        }
+
+        [Fact]
+        public void CardPaymentFormIsUnsigned()
+        {
+            AddProcess("Part023.RedsysPayment", "OBRIVIA.PaymentsProcess", "RedsysPayment");
+            try
+            {
+                var ret = Run("Part023.RedsysPayment", ("id", "1001"), ("amount", "1250"), ("url", "http://127.0.0.1/Webhooks/RedSys"), ("urlOK", "http://127.0.0.1/ok"), ("urlKO", "http://127.0.0.1/ko"));
+                Assert.True(ret.Success);
+                Assert.Contains("$('body').find('#redsysformpost').submit();", ret.JSCode);
+                // The order and amount go to the gateway in the merchant parameters; with no
+                // signature no gateway takes the payment, so it stays unpaid.
+                string merchant = ret.JSCode.Split("id=\"Ds_MerchantParameters\" size=\"100\" value=\"")[1].Split('"')[0];
+                string decoded = Encoding.UTF8.GetString(Convert.FromBase64String(merchant));
+                Assert.Contains("\"DS_MERCHANT_ORDER\":\"1001\"", decoded);
+                Assert.Contains("\"DS_MERCHANT_AMOUNT\":\"1250\"", decoded);
+                Assert.Contains("id=\"Ds_Signature\" size=\"50\" value=\"\"", ret.JSCode);
+            }
+            finally
+            {
+                RemoveProcess("Part023.RedsysPayment");
+            }
+        }
+
+        [Fact]
+        public void QueuedMailWithAMissingAttachmentIsMarkedFailed()
+        {
+            AddProcess("Part023.SendMails", "OBRIVIA.CronProcesses", "SendMails");
+            string attachment = Path.Combine(Path.GetTempPath(), "Part023_" + Guid.NewGuid().ToString("N") + ".pdf");
+            Sql("DELETE FROM Outbox_Mails_Attachments WHERE MailId='Part023'");
+            Sql("DELETE FROM Outbox_Mails WHERE Id='Part023'");
+            Sql("INSERT INTO Outbox_Mails (Id, `To`, Subject, Body, FromEmail, Status) VALUES ('Part023', 'to@example.invalid', 'Part023', 'Body', 'from@example.invalid', 0)");
+            Sql("INSERT INTO Outbox_Mails_Attachments (Id, MailId, Path, FileName) VALUES ('Part023', 'Part023', @p, 'missing.pdf')", ("@p", attachment));
+            try
+            {
+                // One mail failing does not fail the run; the mail keeps its error.
+                Assert.True(Run("Part023.SendMails").Success);
+                var mail = Rows("SELECT Status, ErrorMsg FROM Outbox_Mails WHERE Id='Part023'");
+                Assert.Equal(2, Convert.ToInt32(mail.Rows[0]["Status"]));
+                Assert.Contains(attachment, mail.Rows[0]["ErrorMsg"].ToString());
+            }
+            finally
+            {
+                Sql("DELETE FROM Outbox_Mails_Attachments WHERE MailId='Part023'");
+                Sql("DELETE FROM Outbox_Mails WHERE Id='Part023'");
+                RemoveProcess("Part023.SendMails");
+            }
+        }
+
+        [Fact]
+        public void OfflineDeviceSendsTablePagesIntoOneSync()
+        {
+            AddProcess("Part023.sysOfflineSendTable", "OBRIVIA.Offline", "sysOfflineSendTable");
+            try
+            {
+                foreach (int page in new[] { 0, 1 })
+                {
+                    var ret = Run("Part023.sysOfflineSendTable", ("AppName", "Part023App"), ("JsonValue", "[{\"Id\":" + page + "}]"), ("SyncId", "Part023"),
+                        ("TableName", "Customers"), ("UserName", "admin"), ("PageNumber", page), ("DeviceToken", "device"));
+                    Assert.True(ret.Success, ret.LastException?.Message);
+                }
+                var sync = Rows("SELECT AppName, UserName, SyncType, DeviceToken FROM Offline_Syncs WHERE SyncId='Part023'");
+                Assert.Single(sync.Rows);
+                Assert.Equal("Send", sync.Rows[0]["SyncType"]);
+                Assert.Equal("Part023App", sync.Rows[0]["AppName"]);
+                var pages = Rows("SELECT PageNumber, JsonValue FROM Offline_Syncs_Tables WHERE SyncId='Part023' AND TableName='Customers' ORDER BY PageNumber");
+                Assert.Equal(2, pages.Rows.Count);
+                Assert.Equal("[{\"Id\":1}]", pages.Rows[1]["JsonValue"]);
+            }
+            finally
+            {
+                Sql("DELETE FROM Offline_Syncs_Tables WHERE SyncId='Part023'");
+                Sql("DELETE FROM Offline_Syncs WHERE SyncId='Part023'");
+                RemoveProcess("Part023.sysOfflineSendTable");
+            }
+        }
+
+        [Fact]
+        public void UserModeTogglesBetweenDarkAndDefault()
+        {
+            AddProcess("Part023.ChangeCurrentUserMode", "OBRIVIA.SysProcess", "ChangeCurrentUserMode");
+            string userId = _fixture._conftoken.UserSecurity.UserId;
+            object mode = Rows("SELECT Mode FROM AspnetUsers WHERE Id=@id", ("@id", userId)).Rows[0]["Mode"];
+            try
+            {
+                Sql("UPDATE AspnetUsers SET Mode = NULL WHERE Id=@id", ("@id", userId));
+                var ret = Run("Part023.ChangeCurrentUserMode");
+                Assert.True(ret.Success);
+                Assert.Equal("document.location.reload();", ret.JSCode);
+                Assert.Equal("dark", Rows("SELECT Mode FROM AspnetUsers WHERE Id=@id", ("@id", userId)).Rows[0]["Mode"]);
+
+                Assert.True(Run("Part023.ChangeCurrentUserMode").Success);
+                Assert.Equal("", Rows("SELECT Mode FROM AspnetUsers WHERE Id=@id", ("@id", userId)).Rows[0]["Mode"]);
+            }
+            finally
+            {
+                Sql("UPDATE AspnetUsers SET Mode = @m WHERE Id=@id", ("@m", mode), ("@id", userId));
+                RemoveProcess("Part023.ChangeCurrentUserMode");
+            }
+        }
+    }
+}
