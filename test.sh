@@ -8,7 +8,6 @@ leftout=(
   dalneTro.DataManagerTest.TestUpdateModes
   dalneTro.BasicTests.TestMasterTables
   dalneTro.BasicTests.TestMasterTableInsertUpdateDelete
-  dalneTro.BasicTests.TestBasicInsertDelete
   dalneTro.BasicTests.TestMovement
   dalneTro.BasicTests.TestObjectSecurity
   dalneTro.BasicTests.TestBasicUpdate
