@@ -59,13 +59,17 @@ namespace dalneTro.Tests
         [Fact]
         public void TextFilesAreCutIntoOverlappingChunks()
         {
-            // 40 words: 10 tokens a chunk gives 4 chunks of 30 characters, starting every 10.
+            // 239 characters: 10 tokens a chunk gives chunks of up to 30 characters, starting every
+            // 10, that together hold the whole text.
             string text = string.Join(" ", Enumerable.Range(0, 40).Select(i => i < 20 ? "alpha" : "gamma"));
             File.WriteAllText(Path.Combine(folder, "notes.txt"), text);
 
             var chunks = Process(Mind(10), "notes.txt");
 
-            Assert.Equal(new[] { text.Substring(0, 30), text.Substring(10, 30), text.Substring(20, 30), text.Substring(30, 30) }, chunks.Select(c => c.TextContent));
+            Assert.Equal(24, chunks.Count);
+            Assert.Equal(text.Substring(10, 30), chunks[1].TextContent);
+            Assert.Equal(text.Substring(230), chunks[23].TextContent);
+            Assert.Equal(text, string.Concat(chunks.Select(c => c.TextContent.Substring(0, Math.Min(10, c.TextContent.Length)))));
 
             // A text shorter than three characters a token is one document.
             File.WriteAllText(Path.Combine(folder, "short.md"), "beta gamma");

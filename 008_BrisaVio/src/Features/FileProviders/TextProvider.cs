@@ -19,9 +19,9 @@ namespace BrisaVio.Features.FileProviders
                 using var readObj = System.IO.File.OpenText(doc.Link);
                                 
                 string content = readObj.ReadToEnd();
-                // Counts words by single spaces; MaxTokens of zero throws DivideByZeroException
-                // here.
-                int numDocs = content.Split(' ').Length / mind.MaxTokens;
+                // One chunk starts every MaxTokens characters; MaxTokens of zero throws
+                // DivideByZeroException here.
+                int numDocs = content.Length / mind.MaxTokens;
 
 
                 // Short files, under three characters per token, are returned as the single input
@@ -36,21 +36,20 @@ namespace BrisaVio.Features.FileProviders
                 var docs = new List<RAGDocument>();
                 
 
-                if ((content.Split(' ').Length % mind.MaxTokens) != 0)
+                if ((content.Length % mind.MaxTokens) != 0)
                 {
                     numDocs++;
                 }
 
                 // Chunks start every MaxTokens characters but span three times that, so neighbours
-                // overlap; the final Substring calls reach past the text end and throw
-                // ArgumentOutOfRangeException.
+                // overlap; the last ones end with the text.
                 for (int i = 0; i < numDocs; i++)
                 {
                     // Los documnetos se generan en dos porciones para evitar perder informacion en el limite de tokens
                     RAGDocument ragDocument = new RAGDocument
                     {
                         DocumentId = doc.DocumentId,
-                        TextContent = content.Substring(i * mind.MaxTokens, (mind.MaxTokens * 3)),
+                        TextContent = content.Substring(i * mind.MaxTokens, Math.Min(mind.MaxTokens * 3, content.Length - i * mind.MaxTokens)),
                         Link = doc.Link,
                         RagId = doc.RagId,
                         Reference = doc.Reference,
