@@ -348,23 +348,12 @@ namespace OBRIVIA.Objects
         #region Templates and toolbars
         public TemplatesCollection GetTemplateList(string TemplateType)
         {
-            TemplatesCollection ret = new TemplatesCollection();
-            foreach (Template t in _Configuration.Templates.Values)
-            {
-                if (string.Equals(t.TemplateType, TemplateType, StringComparison.OrdinalIgnoreCase) && _ConfToken.UserSecurity.CanViewTemplate(t.Id))
-                    ret.Add(t);
-            }
-            return ret;
+            return EntityObject.TemplateList(_Configuration, _ConfToken, TemplateType);
         }
 
         public BaseCollection GetBasicTemplateList(string TemplateType)
         {
-            BaseCollection ret = new BaseCollection();
-            foreach (Template t in GetTemplateList(TemplateType).Values)
-            {
-                ret[t.Id] = t.Description;
-            }
-            return ret;
+            return EntityObject.BasicTemplateList(GetTemplateList(TemplateType));
         }
 
         public Template GetTemplate(string TemplateId)
@@ -465,27 +454,7 @@ namespace OBRIVIA.Objects
         /// </summary>
         public ModuleToolbar GetToolBar(ModuleToolbar Toolbar, KeyValuePairs[] Defaults = null)
         {
-            ModuleToolbar ret = new ModuleToolbar();
-            if (Toolbar == null)
-                return ret;
-            foreach (ToolBarButton b in Toolbar.Values)
-            {
-                ToolBarButton nb = JsonConvert.DeserializeObject<ToolBarButton>(JsonConvert.SerializeObject(b));
-                if (Util.IsBlank(nb.ObjectName))
-                {
-                    nb.ObjectName = _Name;
-                    nb.ObjectWhere = _Where;
-                }
-                if (!Util.IsBlank(nb.SQLEnabled))
-                {
-                    nb.SQLEnabled = ParseString(nb.SQLEnabled);
-                    if (Util.IsBlank(nb.ConnStringId))
-                        nb.ConnStringId = _Source.ConnStringId;
-                    nb.Disabled = nb.Disabled || ModuleToolbar._checkToolbarButtonSqlDisable(nb, _ConfToken.UserSecurity, Defaults);
-                }
-                ret.Add(nb);
-            }
-            return ret;
+            return EntityObject.ToolBar(this, () => _Where, _Source.ConnStringId, Toolbar, Defaults);
         }
         #endregion
 

@@ -935,10 +935,15 @@ namespace OBRIVIA.Objects
         /// </summary>
         public TemplatesCollection GetTemplateList(string TemplateType)
         {
+            return TemplateList(_Configuration, _ConfToken, TemplateType);
+        }
+
+        internal static TemplatesCollection TemplateList(ObjectSettings Configuration, ConfToken ConfToken, string TemplateType)
+        {
             TemplatesCollection ret = new TemplatesCollection();
-            foreach (Template t in _Configuration.Templates.Values)
+            foreach (Template t in Configuration.Templates.Values)
             {
-                if (string.Equals(t.TemplateType, TemplateType, StringComparison.OrdinalIgnoreCase) && _ConfToken.UserSecurity.CanViewTemplate(t.Id))
+                if (string.Equals(t.TemplateType, TemplateType, StringComparison.OrdinalIgnoreCase) && ConfToken.UserSecurity.CanViewTemplate(t.Id))
                     ret.Add(t);
             }
             return ret;
@@ -949,8 +954,13 @@ namespace OBRIVIA.Objects
         /// </summary>
         public BaseCollection GetBasicTemplateList(string TemplateType)
         {
+            return BasicTemplateList(GetTemplateList(TemplateType));
+        }
+
+        internal static BaseCollection BasicTemplateList(TemplatesCollection Templates)
+        {
             BaseCollection ret = new BaseCollection();
-            foreach (Template t in GetTemplateList(TemplateType).Values)
+            foreach (Template t in Templates.Values)
             {
                 ret[t.Id] = t.Description;
             }
@@ -1020,6 +1030,16 @@ namespace OBRIVIA.Objects
         /// </summary>
         public ModuleToolbar GetToolBar(ModuleToolbar Toolbar, KeyValuePairs[] Defaults = null)
         {
+            return ToolBar(this, () => _IsNew ? "" : GetWhereKeys(), _Configuration.ConnStringId, Toolbar, Defaults);
+        }
+
+        /// <summary>
+        /// A copy of a toolbar for an object or a collection: a button with no object of its own is
+        /// aimed at the entity (its where is only worked out for such a button), and a button with
+        /// an SQLEnabled is disabled where that SQL, with the entity's values in place, does not hold.
+        /// </summary>
+        internal static ModuleToolbar ToolBar(IEntity Entity, Func<string> Where, string ConnStringId, ModuleToolbar Toolbar, KeyValuePairs[] Defaults)
+        {
             ModuleToolbar ret = new ModuleToolbar();
             if (Toolbar == null)
                 return ret;
@@ -1028,15 +1048,15 @@ namespace OBRIVIA.Objects
                 ToolBarButton nb = JsonConvert.DeserializeObject<ToolBarButton>(JsonConvert.SerializeObject(b));
                 if (Util.IsBlank(nb.ObjectName))
                 {
-                    nb.ObjectName = _Name;
-                    nb.ObjectWhere = _IsNew ? "" : GetWhereKeys();
+                    nb.ObjectName = Entity.Name;
+                    nb.ObjectWhere = Where();
                 }
                 if (!Util.IsBlank(nb.SQLEnabled))
                 {
-                    nb.SQLEnabled = ParseString(nb.SQLEnabled);
+                    nb.SQLEnabled = Entity.ParseString(nb.SQLEnabled);
                     if (Util.IsBlank(nb.ConnStringId))
-                        nb.ConnStringId = _Configuration.ConnStringId;
-                    nb.Disabled = nb.Disabled || ModuleToolbar._checkToolbarButtonSqlDisable(nb, _ConfToken.UserSecurity, Defaults);
+                        nb.ConnStringId = ConnStringId;
+                    nb.Disabled = nb.Disabled || ModuleToolbar._checkToolbarButtonSqlDisable(nb, Entity.ConfToken.UserSecurity, Defaults);
                 }
                 ret.Add(nb);
             }
