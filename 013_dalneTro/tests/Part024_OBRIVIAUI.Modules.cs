@@ -14,6 +14,7 @@ using OBRIVIA.Utilities.General;
 using Xunit;
 using DownloadControllerModel = OBRIVIA.Models.ui.DownloadControllerModel;
 using ImageControllerModel = norbeDor.Models.ui.ImageControllerModel;
+using static dalneTro.Tests.Part024_OBRIVIAUI;
 
 namespace dalneTro.Tests
 {
@@ -29,28 +30,6 @@ namespace dalneTro.Tests
 
         public Part024_OBRIVIAUI_Modules(TestConfToken fixture)
         {
-        }
-
-        static T Result<T>(JsonResult result)
-        {
-            if (result.Value is AjaxErrorData error)
-                Assert.Fail(error.Message + " | " + error.InnerMessage);
-            return Assert.IsType<T>(result.Value);
-        }
-
-        static string Error(JsonResult result) => Assert.IsType<AjaxErrorData>(result.Value).Message;
-
-        static void Sql(string sql, params object[] values)
-        {
-            var dm = new DataManager("ConfConnectionString");
-            try
-            {
-                dm.ExecuteSql(sql, values.Select((v, i) => (DbParameter)new MySqlParameter("@p" + i, v ?? DBNull.Value)).ToList());
-            }
-            finally
-            {
-                dm.Close();
-            }
         }
 
         static void Insert(string table, (string Column, object Value)[] columns)

@@ -29,16 +29,16 @@ namespace dalneTro.Tests
         {
         }
 
-        static T Result<T>(JsonResult result)
+        internal static T Result<T>(JsonResult result)
         {
             if (result.Value is AjaxErrorData error)
                 Assert.Fail(error.Message + " | " + error.InnerMessage);
             return Assert.IsType<T>(result.Value);
         }
 
-        static string Error(JsonResult result) => Assert.IsType<AjaxErrorData>(result.Value).Message;
+        internal static string Error(JsonResult result) => Assert.IsType<AjaxErrorData>(result.Value).Message;
 
-        static void Sql(string sql, params object[] values)
+        internal static void Sql(string sql, params object[] values)
         {
             var dm = new DataManager("ConfConnectionString");
             try
