@@ -35,7 +35,9 @@ builder.Services.AddSingleton<OBRIVIA.Interfaces.SignalR.Events.ISignalRProvider
 // a sign-in issues, signed with the installation's JwtSettings:SecretKey; a request that carries
 // one is the request of that user.
 string identityConnection = builder.Configuration.GetConnectionString("ConfConnectionString");
-builder.Services.AddDbContext<cyriMex.Identity.AppIdentityDbContext>(options => options.UseMySql(identityConnection, ServerVersion.AutoDetect(identityConnection)));
+// The server's version is asked once, when the first context is made, not at every request.
+var identityServerVersion = new Lazy<ServerVersion>(() => ServerVersion.AutoDetect(identityConnection));
+builder.Services.AddDbContext<cyriMex.Identity.AppIdentityDbContext>(options => options.UseMySql(identityConnection, identityServerVersion.Value));
 builder.Services.AddScoped<OBRIVIA.Models.Identity.ISignInPolicy, OBRIVIA.Identity.ApplicationSignInPolicy>();
 builder.Services.AddIdentity<cyriMex.Identity.ApplicationUser, IdentityRole>()
     .AddEntityFrameworkStores<cyriMex.Identity.AppIdentityDbContext>()
