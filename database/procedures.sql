@@ -113,6 +113,8 @@ BEGIN
     REPLACE INTO `Users_Storage` (`UserId`, `InterfaceName`, `Name`, `Value`)
     SELECT UserId, InterfaceName, j.`k`, j.`v`
       FROM JSON_TABLE(Properties, '$[*]' COLUMNS (`k` VARCHAR(128) PATH '$.Key', `v` LONGTEXT PATH '$.Value')) j;
+  ELSEIF Properties IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Properties is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -641,12 +643,14 @@ END$$
 -- Search.SaveUserSearchCriteriaOrder
 CREATE PROCEDURE `pNet_SaveUserSearchCriteriasOrder`(OUT `RETURN_VALUE` INT, IN `UserId` VARCHAR(128), IN `OrderedObjects` LONGTEXT)
 BEGIN
-  -- OrderedObjects: JSON array of {SearchId} in order (the SQL Server procedure takes a table-valued parameter).
+  -- OrderedObjects: JSON array of {Key: SearchId, Value} in order (the SQL Server procedure takes a table-valued parameter).
   IF JSON_VALID(OrderedObjects) THEN
     INSERT INTO `Users_Search_Settings` (`UserId`, `SearchId`, `Order`)
     SELECT UserId, j.`SearchId`, j.`n`
-      FROM JSON_TABLE(OrderedObjects, '$[*]' COLUMNS (`n` FOR ORDINALITY, `SearchId` VARCHAR(128) PATH '$.SearchId')) j
+      FROM JSON_TABLE(OrderedObjects, '$[*]' COLUMNS (`n` FOR ORDINALITY, `SearchId` VARCHAR(128) PATH '$.Key')) j
     ON DUPLICATE KEY UPDATE `Order` = VALUES(`Order`);
+  ELSEIF OrderedObjects IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'OrderedObjects is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -680,11 +684,13 @@ BEGIN
   VALUES (SearchId, FilterDescrip, ObjectName, Type, COALESCE(Generic, 0), UserId)
   ON DUPLICATE KEY UPDATE `Name` = VALUES(`Name`), `ObjectName` = VALUES(`ObjectName`), `Type` = VALUES(`Type`), `Generic` = VALUES(`Generic`);
   IF JSON_VALID(FilterFields) THEN
-    DELETE FROM `Objects_Search_Properties` WHERE `SearchId` = SearchId;
+    DELETE sp FROM `Objects_Search_Properties` sp WHERE sp.`SearchId` = SearchId;
     INSERT INTO `Objects_Search_Properties` (`SearchId`, `ObjectName`, `PropertyName`, `ObjectPath`, `Order`, `Label`)
     SELECT SearchId, j.`o`, j.`p`, j.`path`, COALESCE(j.`n`, 0), j.`l`
       FROM JSON_TABLE(FilterFields, '$[*]' COLUMNS (`o` VARCHAR(128) PATH '$.ObjectName', `p` VARCHAR(128) PATH '$.PropertyName',
                                                   `path` TEXT PATH '$.ObjectPath', `n` INT PATH '$.Order', `l` TEXT PATH '$.Label')) j;
+  ELSEIF FilterFields IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'FilterFields is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -698,11 +704,13 @@ BEGIN
   VALUES (ObjectName, ViewName, Descrip, ViewSQL)
   ON DUPLICATE KEY UPDATE `Descrip` = VALUES(`Descrip`), `SqlSentence` = VALUES(`SqlSentence`);
   IF JSON_VALID(ViewFields) THEN
-    DELETE FROM `Objects_Views_Properties` WHERE `ObjectName` = ObjectName AND `ViewName` = ViewName;
+    DELETE vp FROM `Objects_Views_Properties` vp WHERE vp.`ObjectName` = ObjectName AND vp.`ViewName` = ViewName;
     INSERT INTO `Objects_Views_Properties` (`ObjectName`, `ViewName`, `ObjectPropertyName`, `PropertyName`, `ObjectPath`, `Order`, `Label`)
     SELECT ObjectName, ViewName, j.`o`, j.`p`, j.`path`, COALESCE(j.`n`, 0), j.`l`
       FROM JSON_TABLE(ViewFields, '$[*]' COLUMNS (`o` VARCHAR(128) PATH '$.ObjectName', `p` VARCHAR(128) PATH '$.PropertyName',
                                                 `path` TEXT PATH '$.ObjectPath', `n` INT PATH '$.Order', `l` TEXT PATH '$.Label')) j;
+  ELSEIF ViewFields IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'ViewFields is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1081,13 +1089,17 @@ END$$
 -- Page.SavePageConfig
 CREATE PROCEDURE `pNet_ConfigurePageModules`(OUT `RETURN_VALUE` INT, IN `PageName` VARCHAR(128), IN `LayoutName` VARCHAR(128), IN `ObjectName` VARCHAR(128), IN `Modules` LONGTEXT)
 BEGIN
-  -- Modules: JSON array of {ModuleName, LayoutPositionId, Order} (the SQL Server procedure takes a table-valued parameter).
-  UPDATE `Pages` p SET p.`LayoutName` = LayoutName, p.`ObjectName` = COALESCE(ObjectName, p.`ObjectName`) WHERE p.`PageName` = PageName;
+  -- Modules: JSON array of {ModuleName, LayoutPositionId, RelationWhere, Order, TabName, TabOrder} (the SQL Server procedure takes
+  -- a table-valued parameter).
+  UPDATE `Pages` p SET p.`LayoutName` = LayoutName, p.`ObjectName` = ObjectName WHERE p.`PageName` = PageName;
   IF JSON_VALID(Modules) THEN
-    DELETE FROM `Pages_Modules` WHERE `PageName` = PageName;
-    INSERT INTO `Pages_Modules` (`PageName`, `ModuleName`, `LayoutPositionId`, `Order`)
-    SELECT PageName, j.`m`, j.`pos`, COALESCE(j.`n`, 0)
-      FROM JSON_TABLE(Modules, '$[*]' COLUMNS (`m` VARCHAR(128) PATH '$.ModuleName', `pos` VARCHAR(128) PATH '$.LayoutPositionId', `n` INT PATH '$.Order')) j;
+    DELETE pm FROM `Pages_Modules` pm WHERE pm.`PageName` = PageName;
+    INSERT INTO `Pages_Modules` (`PageName`, `ModuleName`, `LayoutPositionId`, `RelationWhere`, `Order`, `TabName`, `TabOrder`)
+    SELECT PageName, j.`m`, j.`pos`, j.`w`, COALESCE(j.`n`, 0), j.`t`, j.`tn`
+      FROM JSON_TABLE(Modules, '$[*]' COLUMNS (`m` VARCHAR(128) PATH '$.ModuleName', `pos` VARCHAR(128) PATH '$.LayoutPositionId', `w` LONGTEXT PATH '$.RelationWhere',
+                                              `n` INT PATH '$.Order', `t` VARCHAR(128) PATH '$.TabName', `tn` INT PATH '$.TabOrder')) j;
+  ELSEIF Modules IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Modules is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1104,6 +1116,8 @@ BEGIN
         ON t.`ObjectName` = j.`n` AND t.`PropertyName` = j.`p`
        SET t.`PositionX` = COALESCE(j.`x`, t.`PositionX`), t.`PositionY` = COALESCE(j.`y`, t.`PositionY`),
            t.`Width` = COALESCE(j.`w`, t.`Width`), t.`Height` = COALESCE(j.`h`, t.`Height`);
+  ELSEIF Properties IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Properties is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1120,6 +1134,8 @@ BEGIN
         ON t.`ProcessName` = j.`n` AND t.`ParamName` = j.`p`
        SET t.`PositionX` = COALESCE(j.`x`, t.`PositionX`), t.`PositionY` = COALESCE(j.`y`, t.`PositionY`),
            t.`Width` = COALESCE(j.`w`, t.`Width`), t.`Height` = COALESCE(j.`h`, t.`Height`);
+  ELSEIF Properties IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Properties is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1136,6 +1152,8 @@ BEGIN
         ON t.`ReportName` = j.`n` AND t.`ParamName` = j.`p`
        SET t.`PositionX` = COALESCE(j.`x`, t.`PositionX`), t.`PositionY` = COALESCE(j.`y`, t.`PositionY`),
            t.`Width` = COALESCE(j.`w`, t.`Width`), t.`Height` = COALESCE(j.`h`, t.`Height`);
+  ELSEIF Properties IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Properties is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1230,6 +1248,8 @@ BEGIN
            `cs` LONGTEXT PATH '$.SQLComboSentence', `cf` LONGTEXT PATH '$.SQLComboFilter', `en` LONGTEXT PATH '$.SQLEnabled',
            `vi` LONGTEXT PATH '$.SQLVisible', `rq` LONGTEXT PATH '$.SQLRequired', `cl` LONGTEXT PATH '$.SQLClass',
            `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty')) j;
+  ELSEIF Dependencies IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Dependencies is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1246,6 +1266,8 @@ BEGIN
            `cs` LONGTEXT PATH '$.SQLComboSentence', `cf` LONGTEXT PATH '$.SQLComboFilter', `en` LONGTEXT PATH '$.SQLEnabled',
            `vi` LONGTEXT PATH '$.SQLVisible', `rq` LONGTEXT PATH '$.SQLRequired', `cl` LONGTEXT PATH '$.SQLClass',
            `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty')) j;
+  ELSEIF Dependencies IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Dependencies is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1262,6 +1284,8 @@ BEGIN
            `cs` LONGTEXT PATH '$.SQLComboSentence', `cf` LONGTEXT PATH '$.SQLComboFilter', `en` LONGTEXT PATH '$.SQLEnabled',
            `vi` LONGTEXT PATH '$.SQLVisible', `rq` LONGTEXT PATH '$.SQLRequired', `cl` LONGTEXT PATH '$.SQLClass',
            `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty')) j;
+  ELSEIF Dependencies IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Dependencies is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1296,6 +1320,8 @@ BEGIN
     SELECT SearchId, ObjectName, PropertyName, COALESCE(j.`o`, ObjectName), j.`p`, j.`cs`, j.`cf`, j.`c`
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`o` VARCHAR(128) PATH '$.DependingObjectName', `p` VARCHAR(128) PATH '$.DependingPropertyName',
            `cs` LONGTEXT PATH '$.SQLComboSentence', `cf` LONGTEXT PATH '$.SQLComboFilter', `c` VARCHAR(128) PATH '$.ConnStringId')) j;
+  ELSEIF Dependencies IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Dependencies is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1350,7 +1376,7 @@ CREATE PROCEDURE `pNet_LogJobs`(OUT `RETURN_VALUE` INT, IN `ExecutionId` VARCHAR
 BEGIN
   INSERT INTO `Jobs_Log` (`ExecutionId`, `JobName`, `JobStart`, `JobEnd`, `HasError`, `Descrip`)
   VALUES (ExecutionId, JobName, JobStart, JobEnd, COALESCE(HasError, 0), Descrip)
-  ON DUPLICATE KEY UPDATE `JobEnd` = COALESCE(VALUES(`JobEnd`), `JobEnd`), `HasError` = VALUES(`HasError`), `Descrip` = COALESCE(VALUES(`Descrip`), `Descrip`);
+  ON DUPLICATE KEY UPDATE `JobEnd` = COALESCE(VALUES(`JobEnd`), `Jobs_Log`.`JobEnd`), `HasError` = VALUES(`HasError`), `Descrip` = COALESCE(VALUES(`Descrip`), `Jobs_Log`.`Descrip`);
   UPDATE `Jobs` j SET j.`LastExecutionDate` = COALESCE(JobEnd, JobStart) WHERE j.`JobName` = JobName;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1491,6 +1517,8 @@ BEGIN
       FROM JSON_TABLE(Tbl_Mails, '$[*]' COLUMNS (`MessageId` VARCHAR(128) PATH '$.MessageId', `MailAccountId` VARCHAR(128) PATH '$.MailAccountId',
            `FolderId` VARCHAR(128) PATH '$.FolderId', `Uid` BIGINT PATH '$.Uid', `Subject` LONGTEXT PATH '$.Subject', `FromAddress` LONGTEXT PATH '$.FromAddress',
            `FromName` LONGTEXT PATH '$.FromName', `MailDate` DATETIME PATH '$.MailDate', `Seen` TINYINT PATH '$.Seen')) j;
+  ELSEIF Tbl_Mails IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Tbl_Mails is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1607,6 +1635,8 @@ BEGIN
     SELECT j.`o`, j.`c`, j.`a`, j.`t`
       FROM JSON_TABLE(translated, '$[*]' COLUMNS (`o` VARCHAR(128) PATH '$.Original', `c` VARCHAR(128) PATH '$.CultureId',
                                                 `a` VARCHAR(128) PATH '$.Area', `t` LONGTEXT PATH '$.Text')) j;
+  ELSEIF translated IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'translated is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$
@@ -1703,13 +1733,15 @@ END$$
 CREATE PROCEDURE `pOffline_SendLocationData`(OUT `RETURN_VALUE` INT, IN `Locations` LONGTEXT)
 BEGIN
   -- Locations: JSON array of {UserId, Date, Latitude, Longitude, Speed, Altitude, Accuracy, ActivityType, Battery} (the SQL Server
-  -- procedure takes a table-valued parameter).
+  -- procedure takes a table-valued parameter); Date is the text of the program's DateTime (MM/dd/yyyy HH:mm:ss).
   IF JSON_VALID(Locations) THEN
     INSERT INTO `Offline_Locations` (`UserId`, `Date`, `Latitude`, `Longitude`, `Speed`, `Altitude`, `Accuracy`, `ActivityType`, `Battery`)
-    SELECT j.`u`, j.`d`, j.`la`, j.`lo`, j.`s`, j.`al`, j.`ac`, j.`t`, j.`b`
-      FROM JSON_TABLE(Locations, '$[*]' COLUMNS (`u` VARCHAR(128) PATH '$.UserId', `d` DATETIME PATH '$.Date', `la` VARCHAR(64) PATH '$.Latitude',
+    SELECT j.`u`, STR_TO_DATE(j.`d`, '%m/%d/%Y %H:%i:%s'), j.`la`, j.`lo`, j.`s`, j.`al`, j.`ac`, j.`t`, j.`b`
+      FROM JSON_TABLE(Locations, '$[*]' COLUMNS (`u` VARCHAR(128) PATH '$.UserId', `d` VARCHAR(64) PATH '$.Date', `la` VARCHAR(64) PATH '$.Latitude',
            `lo` VARCHAR(64) PATH '$.Longitude', `s` VARCHAR(64) PATH '$.Speed', `al` VARCHAR(64) PATH '$.Altitude', `ac` INT PATH '$.Accuracy',
            `t` VARCHAR(64) PATH '$.ActivityType', `b` VARCHAR(64) PATH '$.Battery')) j;
+  ELSEIF Locations IS NOT NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Locations is not a JSON array';
   END IF;
   SET `RETURN_VALUE` = 1;
 END$$

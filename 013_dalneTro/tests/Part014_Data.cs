@@ -1,9 +1,11 @@
 using OBRIVIA.Data;
 using OBRIVIA.galriTia;
+using OBRIVIA.Utilities.General;
 using Xunit;
 
 namespace dalneTro.Tests
 {
+    [Collection("TestConfToken Collection")]
     public class Part014_Data
     {
         [Theory]
@@ -28,6 +30,24 @@ namespace dalneTro.Tests
         public void OleDbHasNoConnector()
         {
             Assert.Throws<ArgumentException>(() => new DataManager("Provider=x", eDBType.eDBType_OLEDB));
+        }
+
+        // A procedure that takes a table (a JSON array on MariaDB) refuses text that is not one,
+        // instead of saving nothing and answering success.
+        [Fact]
+        public void AProcedureRefusesATableThatIsNotJson()
+        {
+            var dm = new DataManager("ConfConnectionString");
+            try
+            {
+                var values = new BaseCollection { { "UserId", "1" }, { "InterfaceName", "webdefault" }, { "Properties", "Part014" } };
+                Assert.False(dm.ExecuteStored("pNet_StorageSave", values));
+                Assert.Contains("Properties is not a JSON array", dm.LastException.ToString());
+            }
+            finally
+            {
+                dm.Close();
+            }
         }
 
         [Fact]

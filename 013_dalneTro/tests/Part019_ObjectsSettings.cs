@@ -39,6 +39,14 @@ namespace dalneTro.Tests
             Assert.Throws<KeyNotFoundException>(() => objects["Part019.none"]);
         }
 
+        // An additional table is read with the main table's keys that it also has, then its
+        // own columns; the database names its columns.
+        [Fact]
+        public void AnAdditionalTableIsReadWithTheKeysItShares()
+        {
+            Assert.Equal("`testId`,`Config`", GlobalVars.ConfToken.ObjectsConfiguration["systmpTest"].FieldsString("_Test_Conf"));
+        }
+
         [Fact]
         public void ColumnDefaultsLoseTheirSqlWrapping()
         {

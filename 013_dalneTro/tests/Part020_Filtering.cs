@@ -8,9 +8,8 @@ using Xunit;
 
 namespace dalneTro.Tests
 {
-    // The SQL of searches on sysMenu (the table Menus). Values travel as DataManager's in-sentence
-    // parameter tokens ({~@Name|DbType|size|value~}), which the MySQL connector does not convert,
-    // so the conditions are checked as built, not run.
+    // The SQL of searches. Values travel as DataManager's in-sentence parameter tokens
+    // ({~@Name|DbType|size|value~}), which become parameters when the SQL runs.
     [Collection("TestConfToken Collection")]
     public class Part020_Filtering
     {
@@ -49,6 +48,39 @@ namespace dalneTro.Tests
             Assert.Contains("`FlxTblFilter`.`Descrip`  like {~@Param1|16|65537|%ob%~}", where);
             Assert.Contains("and  `FlxTblFilter`.`Disabled` = {~@Param2|3|1|False~}", where);
             Assert.Contains("AND  `Menus`.`MenuId` = `FlxTblFilter`.`MenuId`", where);
+        }
+
+        // A number range and a date range run on the database; the upper bound of the date
+        // range takes in the whole of its day.
+        [Fact]
+        public void RangeConditionsRunOnTheDatabase()
+        {
+            static string[] Found(string sql)
+            {
+                var dm = new DataManager("ConfConnectionString");
+                try
+                {
+                    return dm.DataTable(sql).Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray();
+                }
+                finally
+                {
+                    dm.Close();
+                }
+            }
+            static filterHelper[] Range(string objectName, string property, string type, string value) => new[] { new filterHelper { ObjectName = objectName, ObjectProperty = property, ObjectPath = objectName, FilterType = type, Value = value } };
+            try
+            {
+                Sql("INSERT INTO Offline_Menus (MenuId, `Order`) VALUES ('Part020.a', 24), ('Part020.b', 3)");
+                Assert.Equal(new[] { "Part020.a" }, Found("SELECT MenuId FROM Offline_Menus WHERE MenuId LIKE 'Part020.%' AND " + Search.GetSearchWhere("Part020", "Filter", Range("sysOfflineMenu", "Order", "number-range", "20|30"), "sysOfflineMenu", "1")));
+
+                Sql("INSERT INTO Jobs (JobName, JobGroup, LastExecutionDate) VALUES ('Part020.a', 'Part020', '2026-06-30 15:00'), ('Part020.b', 'Part020', '2026-07-01 09:00')");
+                Assert.Equal(new[] { "Part020.a" }, Found("SELECT JobName FROM Jobs WHERE JobGroup = 'Part020' AND " + Search.GetSearchWhere("Part020", "Filter", Range("sysJob", "LastExecutionDate", "date-range", "2026-06-01|2026-06-30"), "sysJob", "1")));
+            }
+            finally
+            {
+                Sql("DELETE FROM Offline_Menus WHERE MenuId LIKE 'Part020.%'");
+                Sql("DELETE FROM Jobs WHERE JobGroup = 'Part020'");
+            }
         }
 
         // A saved search builds its SQL from its properties once, keeps it, and puts each find

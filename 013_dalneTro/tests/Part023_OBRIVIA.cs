@@ -97,6 +97,27 @@ namespace dalneTro.Tests
             }
         }
 
+        // The positions a device sends are stored, each at its own time.
+        [Fact]
+        public void ADevicesLocationsAreStoredWithTheirTime()
+        {
+            AddProcess("Part023.SendLocationData", "OBRIVIA.Offline", "SendLocationData");
+            try
+            {
+                var ret = Run("Part023.SendLocationData", ("Locations", "[{\"coords\":{\"longitude\":2.5,\"latitude\":41.25,\"speed\":0,\"accuracy\":5,\"altitude\":10},\"timestamp\":\"2026-12-13T10:00:00Z\",\"activity\":{\"type\":\"still\"},\"battery\":{\"level\":0.5}}]"), ("UserId", "1"));
+                Assert.True(ret.Success);
+                DataRow row = Rows("SELECT Date, Longitude, ActivityType FROM Offline_Locations WHERE UserId='1' AND Latitude='41.25'").Rows.Cast<DataRow>().Single();
+                Assert.Equal(TimeZoneInfo.ConvertTimeFromUtc(new DateTime(2026, 12, 13, 10, 0, 0), TimeZoneInfo.Local), row["Date"]);
+                Assert.Equal("2.5", row["Longitude"]);
+                Assert.Equal("still", row["ActivityType"]);
+            }
+            finally
+            {
+                Sql("DELETE FROM Offline_Locations WHERE Latitude='41.25'");
+                RemoveProcess("Part023.SendLocationData");
+            }
+        }
+
         [Fact]
         public void CronExpressionIsChecked()
         {

@@ -1,6 +1,7 @@
 using System.Data.Common;
 using Microsoft.AspNetCore.Mvc;
 using MySql.Data.MySqlClient;
+using Newtonsoft.Json.Linq;
 using OBRIVIA.Backend.Controllers.Entities;
 using OBRIVIA.Backend.Controllers.ui;
 using OBRIVIA.Backend.Models.Entities;
@@ -45,6 +46,21 @@ namespace dalneTro.Tests
             {
                 dm.ExecuteSql(sql, values.Select((v, i) => (DbParameter)new MySqlParameter("@p" + i, v ?? DBNull.Value)).ToList());
                 Assert.Null(dm.LastException);
+            }
+            finally
+            {
+                dm.Close();
+            }
+        }
+
+        // The first column of a query's rows, as text.
+        internal static string[] Column(string sql, params object[] values)
+        {
+            var dm = new DataManager("ConfConnectionString");
+            try
+            {
+                var rows = dm.DataTable(sql, values.Select((v, i) => (DbParameter)new MySqlParameter("@p" + i, v ?? DBNull.Value)).ToList());
+                return rows.Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToString(r[0])).ToArray();
             }
             finally
             {
@@ -186,6 +202,137 @@ namespace dalneTro.Tests
             Assert.True(Result<bool>(controller.testView(new SysControllerModel.testView { ObjectName = "systmpTest", SQL = "SELECT testId, Descrip FROM _Test" })));
             Assert.Contains("testId", Error(controller.validateView(new SysControllerModel.validateView { ObjectName = "systmpTest", SQL = "SELECT Descrip FROM _Test" })));
             Assert.Contains("nosuch", Error(controller.testView(new SysControllerModel.testView { ObjectName = "systmpTest", SQL = "SELECT nosuch FROM _Test" })));
+        }
+
+        // The form of a new record, written as JSON the way the program answers it: each property
+        // carries its search filter, which the connector builds from its display field.
+        [Fact]
+        public void ANewRecordsFormIsWrittenWithItsProperties()
+        {
+            var form = JObject.FromObject(Result<Edit.EditHelper>(new EditController().GetEditTemplate(new EditControllerModel.GetEditTemplate { ObjectName = "systmpTest" })));
+            Assert.Equal("systmpTest", (string)form["Template"]["ObjectName"]);
+            Assert.True((bool)form["Properties"]["testId"]["Key"]);
+            Assert.NotNull(form["Properties"]["Descrip"]["SQLFilter"]);
+        }
+
+        [Fact]
+        public void TheDatabaseSchemaListsTheTablesAndTheirKeys()
+        {
+            var schema = Result<Dictionary<string, Dictionary<string, List<Sys.DbSchemaColumn>>>>(new SysController().GetDBSchema());
+            var test = schema["ConfConnectionString"]["_test"];
+            Assert.True(test.Single(c => c.ColumnName == "testId").IsPrimaryKey);
+            Assert.True(test.Single(c => c.ColumnName == "Descrip").CanBeNull);
+            Assert.False(test.Single(c => c.ColumnName == "Descrip").IsPrimaryKey);
+            Assert.Equal("int", test.Single(c => c.ColumnName == "IntegerField").DataType);
+        }
+
+        [Fact]
+        public void StorageKeepsWhatTheUserSaves()
+        {
+            Sql("DELETE FROM Users_Storage WHERE Name LIKE 'Part024.%'");
+            try
+            {
+                Assert.True(Result<bool>(new StorageController().Save(new StorageControllerModel.Save { Properties = new[] { new KeyValuePairs("Part024.a", "1"), new KeyValuePairs("Part024.b", "two") } })));
+                Assert.Equal(new[] { "Part024.a=1", "Part024.b=two" }, Column("SELECT CONCAT(Name, '=', Value) FROM Users_Storage WHERE UserId='1' AND InterfaceName='webdefault' AND Name LIKE 'Part024.%' ORDER BY Name"));
+            }
+            finally
+            {
+                Sql("DELETE FROM Users_Storage WHERE Name LIKE 'Part024.%'");
+            }
+        }
+
+        [Fact]
+        public void AViewKeepsItsOwnFields()
+        {
+            static SysControllerModel.FilterSaveHelper Field(string name, int order) => new SysControllerModel.FilterSaveHelper { ObjectName = "systmpTest", PropertyName = name, ObjectPath = "systmpTest", Order = order, Label = name };
+            var controller = new SysController();
+            try
+            {
+                foreach (var view in new[] { "Part024.v1", "Part024.v2" })
+                    Result<OBRIVIA.Objects.Settings.ObjectDataViewSettings>(controller.saveView(new SysControllerModel.saveView { ObjectName = "systmpTest", ViewName = view, SQL = "SELECT testId, Descrip FROM _Test", Properties = new[] { Field("Descrip", 1), Field("IntegerField", 2) } }));
+                var saved = Result<OBRIVIA.Objects.Settings.ObjectDataViewSettings>(controller.saveView(new SysControllerModel.saveView { ObjectName = "systmpTest", ViewName = "Part024.v1", SQL = "SELECT testId, Descrip FROM _Test", Properties = new[] { Field("DateField", 1) } }));
+                Assert.Equal(new[] { "DateField" }, saved.Properties.Values.Select(p => p.PropertyName));
+                Assert.Equal(new[] { "Descrip", "IntegerField" }, Column("SELECT PropertyName FROM Objects_Views_Properties WHERE ObjectName='systmpTest' AND ViewName='Part024.v2' ORDER BY `Order`"));
+            }
+            finally
+            {
+                Sql("DELETE FROM Objects_Views_Properties WHERE ViewName LIKE 'Part024.%'");
+                Sql("DELETE FROM Objects_Views WHERE ViewName LIKE 'Part024.%'");
+            }
+        }
+
+        // Saving one page's modules replaces that page's modules and leaves the other pages' as
+        // they were; the text "null" for the object clears the page's object.
+        [Fact]
+        public void SavingAPagesModulesLeavesTheOtherPages()
+        {
+            Sql("DELETE FROM Pages_Modules WHERE PageName IN (@p0, @p1)", "Part024.P1", "Part024.P2");
+            Sql("DELETE FROM Pages WHERE PageName IN (@p0, @p1)", "Part024.P1", "Part024.P2");
+            try
+            {
+                Sql("INSERT INTO Pages (PageName, ObjectName, LayoutName) VALUES (@p0, 'systmpTest', 'one'), (@p1, 'systmpTest', 'one')", "Part024.P1", "Part024.P2");
+                Sql("INSERT INTO Pages_Modules (PageName, ModuleName, LayoutPositionId) VALUES (@p0, 'm1', 'top'), (@p1, 'm2', 'top')", "Part024.P1", "Part024.P2");
+                var modules = new[] { new PageControllerModel.ConfigModuleHelper { ModuleName = "m3", LayoutPositionId = "left", Order = 1, TabName = "t", TabOrder = 2 } };
+                Assert.Equal("Part024.P1", Result<string>(new PageController().SavePageConfig(new PageControllerModel.SavePageConfig { PageName = "Part024.P1", LayoutName = "two", ObjectName = "null", Modules = modules })));
+                Assert.Equal(new[] { "Part024.P1 m3 left 1 t 2", "Part024.P2 m2 top 0  " }, Column("SELECT CONCAT_WS(' ', PageName, ModuleName, LayoutPositionId, `Order`, COALESCE(TabName, ''), COALESCE(TabOrder, '')) FROM Pages_Modules WHERE PageName IN (@p0, @p1) ORDER BY PageName", "Part024.P1", "Part024.P2"));
+                Assert.Equal(new[] { "Part024.P1 two -", "Part024.P2 one systmpTest" }, Column("SELECT CONCAT_WS(' ', PageName, LayoutName, COALESCE(ObjectName, '-')) FROM Pages WHERE PageName IN (@p0, @p1) ORDER BY PageName", "Part024.P1", "Part024.P2"));
+            }
+            finally
+            {
+                Sql("DELETE FROM Pages_Modules WHERE PageName IN (@p0, @p1)", "Part024.P1", "Part024.P2");
+                Sql("DELETE FROM Pages WHERE PageName IN (@p0, @p1)", "Part024.P1", "Part024.P2");
+            }
+        }
+
+        // A filter is saved with its fields, is then among the object's filters, and takes its
+        // place in the user's order of filters.
+        [Fact]
+        public void AFilterIsSavedWithItsFieldsAndOrdered()
+        {
+            var controller = new SysController();
+            string searchId = null;
+            try
+            {
+                searchId = Result<string>(controller.saveFilter(new SysControllerModel.saveFilter { SearchId = "newvalue", FilterName = "Part024.f", ObjectName = "sysMenu", Type = "Text", Properties = new[] { new SysControllerModel.FilterSaveHelper { ObjectName = "sysMenu", PropertyName = "Descrip", ObjectPath = "sysMenu", Order = 1, Label = "Text" } } }));
+                var filters = JObject.FromObject(Result<Sys.FilterManagerHelper>(controller.getFilters(new SysControllerModel.getFilters { ObjectName = "sysMenu" })));
+                Assert.Equal("Descrip", (string)filters["Filters"][searchId]["Properties"]["0"]["PropertyName"]);
+
+                Assert.True(Result<bool>(controller.saveUserSearchSettingsOrder(new SysControllerModel.saveUserSearchSettingsOrder { OrderedObjects = new[] { new KeyValuePairs(searchId, null) } })));
+                Assert.Equal(new[] { "1" }, Column("SELECT `Order` FROM Users_Search_Settings WHERE UserId='1' AND SearchId=@p0", searchId));
+            }
+            finally
+            {
+                Sql("DELETE FROM Users_Search_Settings WHERE SearchId=@p0", searchId);
+                Sql("DELETE FROM Objects_Search_Properties WHERE SearchId=@p0", searchId);
+                Sql("DELETE FROM Objects_Search WHERE SearchId=@p0", searchId);
+            }
+        }
+
+        // What the form designer saves: a property's place and size, its dependencies, and a
+        // filter field's dependencies.
+        [Fact]
+        public void TheFormDesignersChangesAreSaved()
+        {
+            var controller = new EditController();
+            string searchId = Guid.NewGuid().ToString();
+            try
+            {
+                Sql("INSERT INTO Objects_Properties (ObjectName, PropertyName, PositionX, PositionY, Width, Height) VALUES ('systmpTest', 'Descrip', 0, 0, 12, 1)");
+                Assert.True(Result<bool>(controller.ResizeProperties(new EditControllerModel.ResizeProperties { Mode = "object", Properties = new[] { new EditControllerModel.PropertyResize { Name = "systmpTest", PropertyName = "Descrip", PositionX = 3, PositionY = 4, Width = 6, Height = 2 } } })));
+                Assert.Equal(new[] { "3 4 6 2" }, Column("SELECT CONCAT_WS(' ', PositionX, PositionY, Width, Height) FROM Objects_Properties WHERE ObjectName='systmpTest' AND PropertyName='Descrip'"));
+
+                Assert.True(Result<bool>(controller.SaveDependenciesConfig(new EditControllerModel.SaveDependenciesConfig { ObjectName = "systmpTest", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyHelper { DependingPropertyName = "IntegerField", SQLValue = "SELECT 1" } } })));
+                Assert.Equal(new[] { "IntegerField SELECT 1" }, Column("SELECT CONCAT_WS(' ', DependingPropertyName, SQLValue) FROM Objects_Properties_Dependencies WHERE ObjectName='systmpTest' AND PropertyName='Descrip'"));
+
+                Assert.True(Result<bool>(controller.SaveFilterDependenciesConfig(new EditControllerModel.SaveFilterDependenciesConfig { SearchId = searchId, ObjectName = "sysMenu", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyFilterHelper { DependingPropertyName = "ParentMenuId", SQLComboSentence = "SELECT 2" } } })));
+                Assert.Equal(new[] { "sysMenu ParentMenuId SELECT 2" }, Column("SELECT CONCAT_WS(' ', DependingObjectName, DependingPropertyName, SQLComboSentence) FROM Objects_Search_Dependencies WHERE SearchId=@p0", searchId));
+            }
+            finally
+            {
+                Sql("DELETE FROM Objects_Search_Dependencies WHERE SearchId=@p0", searchId);
+                Sql("DELETE FROM Objects_Properties_Dependencies WHERE ObjectName='systmpTest'");
+                Sql("DELETE FROM Objects_Properties WHERE ObjectName='systmpTest'");
+            }
         }
     }
 }

@@ -26,9 +26,7 @@ public class SqlResources
             case OBRIVIA.galriTia.eDBType.eDBType_ORACLE:
                 return OracleStringSentences.getDbSchema;
             case OBRIVIA.galriTia.eDBType.eDBType_MYSQL:
-                // MySQL and SAP get an empty string instead of an exception, so callers have to
-                // check for empty SQL before running it.
-                return "";
+                return MySqlStringSentences.getDbSchema;
             case OBRIVIA.galriTia.eDBType.SAP:
                 return "";
             default:
@@ -47,7 +45,8 @@ public class SqlResources
             case OBRIVIA.galriTia.eDBType.eDBType_ORACLE:
                 return string.Format(OracleStringSentences.getColumnsTable, EscapeLiteral(tablename), EscapeLiteral(schema));
             case OBRIVIA.galriTia.eDBType.eDBType_MYSQL:
-                return "";
+                // The values go as DataManager's inline parameters ({~@name|DbType|size|value~}).
+                return string.Format(MySqlStringSentences.getColumnsTable, "{~@TableName|16|128|" + tablename + "~}", "{~@Schema|16|128|" + schema + "~}");
             case OBRIVIA.galriTia.eDBType.SAP:
                 return "";
             default:

@@ -1818,7 +1818,9 @@ public class DataManager : MarshalByRefObject, IDisposable
     /// <summary>
     /// By name: a missing entry becomes DBNull, except for Object-typed parameters. The return
     /// value is skipped. A string sent to a SQL Server table-valued parameter is parsed as JSON
-    /// into a DataTable. By position: the same Parameters[i + 1] offset as in doStored_GetParams.
+    /// into a DataTable; a DataTable sent to another database's procedure goes as a JSON array of
+    /// its rows (objects keyed by column name). By position: the same Parameters[i + 1] offset as
+    /// in doStored_GetParams.
     /// </summary>
     private bool doStored_SetParams(DbCommand aStored, BaseCollection aList, bool byName)
     {
@@ -1841,6 +1843,10 @@ public class DataManager : MarshalByRefObject, IDisposable
                             if (aParam is SqlParameter && ((SqlParameter)aParam).SqlDbType == SqlDbType.Structured && newVal.GetType().ToString()=="System.String" )
                             {
                                 aParam.Value = SQLUtilities.JSONToDatatable(Convert.ToString(newVal));
+                            }
+                            else if (!(aParam is SqlParameter) && newVal is DataTable)
+                            {
+                                aParam.Value = Newtonsoft.Json.JsonConvert.SerializeObject(newVal);
                             }
                             else
                             {
@@ -1871,6 +1877,10 @@ public class DataManager : MarshalByRefObject, IDisposable
                             aParam.Value = aList.ElementAt( i).Value;
                         }
 
+                    }
+                    else if (!(aParam is SqlParameter) && aList.ElementAt(i).Value is DataTable)
+                    {
+                        aParam.Value = Newtonsoft.Json.JsonConvert.SerializeObject(aList.ElementAt(i).Value);
                     }
                     else
                     {

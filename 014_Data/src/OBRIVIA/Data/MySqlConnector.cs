@@ -189,7 +189,17 @@ namespace OBRIVIA.Data
 
 		public string ConvertFunctionString(DbType datatype, string datafield)
 		{
-			throw new NotImplementedException("MySqlConnector.ConvertFunctionString is Not implemented");
+			switch (datatype)
+			{
+				case DbType.DateTime:
+					return "CAST(" + datafield + " AS DATETIME)";
+				case DbType.Date:
+					return "CAST(" + datafield + " AS DATE)";
+				case DbType.String:
+					return "CAST(" + datafield + " AS CHAR)";
+				default:
+					return datafield;
+			}
 		}
 		public bool IsSelect(string sentence, ref string lerror)
 		{
@@ -313,7 +323,10 @@ namespace OBRIVIA.Data
 		}
 		public object ConvertValue(object Value, DbType dbType)
 		{
-			throw new NotImplementedException("MySqlConnector.ConvertValue is Not implemented");
+			// Numbers may come with either decimal separator.
+			if (dbType == DbType.Single || dbType == DbType.Double || dbType == DbType.Currency || dbType == DbType.Decimal)
+				return Convert.ToDouble(Value.ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
+			return Value;
 		}
 
 		public Exception ProcessError(Exception e, string ErrorMessage = null)
@@ -328,9 +341,20 @@ namespace OBRIVIA.Data
 			return e;
 		}
 
-		public string GetSqlFilter(string SqlFilter, string GetSqlFilter)
+		public string GetSqlFilter(string SqlFilter, string SQLDisplayField)
 		{
-			throw new NotImplementedException("MySqlConnector.GetSqlFilter is Not implemented");
+			// Without a filter of its own, the display field is searched with @FindString, in the
+			// SearchDBCollation setting's collation when there is one.
+			if (Util.IsBlank(SqlFilter) && !Util.IsBlank(SQLDisplayField))
+			{
+				string sCollation = "";
+				if (Config.AppSettings.Contains("SearchDBCollation") && !Util.IsBlank(Config.AppSettings["SearchDBCollation"].Value))
+				{
+					sCollation = " COLLATE " + Config.AppSettings["SearchDBCollation"].Value;
+				}
+				SqlFilter = SQLDisplayField + sCollation + " like @FindString";
+			}
+			return SqlFilter;
 		}
 		public void ClearParamsCache(string cnnstring, string stored = null)
 		{
