@@ -129,6 +129,37 @@ namespace dalneTro.Tests
             }
         }
 
+        // An insert whose type is "dll" is the process's write (ObjectView.InsertObjectWithSQL).
+        [Fact]
+        public void AnObjectWhoseInsertTypeIsDllIsWrittenByItsProcess()
+        {
+            var token = new ConfToken(new UserConnectionCollection("ConfConnectionString", "DataConnectionString"), "admin");
+            ObjectSettings settings = token.ObjectsConfiguration["systmpTest"];
+            settings.InsertType = ObjectSettings.eUpdateType.DllProcess;
+            settings.InsertProcessName = "Part024.InsertRow";
+            var dm = new DataManager("ConfConnectionString", false);
+            try
+            {
+                dm.ExecuteSql("INSERT INTO Processes (ProcessName, TypeId, ClassName, MethodName) VALUES ('Part024.InsertRow', 1, 'OBRIVIA.ObjectProcesses.ObjectView', 'InsertObjectWithSQL')");
+                var row = new EntityObject("systmpTest", token);
+                row["testId"] = 25;
+                row["Descrip"] = "by its process";
+                Assert.True(row.Insert(), row.LastException?.Message);
+                Assert.Equal("by its process", TestDescrip(25));
+            }
+            finally
+            {
+                dm.ExecuteSql("DELETE FROM Processes WHERE ProcessName = 'Part024.InsertRow'; DELETE FROM _Test_Conf WHERE testId = 25; DELETE FROM _Test WHERE testId = 25");
+                dm.Close();
+            }
+        }
+
+        [Fact]
+        public void AnObjectWithoutATokenTakesTheCurrentOne()
+        {
+            Assert.Same(GlobalVars.ConfToken, new EntityObject("systmpTest", "", null).ConfToken);
+        }
+
         [Fact]
         public void ACollectionIsReadPageByPage()
         {

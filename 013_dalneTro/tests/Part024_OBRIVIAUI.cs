@@ -64,6 +64,24 @@ namespace dalneTro.Tests
         }
 
         [Fact]
+        public void APropertyAddedByTheDesignerShowsWithoutARestart()
+        {
+            try
+            {
+                Assert.True(Result<bool>(new EditController().AddNewDetachedProperty(new EditControllerModel.AddNewDetachedProperty { ObjectName = "systmpTest", PropertyName = "Part024Note", PropertyLabel = "Part 024 note" })));
+                var entity = Result<Entity.EntityHelper>(new EntityController().Read(new EntityControllerModel.Read { ObjectName = "systmpTest" }));
+                Assert.Equal("Part 024 note", entity.Properties["Part024Note"].Label);
+            }
+            finally
+            {
+                var property = new OBRIVIA.Objects.EntityObject("sysObjectProperty", OBRIVIA.Web.GlobalVars.ConfToken);
+                property["ObjectName"] = "systmpTest";
+                property["PropertyName"] = "Part024Note";
+                property.Delete(checkSecurity: false);
+            }
+        }
+
+        [Fact]
         public void AProcessRunsByName()
         {
             Sql("DELETE FROM Processes WHERE ProcessName=@p0", "Part024.Script");

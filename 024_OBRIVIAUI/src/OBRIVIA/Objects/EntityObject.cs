@@ -71,13 +71,13 @@ namespace OBRIVIA.Objects
             {
                 _Name = ObjectName;
                 _Where = Where ?? "";
-                _ConfToken = ConfToken;
-                _Configuration = ConfToken.ObjectsConfiguration[ObjectName];
+                _ConfToken = ConfToken ?? OBRIVIA.Web.GlobalVars.ConfToken;
+                _Configuration = _ConfToken.ObjectsConfiguration[ObjectName];
                 if (_Configuration == null)
                 {
                     throw new LocalizedException("Object {0} is not defined", ObjectName);
                 }
-                _DataManager = DataManager ?? new DataManager(ConfToken.UserSecurity.ConnectionStrings[_Configuration.ConnStringId]);
+                _DataManager = DataManager ?? new DataManager(_ConfToken.UserSecurity.ConnectionStrings[_Configuration.ConnStringId]);
                 Load();
             }
             catch (LocalizedException)
@@ -579,6 +579,13 @@ namespace OBRIVIA.Objects
                     {
                         ProcessManager pm = new ProcessManager(processName, _ConfToken);
                         ph = pm.runProcessChainFromUntil(this, null, Util.IsBlank(lastProcessName) ? null : pm.getNextProcess(lastProcessName), processName);
+                        if (ph.Success && Util.IsBlank(ph.JSCode))
+                        {
+                            // The object's own process is the write; the chain after it goes on
+                            // from it.
+                            ph = pm.run(this, true);
+                            if (!Util.IsBlank(ph.JSCode)) ph.LastAfterProcessName = processName;
+                        }
                     }
                     else if (standard && !Util.IsBlank(before))
                     {
@@ -597,7 +604,7 @@ namespace OBRIVIA.Objects
                         }
                     }
 
-                    // The write itself; a DLL process did it within its chain, and "nothing"
+                    // The write itself; a DLL process did it above, and "nothing"
                     // writes nothing.
                     if (!dllProcess && updateType != ObjectSettings.eUpdateType.DoNothing)
                     {
@@ -645,6 +652,11 @@ namespace OBRIVIA.Objects
                 if (Action != Data.eDBAction.DELETE)
                 {
                     _Reload();
+                }
+                // A configuration object's row reaches the running configuration of its object.
+                if (_Values.ContainsKey("ObjectName"))
+                {
+                    _ConfToken.ObjectsConfiguration.Reload(_Name, Convert.ToString(_Values["ObjectName"]));
                 }
                 return true;
             }
