@@ -27,6 +27,7 @@ builder.Services.AddSingleton<OBRIVIA.Models.Setup.IInstallService, OBRIVIA.Setu
 builder.Services.AddSingleton<OBRIVIA.Models.Setup.IUpdateService, OBRIVIA.Setup.UpdateService>();
 builder.Services.AddSingleton<DevExpress.XtraReports.Services.IReportProvider, OBRIVIA.UI.ReportProvider>();
 builder.Services.AddMemoryCache();
+builder.Services.AddHttpClient();
 builder.Services.AddSingleton<OBRIVIA.norveRia.IGlobalVars, OBRIVIA.Web.GlobalVars>();
 builder.Services.AddSignalR();
 builder.Services.AddSingleton<OBRIVIA.Interfaces.SignalR.Events.ISignalRProvider, ObriVia.SignalR.SignalRProvider>();
