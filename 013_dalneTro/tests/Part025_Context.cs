@@ -1,4 +1,7 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using OBRIVIA.Caching;
+using OBRIVIA.Context;
 using OBRIVIA.Licensing;
 using OBRIVIA.Models.License;
 using Xunit;
@@ -43,6 +46,16 @@ namespace dalneTro.Tests
             Assert.False(licence.SetLicense(new SetLicenseRequest { LicenseData = "any" }).Success);
             Assert.False(licence.SetActivationCode("any").Result.Success);
             Assert.ThrowsAny<Exception>(() => LicenseStatus.GenerateEvaluationLicense(null, "/tmp"));
+        }
+
+        // What a webhook limited to one origin reads (WebHooks.ProcessWebHookConfig).
+        [Fact]
+        public void TheRequestsHeadersAreGiven()
+        {
+            var context = new DefaultHttpContext();
+            context.Request.Headers["Origin"] = "http://127.0.0.1";
+            var current = new Current(new HttpContextAccessor { HttpContext = context }, new ConfigurationBuilder().Build());
+            Assert.Equal("http://127.0.0.1", current.Headers["Origin"]);
         }
     }
 }

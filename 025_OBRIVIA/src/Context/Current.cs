@@ -570,7 +570,16 @@ namespace OBRIVIA.Context
         }
     
 
-        public NameValueCollection Headers => throw new NotImplementedException();
+        public NameValueCollection Headers
+        {
+            get
+            {
+                var headers = new NameValueCollection();
+                foreach (var header in _httpContextAccessor.HttpContext.Request.Headers)
+                    headers.Add(header.Key, header.Value.ToString());
+                return headers;
+            }
+        }
 
         public object Request => _httpContextAccessor.HttpContext.Request;
 
