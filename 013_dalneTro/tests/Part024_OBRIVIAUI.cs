@@ -82,6 +82,12 @@ namespace dalneTro.Tests
         }
 
         [Fact]
+        public void ACollectionIsDeletedAsACollection()
+        {
+            Assert.Equal("Collection Delete can not have empty Where", Error(new EntityController().Delete(new EntityControllerModel.Delete { ObjectName = "sysMenus", ObjectWhere = "" })));
+        }
+
+        [Fact]
         public void AProcessRunsByName()
         {
             Sql("DELETE FROM Processes WHERE ProcessName=@p0", "Part024.Script");
@@ -194,6 +200,23 @@ namespace dalneTro.Tests
             finally
             {
                 Sql("DELETE FROM Workflow_Areas WHERE WorkflowAreaId IN (@p0, @p1)", "Part024.Root", "Part024.Child");
+            }
+        }
+
+        [Fact]
+        public void ANodeRelocatedWithoutAnOrderGoesFirst()
+        {
+            try
+            {
+                Sql("INSERT INTO Nodes (NodeId, ParentNodeId, `Order`) VALUES (@p0, NULL, 0), (@p1, NULL, 5)", "Part024.Parent", "Part024.Node");
+                Assert.True(Result<bool>(new NavigationController().RelocateNode(new NavigationControllerModel.RelocateNode { Id = "Part024.Node", ParentId = "Part024.Parent" })));
+                var dm = new DataManager("ConfConnectionString");
+                Assert.Equal("Part024.Parent|0", dm.GetValue("SELECT CONCAT(ParentNodeId, '|', `Order`) FROM Nodes WHERE NodeId = 'Part024.Node'"));
+                dm.Close();
+            }
+            finally
+            {
+                Sql("DELETE FROM Nodes WHERE NodeId IN (@p0, @p1)", "Part024.Parent", "Part024.Node");
             }
         }
 

@@ -22,7 +22,7 @@ namespace OBRIVIA.Backend.Controllers.Entities
 
         [HttpPost]
         public JsonResult Delete(EntityControllerModel.Delete parameters) =>
-            Answer(() => Entity.DeleteEntity(parameters.ObjectName, parameters.ObjectWhere, parameters.LastProcessName, parameters.LastAfterProcessName));
+            Answer(() => Entity.Delete(parameters.ObjectName, parameters.ObjectWhere, parameters.LastProcessName, parameters.LastAfterProcessName));
 
         [HttpPost]
         public JsonResult GetDeleteConfirm(EntityControllerModel.GetDeleteConfirm parameters) =>

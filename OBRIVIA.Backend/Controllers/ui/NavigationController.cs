@@ -33,6 +33,6 @@ namespace OBRIVIA.Backend.Controllers.ui
 
         [HttpPost]
         public JsonResult RelocateNode(NavigationControllerModel.RelocateNode parameters) =>
-            Answer(() => GlobalVars.ConfToken.UserSecurity.Profile.ActiveInterface().relocateNode(GlobalVars.ConfToken.UserSecurity, parameters.Id, parameters.ParentId, (int)parameters.Order));
+            Answer(() => GlobalVars.ConfToken.UserSecurity.Profile.ActiveInterface().relocateNode(GlobalVars.ConfToken.UserSecurity, parameters.Id, parameters.ParentId, parameters.Order ?? 0));
     }
 }
