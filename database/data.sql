@@ -82,6 +82,11 @@ INSERT INTO `Settings` (`SettingName`, `SettingValue`) VALUES
   ('UserRegistrationDefaultRole', ''),
   ('WebAPI_Enabled', 'false');
 
+-- The connection strings of conf/appsettings.json that the code names.
+INSERT INTO `DbConnectionStrings` (`ConnStringId`, `Descrip`) VALUES
+  ('ConfConnectionString', 'Configuration database'),
+  ('DataConnectionString', 'Data database');
+
 -- The user the tests sign in as: "admin", user id "1" and role "admins" (013 TestConfToken, BasicTests.TestObjectSecurity).
 INSERT INTO `AspNetRoles` (`Id`, `Name`, `NormalizedName`, `IsAdmin`) VALUES
   ('admins', 'admins', 'ADMINS', 1);

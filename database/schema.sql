@@ -13,6 +13,16 @@ CREATE TABLE `Settings` (
   PRIMARY KEY (`SettingName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
+-- the connection strings of the settings that the report designer and the SQL editor offer
+-- (ReportDevExpress.GetAvailableConnections, Sys)
+CREATE TABLE `DbConnectionStrings` (
+  `ConnStringId` VARCHAR(128) NOT NULL,
+  `Descrip` TEXT NULL,
+  `Active` TINYINT(1) NOT NULL DEFAULT 1,
+  `LoadOnMonaco` TINYINT(1) NOT NULL DEFAULT 0,
+  PRIMARY KEY (`ConnStringId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
 -- roles; IsAdmin feeds UserSecurityConfig.IsAdministrator
 CREATE TABLE `AspNetRoles` (
   `Id` VARCHAR(128) NOT NULL,

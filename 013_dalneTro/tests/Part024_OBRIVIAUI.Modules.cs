@@ -300,5 +300,17 @@ namespace dalneTro.Tests
         }
 
         #endregion
+
+        #region Report designer
+
+        [Fact]
+        public void TheReportDesignerOffersTheConnections()
+        {
+            var connections = Result<Dictionary<string, ReportControllerModel.DevExpressConnection>>(new ReportController().GetAvailableConnections());
+            Assert.Equal("Configuration database", connections["ConfConnectionString"].Description);
+            Assert.StartsWith("XpoProvider=MySql;", connections["ConfConnectionString"].Connection);
+        }
+
+        #endregion
     }
 }

@@ -28,5 +28,30 @@ namespace OBRIVIA.Backend.Controllers.ui
         [HttpPost]
         public JsonResult GetReport(ReportControllerModel.GetReport parameters) =>
             Answer(() => Report.GetReport(HttpContext.RequestServices.GetRequiredService<IReportProvider>(), parameters.id, HttpContext.RequestServices.GetRequiredService<IApplicationInfoProvider>().ProcessId));
+
+        // The report designer (ReportDevExpress).
+        [HttpPost]
+        public JsonResult GetDesignerModel() =>
+            Answer(() => ReportDevExpress.GetDesignerModel());
+
+        [HttpPost]
+        public JsonResult GetAvailableConnections() =>
+            Answer(() => ReportDevExpress.GetAvailableConnections());
+
+        [HttpPost]
+        public JsonResult GetConnectionSchemas() =>
+            Answer(() => ReportDevExpress.GetConnectionSchemas());
+
+        [HttpPost]
+        public JsonResult LoadReportLayout(string reportName) =>
+            Answer(() => ReportDevExpress.LoadReportLayout(reportName));
+
+        [HttpPost]
+        public JsonResult SaveReportLayout(ReportControllerModel.DevExpressSaveLayout parameters) =>
+            Answer(() => ReportDevExpress.SaveReportLayout(parameters.Name, parameters.Layout, parameters.ReportPath));
+
+        [HttpPost]
+        public JsonResult GetReportsInfo() =>
+            Answer(() => ReportDevExpress.GetReportsInfo());
     }
 }
