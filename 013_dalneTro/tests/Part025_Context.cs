@@ -1,5 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
+using OBRIVIA;
+using OBRIVIA.Backend.Controllers;
 using OBRIVIA.Caching;
 using OBRIVIA.Context;
 using OBRIVIA.Licensing;
@@ -56,6 +58,15 @@ namespace dalneTro.Tests
             context.Request.Headers["Origin"] = "http://127.0.0.1";
             var current = new Current(new HttpContextAccessor { HttpContext = context }, new ConfigurationBuilder().Build());
             Assert.Equal("http://127.0.0.1", current.Headers["Origin"]);
+        }
+
+        [Fact]
+        public void TheLicenceActionsAnswerTheRefusal()
+        {
+            var controller = new LicenseController((ICurrent)OBRIVIA.ServiceProvider.GetService(typeof(ICurrent)));
+            Assert.NotEqual(LicenseState.Valid, Assert.IsType<LicenseInfo>(controller.GetLicenseInfo(true).Value).State);
+            Assert.False(Assert.IsType<LicenseOperationResult>(controller.SetLicense(new SetLicenseRequest { LicenseData = "any" }).Value).Success);
+            Assert.False(Assert.IsType<LicenseOperationResult>(controller.SetActivationCode("any").Value).Success);
         }
     }
 }
