@@ -1,4 +1,9 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using OBRIVIA;
+using OBRIVIA.Backend.Controllers;
 using OBRIVIA.Caching;
+using OBRIVIA.Context;
 using OBRIVIA.Licensing;
 using OBRIVIA.Models.License;
 using Xunit;
@@ -43,6 +48,25 @@ namespace dalneTro.Tests
             Assert.False(licence.SetLicense(new SetLicenseRequest { LicenseData = "any" }).Success);
             Assert.False(licence.SetActivationCode("any").Result.Success);
             Assert.ThrowsAny<Exception>(() => LicenseStatus.GenerateEvaluationLicense(null, "/tmp"));
+        }
+
+        // What a webhook limited to one origin reads (WebHooks.ProcessWebHookConfig).
+        [Fact]
+        public void TheRequestsHeadersAreGiven()
+        {
+            var context = new DefaultHttpContext();
+            context.Request.Headers["Origin"] = "http://127.0.0.1";
+            var current = new Current(new HttpContextAccessor { HttpContext = context }, new ConfigurationBuilder().Build());
+            Assert.Equal("http://127.0.0.1", current.Headers["Origin"]);
+        }
+
+        [Fact]
+        public void TheLicenceActionsAnswerTheRefusal()
+        {
+            var controller = new LicenseController((ICurrent)OBRIVIA.ServiceProvider.GetService(typeof(ICurrent)));
+            Assert.NotEqual(LicenseState.Valid, Assert.IsType<LicenseInfo>(controller.GetLicenseInfo(true).Value).State);
+            Assert.False(Assert.IsType<LicenseOperationResult>(controller.SetLicense(new SetLicenseRequest { LicenseData = "any" }).Value).Success);
+            Assert.False(Assert.IsType<LicenseOperationResult>(controller.SetActivationCode("any").Value).Success);
         }
     }
 }
