@@ -69,6 +69,11 @@ var app = builder.Build();
 
 OBRIVIA.ServiceProvider.Initialize(app.Services);
 
+// The web API and its token endpoint (~/token, where SysProcess.WebApiIsEnabled looks) answer only
+// when the WebAPI_Enabled setting is true at the start; EnableWebApi restarts the program to change it.
+if (!OBRIVIA.Utilities.General.Util.ConvertToBoolean(Config.AppSettings["WebAPI_Enabled"].Value))
+    app.UseWhen(c => c.Request.Path.StartsWithSegments("/webapi") || c.Request.Path.StartsWithSegments("/token"), off => off.Run(c => { c.Response.StatusCode = 404; return Task.CompletedTask; }));
+
 app.UseAuthentication();
 app.UseAuthorization();
 

@@ -1,6 +1,7 @@
 using System.Data.Common;
 using Microsoft.AspNetCore.Mvc;
 using MySql.Data.MySqlClient;
+using OBRIVIA.Backend.Controllers;
 using OBRIVIA.Backend.Controllers.Entities;
 using OBRIVIA.Backend.Controllers.ui;
 using OBRIVIA.Backend.Models.Entities;
@@ -176,6 +177,25 @@ namespace dalneTro.Tests
             finally
             {
                 Sql("DELETE FROM Workflow_Areas WHERE WorkflowAreaId IN (@p0, @p1)", "Part024.Root", "Part024.Child");
+            }
+        }
+
+        [Fact]
+        public void TheWebApiRunsAProcessWithTheBodysParameters()
+        {
+            Sql("DELETE FROM Processes WHERE ProcessName=@p0", "Part024.WebApi");
+            try
+            {
+                Sql("INSERT INTO Processes (ProcessName, ProcessDescrip, TypeId, ClassName, MethodName, ConnStringId, WebApi_CanView) VALUES (@p0, @p0, 1, 'OBRIVIA.SysProcess', 'UpdateContextVar', 'ConfConnectionString', 1)", "Part024.WebApi");
+                // The body as the program's JSON reader (Newtonsoft.Json) hands it over.
+                var run = Result<ProcessHelper>(new WebApiController().ExecProcess("Part024.WebApi", Newtonsoft.Json.Linq.JToken.Parse("{\"contextName\": \"Part024\", \"Value\": \"web\"}")));
+                Assert.True(run.Success);
+                Assert.Equal("obrivia.context[\"Part024\"]=\"web\"", run.JSCode);
+            }
+            finally
+            {
+                OBRIVIA.Web.GlobalVars.ConfToken.UserSecurity.DefaultVars.Remove("Part024");
+                Sql("DELETE FROM Processes WHERE ProcessName=@p0", "Part024.WebApi");
             }
         }
 

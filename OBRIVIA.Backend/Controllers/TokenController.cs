@@ -17,7 +17,7 @@ namespace OBRIVIA.Backend.Controllers
     /// kept in AspNetUsers_Tokens (one per user) in place of the earlier one.
     /// </summary>
     [ApiController]
-    [Route("api/[controller]")]
+    [Route("token")]
     public class TokenController : ObriviaController
     {
         private const string TokenType = "Bearer";

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using OBRIVIA.UI;
@@ -39,29 +38,31 @@ namespace OBRIVIA.Backend.Controllers
         /// transaction.
         /// </summary>
         [HttpPost("object/{ObjectName}")]
-        public JsonResult InsertEntity(string ObjectName, [FromBody] JsonElement? data) =>
-            Answer(() => ToJson(data) is JArray array ? WA_Entity.InsertEntityCollection(ObjectName, array) : WA_Entity.InsertEntity(ObjectName, (JObject)ToJson(data)));
+        public JsonResult InsertEntity(string ObjectName, [FromBody] JToken data = null) =>
+            Answer(() => data is JArray array ? WA_Entity.InsertEntityCollection(ObjectName, array) : WA_Entity.InsertEntity(ObjectName, (JObject)data));
 
         [HttpPut("object/{ObjectName}/{Id?}")]
-        public JsonResult UpdateEntity(string ObjectName, [FromBody] JsonElement? data, string Id = "", string filter = "") =>
-            Answer(() => WA_Entity.UpdateEntity(ObjectName, (JObject)ToJson(data), Id, filter));
+        public JsonResult UpdateEntity(string ObjectName, [FromBody] JToken data = null, string Id = "", string filter = "") =>
+            Answer(() => WA_Entity.UpdateEntity(ObjectName, (JObject)data, Id, filter));
 
         [HttpDelete("object/{ObjectName}/{Id?}")]
         public JsonResult DeleteEntity(string ObjectName, string Id = "", string filter = "") =>
             Answer(() => WA_Entity.DeleteEntity(ObjectName, Id, filter));
 
         [HttpPost("exec/{ProcessName}/{ObjectName?}/{Id?}")]
-        public JsonResult ExecProcess(string ProcessName, [FromBody] JsonElement? data, string ObjectName = "", string Id = "", string filter = "") =>
-            Answer(() => WA_Entity.ExecProcess(ProcessName, (JObject)ToJson(data), ObjectName, Id, filter));
+        public JsonResult ExecProcess(string ProcessName, [FromBody] JToken data = null, string ObjectName = "", string Id = "", string filter = "") =>
+            Answer(() => WA_Entity.ExecProcess(ProcessName, (JObject)data, ObjectName, Id, filter));
 
         [HttpGet("context")]
         public JsonResult GetCurrentContext() =>
             Answer(() => WA_Entity.GetCurrentContext());
 
         /// <summary>
-        /// WA_Entity reads the body with Newtonsoft.Json; an absent body is null.
+        /// The OpenAPI document of this web API; it is served also while the web API is off, and
+        /// then says so.
         /// </summary>
-        private static JToken ToJson(JsonElement? data) =>
-            data.HasValue ? JToken.Parse(data.Value.GetRawText()) : null;
+        [HttpGet("~/api/WebApiDefinition")]
+        public ContentResult GetApiGenericDefinition() =>
+            Answer(WA_ApiDefinition.GetApiGenericDefinition());
     }
 }
