@@ -1,5 +1,9 @@
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Newtonsoft.Json.Linq;
+using OBRIVIA.Models;
+using OBRIVIA.Objects;
 using OBRIVIA.UI;
 
 namespace OBRIVIA.Backend.Controllers
@@ -13,6 +17,31 @@ namespace OBRIVIA.Backend.Controllers
     [Route("webapi")]
     public class WebApiController : ObriviaController
     {
+        private EntityObject _log;
+
+        /// <summary>
+        /// Each request goes through WA_Entity's internal usage, by the action's name and its
+        /// arguments: the black and grey lists, which refuse it or let it run, and the log
+        /// (sysWebAPILog), whose status is written when the action has answered.
+        /// </summary>
+        public override void OnActionExecuting(ActionExecutingContext context)
+        {
+            string action = context.ActionDescriptor.RouteValues["action"];
+            var refused = Answer(() => { WA_Entity.LogBlackListErrors(action, context.ActionArguments); return null; });
+            if (refused.Value is AjaxErrorData)
+                context.Result = refused;
+            else
+                _log = WA_Entity.LogWebApi(context.ActionArguments, action, Request.Method);
+        }
+
+        public override void OnActionExecuted(ActionExecutedContext context)
+        {
+            if (_log == null)
+                return;
+            _log["StatusCode"] = (context.Result as IStatusCodeActionResult)?.StatusCode ?? Response.StatusCode;
+            WA_Entity.UpdateWebApiLog(_log);
+        }
+
         [HttpGet("list/{ObjectName}")]
         public JsonResult GetCollection(string ObjectName, string filter = "", int page = 0, int pagesize = WA_Entity.defaultPagesize, string orderBy = "") =>
             Answer(() => WA_Entity.GetCollection(ObjectName, filter, page, pagesize, orderBy));
