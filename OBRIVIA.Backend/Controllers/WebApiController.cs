@@ -1,6 +1,9 @@
-using System.Text.Json;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Newtonsoft.Json.Linq;
+using OBRIVIA.Models;
+using OBRIVIA.Objects;
 using OBRIVIA.UI;
 
 namespace OBRIVIA.Backend.Controllers
@@ -14,6 +17,31 @@ namespace OBRIVIA.Backend.Controllers
     [Route("webapi")]
     public class WebApiController : ObriviaController
     {
+        private EntityObject _log;
+
+        /// <summary>
+        /// Each request goes through WA_Entity's internal usage, by the action's name and its
+        /// arguments: the black and grey lists, which refuse it or let it run, and the log
+        /// (sysWebAPILog), whose status is written when the action has answered.
+        /// </summary>
+        public override void OnActionExecuting(ActionExecutingContext context)
+        {
+            string action = context.ActionDescriptor.RouteValues["action"];
+            var refused = Answer(() => { WA_Entity.LogBlackListErrors(action, context.ActionArguments); return null; });
+            if (refused.Value is AjaxErrorData)
+                context.Result = refused;
+            else
+                _log = WA_Entity.LogWebApi(context.ActionArguments, action, Request.Method);
+        }
+
+        public override void OnActionExecuted(ActionExecutedContext context)
+        {
+            if (_log == null)
+                return;
+            _log["StatusCode"] = (context.Result as IStatusCodeActionResult)?.StatusCode ?? Response.StatusCode;
+            WA_Entity.UpdateWebApiLog(_log);
+        }
+
         [HttpGet("list/{ObjectName}")]
         public JsonResult GetCollection(string ObjectName, string filter = "", int page = 0, int pagesize = WA_Entity.defaultPagesize, string orderBy = "") =>
             Answer(() => WA_Entity.GetCollection(ObjectName, filter, page, pagesize, orderBy));
@@ -39,29 +67,31 @@ namespace OBRIVIA.Backend.Controllers
         /// transaction.
         /// </summary>
         [HttpPost("object/{ObjectName}")]
-        public JsonResult InsertEntity(string ObjectName, [FromBody] JsonElement? data) =>
-            Answer(() => ToJson(data) is JArray array ? WA_Entity.InsertEntityCollection(ObjectName, array) : WA_Entity.InsertEntity(ObjectName, (JObject)ToJson(data)));
+        public JsonResult InsertEntity(string ObjectName, [FromBody] JToken data = null) =>
+            Answer(() => data is JArray array ? WA_Entity.InsertEntityCollection(ObjectName, array) : WA_Entity.InsertEntity(ObjectName, (JObject)data));
 
         [HttpPut("object/{ObjectName}/{Id?}")]
-        public JsonResult UpdateEntity(string ObjectName, [FromBody] JsonElement? data, string Id = "", string filter = "") =>
-            Answer(() => WA_Entity.UpdateEntity(ObjectName, (JObject)ToJson(data), Id, filter));
+        public JsonResult UpdateEntity(string ObjectName, [FromBody] JToken data = null, string Id = "", string filter = "") =>
+            Answer(() => WA_Entity.UpdateEntity(ObjectName, (JObject)data, Id, filter));
 
         [HttpDelete("object/{ObjectName}/{Id?}")]
         public JsonResult DeleteEntity(string ObjectName, string Id = "", string filter = "") =>
             Answer(() => WA_Entity.DeleteEntity(ObjectName, Id, filter));
 
         [HttpPost("exec/{ProcessName}/{ObjectName?}/{Id?}")]
-        public JsonResult ExecProcess(string ProcessName, [FromBody] JsonElement? data, string ObjectName = "", string Id = "", string filter = "") =>
-            Answer(() => WA_Entity.ExecProcess(ProcessName, (JObject)ToJson(data), ObjectName, Id, filter));
+        public JsonResult ExecProcess(string ProcessName, [FromBody] JToken data = null, string ObjectName = "", string Id = "", string filter = "") =>
+            Answer(() => WA_Entity.ExecProcess(ProcessName, (JObject)data, ObjectName, Id, filter));
 
         [HttpGet("context")]
         public JsonResult GetCurrentContext() =>
             Answer(() => WA_Entity.GetCurrentContext());
 
         /// <summary>
-        /// WA_Entity reads the body with Newtonsoft.Json; an absent body is null.
+        /// The OpenAPI document of this web API; it is served also while the web API is off, and
+        /// then says so.
         /// </summary>
-        private static JToken ToJson(JsonElement? data) =>
-            data.HasValue ? JToken.Parse(data.Value.GetRawText()) : null;
+        [HttpGet("~/api/WebApiDefinition")]
+        public ContentResult GetApiGenericDefinition() =>
+            Answer(WA_ApiDefinition.GetApiGenericDefinition());
     }
 }
