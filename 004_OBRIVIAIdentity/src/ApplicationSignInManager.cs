@@ -332,12 +332,12 @@ namespace OBRIVIA.Identity
                 ht.Add("IP", Context.Connection.RemoteIpAddress?.ToString() ?? "");
                 ht.Add("Browser", Context.Request.Headers.UserAgent);
                 ht.Add("Culture", Context.Request?.Headers["Accept-Language"].ToString()?.Split(',')[0]?.ToLower() ?? "");
-                ht.Add("Success", SignInResult.Success);
+                ht.Add("Success", status == SignInStatus.Success);
                 ht.Add("ResultCode", (int)status);
                 ht.Add("CausesLockout", false);
 
-                object blockReturn = dm.ExecuteStored("pNet_UserLoginLog", ht);
-                if (Convert.ToBoolean(((BaseCollection)blockReturn)["CausesLockout"].ToString()))
+                dm.ExecuteStored("pNet_UserLoginLog", ht);
+                if (Util.ConvertToBoolean(ht["CausesLockout"]))
                 {
                     MyCache.RemoveItem("flxIPLockout");
                 }

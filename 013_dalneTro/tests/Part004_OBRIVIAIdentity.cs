@@ -270,6 +270,21 @@ namespace dalneTro.Tests
         }
 
         [Fact]
+        public async Task EachSignInIsLogged()
+        {
+            await SetAdminPassword();
+            string agent = "Part004-" + Guid.NewGuid().ToString("N");
+            _request.Request.Headers.UserAgent = agent;
+            SignIn("admin", Password);
+            SignIn("admin", "Not-" + Password);
+            var dm = new OBRIVIA.Data.DataManager("ConfConnectionString", false);
+            var browser = dm._connector.GetDbParameter("@Browser", System.Data.DbType.String, 4000);
+            browser.Value = agent;
+            Assert.Equal("1:1,0:0", dm.GetValue("SELECT GROUP_CONCAT(Success, ':', ResultCode ORDER BY Id) FROM Users_Login_Log WHERE Browser = @Browser", new List<System.Data.Common.DbParameter> { browser })?.ToString());
+            dm.Close();
+        }
+
+        [Fact]
         public async Task DirectSignInAndLogoutOfTheTokensUser()
         {
             await SetAdminPassword();
