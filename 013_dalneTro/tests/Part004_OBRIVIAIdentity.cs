@@ -127,6 +127,7 @@ namespace dalneTro.Tests
         private AccountController Account => Controller(new AccountController(SignInManager, _scope.ServiceProvider.GetRequiredService<ITokenClaimsService>(), _scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>()));
         private RegisterController Register => Controller(new RegisterController(UserManager));
         private ForgotController Forgot => Controller(new ForgotController(UserManager, _scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>()));
+        private AuthenticationController TwoFactor => Controller(new AuthenticationController(SignInManager, _scope.ServiceProvider.GetRequiredService<ITokenClaimsService>()));
 
         private static T Answer<T>(JsonResult result)
         {
@@ -309,12 +310,40 @@ namespace dalneTro.Tests
         [Fact]
         public void TwoFactorStepNeedsAPendingSignIn()
         {
-            var controller = Controller(new AuthenticationController(SignInManager));
+            var controller = TwoFactor;
             var info = Answer<AuthenticationControllerModel>(controller.AuthInfo(new AuthInfoRequest()));
             Assert.Equal(TwoFactorProviders.None, info.TwoFactorProvider);
             Assert.False(info.HasPendingTwoFactorAuth);
             Assert.False(Answer<SendVerificationCodeResponse>(controller.SendVerificationCode(new SendVerificationCodeRequest { TwoFactorProvider = TwoFactorProviders.Email })).Succeeded);
-            Assert.Equal(false, controller.VerifyCode(new RequestVerifyCode { Code = "000000", TwoFactorProvider = TwoFactorProviders.Email }).Value);
+            var refused = Answer<LoginResponse>(controller.VerifyCode(new RequestVerifyCode { Code = "000000", TwoFactorProvider = TwoFactorProviders.Email }));
+            Assert.False(refused.Succeeded);
+            Assert.Empty(refused.Token);
+        }
+
+        [Fact]
+        public async Task TwoFactorSignInEndsWithATokenAfterTheRightCode()
+        {
+            await SetAdminPassword();
+            var mfa = OBRIVIA.Config.AppSettings["MFA_Type"];
+            string saved = mfa.Value;
+            try
+            {
+                mfa.Value = "email";
+                await UserManager.SetTwoFactorEnabledAsync(await UserManager.FindByNameAsync("admin"), true);
+                var mail = Task.Run(ReceiveOneMail).WaitAsync(TimeSpan.FromSeconds(30));
+                var pending = SignIn("admin", Password);
+                Assert.True(pending.RequiresTwoFactor);
+                Assert.Empty(pending.Token);
+                string code = Regex.Match(await mail, @"^\d{6}$", RegexOptions.Multiline).Value;
+                var verified = Answer<LoginResponse>(TwoFactor.VerifyCode(new RequestVerifyCode { Code = code, TwoFactorProvider = TwoFactorProviders.Email }));
+                Assert.True(verified.Succeeded);
+                Assert.Equal("admin", (await Bearer(verified.Token)).FindFirstValue(ClaimTypes.Name));
+            }
+            finally
+            {
+                mfa.Value = saved;
+                await UserManager.SetTwoFactorEnabledAsync(await UserManager.FindByNameAsync("admin"), false);
+            }
         }
 
         [Fact]

@@ -6,17 +6,20 @@ using OBRIVIA.Models.Identity;
 namespace OBRIVIA.Backend.Controllers.Identity
 {
     /// <summary>
-    /// The two-factor step of a sign-in (004 Authentication).
+    /// The two-factor step of a sign-in (004 Authentication). A right code ends the sign-in as
+    /// Account/SignIn ends it: with the bearer token of the user.
     /// </summary>
     [ApiController]
     [Route("api/identity/[controller]/[action]")]
     public class AuthenticationController : ObriviaController
     {
         private readonly ApplicationSignInManager<ApplicationUser> _signInManager;
+        private readonly ITokenClaimsService _tokenClaimsService;
 
-        public AuthenticationController(ApplicationSignInManager<ApplicationUser> signInManager)
+        public AuthenticationController(ApplicationSignInManager<ApplicationUser> signInManager, ITokenClaimsService tokenClaimsService)
         {
             _signInManager = signInManager;
+            _tokenClaimsService = tokenClaimsService;
         }
 
         [HttpPost]
@@ -29,6 +32,13 @@ namespace OBRIVIA.Backend.Controllers.Identity
 
         [HttpPost]
         public JsonResult VerifyCode(RequestVerifyCode parameters) =>
-            Answer(() => Authentication.VerifyCode(parameters.Code, parameters.TwoFactorProvider.ToString(), parameters.RememberMe, parameters.RememberBrowser, _signInManager));
+            Answer(() =>
+            {
+                var user = _signInManager.GetTwoFactorAuthenticationUserAsync().GetAwaiter().GetResult();
+                var response = new LoginResponse { Succeeded = Authentication.VerifyCode(parameters.Code, parameters.TwoFactorProvider.ToString(), parameters.RememberMe, parameters.RememberBrowser, _signInManager), Username = user?.UserName };
+                if (response.Succeeded)
+                    response.Token = _tokenClaimsService.GetTokenAsync(user.UserName).GetAwaiter().GetResult();
+                return response;
+            });
     }
 }
