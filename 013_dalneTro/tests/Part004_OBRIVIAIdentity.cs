@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -209,24 +211,46 @@ namespace dalneTro.Tests
         }
 
         [Fact]
-        public void ClaveSignInIsNotConfigured()
+        public void ClaveSignInChecksItsSettingsAndSignsItsRequest()
         {
             var enabled = OBRIVIA.Config.AppSettings["aadLoginEnabled"];
             var redirect = OBRIVIA.Config.AppSettings["aadRedirecturl"];
             var saved = (enabled.Value, redirect.Value);
+            var added = new List<string>();
+            string pfx = Path.GetTempFileName();
+            using (var rsa = RSA.Create(2048))
+                File.WriteAllBytes(pfx, new CertificateRequest("CN=Part004", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1)).Export(X509ContentType.Pfx, "Part004"));
             try
             {
                 enabled.Value = "true";
                 redirect.Value = "https://example.test/ClaveAuth";
-                var info = Answer<AccountControllerModel>(Account.LoginInfo(new LoginInfoRequest()));
-                Assert.False(info.SSO.IsEnabled);
-                Assert.Equal(AuthTypes.Other, info.SSO.Type);
-                Assert.Contains("Cl@ve", info.ErrorMessage);
+                // Each setting the answer names as missing gets a row: the certificate's file and
+                // its password first, as the check asks for them.
+                JsonResult answer;
+                while ((answer = Account.LoginInfo(new LoginInfoRequest())).Value is AccountControllerModel info)
+                {
+                    Assert.False(info.SSO.IsEnabled);
+                    string name = Regex.Match(info.ErrorMessage, "The Setting (.+) is not configured").Groups[1].Value;
+                    Assert.DoesNotContain(name, added);
+                    added.Add(name);
+                    Part024_OBRIVIAUI.Sql("INSERT INTO Settings (SettingName, SettingValue) VALUES (@p0, @p1)", name, added.Count == 1 ? pfx : added.Count == 2 ? "Part004" : "x");
+                    ((OBRIVIA.Config.Settings)OBRIVIA.Config.AppSettings).Reload();
+                }
+                // The request is built and signed with the certificate's key taken as an
+                // RSACryptoServiceProvider, which only Windows gives.
+                Assert.Contains("RSACryptoServiceProvider", Answer<AjaxErrorData>(answer).Message);
+                var unsigned = Answer<AccountControllerModel>(Account.LoginInfo(new LoginInfoRequest { GenerateCert = false }));
+                Assert.True(unsigned.SSO.IsEnabled);
+                Assert.Equal(AuthTypes.Clave, unsigned.SSO.Type);
             }
             finally
             {
                 enabled.Value = saved.Item1;
                 redirect.Value = saved.Item2;
+                foreach (string name in added)
+                    Part024_OBRIVIAUI.Sql("DELETE FROM Settings WHERE SettingName = @p0", name);
+                ((OBRIVIA.Config.Settings)OBRIVIA.Config.AppSettings).Reload();
+                File.Delete(pfx);
             }
         }
 

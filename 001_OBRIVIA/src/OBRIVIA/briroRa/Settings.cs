@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using OBRIVIA.Models.Identity;
 
 namespace OBRIVIA.briroRa
 {
@@ -74,16 +78,29 @@ namespace OBRIVIA.briroRa
         }
 
         /// <summary>
-        /// Whether the Cl@ve sign-in is configured, with the post form of its request when it is.
-        /// The names of the settings it needs are in this part's hidden-string table, which is not
-        /// decoded here, so none can be checked: it answers "not configured", with setting naming
-        /// the Cl@ve sign-in and no post form.
+        /// Whether the Cl@ve sign-in is configured: setting names the first of its settings that is
+        /// missing. When generateCert, the sign-in request is signed with the certificate of the
+        /// settings, as ClaveAuth.Logout signs its request, and postform is its post form.
         /// </summary>
         public static bool CheckAppSettings(string requestId, bool generateCert, out string setting, out string postform, Microsoft.AspNetCore.Http.HttpContext httpContext)
         {
-            setting = "Cl@ve";
             postform = null;
-            return false;
+            foreach (string name in new[] { StringTable.Text5(), StringTable.Text6(), StringTable.Text40(), StringTable.Text72(), StringTable.Text73(), StringTable.Text97(), StringTable.Text117() })
+            {
+                setting = name;
+                if (!Config.AppSettings.ContainsKey(name))
+                    return false;
+            }
+            setting = null;
+            if (generateCert)
+            {
+                XmlDocument document = Xml.RequestDefault();
+                object key = Certificate.CreateKey();
+                document = Certificate.SignXmlFile((RSACryptoServiceProvider)key, Certificate.CreateCert(), document, null);
+                // Cl@ve is Spain's: its node takes the country ES.
+                postform = ResponseHandler.PreparePost(Convert.ToBase64String(Encoding.UTF8.GetBytes(document.OuterXml)), ClaveOperationType.Login.ToStringValue(), "ES");
+            }
+            return true;
         }
 
     }
