@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -127,6 +129,7 @@ namespace dalneTro.Tests
         private AccountController Account => Controller(new AccountController(SignInManager, _scope.ServiceProvider.GetRequiredService<ITokenClaimsService>(), _scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>()));
         private RegisterController Register => Controller(new RegisterController(UserManager));
         private ForgotController Forgot => Controller(new ForgotController(UserManager, _scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>()));
+        private AuthenticationController TwoFactor => Controller(new AuthenticationController(SignInManager, _scope.ServiceProvider.GetRequiredService<ITokenClaimsService>()));
 
         private static T Answer<T>(JsonResult result)
         {
@@ -208,24 +211,46 @@ namespace dalneTro.Tests
         }
 
         [Fact]
-        public void ClaveSignInIsNotConfigured()
+        public void ClaveSignInChecksItsSettingsAndSignsItsRequest()
         {
             var enabled = OBRIVIA.Config.AppSettings["aadLoginEnabled"];
             var redirect = OBRIVIA.Config.AppSettings["aadRedirecturl"];
             var saved = (enabled.Value, redirect.Value);
+            var added = new List<string>();
+            string pfx = Path.GetTempFileName();
+            using (var rsa = RSA.Create(2048))
+                File.WriteAllBytes(pfx, new CertificateRequest("CN=Part004", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1)).Export(X509ContentType.Pfx, "Part004"));
             try
             {
                 enabled.Value = "true";
                 redirect.Value = "https://example.test/ClaveAuth";
-                var info = Answer<AccountControllerModel>(Account.LoginInfo(new LoginInfoRequest()));
-                Assert.False(info.SSO.IsEnabled);
-                Assert.Equal(AuthTypes.Other, info.SSO.Type);
-                Assert.Contains("Cl@ve", info.ErrorMessage);
+                // Each setting the answer names as missing gets a row: the certificate's file and
+                // its password first, as the check asks for them.
+                JsonResult answer;
+                while ((answer = Account.LoginInfo(new LoginInfoRequest())).Value is AccountControllerModel info)
+                {
+                    Assert.False(info.SSO.IsEnabled);
+                    string name = Regex.Match(info.ErrorMessage, "The Setting (.+) is not configured").Groups[1].Value;
+                    Assert.DoesNotContain(name, added);
+                    added.Add(name);
+                    Part024_OBRIVIAUI.Sql("INSERT INTO Settings (SettingName, SettingValue) VALUES (@p0, @p1)", name, added.Count == 1 ? pfx : added.Count == 2 ? "Part004" : "x");
+                    ((OBRIVIA.Config.Settings)OBRIVIA.Config.AppSettings).Reload();
+                }
+                // The request is built and signed with the certificate's key taken as an
+                // RSACryptoServiceProvider, which only Windows gives.
+                Assert.Contains("RSACryptoServiceProvider", Answer<AjaxErrorData>(answer).Message);
+                var unsigned = Answer<AccountControllerModel>(Account.LoginInfo(new LoginInfoRequest { GenerateCert = false }));
+                Assert.True(unsigned.SSO.IsEnabled);
+                Assert.Equal(AuthTypes.Clave, unsigned.SSO.Type);
             }
             finally
             {
                 enabled.Value = saved.Item1;
                 redirect.Value = saved.Item2;
+                foreach (string name in added)
+                    Part024_OBRIVIAUI.Sql("DELETE FROM Settings WHERE SettingName = @p0", name);
+                ((OBRIVIA.Config.Settings)OBRIVIA.Config.AppSettings).Reload();
+                File.Delete(pfx);
             }
         }
 
@@ -270,6 +295,21 @@ namespace dalneTro.Tests
         }
 
         [Fact]
+        public async Task EachSignInIsLogged()
+        {
+            await SetAdminPassword();
+            string agent = "Part004-" + Guid.NewGuid().ToString("N");
+            _request.Request.Headers.UserAgent = agent;
+            SignIn("admin", Password);
+            SignIn("admin", "Not-" + Password);
+            var dm = new OBRIVIA.Data.DataManager("ConfConnectionString", false);
+            var browser = dm._connector.GetDbParameter("@Browser", System.Data.DbType.String, 4000);
+            browser.Value = agent;
+            Assert.Equal("1:1,0:0", dm.GetValue("SELECT GROUP_CONCAT(Success, ':', ResultCode ORDER BY Id) FROM Users_Login_Log WHERE Browser = @Browser", new List<System.Data.Common.DbParameter> { browser })?.ToString());
+            dm.Close();
+        }
+
+        [Fact]
         public async Task DirectSignInAndLogoutOfTheTokensUser()
         {
             await SetAdminPassword();
@@ -294,12 +334,40 @@ namespace dalneTro.Tests
         [Fact]
         public void TwoFactorStepNeedsAPendingSignIn()
         {
-            var controller = Controller(new AuthenticationController(SignInManager));
+            var controller = TwoFactor;
             var info = Answer<AuthenticationControllerModel>(controller.AuthInfo(new AuthInfoRequest()));
             Assert.Equal(TwoFactorProviders.None, info.TwoFactorProvider);
             Assert.False(info.HasPendingTwoFactorAuth);
             Assert.False(Answer<SendVerificationCodeResponse>(controller.SendVerificationCode(new SendVerificationCodeRequest { TwoFactorProvider = TwoFactorProviders.Email })).Succeeded);
-            Assert.Equal(false, controller.VerifyCode(new RequestVerifyCode { Code = "000000", TwoFactorProvider = TwoFactorProviders.Email }).Value);
+            var refused = Answer<LoginResponse>(controller.VerifyCode(new RequestVerifyCode { Code = "000000", TwoFactorProvider = TwoFactorProviders.Email }));
+            Assert.False(refused.Succeeded);
+            Assert.Empty(refused.Token);
+        }
+
+        [Fact]
+        public async Task TwoFactorSignInEndsWithATokenAfterTheRightCode()
+        {
+            await SetAdminPassword();
+            var mfa = OBRIVIA.Config.AppSettings["MFA_Type"];
+            string saved = mfa.Value;
+            try
+            {
+                mfa.Value = "email";
+                await UserManager.SetTwoFactorEnabledAsync(await UserManager.FindByNameAsync("admin"), true);
+                var mail = Task.Run(ReceiveOneMail).WaitAsync(TimeSpan.FromSeconds(30));
+                var pending = SignIn("admin", Password);
+                Assert.True(pending.RequiresTwoFactor);
+                Assert.Empty(pending.Token);
+                string code = Regex.Match(await mail, @"^\d{6}$", RegexOptions.Multiline).Value;
+                var verified = Answer<LoginResponse>(TwoFactor.VerifyCode(new RequestVerifyCode { Code = code, TwoFactorProvider = TwoFactorProviders.Email }));
+                Assert.True(verified.Succeeded);
+                Assert.Equal("admin", (await Bearer(verified.Token)).FindFirstValue(ClaimTypes.Name));
+            }
+            finally
+            {
+                mfa.Value = saved;
+                await UserManager.SetTwoFactorEnabledAsync(await UserManager.FindByNameAsync("admin"), false);
+            }
         }
 
         [Fact]
