@@ -227,9 +227,7 @@ namespace dalneTro.Tests
             {
                 Sql("INSERT INTO Nodes (NodeId, ParentNodeId, `Order`) VALUES (@p0, NULL, 0), (@p1, NULL, 5)", "Part024.Parent", "Part024.Node");
                 Assert.True(Result<bool>(new NavigationController().RelocateNode(new NavigationControllerModel.RelocateNode { Id = "Part024.Node", ParentId = "Part024.Parent" })));
-                var dm = new DataManager("ConfConnectionString");
-                Assert.Equal("Part024.Parent|0", dm.GetValue("SELECT CONCAT(ParentNodeId, '|', `Order`) FROM Nodes WHERE NodeId = 'Part024.Node'"));
-                dm.Close();
+                Assert.Equal(new[] { "Part024.Parent|0" }, Column("SELECT CONCAT(ParentNodeId, '|', `Order`) FROM Nodes WHERE NodeId = 'Part024.Node'"));
             }
             finally
             {
