@@ -94,10 +94,14 @@ INSERT INTO `AspNetRoles` (`Id`, `Name`, `NormalizedName`, `IsAdmin`) VALUES
 INSERT INTO `AspNetUsers` (`Id`, `UserName`, `NormalizedUserName`, `Email`, `NormalizedEmail`, `EmailConfirmed`, `RoleId`, `CultureId`, `Name`, `IsDesigner`, `ProfileName`, `SecurityStamp`, `LockoutEnabled`) VALUES
   ('1', 'admin', 'ADMIN', 'admin@localhost', 'ADMIN@LOCALHOST', 1, 'admins', 'en-gb', 'admin', 1, 'admin', '00000000-0000-0000-0000-000000000001', 0);
 
+-- The base skin "obrivia" (015 Skins: every other skin starts from its files and variables).
+INSERT INTO `Skins` (`SkinId`, `Descrip`) VALUES
+  ('obrivia', 'OBRIVIA');
+
 -- The admin profile: the interface webdefault (the one 024 Chatter reads by name) for web and mobile
--- (InterfaceTypeId -1 = All), with no navigation tree.
-INSERT INTO `Interfaces` (`InterfaceName`, `DefaultPageSize`, `DefaultDropDownRows`) VALUES
-  ('webdefault', 20, 20);
+-- (InterfaceTypeId -1 = All), with the base skin and no navigation tree.
+INSERT INTO `Interfaces` (`InterfaceName`, `Skin`, `DefaultPageSize`, `DefaultDropDownRows`) VALUES
+  ('webdefault', 'obrivia', 20, 20);
 
 INSERT INTO `Profiles_Interfaces` (`ProfileName`, `InterfaceTypeId`, `InterfaceName`) VALUES
   ('admin', -1, 'webdefault');
@@ -195,3 +199,20 @@ INSERT INTO `Jobs` (`JobName`, `JobGroup`, `Descrip`, `Active`) VALUES
 -- generic edit, list and parameter forms, List's generic list).
 INSERT INTO `Templates_Types` (`TypeId`) VALUES
   ('edit'), ('list'), ('process_params'), ('report_params');
+
+-- The file extensions accepted by an upload outside a field (024 Upload): sysWhiteListAdmin for
+-- administrators, sysWhiteList for the others.
+INSERT INTO `Extensions` (`ExtensionId`, `Extensions`) VALUES
+  ('sysWhiteListAdmin', '.txt|.csv|.pdf|.doc|.docx|.xls|.xlsx|.ppt|.pptx|.odt|.ods|.odp|.rtf|.xml|.json|.zip|.jpg|.jpeg|.png|.gif|.bmp|.svg|.webp|.tif|.tiff'),
+  ('sysWhiteList', '.txt|.csv|.pdf|.doc|.docx|.xls|.xlsx|.ppt|.pptx|.odt|.ods|.odp|.rtf|.xml|.json|.zip|.jpg|.jpeg|.png|.gif|.bmp|.svg|.webp|.tif|.tiff');
+
+-- The built-in tests (024 Test): 013's output, bin/ at the repository's root. The path has no "~", so
+-- MapBackPath leaves it relative to the working folder: OBRIVIA.Backend/ for the program (dotnet run),
+-- bin/ for the tests.
+INSERT INTO `Tests` (`TestId`, `title`, `path`, `ExcludeCategories`) VALUES
+  ('dalneTro', 'Built-in tests', '../bin/dalneTro.dll', '');
+
+-- The installed version (Versions, status 1 = Installed): the program's own, as its assembly gives it
+-- (dbo.fNet_GetCurrentVersion, GlobalVars.VersionStr).
+INSERT INTO `Versions` (`VersionNumber`, `VersionStatus`, `LastCheck`, `RecordDate`) VALUES
+  ('1.0.0.0', 1, NOW(), NOW());

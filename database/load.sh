@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Creates the configuration database and its user, then loads schema.sql, procedures.sql and data.sql.
+# Creates the configuration database and its user, then loads schema.sql, procedures.sql and data.sql,
+# and the function dbo.fNet_GetCurrentVersion() over it.
 # Idempotent: the database is dropped and made again, the user is created if missing and its password reset.
 #   DB_HOST / DB_PORT        server address (default 127.0.0.1:3306)
 #   DB_ADMIN_USER / DB_ADMIN_PASSWORD   an account that may create databases and users; without
@@ -55,4 +56,15 @@ SQL
 for f in schema.sql procedures.sql data.sql; do
   "${admin[@]}" "$DB_NAME" < "$here/$f"
 done
+# The code reads the version as SQL Server's dbo.fNet_GetCurrentVersion(): the schema dbo holds that
+# function over this database's Versions (the last installed one), as the given statement names it;
+# it reads the database loaded last on this server.
+"${admin[@]}" <<SQL
+CREATE DATABASE IF NOT EXISTS \`dbo\`;
+CREATE OR REPLACE FUNCTION \`dbo\`.\`fNet_GetCurrentVersion\`() RETURNS VARCHAR(128) READS SQL DATA
+  RETURN (SELECT v.\`VersionNumber\` FROM \`$DB_NAME\`.\`Versions\` v WHERE v.\`VersionStatus\` = 1 ORDER BY v.\`RecordDate\` DESC LIMIT 1);
+GRANT EXECUTE ON \`dbo\`.* TO '$DB_USER'@'localhost';
+GRANT EXECUTE ON \`dbo\`.* TO '$DB_USER'@'127.0.0.1';
+GRANT EXECUTE ON \`dbo\`.* TO '$DB_USER'@'::1';
+SQL
 echo "load.sh: database $DB_NAME loaded on $DB_HOST:$DB_PORT"

@@ -43,5 +43,25 @@ namespace dalneTro.Tests
             Assert.DoesNotContain("HttpContextMissing", issues);
             Assert.Equal(!OperatingSystem.IsWindows(), issues.Contains("PlatformNotSupported"));
         }
+    
+
+        // The install wizard's first step reads the settings file: no mail settings yet and the
+        // connection strings answer (the front end has given its folder).
+        [Fact]
+        public async Task TheInstallCheckAnswersTheModelOfTheSettings()
+        {
+            OBRIVIA.Caching.MyCache.AddItem("AppFrontPath", Path.GetTempPath());
+            try
+            {
+                var install = ActivatorUtilities.CreateInstance<OBRIVIA.Setup.InstallService>(_fixture.ServiceProvider);
+                var answer = await install.InitializeModel();
+                Assert.True(answer.IsSuccessStatusCode, await answer.Content.ReadAsStringAsync());
+                Assert.Equal((false, true, true), (install.Model.HasMailSettings, install.Model.HasConfConnectionString, install.Model.HasDataConnectionString));
+            }
+            finally
+            {
+                OBRIVIA.Caching.MyCache.RemoveItem("AppFrontPath");
+            }
+        }
     }
 }

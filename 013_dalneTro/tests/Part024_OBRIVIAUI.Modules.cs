@@ -228,6 +228,18 @@ namespace dalneTro.Tests
             Directory.Delete(folder, true);
         }
 
+        // Outside a field the administrator's extension list (sysWhiteListAdmin) decides.
+        [Fact]
+        public void AnUploadOutsideAFieldTakesTheListedExtensions()
+        {
+            string folder = TempFolder();
+            var request = new UploadControllerModel.Upload { Name = "notes.txt", Path = folder, Base64 = Base64("outside") };
+            Assert.Equal("outside", System.IO.File.ReadAllText(Result<OBRIVIA.UI.Upload.UploadResult>(new UploadController().Upload(request)).path));
+            request.Name = "notes.exe";
+            Assert.Contains("File extension not accepted.", Error(new UploadController().Upload(request)));
+            Directory.Delete(folder, true);
+        }
+
         [Fact]
         public void ImageIsSavedAndServedByItsLink()
         {

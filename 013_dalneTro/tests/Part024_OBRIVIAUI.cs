@@ -393,5 +393,24 @@ namespace dalneTro.Tests
                 Sql("DELETE FROM Objects_Properties WHERE ObjectName='systmpTest'");
             }
         }
+    
+
+        // The UI's bootstrap: the interface's skin (webdefault's, the base skin) and the installed
+        // version (dbo.fNet_GetCurrentVersion()).
+        [Fact]
+        public void TheBundleCarriesTheInterfacesSkinAndTheInstalledVersion()
+        {
+            var bundle = Result<OBRIVIA.Backend.Models.InterfaceControllerModel>(new InterfaceController().LoadBundle());
+            Assert.Equal(Column("SELECT VersionNumber FROM Versions WHERE VersionStatus = 1"), new[] { bundle.VersionNumber });
+            Assert.Equal(("<style></style>", "<script></script>"), (bundle.skinCss, bundle.skinJS));
+        }
+
+        // The built-in tests' row lists 013's tests.
+        [Fact]
+        public void TheBuiltInTestsAreListed()
+        {
+            var tests = Result<List<Test.TestResult>>(new TestController().GetTests());
+            Assert.Contains(tests, t => t.TestClass == typeof(Part024_OBRIVIAUI).FullName && t.TestName == nameof(TheBuiltInTestsAreListed) && t.TestId == "dalneTro");
+        }
     }
 }

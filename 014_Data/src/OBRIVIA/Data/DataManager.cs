@@ -52,7 +52,10 @@ public class DataManager : MarshalByRefObject, IDisposable
     public IDataManagerConnector _connector = null ;
     private static IDictionary<string, object> _cacheParameters;
 
-    public DataManager()
+    /// <summary>
+    /// The current connection string: the configuration database's (ConfConnectionString).
+    /// </summary>
+    public DataManager() : this("ConfConnectionString")
     {
         
     }
