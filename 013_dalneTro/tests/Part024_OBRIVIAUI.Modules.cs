@@ -228,16 +228,26 @@ namespace dalneTro.Tests
             Directory.Delete(folder, true);
         }
 
-        // Outside a field the administrator's extension list (sysWhiteListAdmin) decides.
+        // Outside a field the administrator's extension list (sysWhiteListAdmin) decides, and the
+        // file goes under the front end's folder.
         [Fact]
         public void AnUploadOutsideAFieldTakesTheListedExtensions()
         {
             string folder = TempFolder();
-            var request = new UploadControllerModel.Upload { Name = "notes.txt", Path = folder, Base64 = Base64("outside") };
-            Assert.Equal("outside", System.IO.File.ReadAllText(Result<OBRIVIA.UI.Upload.UploadResult>(new UploadController().Upload(request)).path));
-            request.Name = "notes.exe";
-            Assert.Contains("File extension not accepted.", Error(new UploadController().Upload(request)));
-            Directory.Delete(folder, true);
+            OBRIVIA.Caching.MyCache.AddItem("AppFrontPath", folder);
+            try
+            {
+                var request = new UploadControllerModel.Upload { Name = "notes.txt", Path = "in", Base64 = Base64("outside") };
+                Assert.Equal("~/in/notes.txt", Result<OBRIVIA.UI.Upload.UploadResult>(new UploadController().Upload(request)).path);
+                Assert.Equal("outside", System.IO.File.ReadAllText(folder + "in/notes.txt"));
+                request.Name = "notes.exe";
+                Assert.Contains("File extension not accepted.", Error(new UploadController().Upload(request)));
+            }
+            finally
+            {
+                OBRIVIA.Caching.MyCache.RemoveItem("AppFrontPath");
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
