@@ -1818,6 +1818,62 @@ BEGIN
   SET `RETURN_VALUE` = 1;
 END$$
 
+-- 007 BrisaVioProvider.ComposeProcessesTools: the processes the assistant offers as tools (ASSISTPROCESS)
+CREATE PROCEDURE `CG_ASSISTANT_SP_QRY_PROCESS`(OUT `RETURN_VALUE` INT, IN `CG_ASSISTANT_ID` VARCHAR(128))
+BEGIN
+  SELECT p.`ENT_ENTITY`, p.`CAS_CUSTOM_PROMPT`
+    FROM `CG_ASSISTANT_PROCESS` p
+   WHERE p.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID
+   ORDER BY p.`ENT_ENTITY`;
+  SET `RETURN_VALUE` = 1;
+END$$
+
+-- 007 BrisaVioProvider.ComposeProcessesTools: the parameters of one process tool (FUNC)
+CREATE PROCEDURE `CG_ASSISTANT_SP_QRY_PROCESSFIELDS`(OUT `RETURN_VALUE` INT, IN `PROCESSNAME` VARCHAR(128))
+BEGIN
+  SELECT f.`CGP_PARAMETER_NAME`, f.`CGP_DESCRIPTION`, f.`CGP_USER_TYPE`, f.`CGP_REQUIRED`
+    FROM `CG_ASSISTANT_PROCESSFIELDS` f
+   WHERE f.`ENT_ENTITY` = PROCESSNAME
+   ORDER BY f.`CGP_PARAMETER_NAME`;
+  SET `RETURN_VALUE` = 1;
+END$$
+
+-- 007 BrisaVioProvider: the actions the assistant may call, each with the abilities of the assistant it names
+-- (LoadAssistantSettings, LoadPrompt), or only the one named CGF_FUNCTION_NAME (CheckCallableAssistant):
+-- RETURN_VALUE is 1 when there is one
+CREATE PROCEDURE `CG_ASSISTANT_FUNCTIONS__SP_QRY_EXPTOXLS`(OUT `RETURN_VALUE` INT, IN `CG_ASSISTANT_ID` VARCHAR(128), IN `CGF_FUNCTION_NAME` VARCHAR(128))
+BEGIN
+  SELECT f.`CGF_FUNCTION_NAME`, f.`CGF_USE_VARIABLE_NAME`, f.`CAS_CUSTOM_PROMPT`,
+         a.`CG_HAS_DB_ACCESS`, a.`CAS_CAN_WEB`, a.`CG_CALL_PROCESS`, a.`CAS_CAN_RAG`
+    FROM `CG_ASSISTANT_FUNCTIONS` f
+    LEFT JOIN `CG_ASSISTANT` a ON a.`CG_ASSISTANT_ID` = f.`CGF_FUNCTION_NAME`
+   WHERE f.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID
+     AND (CGF_FUNCTION_NAME IS NULL OR f.`CGF_FUNCTION_NAME` = CGF_FUNCTION_NAME)
+   ORDER BY f.`CGF_FUNCTION_NAME`;
+  SET `RETURN_VALUE` = FOUND_ROWS() > 0;
+END$$
+
+-- 007 BrisaVioProvider.ComposeObjectsTools: the objects the assistant writes through its tools (TOOLS)
+CREATE PROCEDURE `CG_ASSISTANT_SP_QRY_OBJTOOLS`(OUT `RETURN_VALUE` INT, IN `CG_ASSISTANT_ID` VARCHAR(128))
+BEGIN
+  SELECT o.`OBJ_100_ID`, o.`CG_ENABLE_TOOLS`
+    FROM `CG_ASSISTANT_OBJECTS` o
+   WHERE o.`CG_ASSISTANT_ID` = CG_ASSISTANT_ID
+   ORDER BY o.`OBJ_100_ID`;
+  SET `RETURN_VALUE` = 1;
+END$$
+
+-- 007 BrisaVioProvider.ComposeBDStructure: the columns of a table that a database assistant describes (sysTable).
+-- The connections in conf/ name this database, so the table is looked up in it; RETURN_VALUE is 0 when it has no columns
+CREATE PROCEDURE `usp_SYS_QRY_TABLESTRUCTURE`(OUT `RETURN_VALUE` INT, IN `USC_CONNECTION` VARCHAR(128), IN `TABLE_CATALOG` VARCHAR(128))
+BEGIN
+  SELECT c.`COLUMN_NAME`
+    FROM information_schema.COLUMNS c
+   WHERE c.`TABLE_SCHEMA` = DATABASE() AND c.`TABLE_NAME` = TABLE_CATALOG
+   ORDER BY c.`ORDINAL_POSITION`;
+  SET `RETURN_VALUE` = FOUND_ROWS() > 0;
+END$$
+
 -- 013 DataManagerTest.TestUpdateModes: systmpTest insert in StoredProcedure mode
 CREATE PROCEDURE `P_TestInsert_Stored`(OUT `RETURN_VALUE` INT, IN `testId` INT, IN `Descrip` VARCHAR(4000), IN `Config` VARCHAR(4000), IN `DecimalField` VARCHAR(4000), IN `IntegerField` INT, IN `ImageField` LONGTEXT, IN `FileField` LONGTEXT, IN `BitField` TINYINT(1), IN `DateField` DATETIME, IN `SmallDatetimeField` DATETIME)
 BEGIN

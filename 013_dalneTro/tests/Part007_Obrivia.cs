@@ -33,8 +33,9 @@ namespace dalneTro.Tests
 
         public void Dispose()
         {
-            foreach (string table in new[] { "CG_ASSISTANT_BUTTONS", "CG_ASSISTANT_USERS", "CG_ASSISTANT" })
+            foreach (string table in new[] { "CG_ASSISTANT_BUTTONS", "CG_ASSISTANT_USERS", "CG_ASSISTANT_PROCESS", "CG_ASSISTANT_FUNCTIONS", "CG_ASSISTANT" })
                 Sql($"DELETE FROM {table} WHERE CG_ASSISTANT_ID = @Id");
+            Sql("DELETE FROM CG_ASSISTANT_PROCESSFIELDS WHERE ENT_ENTITY = @Id");
         }
 
         void Sql(string sql, params (string Name, string Value)[] values)
@@ -71,6 +72,22 @@ namespace dalneTro.Tests
 
             Assert.Equal($"Help ACME on {DateTime.Now:yyyy-MM-dd}", assistant.SystemPrompt);
             Assert.Equal("secret", assistant.Token);
+        }
+
+        [Fact]
+        public void AnAssistantThatCallsProcessesGetsThemAsTools()
+        {
+            Sql("UPDATE CG_ASSISTANT SET CG_CALL_PROCESS = 1 WHERE CG_ASSISTANT_ID = @Id");
+            Sql("INSERT INTO CG_ASSISTANT_PROCESS (CG_ASSISTANT_ID, ENT_ENTITY, CAS_CUSTOM_PROMPT) VALUES (@Id, @Id, 'Closes an order')");
+            Sql("INSERT INTO CG_ASSISTANT_PROCESSFIELDS (ENT_ENTITY, CGP_PARAMETER_NAME, CGP_DESCRIPTION, CGP_USER_TYPE, CGP_REQUIRED) VALUES (@Id, 'OrderId', 'The order', 'Number', 1), (@Id, 'Notify', 'Mail it', 'boolean', 0)");
+            Sql("INSERT INTO CG_ASSISTANT_FUNCTIONS (CG_ASSISTANT_ID, CGF_FUNCTION_NAME) VALUES (@Id, 'Reports')");
+
+            var assistant = Assert.IsType<ChatGPTAssistant>(new AIController().GetChatGPTSetting(new AIControllerModel.GetChatGPTSetting { SettingId = Id }).Value);
+
+            var tool = assistant.Tools[0];
+            Assert.Equal((Id, "Closes an order"), (tool.ToolName, tool.Description));
+            Assert.Equal(new[] { ("Notify", "boolean", false), ("OrderId", "number", true) }, tool.Parameters.Select(p => (p.Name, p.Type, p.Required)));
+            Assert.Contains("\"Reports\"         \"Reports\"\n# End of available actions.", assistant.SystemPrompt);
         }
 
         [Fact]
