@@ -1073,7 +1073,8 @@ END$$
 -- Timeline.TimelineSetting
 CREATE PROCEDURE `pNet_LoadTimelineSetting`(OUT `RETURN_VALUE` INT, IN `TimelineSettingName` VARCHAR(128))
 BEGIN
-  SELECT t.`TimelineSettingName`, t.`TimelineSettingDescrip`, t.`ObjectName`, t.`Advanced`, t.`Editable`, t.`EventPageTypeId`, t.`WithGroups`, t.`ShowItemsWithoutGroup`, t.`TitleItemsWithoutGroup`, t.`LayoutName`, t.`DefaultRangeName`, t.`ShowControls`, t.`OnInsertOpenNewWithDefaults`, t.`PropertyDescrip`, t.`PropertyStartDate`, t.`PropertyEndDate`, t.`PropertyGroup`, t.`GroupViewName`, t.`GroupIdField`, t.`GroupDescripField`, t.`GroupClassNameField`, t.`GroupStyleField`, t.`GroupContentTemplate`, t.`PropertyClassName`, t.`PropertyStyle`, t.`ItemContentTemplate`
+  SELECT t.`TimelineSettingName`, t.`TimelineSettingDescrip`, t.`ObjectName`, t.`Advanced`, t.`Editable`, t.`EventPageTypeId`, t.`WithGroups`, t.`ShowItemsWithoutGroup`, t.`TitleItemsWithoutGroup`, t.`LayoutName`, t.`DefaultRangeName`, t.`ShowControls`, t.`OnInsertOpenNewWithDefaults`, t.`PropertyDescrip`, t.`PropertyStartDate`, t.`PropertyEndDate`, t.`PropertyGroup`, t.`GroupViewName`, t.`GroupIdField`, t.`GroupDescripField`, t.`GroupClassNameField`, t.`GroupStyleField`, t.`GroupContentTemplate`, t.`PropertyClassName`, t.`PropertyStyle`, t.`ItemContentTemplate`,
+         t.`ItemViewName`, t.`ItemDescripField`, t.`ItemStartDateField`, t.`ItemEndDateField`, t.`ItemGroupField`, t.`ItemEditableField`, t.`ItemClassNameField`, t.`ItemStyleField`, t.`ItemTypeField`, t.`ItemVisibleFrameTemplate`, t.`OnMovingFunction`, t.`OnMoveFunction`, t.`OnDropObjectOnItemFunction`, t.`OnDeleteFunction`, t.`OnAddFunction`, t.`CustomOptions`, t.`DefaultTime`, t.`MaxItems`
     FROM `Timeline_Settings` t
    WHERE t.`TimelineSettingName` = TimelineSettingName;
   SET `RETURN_VALUE` = 1;

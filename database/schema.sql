@@ -13,6 +13,12 @@ CREATE TABLE `Settings` (
   PRIMARY KEY (`SettingName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
+-- the installation's licence (LicenseStatus, Current.lCheckValue, SysProcess.SetDbDevelopMode); shipped empty
+CREATE TABLE `License` (
+  `LicenseId` VARCHAR(128) NOT NULL,
+  PRIMARY KEY (`LicenseId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
 -- the connection strings of the settings that the report designer and the SQL editor offer
 -- (ReportDevExpress.GetAvailableConnections, Sys)
 CREATE TABLE `DbConnectionStrings` (
@@ -178,6 +184,25 @@ CREATE TABLE `Security_IP_Lockout` (
   `LockoutDate` DATETIME NULL,
   `LockoutEndDate` DATETIME NULL,
   PRIMARY KEY (`IP`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
+-- the web API's black and grey lists of parameter values (BlackList.Read)
+CREATE TABLE `BlackList` (
+  `Id` VARCHAR(128) NOT NULL,
+  `Method` VARCHAR(128) NULL,
+  `Param` VARCHAR(128) NULL,
+  `ExcludeList` LONGTEXT NULL,
+  `ExcludeRegex` LONGTEXT NULL,
+  PRIMARY KEY (`Id`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
+CREATE TABLE `GreyList` (
+  `Id` VARCHAR(128) NOT NULL,
+  `Method` VARCHAR(128) NULL,
+  `Param` VARCHAR(128) NULL,
+  `ExcludeList` LONGTEXT NULL,
+  `ExcludeRegex` LONGTEXT NULL,
+  PRIMARY KEY (`Id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
 -- IP addresses allowed per user (pNet_CheckUserIP)
@@ -814,7 +839,7 @@ CREATE TABLE `Reports` (
   `NoFilter` TINYINT(1) NOT NULL DEFAULT 0,
   `ParamsTargetId` VARCHAR(128) NULL,
   `LoadProcessName` VARCHAR(128) NULL,
-  `FilterReportReplacingSentence` LONGTEXT NULL,
+  `FilterReportReplacingSentence` TINYINT(1) NOT NULL DEFAULT 0,
   `UseTLS1_2` TINYINT(1) NOT NULL DEFAULT 0,
   `ReportMode` VARCHAR(128) NULL,
   `CSSClass` TEXT NULL,
@@ -1403,6 +1428,24 @@ CREATE TABLE `Timeline_Settings` (
   `PropertyClassName` TEXT NULL,
   `PropertyStyle` TEXT NULL,
   `ItemContentTemplate` LONGTEXT NULL,
+  `ItemViewName` VARCHAR(128) NULL,
+  `ItemDescripField` TEXT NULL,
+  `ItemStartDateField` TEXT NULL,
+  `ItemEndDateField` TEXT NULL,
+  `ItemGroupField` TEXT NULL,
+  `ItemEditableField` TEXT NULL,
+  `ItemClassNameField` TEXT NULL,
+  `ItemStyleField` TEXT NULL,
+  `ItemTypeField` TEXT NULL,
+  `ItemVisibleFrameTemplate` LONGTEXT NULL,
+  `OnMovingFunction` TEXT NULL,
+  `OnMoveFunction` TEXT NULL,
+  `OnDropObjectOnItemFunction` TEXT NULL,
+  `OnDeleteFunction` TEXT NULL,
+  `OnAddFunction` TEXT NULL,
+  `CustomOptions` LONGTEXT NULL,
+  `DefaultTime` INT NOT NULL DEFAULT 0,
+  `MaxItems` INT NULL,
   PRIMARY KEY (`TimelineSettingName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
@@ -1757,6 +1800,30 @@ CREATE TABLE `Scripts_Jobs` (
   PRIMARY KEY (`ScriptId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
+-- structures: sets of scripts installed after the structures they depend on (StructuresObjects)
+CREATE TABLE `Structures` (
+  `StructureId` VARCHAR(128) NOT NULL,
+  `IsInstalled` TINYINT(1) NOT NULL DEFAULT 0,
+  `InstalledDate` DATETIME NULL,
+  PRIMARY KEY (`StructureId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
+CREATE TABLE `Structures_Relations` (
+  `StructureId` VARCHAR(128) NOT NULL,
+  `StructureRelationId` VARCHAR(128) NOT NULL,
+  PRIMARY KEY (`StructureId`, `StructureRelationId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
+CREATE TABLE `Structures_Scripts` (
+  `StructureScriptId` VARCHAR(128) NOT NULL,
+  `StructureId` VARCHAR(128) NOT NULL,
+  `Script` LONGTEXT NULL,
+  `ConnStringId` VARCHAR(128) NULL,
+  `Descrip` TEXT NULL,
+  `ExecuteOrder` INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (`StructureScriptId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
 -- errors (pNet_LogError)
 CREATE TABLE `Errors_Log` (
   `Id` VARCHAR(128) NOT NULL,
@@ -2019,6 +2086,16 @@ CREATE TABLE `Mails_Objects` (
   PRIMARY KEY (`MessageId`, `ObjectName`, `ObjectId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
+-- mail settings per object: its address field, key and the attachments' folder (Mail.GetConfigObj)
+CREATE TABLE `Mails_Objects_Config` (
+  `ObjectName` VARCHAR(128) NOT NULL,
+  `EmailField` TEXT NULL,
+  `DomainFilter` TINYINT(1) NOT NULL DEFAULT 0,
+  `KeyProperty` VARCHAR(128) NULL,
+  `Path` TEXT NULL,
+  PRIMARY KEY (`ObjectName`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
 -- documents (Document, pNet_SaveDocument)
 CREATE TABLE `Documents` (
   `DocGuid` VARCHAR(36) NOT NULL,
@@ -2070,6 +2147,8 @@ CREATE TABLE `Objects_Images_Recognition` (
   `OrderNumber` INT NOT NULL DEFAULT 0,
   `MainImage` TINYINT(1) NOT NULL DEFAULT 0,
   `CreationDate` DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  `FaceEncodings` LONGTEXT NULL,
+  `LastError` LONGTEXT NULL,
   PRIMARY KEY (`ImageId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
@@ -2078,6 +2157,27 @@ CREATE TABLE `Apps` (
   `AppName` VARCHAR(128) NOT NULL,
   `ExternalUrl` TEXT NULL,
   PRIMARY KEY (`AppName`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
+-- card payments: the log of payment requests and the settings per object (PaymentsProcess)
+CREATE TABLE `Redsys_Logs` (
+  `TransactionId` VARCHAR(100) NOT NULL,
+  `MerchantOrder` INT NOT NULL,
+  `StatusId` VARCHAR(128) NULL,
+  `CreatedDate` DATETIME NULL,
+  `ObjectToken` LONGTEXT NULL,
+  `UserName` VARCHAR(256) NULL,
+  PRIMARY KEY (`TransactionId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
+CREATE TABLE `RedSys_Settings` (
+  `ObjectName` VARCHAR(128) NOT NULL,
+  `ProcessName` VARCHAR(128) NULL,
+  `AmountField` VARCHAR(128) NULL,
+  `SuccessMessage` TEXT NULL,
+  `ErrorMessage` TEXT NULL,
+  `OnlySuccess` TINYINT(1) NOT NULL DEFAULT 0,
+  PRIMARY KEY (`ObjectName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
 -- mailchimp campaigns
@@ -2162,6 +2262,20 @@ CREATE TABLE `Documents_Objects_Config` (
   `MaximumSize` INT NOT NULL DEFAULT 0,
   `DownloadBDName` TINYINT(1) NOT NULL DEFAULT 0,
   `CreateObjectIDFolder` TINYINT(1) NOT NULL DEFAULT 0,
+  `DefaultCategoryId` VARCHAR(128) NULL,
+  `CategoryFilter` LONGTEXT NULL,
+  `DropboxFolderCreate` TINYINT(1) NOT NULL DEFAULT 0,
+  `DropboxFolderLink` TINYINT(1) NOT NULL DEFAULT 0,
+  `DropboxFileCreate` TINYINT(1) NOT NULL DEFAULT 0,
+  `DropboxFileLink` TINYINT(1) NOT NULL DEFAULT 0,
+  `DriveFolderCreate` TINYINT(1) NOT NULL DEFAULT 0,
+  `DriveFolderLink` TINYINT(1) NOT NULL DEFAULT 0,
+  `DriveFileCreate` TINYINT(1) NOT NULL DEFAULT 0,
+  `DriveFileLink` TINYINT(1) NOT NULL DEFAULT 0,
+  `DiskFolderCreate` TINYINT(1) NOT NULL DEFAULT 0,
+  `DiskFolderLink` TINYINT(1) NOT NULL DEFAULT 0,
+  `DiskFileCreate` TINYINT(1) NOT NULL DEFAULT 0,
+  `DiskFileLink` TINYINT(1) NOT NULL DEFAULT 0,
   PRIMARY KEY (`ObjectName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
@@ -2201,6 +2315,7 @@ CREATE TABLE `Scheduler_Objects` (
   `UserIdField` TEXT NULL,
   `TextColorField` TEXT NULL,
   `AllDayField` TEXT NULL,
+  `StyleField` TEXT NULL,
   PRIMARY KEY (`SchedulerName`, `ObjectName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
@@ -2277,21 +2392,31 @@ CREATE TABLE `Schedulers` (
 
 -- planners (sysPlanner)
 CREATE TABLE `Planners` (
-  `PlannerName` VARCHAR(128) NOT NULL,
-  `Descrip` TEXT NULL,
+  `PlannerId` VARCHAR(128) NOT NULL,
+  `PlannerName` TEXT NULL,
   `TitleField` TEXT NULL,
   `MonthViewMode` TINYINT(1) NOT NULL DEFAULT 0,
-  PRIMARY KEY (`PlannerName`)
+  PRIMARY KEY (`PlannerId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
 -- planner modes (sysPlannerMode)
 CREATE TABLE `PlannerModesObjects` (
   `PlannerModeId` VARCHAR(128) NOT NULL,
-  `PlannerName` VARCHAR(128) NULL,
-  `Descrip` TEXT NULL,
+  `PlannerId` VARCHAR(128) NULL,
+  `Active` TINYINT(1) NOT NULL DEFAULT 1,
+  `Order` INT NOT NULL DEFAULT 0,
+  `ModeDescription` TEXT NULL,
+  `ModeTitleTemplate` LONGTEXT NULL,
   `FirstColObjectName` VARCHAR(128) NULL,
   `FirstColViewName` VARCHAR(128) NULL,
+  `FirstColObjectId` VARCHAR(128) NULL,
+  `FirstColTemplate` LONGTEXT NULL,
+  `DayMenuTemplate` LONGTEXT NULL,
+  `CellMenuTemplate` LONGTEXT NULL,
   `Details` TINYINT(1) NOT NULL DEFAULT 0,
+  `DetailsObjectName` VARCHAR(128) NULL,
+  `DetailsView` VARCHAR(128) NULL,
+  `DetailsTemplate` LONGTEXT NULL,
   PRIMARY KEY (`PlannerModeId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
@@ -2299,14 +2424,30 @@ CREATE TABLE `PlannerModesObjects` (
 CREATE TABLE `PlannerModeCards` (
   `ModeCardId` VARCHAR(128) NOT NULL,
   `PlannerModeId` VARCHAR(128) NULL,
+  `Active` TINYINT(1) NOT NULL DEFAULT 1,
   `Order` INT NOT NULL DEFAULT 0,
+  `CardObjectName` VARCHAR(128) NULL,
+  `CardViewName` VARCHAR(128) NULL,
+  `CardRowId` VARCHAR(128) NULL,
+  `CardDateField` VARCHAR(128) NULL,
+  `CardTemplate` LONGTEXT NULL,
+  `CardClassNameField` VARCHAR(128) NULL,
+  `CardStyleField` VARCHAR(128) NULL,
+  `MaxItems` INT NOT NULL DEFAULT 0,
   `DraggableObjects` TINYINT(1) NOT NULL DEFAULT 0,
   `DraggablesRefresh` TINYINT(1) NOT NULL DEFAULT 0,
   `DraggableObjectName` VARCHAR(128) NULL,
   `DraggableViewName` VARCHAR(128) NULL,
+  `DraggableObjectId` VARCHAR(128) NULL,
   `DraggableObjectWhere` LONGTEXT NULL,
+  `DraggableTemplate` LONGTEXT NULL,
+  `DraggableTitle` TEXT NULL,
   `MaxDraggableItems` INT NOT NULL DEFAULT 0,
+  `OnAddFunction` TEXT NULL,
+  `OnMoveFunction` TEXT NULL,
+  `OnDeleteFunction` TEXT NULL,
   `Editable` TINYINT(1) NOT NULL DEFAULT 0,
+  `EditableTarget` VARCHAR(128) NULL,
   PRIMARY KEY (`ModeCardId`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
