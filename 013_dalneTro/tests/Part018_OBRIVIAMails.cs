@@ -185,6 +185,53 @@ namespace dalneTro.Tests
             }
         }
 
+        // In bd mode the sent mail is kept in the account's sent folder, linked to the object, with
+        // its attachments in the object's mail folder (Mails_Objects_Config.Path under the front
+        // path); deleting the link removes them.
+        [Fact]
+        public void SendEmailInBdModeKeepsACopyUntilItIsDeleted()
+        {
+            string front = Path.Combine(Path.GetTempPath(), "part018-" + Guid.NewGuid().ToString("N"));
+            OBRIVIA.Caching.MyCache.AddItem("AppFrontPath", front, -1);
+            Sql("INSERT INTO Processes (ProcessName, ProcessDescrip, TypeId, ClassName, MethodName, ConnStringId) VALUES ('Part018.SendBd', 'Part018.SendBd', 1, 'OBRIVIA.Mails.Processes', 'SendEmail', 'ConfConnectionString'), ('Part018.DeleteBd', 'Part018.DeleteBd', 1, 'OBRIVIA.Mails.Processes', 'DeleteEmail', 'ConfConnectionString')");
+            Sql("INSERT INTO Mails_Folders (FolderId, IsSent) VALUES ('Part018.Sent', 1)");
+            Sql("INSERT INTO Mails_Folders_Accounts (MailAccountId, FolderId) VALUES ('Part018', 'Part018.Sent')");
+            Sql("INSERT INTO Mails_Objects_Config (ObjectName, Path) VALUES ('sysUser', 'part018-mails')");
+            string id = null;
+            try
+            {
+                string attachments = "[{\"name\":\"note\",\"extension\":\".txt\",\"base64\":\"data:text/plain;base64," + Convert.ToBase64String(Encoding.ASCII.GetBytes("hello")) + "\"}]";
+                var user = new[] { new KeyValuePairs("ObjectName", "sysUser"), new KeyValuePairs("ObjectId", "1"), new KeyValuePairs("Mode", "bd") };
+                WithMailServer(Smtp, () =>
+                {
+                    var sent = new ProcessManager("Part018.SendBd", GlobalVars.ConfToken).runProcessChain(null, user.Concat(new[] { new KeyValuePairs("To", "ann@example.test"), new KeyValuePairs("Subject", "Order 7"), new KeyValuePairs("Body", "<p>Shipped</p>"), new KeyValuePairs("Attachments", attachments) }).ToArray());
+                    Assert.True(sent.Success, sent.LastException?.ToString());
+                    id = sent.Data["NewMessageId"].ToString();
+                    var dm = new DataManager("ConfConnectionString");
+                    Assert.Equal("Part018.Sent|Order 7|sent", dm.GetValue("SELECT CONCAT(m.FolderId, '|', m.Subject, '|', o.FolderId) FROM Mails m JOIN Mails_Objects o ON o.MessageId = m.MessageId WHERE m.MessageId = '" + id + "' AND o.ObjectName = 'sysUser' AND o.ObjectId = '1'"));
+                    dm.Close();
+                    Assert.Equal("hello", System.IO.File.ReadAllText(Path.Combine(front, "part018-mails", id, "note.txt")));
+
+                    var deleted = new ProcessManager("Part018.DeleteBd", GlobalVars.ConfToken).runProcessChain(null, user.Append(new KeyValuePairs("MessageIds", id)).ToArray());
+                    Assert.True(deleted.Success, deleted.LastException?.ToString());
+                    Assert.False(Directory.Exists(Path.Combine(front, "part018-mails", id)));
+                });
+            }
+            finally
+            {
+                Sql("DELETE FROM Mails_Attachments WHERE MessageId=@id", ("@id", id));
+                Sql("DELETE FROM Mails_Objects WHERE MessageId=@id", ("@id", id));
+                Sql("DELETE FROM Mails WHERE MessageId=@id", ("@id", id));
+                Sql("DELETE FROM Mails_Objects_Config WHERE ObjectName='sysUser'");
+                Sql("DELETE FROM Mails_Folders_Accounts WHERE MailAccountId='Part018'");
+                Sql("DELETE FROM Mails_Folders WHERE FolderId='Part018.Sent'");
+                Sql("DELETE FROM Processes WHERE ProcessName LIKE 'Part018.%Bd'");
+                OBRIVIA.Caching.MyCache.RemoveItem("AppFrontPath");
+                if (Directory.Exists(front))
+                    Directory.Delete(front, true);
+            }
+        }
+
         [Fact]
         public void GetMailReadsTheMessageOverImapAndMarksItSeen()
         {

@@ -301,7 +301,51 @@ namespace dalneTro.Tests
 
         #endregion
 
-        #region Report designer
+        #region Timeline
+
+        // The timeline of an object with no rows gives its setting (Timeline_Settings) and no items.
+        [Fact]
+        public void ATimelineGivesItsSetting()
+        {
+            Insert("Timeline_Settings", new[] { ("TimelineSettingName", (object)"Part024.Timeline"), ("ObjectName", "sysMenu"), ("ItemViewName", "Part024.Items"), ("OnMovingFunction", "moving"), ("CustomOptions", "{\"by\":\"{{currentUserLogin}}\"}"), ("DefaultTime", 7) });
+            try
+            {
+                WithModule("Part024.Timeline", new[] { ("ObjectName", (object)"sysMenu"), ("TimelineSettingName", "Part024.Timeline") }, () =>
+                {
+                    var timeline = Result<Timeline.TimelineHelper>(new TimelineController().GetTimeline(new TimelineControllerModel.GetTimeline { ModuleName = "Part024.Timeline", ObjectName = "sysMenu" }));
+                    var setting = timeline.TimelineSetting;
+                    Assert.Equal(("Part024.Items", "moving", "{\"by\":\"admin\"}", 7, 5000), (setting.ItemViewName, setting.OnMovingFunction, setting.CustomOptions, setting.DefaultTime, setting.MaxItems));
+                    Assert.Empty(timeline.Items);
+                });
+            }
+            finally
+            {
+                Sql("DELETE FROM Timeline_Settings WHERE TimelineSettingName=@p0", "Part024.Timeline");
+            }
+        }
+
+        #endregion
+
+        #region Reports
+
+        // A report row that leaves FilterReportReplacingSentence unset loads into its parameters form.
+        [Fact]
+        public void AReportsParametersFormLoads()
+        {
+            Insert("Reports", new[] { ("ReportName", (object)"Part024.Report"), ("ReportDescrip", "Menus report") });
+            try
+            {
+                WithModule("Part024.Report", Array.Empty<(string, object)>(), () =>
+                {
+                    var form = Result<Edit.ReportParamsHelper>(new EditController().GetReportParamsTemplate(new EditControllerModel.GetReportParamsTemplate { ModuleName = "Part024.Report", ReportName = "Part024.Report" }));
+                    Assert.Equal(("Part024.Report", "Menus report"), (form.ReportName, form.Title));
+                });
+            }
+            finally
+            {
+                Sql("DELETE FROM Reports WHERE ReportName=@p0", "Part024.Report");
+            }
+        }
 
         [Fact]
         public void TheReportDesignerOffersTheConnections()
