@@ -87,12 +87,14 @@ INSERT INTO `DbConnectionStrings` (`ConnStringId`, `Descrip`) VALUES
   ('ConfConnectionString', 'Configuration database'),
   ('DataConnectionString', 'Data database');
 
--- The user the tests sign in as: "admin", user id "1" and role "admins" (013 TestConfToken, BasicTests.TestObjectSecurity).
+-- The user the tests sign in as: "admin", user id "1" and role "admins" (013 TestConfToken, BasicTests.TestObjectSecurity);
+-- and "guest", with no role and no password, whose token the webhooks (009 WebHooks) run their processes with.
 INSERT INTO `AspNetRoles` (`Id`, `Name`, `NormalizedName`, `IsAdmin`) VALUES
   ('admins', 'admins', 'ADMINS', 1);
 
 INSERT INTO `AspNetUsers` (`Id`, `UserName`, `NormalizedUserName`, `Email`, `NormalizedEmail`, `EmailConfirmed`, `RoleId`, `CultureId`, `Name`, `IsDesigner`, `ProfileName`, `SecurityStamp`, `LockoutEnabled`) VALUES
-  ('1', 'admin', 'ADMIN', 'admin@localhost', 'ADMIN@LOCALHOST', 1, 'admins', 'en-gb', 'admin', 1, 'admin', '00000000-0000-0000-0000-000000000001', 0);
+  ('1', 'admin', 'ADMIN', 'admin@localhost', 'ADMIN@LOCALHOST', 1, 'admins', 'en-gb', 'admin', 1, 'admin', '00000000-0000-0000-0000-000000000001', 0),
+  ('2', 'guest', 'GUEST', NULL, NULL, 0, NULL, 'en-gb', 'guest', 0, NULL, '00000000-0000-0000-0000-000000000002', 0);
 
 -- The admin profile: the interface webdefault (the one 024 Chatter reads by name) for web and mobile
 -- (InterfaceTypeId -1 = All), with no navigation tree.

@@ -541,6 +541,16 @@ BEGIN
   SET `RETURN_VALUE` = 1;
 END$$
 
+-- WebHooks.ProcessWebHookConfig: the webhook's Origin, ProcessName and ReturnsOnlyData; a webhook that
+-- requires authorization is found only by a call that carries it
+CREATE PROCEDURE `pNet_CheckWebHook`(OUT `RETURN_VALUE` INT, IN `WebHookId` VARCHAR(128), IN `RequiresAuthorization` TINYINT(1))
+BEGIN
+  SELECT w.`Origin`, w.`ProcessName`, w.`ReturnsOnlyData`
+    FROM `WebHooks` w
+   WHERE w.`WebHookId` = WebHookId AND (w.`RequiresAuthorization` = 0 OR COALESCE(RequiresAuthorization, 0) = 1);
+  SET `RETURN_VALUE` = 1;
+END$$
+
 -- ReportsSettings._LoadReportDefinition: reports, params, dependencies
 CREATE PROCEDURE `pNet_LoadReportDefinition`(OUT `RETURN_VALUE` INT, IN `ReportName` VARCHAR(128))
 BEGIN

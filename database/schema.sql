@@ -677,6 +677,17 @@ CREATE TABLE `Processes` (
   PRIMARY KEY (`ProcessName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
+-- incoming webhooks (009 WebHooks, pNet_CheckWebHook): the process each runs, the Origin header it
+-- accepts ('*' for any), whether it answers only the process's data, and whether it needs a signed-in user
+CREATE TABLE `WebHooks` (
+  `WebHookId` VARCHAR(128) NOT NULL,
+  `Origin` TEXT NOT NULL,
+  `ProcessName` VARCHAR(128) NOT NULL,
+  `ReturnsOnlyData` TINYINT(1) NOT NULL DEFAULT 0,
+  `RequiresAuthorization` TINYINT(1) NOT NULL DEFAULT 0,
+  PRIMARY KEY (`WebHookId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
 -- process parameters
 CREATE TABLE `Processes_Params` (
   `ProcessName` VARCHAR(128) NOT NULL,
