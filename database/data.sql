@@ -108,6 +108,12 @@ INSERT INTO `Profiles_Interfaces` (`ProfileName`, `InterfaceTypeId`, `InterfaceN
 INSERT INTO `Cultures` (`CultureId`, `Descrip`, `Active`) VALUES
   ('en-gb', 'English', 1);
 
+-- The generic list and edit pages: FindPage (015 EnvironmentSettings) falls back to a generic page of the type
+-- for an object without pages of its own; Page.GetPageByObject gives it the object's description.
+INSERT INTO `Pages` (`PageName`, `TypeId`, `ObjectName`, `Descrip`, `Generic`) VALUES
+  ('GenericList', 'list', NULL, '{{ObjectDescrip}}', 1),
+  ('GenericEdit', 'edit', NULL, '{{ObjectDescrip}}', 1);
+
 -- System objects the code loads by name (new EntityObject / EntityCollection("sys..."), ObjectsConfiguration["..."]),
 -- each on the table it edits, in the configuration database (ConfigDB). A collection only where the code names one.
 INSERT INTO `Objects` (`ObjectName`, `Iscollection`, `ObjectChildName`, `TableName`, `ConfigDB`, `Descrip`, `DefaultPageSize`, `InsertType`, `UpdateType`, `DeleteType`, `CanDelete`) VALUES

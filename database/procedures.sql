@@ -814,8 +814,8 @@ END$$
 -- Environment.Pages._LoadPages: Pages, Modules, Events
 CREATE PROCEDURE `pNet_LoadPagesDefinition`(OUT `RETURN_VALUE` INT, IN `PageName` VARCHAR(128), IN `ObjectName` VARCHAR(128), IN `PageType` VARCHAR(128))
 BEGIN
-  -- Pages: the page named, or the pages of the object and type; Modules: their modules (with the module's
-  -- object); Events: their module events. PageType arrives as the ePageType name or number.
+  -- Pages: the page named, or the pages of the object (and those of no object) and type; Modules: their modules
+  -- (with the module's object); Events: their module events. PageType arrives as the ePageType name or number.
   DECLARE v_type VARCHAR(50);
   SET v_type = CASE PageType WHEN '0' THEN 'view' WHEN '1' THEN 'edit' WHEN '2' THEN 'list' WHEN '3' THEN 'edit_table' WHEN '4' THEN 'generic'
                              WHEN '5' THEN 'process_params' WHEN '6' THEN 'report_params' WHEN '7' THEN 'search' WHEN '-1' THEN NULL
@@ -826,7 +826,7 @@ BEGIN
   INSERT INTO `tmp_pages`
   SELECT p.`PageName` FROM `Pages` p
    WHERE (PageName IS NULL OR p.`PageName` = PageName)
-     AND (ObjectName IS NULL OR p.`ObjectName` = ObjectName)
+     AND (ObjectName IS NULL OR p.`ObjectName` = ObjectName OR COALESCE(p.`ObjectName`, '') = '')
      AND (v_type IS NULL OR p.`TypeId` = v_type);
   SELECT p.`PageName`, p.`TypeId`, p.`ObjectName`, p.`InterfaceName`, p.`LayoutName`, p.`Name`, p.`CSSClass`, p.`IconName`, p.`Descrip`, p.`UrlRewrite`, p.`ScriptActive`, p.`Script`, p.`Style`, p.`Generic`, p.`RefreshInterval`, p.`BodyCssClass`, p.`LayoutTemplate`
     FROM `Pages` p JOIN `tmp_pages` t ON t.`PageName` = p.`PageName`

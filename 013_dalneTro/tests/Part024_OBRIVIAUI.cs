@@ -195,6 +195,15 @@ namespace dalneTro.Tests
             }
         }
 
+        // sysJobs has no pages of its own: its list opens on the generic list page.
+        [Fact]
+        public void AnObjectWithoutPagesOpensTheGenericList()
+        {
+            var page = Result<OBRIVIA.Environment.Page>(new PageController().GetPageByObject(new PageControllerModel.GetPageByObject { StrType = "list", ObjectName = "sysJobs", ObjectWhere = "" }));
+            Assert.Equal("GenericList", page.PageName);
+            Assert.Equal("Jobs", page.Descrip);
+        }
+
         [Fact]
         public void AreaNodesAreTheChildAreas()
         {
