@@ -1442,7 +1442,38 @@ END$$
 -- Sys.UpdateChanges
 CREATE PROCEDURE `pNet_UpdateDatabase_ApplyUserChanges`(OUT `RETURN_VALUE` INT, IN `Version` VARCHAR(128), IN `OnlyUser` TINYINT(1))
 BEGIN
-  -- The reviewed differences (Revised = 1) are applied; the others are left for the user (OnlyUser) or skipped.
+  -- The reviewed differences (Revised = 1) are applied: the value their Action chose (0 NewValue, 1 UserValue,
+  -- 2 ManualValue) goes into the column FieldName of the row of TableName that RowKey names (a JSON object of
+  -- the row's key columns and their values). The others are left for the user (OnlyUser) or skipped.
+  DECLARE v_done INT DEFAULT 0;
+  DECLARE v_table, v_field, v_col VARCHAR(128);
+  DECLARE v_key, v_value, v_keys, v_vals LONGTEXT;
+  DECLARE v_where TEXT;
+  DECLARE i INT;
+  DECLARE c_diffs CURSOR FOR
+    SELECT d.`TableName`, d.`FieldName`, d.`RowKey`, CASE d.`Action` WHEN 1 THEN d.`UserValue` WHEN 2 THEN d.`ManualValue` ELSE d.`NewValue` END
+      FROM `Versions_Differences` d WHERE d.`Version` = Version AND d.`Revised` = 1;
+  DECLARE CONTINUE HANDLER FOR NOT FOUND SET v_done = 1;
+  OPEN c_diffs;
+  diffs: LOOP
+    FETCH c_diffs INTO v_table, v_field, v_key, v_value;
+    IF v_done THEN LEAVE diffs; END IF;
+    SET v_keys = JSON_KEYS(v_key), v_vals = JSON_ARRAY(), v_where = '', i = 0;
+    WHILE i < COALESCE(JSON_LENGTH(v_keys), 0) DO
+      SET v_col = JSON_VALUE(v_keys, CONCAT('$[', i, ']'));
+      SET v_vals = JSON_ARRAY_APPEND(v_vals, '$', JSON_EXTRACT(v_key, CONCAT('$.', JSON_QUOTE(v_col))));
+      SET v_where = CONCAT(v_where, IF(i = 0, '', ' AND '), 't.`', REPLACE(v_col, '`', '``'), '` = JSON_VALUE(k.`RowKey`, ''$[', i, ']'')');
+      SET i = i + 1;
+    END WHILE;
+    IF v_where = '' THEN
+      SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'A difference names no row';
+    END IF;
+    SET @h8_sql = CONCAT('UPDATE `', REPLACE(v_table, '`', '``'), '` t JOIN (SELECT ? AS `RowKey`) k SET t.`', REPLACE(v_field, '`', '``'), '` = ? WHERE ', v_where);
+    PREPARE h8_stmt FROM @h8_sql;
+    EXECUTE h8_stmt USING v_vals, v_value;
+    DEALLOCATE PREPARE h8_stmt;
+  END LOOP;
+  CLOSE c_diffs;
   DELETE d FROM `Versions_Differences` d WHERE d.`Version` = Version AND (d.`Revised` = 1 OR COALESCE(OnlyUser, 0) = 0);
   UPDATE `Versions` v SET v.`VersionStatus` = 1 WHERE v.`VersionNumber` = Version;
   SET `RETURN_VALUE` = 1;

@@ -1902,7 +1902,7 @@ CREATE TABLE `Versions` (
   PRIMARY KEY (`VersionNumber`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
--- pending version differences
+-- pending version differences: RowKey names the row, a JSON object of its key columns and their values
 CREATE TABLE `Versions_Differences` (
   `DifferenceId` VARCHAR(128) NOT NULL,
   `Version` VARCHAR(128) NULL,

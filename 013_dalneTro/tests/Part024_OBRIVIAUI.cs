@@ -376,6 +376,30 @@ namespace dalneTro.Tests
             }
         }
 
+        // A reviewed difference writes the value its action chose into the row it names; the
+        // version is then installed and its differences gone.
+        [Fact]
+        public void AVersionsReviewedChangesAreWritten()
+        {
+            try
+            {
+                Sql("INSERT INTO Settings (SettingName, SettingValue) VALUES ('Part024.Setting', 'old')");
+                Sql("INSERT INTO Versions (VersionNumber, VersionStatus) VALUES ('Part024.1', 2)");
+                Sql("INSERT INTO Versions_Differences (DifferenceId, Version, TableName, FieldName, RowKey, UserValue, NewValue, Action, Revised) VALUES ('Part024.dif', 'Part024.1', 'Settings', 'SettingValue', '{\"SettingName\": \"Part024.Setting\"}', 'user''s', 'new', 1, 1)");
+
+                Assert.True(Result<bool>(new SysController().updateChanges(new SysControllerModel.updateChanges { version = "Part024.1", changes = new List<SysControllerModel.VersionPendingChangeHelper>() })));
+                Assert.Equal(new[] { "user's" }, Column("SELECT SettingValue FROM Settings WHERE SettingName='Part024.Setting'"));
+                Assert.Empty(Column("SELECT DifferenceId FROM Versions_Differences WHERE Version='Part024.1'"));
+                Assert.Equal(new[] { "1" }, Column("SELECT VersionStatus FROM Versions WHERE VersionNumber='Part024.1'"));
+            }
+            finally
+            {
+                Sql("DELETE FROM Versions_Differences WHERE Version='Part024.1'");
+                Sql("DELETE FROM Versions WHERE VersionNumber='Part024.1'");
+                Sql("DELETE FROM Settings WHERE SettingName='Part024.Setting'");
+            }
+        }
+
         // What the form designer saves: a property's place and size, its dependencies, and a
         // filter field's dependencies.
         [Fact]
