@@ -87,12 +87,14 @@ INSERT INTO `DbConnectionStrings` (`ConnStringId`, `Descrip`) VALUES
   ('ConfConnectionString', 'Configuration database'),
   ('DataConnectionString', 'Data database');
 
--- The user the tests sign in as: "admin", user id "1" and role "admins" (013 TestConfToken, BasicTests.TestObjectSecurity).
+-- The user the tests sign in as: "admin", user id "1" and role "admins" (013 TestConfToken, BasicTests.TestObjectSecurity);
+-- and "guest", with no role and no password, whose token the webhooks (009 WebHooks) run their processes with.
 INSERT INTO `AspNetRoles` (`Id`, `Name`, `NormalizedName`, `IsAdmin`) VALUES
   ('admins', 'admins', 'ADMINS', 1);
 
 INSERT INTO `AspNetUsers` (`Id`, `UserName`, `NormalizedUserName`, `Email`, `NormalizedEmail`, `EmailConfirmed`, `RoleId`, `CultureId`, `Name`, `IsDesigner`, `ProfileName`, `SecurityStamp`, `LockoutEnabled`) VALUES
-  ('1', 'admin', 'ADMIN', 'admin@localhost', 'ADMIN@LOCALHOST', 1, 'admins', 'en-gb', 'admin', 1, 'admin', '00000000-0000-0000-0000-000000000001', 0);
+  ('1', 'admin', 'ADMIN', 'admin@localhost', 'ADMIN@LOCALHOST', 1, 'admins', 'en-gb', 'admin', 1, 'admin', '00000000-0000-0000-0000-000000000001', 0),
+  ('2', 'guest', 'GUEST', NULL, NULL, 0, NULL, 'en-gb', 'guest', 0, NULL, '00000000-0000-0000-0000-000000000002', 0);
 
 -- The base skin "obrivia" (015 Skins: every other skin starts from its files and variables).
 INSERT INTO `Skins` (`SkinId`, `Descrip`) VALUES
@@ -109,6 +111,12 @@ INSERT INTO `Profiles_Interfaces` (`ProfileName`, `InterfaceTypeId`, `InterfaceN
 -- The culture the code falls back to.
 INSERT INTO `Cultures` (`CultureId`, `Descrip`, `Active`) VALUES
   ('en-gb', 'English', 1);
+
+-- The generic list and edit pages: FindPage (015 EnvironmentSettings) falls back to a generic page of the type
+-- for an object without pages of its own; Page.GetPageByObject gives it the object's description.
+INSERT INTO `Pages` (`PageName`, `TypeId`, `ObjectName`, `Descrip`, `Generic`) VALUES
+  ('GenericList', 'list', NULL, '{{ObjectDescrip}}', 1),
+  ('GenericEdit', 'edit', NULL, '{{ObjectDescrip}}', 1);
 
 -- System objects the code loads by name (new EntityObject / EntityCollection("sys..."), ObjectsConfiguration["..."]),
 -- each on the table it edits, in the configuration database (ConfigDB). A collection only where the code names one.

@@ -702,6 +702,17 @@ CREATE TABLE `Processes` (
   PRIMARY KEY (`ProcessName`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
+-- incoming webhooks (009 WebHooks, pNet_CheckWebHook): the process each runs, the Origin header it
+-- accepts ('*' for any), whether it answers only the process's data, and whether it needs a signed-in user
+CREATE TABLE `WebHooks` (
+  `WebHookId` VARCHAR(128) NOT NULL,
+  `Origin` TEXT NOT NULL,
+  `ProcessName` VARCHAR(128) NOT NULL,
+  `ReturnsOnlyData` TINYINT(1) NOT NULL DEFAULT 0,
+  `RequiresAuthorization` TINYINT(1) NOT NULL DEFAULT 0,
+  PRIMARY KEY (`WebHookId`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+
 -- process parameters
 CREATE TABLE `Processes_Params` (
   `ProcessName` VARCHAR(128) NOT NULL,
@@ -1958,7 +1969,7 @@ CREATE TABLE `Versions` (
   PRIMARY KEY (`VersionNumber`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
--- pending version differences
+-- pending version differences: RowKey names the row, a JSON object of its key columns and their values
 CREATE TABLE `Versions_Differences` (
   `DifferenceId` VARCHAR(128) NOT NULL,
   `Version` VARCHAR(128) NULL,

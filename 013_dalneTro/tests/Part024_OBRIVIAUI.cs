@@ -195,6 +195,15 @@ namespace dalneTro.Tests
             }
         }
 
+        // sysJobs has no pages of its own: its list opens on the generic list page.
+        [Fact]
+        public void AnObjectWithoutPagesOpensTheGenericList()
+        {
+            var page = Result<OBRIVIA.Environment.Page>(new PageController().GetPageByObject(new PageControllerModel.GetPageByObject { StrType = "list", ObjectName = "sysJobs", ObjectWhere = "" }));
+            Assert.Equal("GenericList", page.PageName);
+            Assert.Equal("Jobs", page.Descrip);
+        }
+
         [Fact]
         public void AreaNodesAreTheChildAreas()
         {
@@ -364,6 +373,30 @@ namespace dalneTro.Tests
                 Sql("DELETE FROM Users_Search_Settings WHERE SearchId=@p0", searchId);
                 Sql("DELETE FROM Objects_Search_Properties WHERE SearchId=@p0", searchId);
                 Sql("DELETE FROM Objects_Search WHERE SearchId=@p0", searchId);
+            }
+        }
+
+        // A reviewed difference writes the value its action chose into the row it names; the
+        // version is then installed and its differences gone.
+        [Fact]
+        public void AVersionsReviewedChangesAreWritten()
+        {
+            try
+            {
+                Sql("INSERT INTO Settings (SettingName, SettingValue) VALUES ('Part024.Setting', 'old')");
+                Sql("INSERT INTO Versions (VersionNumber, VersionStatus) VALUES ('Part024.1', 2)");
+                Sql("INSERT INTO Versions_Differences (DifferenceId, Version, TableName, FieldName, RowKey, UserValue, NewValue, Action, Revised) VALUES ('Part024.dif', 'Part024.1', 'Settings', 'SettingValue', '{\"SettingName\": \"Part024.Setting\"}', 'user''s', 'new', 1, 1)");
+
+                Assert.True(Result<bool>(new SysController().updateChanges(new SysControllerModel.updateChanges { version = "Part024.1", changes = new List<SysControllerModel.VersionPendingChangeHelper>() })));
+                Assert.Equal(new[] { "user's" }, Column("SELECT SettingValue FROM Settings WHERE SettingName='Part024.Setting'"));
+                Assert.Empty(Column("SELECT DifferenceId FROM Versions_Differences WHERE Version='Part024.1'"));
+                Assert.Equal(new[] { "1" }, Column("SELECT VersionStatus FROM Versions WHERE VersionNumber='Part024.1'"));
+            }
+            finally
+            {
+                Sql("DELETE FROM Versions_Differences WHERE Version='Part024.1'");
+                Sql("DELETE FROM Versions WHERE VersionNumber='Part024.1'");
+                Sql("DELETE FROM Settings WHERE SettingName='Part024.Setting'");
             }
         }
 
