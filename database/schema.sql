@@ -196,14 +196,7 @@ CREATE TABLE `BlackList` (
   PRIMARY KEY (`Id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
 
-CREATE TABLE `GreyList` (
-  `Id` VARCHAR(128) NOT NULL,
-  `Method` VARCHAR(128) NULL,
-  `Param` VARCHAR(128) NULL,
-  `ExcludeList` LONGTEXT NULL,
-  `ExcludeRegex` LONGTEXT NULL,
-  PRIMARY KEY (`Id`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 ROW_FORMAT=DYNAMIC;
+CREATE TABLE `GreyList` LIKE `BlackList`;
 
 -- IP addresses allowed per user (pNet_CheckUserIP)
 CREATE TABLE `Users_IPs` (

@@ -43,7 +43,6 @@ namespace dalneTro.Tests
             Assert.DoesNotContain("HttpContextMissing", issues);
             Assert.Equal(!OperatingSystem.IsWindows(), issues.Contains("PlatformNotSupported"));
         }
-    
 
         // The install wizard's first step reads the settings file: no mail settings yet and the
         // connection strings answer (the front end has given its folder).

@@ -1,7 +1,7 @@
 using OBRIVIA;
-using OBRIVIA.Data;
 using Xunit;
 using static OBRIVIA.Processing.ProcessManager;
+using static dalneTro.Tests.Part024_OBRIVIAUI;
 
 namespace dalneTro.Tests
 {
@@ -10,13 +10,6 @@ namespace dalneTro.Tests
     [Collection("TestConfToken Collection")]
     public class Part009_Lookups
     {
-        private static void Sql(string sql)
-        {
-            var dm = new DataManager("ConfConnectionString", false);
-            dm.ExecuteSql(sql);
-            dm.Close();
-        }
-
         [Fact]
         public void AWebHookRunsItsProcessAsTheGuest()
         {

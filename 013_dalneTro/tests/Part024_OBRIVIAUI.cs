@@ -426,7 +426,6 @@ namespace dalneTro.Tests
                 Sql("DELETE FROM Objects_Properties WHERE ObjectName='systmpTest'");
             }
         }
-    
 
         // The UI's bootstrap: the interface's skin (webdefault's, the base skin) and the installed
         // version (dbo.fNet_GetCurrentVersion()).
