@@ -4,6 +4,7 @@ using System.Text;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Microsoft.Extensions.DependencyInjection;
 using Moq;
 using MySql.Data.MySqlClient;
 using OBRIVIA.Data;
@@ -137,6 +138,37 @@ namespace dalneTro.Tests
             finally
             {
                 RemoveProcess("Part023.CheckCronExpression");
+            }
+        }
+
+        // A Google call puts its content header (Content-Type) on the request's content and the
+        // others on the request.
+        [Fact]
+        public async Task AGoogleCallCarriesItsContentTypeOnItsContent()
+        {
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            string url = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            using var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            OBRIVIA.ServiceProvider.Initialize(new ServiceCollection().AddHttpClient().BuildServiceProvider());
+            try
+            {
+                var headers = new List<OBRIVIA.Google.HeaderApi> { new() { Name = "Content-Type", Value = "application/x-www-form-urlencoded" }, new() { Name = "Authorization", Value = "Bearer t1" } };
+                var call = Task.Run(() => OBRIVIA.Google.APIActions(url, headers, new List<OBRIVIA.Google.ParamApi>(), "GET"));
+                var received = listener.GetContextAsync();
+                await Task.WhenAny(received, call);
+                Assert.True(received.IsCompleted, call.Exception?.ToString());
+                var request = (await received).Request;
+                Assert.Equal(("application/x-www-form-urlencoded", "Bearer t1"), (request.ContentType, request.Headers["Authorization"]));
+                (await received).Response.Close();
+                await call;
+            }
+            finally
+            {
+                OBRIVIA.ServiceProvider.Initialize(_fixture.ServiceProvider);
             }
         }
 

@@ -263,6 +263,30 @@ namespace dalneTro.Tests
             }
         }
 
+        // The web API's document, outside the web API's black list: its generic paths and those of an
+        // exposed object, beside objects that have no collection.
+        [Fact]
+        public void TheWebApisDocumentListsAnExposedObjectsPaths()
+        {
+            string enabled = OBRIVIA.Config.AppSettings["WebAPI_Enabled"].Value;
+            try
+            {
+                Sql("UPDATE Objects SET WebAPI_CanView=1 WHERE ObjectName='systmpTest'");
+                OBRIVIA.Caching.MyCache.RemoveItem("SystemObjectSettings");
+                OBRIVIA.Config.AppSettings["WebAPI_Enabled"].Value = "true";
+                var document = new WebApiDefinitionController().GetApiGenericDefinition();
+                Assert.Equal(200, document.StatusCode);
+                Assert.Contains("\"/list/{objectname}\"", document.Content);
+                Assert.Contains("\"/object/systmpTest/{id}\"", document.Content);
+            }
+            finally
+            {
+                OBRIVIA.Config.AppSettings["WebAPI_Enabled"].Value = enabled;
+                Sql("UPDATE Objects SET WebAPI_CanView=0 WHERE ObjectName='systmpTest'");
+                OBRIVIA.Caching.MyCache.RemoveItem("SystemObjectSettings");
+            }
+        }
+
         [Fact]
         public void AViewMustReadTheObjectsKeys()
         {

@@ -828,12 +828,6 @@ namespace OBRIVIA
                 message.Method = HttpMethod.Get;
             }
 
-            foreach (var Header in headers)
-            {
-                // Headers go through message.Headers. Content headers such as Content-Type end up
-                // there as well, not on the content.
-                message.Headers.Add(Header.Name, Header.Value);
-            }
             Dictionary<string, object> con = new Dictionary<string, object> {
                 };
 
@@ -854,6 +848,16 @@ namespace OBRIVIA
             // the body "{}" too.
             var jsonString = JsonSerializer.Serialize(con);
             message.Content= new StringContent(jsonString, Encoding.UTF8, "application/json"); 
+            foreach (var Header in headers)
+            {
+                // A content header such as Content-Type is refused on the request and goes on its
+                // content.
+                if (!message.Headers.TryAddWithoutValidation(Header.Name, Header.Value))
+                {
+                    message.Content.Headers.Remove(Header.Name);
+                    message.Content.Headers.Add(Header.Name, Header.Value);
+                }
+            }
             var result = client.Send(message);
             return result;
         }

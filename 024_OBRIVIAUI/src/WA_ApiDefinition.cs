@@ -1442,8 +1442,8 @@ namespace OBRIVIA.UI
                         }
                     }
                     // Processes of the parent collection are exposed under the collection name
-                    // with a filter. The indexer requires ParentName to exist in Collections, or
-                    // the entity's processing throws.
+                    // with a filter; an object with no parent collection has none.
+                    if (!Util.IsBlank(objSett.ParentName))
                     foreach (ObjectProcess refObjProc in objSettings.Collections()[objSett.ParentName].ProcessCollection.Values)
                     {
                         ProcessConfig refProcConf = new ProcessConfig(refObjProc.ProcessName);

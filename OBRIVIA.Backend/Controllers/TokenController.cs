@@ -31,7 +31,15 @@ namespace OBRIVIA.Backend.Controllers
             _tokenClaimsService = tokenClaimsService;
         }
 
+        /// <summary>
+        /// OAuth2 clients post the request as a form (application/x-www-form-urlencoded).
+        /// </summary>
         [HttpPost]
+        [Consumes("application/x-www-form-urlencoded")]
+        public Task<IActionResult> TokenForm([FromForm] TokenControllerModel.TokenRequest request) => Token(request);
+
+        [HttpPost]
+        [Consumes("application/json")]
         public async Task<IActionResult> Token(TokenControllerModel.TokenRequest request)
         {
             ApplicationUser user;

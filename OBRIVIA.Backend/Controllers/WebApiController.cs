@@ -85,12 +85,17 @@ namespace OBRIVIA.Backend.Controllers
         [HttpGet("context")]
         public JsonResult GetCurrentContext() =>
             Answer(() => WA_Entity.GetCurrentContext());
+    }
 
-        /// <summary>
-        /// The OpenAPI document of this web API; it is served also while the web API is off, and
-        /// then says so.
-        /// </summary>
-        [HttpGet("~/api/WebApiDefinition")]
+    /// <summary>
+    /// The OpenAPI document of the web API; it is no web API request, so it passes neither the
+    /// black list nor the web API's log, and it is served also while the web API is off, and then
+    /// says so.
+    /// </summary>
+    [ApiController]
+    public class WebApiDefinitionController : ObriviaController
+    {
+        [HttpGet("api/WebApiDefinition")]
         public ContentResult GetApiGenericDefinition() =>
             Answer(WA_ApiDefinition.GetApiGenericDefinition());
     }
