@@ -686,7 +686,7 @@ END$$
 CREATE PROCEDURE `pNet_SaveObjects_Search`(OUT `RETURN_VALUE` INT, INOUT `SearchId` VARCHAR(128), IN `FilterDescrip` VARCHAR(4000), IN `ObjectName` VARCHAR(128), IN `Type` VARCHAR(128), IN `Generic` TINYINT(1), IN `UserId` VARCHAR(128), IN `FilterFields` LONGTEXT)
 BEGIN
   -- SearchId NULL makes a new filter and returns its id. FilterFields: JSON array of {ObjectName, PropertyName,
-  -- ObjectPath, Order, Label} (the SQL Server procedure takes a table-valued parameter).
+  -- ObjectPath, Order, Label, PropertySearchType, Size} (the SQL Server procedure takes a table-valued parameter).
   IF SearchId IS NULL THEN
     SET SearchId = UUID();
   END IF;
@@ -695,10 +695,11 @@ BEGIN
   ON DUPLICATE KEY UPDATE `Name` = VALUES(`Name`), `ObjectName` = VALUES(`ObjectName`), `Type` = VALUES(`Type`), `Generic` = VALUES(`Generic`);
   IF JSON_VALID(FilterFields) THEN
     DELETE sp FROM `Objects_Search_Properties` sp WHERE sp.`SearchId` = SearchId;
-    INSERT INTO `Objects_Search_Properties` (`SearchId`, `ObjectName`, `PropertyName`, `ObjectPath`, `Order`, `Label`)
-    SELECT SearchId, j.`o`, j.`p`, j.`path`, COALESCE(j.`n`, 0), j.`l`
+    INSERT INTO `Objects_Search_Properties` (`SearchId`, `ObjectName`, `PropertyName`, `ObjectPath`, `Order`, `Label`, `PropertySearchType`, `DefaultSize`)
+    SELECT SearchId, j.`o`, j.`p`, j.`path`, COALESCE(j.`n`, 0), j.`l`, j.`t`, COALESCE(j.`s`, 0)
       FROM JSON_TABLE(FilterFields, '$[*]' COLUMNS (`o` VARCHAR(128) PATH '$.ObjectName', `p` VARCHAR(128) PATH '$.PropertyName',
-                                                  `path` TEXT PATH '$.ObjectPath', `n` INT PATH '$.Order', `l` TEXT PATH '$.Label')) j;
+                                                  `path` TEXT PATH '$.ObjectPath', `n` INT PATH '$.Order', `l` TEXT PATH '$.Label',
+                                                  `t` VARCHAR(128) PATH '$.PropertySearchType', `s` INT PATH '$.Size')) j;
   ELSEIF FilterFields IS NOT NULL THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'FilterFields is not a JSON array';
   END IF;
@@ -1251,14 +1252,19 @@ END$$
 CREATE PROCEDURE `pNet_ConfigureDependencies`(OUT `RETURN_VALUE` INT, IN `ObjectName` VARCHAR(128), IN `ProcessName` VARCHAR(128), IN `ReportName` VARCHAR(128), IN `PropertyName` VARCHAR(128), IN `Dependencies` LONGTEXT)
 BEGIN
   -- Dependencies: JSON array of {DependingPropertyName, SQLValue, SQLComboSentence, SQLComboFilter, SQLEnabled, SQLVisible,
-  -- SQLRequired, SQLClass, SQLLabel, SQLCustomProperty} (the SQL Server procedure takes a table-valued parameter).
+  -- SQLRequired, SQLClass, SQLLabel, SQLCustomProperty, ConnStringId, EnabledValues, DisabledValues, VisibleValues, HiddenValues,
+  -- RequiredValues, NotRequiredValues, PropertyValue, CusPropName, Active ("True" or "False")} (the SQL Server procedure takes a
+  -- table-valued parameter).
   IF JSON_VALID(Dependencies) THEN
-    REPLACE INTO `Objects_Properties_Dependencies` (`ObjectName`, `PropertyName`, `DependingPropertyName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`)
-    SELECT COALESCE(ObjectName, ProcessName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`
+    REPLACE INTO `Objects_Properties_Dependencies` (`ObjectName`, `PropertyName`, `DependingPropertyName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`, `ConnStringId`, `EnabledValues`, `DisabledValues`, `VisibleValues`, `HiddenValues`, `RequiredValues`, `NotRequiredValues`, `PropertyValue`, `CusPropName`, `Active`)
+    SELECT COALESCE(ObjectName, ProcessName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`, j.`c`, j.`ev`, j.`dv`, j.`vv`, j.`hv`, j.`rv`, j.`nv`, j.`pv`, j.`cn`, j.`a` = 'True'
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`d` VARCHAR(128) PATH '$.DependingPropertyName', `v` LONGTEXT PATH '$.SQLValue',
            `cs` LONGTEXT PATH '$.SQLComboSentence', `cf` LONGTEXT PATH '$.SQLComboFilter', `en` LONGTEXT PATH '$.SQLEnabled',
            `vi` LONGTEXT PATH '$.SQLVisible', `rq` LONGTEXT PATH '$.SQLRequired', `cl` LONGTEXT PATH '$.SQLClass',
-           `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty')) j;
+           `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty', `c` VARCHAR(128) PATH '$.ConnStringId',
+           `ev` TEXT PATH '$.EnabledValues', `dv` TEXT PATH '$.DisabledValues', `vv` TEXT PATH '$.VisibleValues', `hv` TEXT PATH '$.HiddenValues',
+           `rv` TEXT PATH '$.RequiredValues', `nv` TEXT PATH '$.NotRequiredValues', `pv` LONGTEXT PATH '$.PropertyValue',
+           `cn` TEXT PATH '$.CusPropName', `a` VARCHAR(8) PATH '$.Active')) j;
   ELSEIF Dependencies IS NOT NULL THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Dependencies is not a JSON array';
   END IF;
@@ -1269,14 +1275,19 @@ END$$
 CREATE PROCEDURE `pNet_ConfigureProcessDependencies`(OUT `RETURN_VALUE` INT, IN `ObjectName` VARCHAR(128), IN `ProcessName` VARCHAR(128), IN `ReportName` VARCHAR(128), IN `PropertyName` VARCHAR(128), IN `Dependencies` LONGTEXT)
 BEGIN
   -- Dependencies: JSON array of {DependingPropertyName, SQLValue, SQLComboSentence, SQLComboFilter, SQLEnabled, SQLVisible,
-  -- SQLRequired, SQLClass, SQLLabel, SQLCustomProperty} (the SQL Server procedure takes a table-valued parameter).
+  -- SQLRequired, SQLClass, SQLLabel, SQLCustomProperty, ConnStringId, EnabledValues, DisabledValues, VisibleValues, HiddenValues,
+  -- RequiredValues, NotRequiredValues, PropertyValue, CusPropName, Active ("True" or "False"), Order} (the SQL Server procedure takes
+  -- a table-valued parameter).
   IF JSON_VALID(Dependencies) THEN
-    REPLACE INTO `Processes_Params_Dependencies` (`ProcessName`, `ParamName`, `DependingParamName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`)
-    SELECT COALESCE(ProcessName, ObjectName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`
+    REPLACE INTO `Processes_Params_Dependencies` (`ProcessName`, `ParamName`, `DependingParamName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`, `ConnStringId`, `EnabledValues`, `DisabledValues`, `VisibleValues`, `HiddenValues`, `RequiredValues`, `NotRequiredValues`, `PropertyValue`, `CusPropName`, `Active`, `Order`)
+    SELECT COALESCE(ProcessName, ObjectName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`, j.`c`, j.`ev`, j.`dv`, j.`vv`, j.`hv`, j.`rv`, j.`nv`, j.`pv`, j.`cn`, j.`a` = 'True', COALESCE(j.`n`, 0)
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`d` VARCHAR(128) PATH '$.DependingPropertyName', `v` LONGTEXT PATH '$.SQLValue',
            `cs` LONGTEXT PATH '$.SQLComboSentence', `cf` LONGTEXT PATH '$.SQLComboFilter', `en` LONGTEXT PATH '$.SQLEnabled',
            `vi` LONGTEXT PATH '$.SQLVisible', `rq` LONGTEXT PATH '$.SQLRequired', `cl` LONGTEXT PATH '$.SQLClass',
-           `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty')) j;
+           `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty', `c` VARCHAR(128) PATH '$.ConnStringId',
+           `ev` TEXT PATH '$.EnabledValues', `dv` TEXT PATH '$.DisabledValues', `vv` TEXT PATH '$.VisibleValues', `hv` TEXT PATH '$.HiddenValues',
+           `rv` TEXT PATH '$.RequiredValues', `nv` TEXT PATH '$.NotRequiredValues', `pv` LONGTEXT PATH '$.PropertyValue',
+           `cn` TEXT PATH '$.CusPropName', `a` VARCHAR(8) PATH '$.Active', `n` INT PATH '$.Order')) j;
   ELSEIF Dependencies IS NOT NULL THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Dependencies is not a JSON array';
   END IF;
@@ -1287,14 +1298,18 @@ END$$
 CREATE PROCEDURE `pNet_ConfigureReportDependencies`(OUT `RETURN_VALUE` INT, IN `ObjectName` VARCHAR(128), IN `ProcessName` VARCHAR(128), IN `ReportName` VARCHAR(128), IN `PropertyName` VARCHAR(128), IN `Dependencies` LONGTEXT)
 BEGIN
   -- Dependencies: JSON array of {DependingPropertyName, SQLValue, SQLComboSentence, SQLComboFilter, SQLEnabled, SQLVisible,
-  -- SQLRequired, SQLClass, SQLLabel, SQLCustomProperty} (the SQL Server procedure takes a table-valued parameter).
+  -- SQLRequired, SQLClass, SQLLabel, SQLCustomProperty, ConnStringId, EnabledValues, DisabledValues, VisibleValues, HiddenValues,
+  -- RequiredValues, NotRequiredValues, PropertyValue, CusPropName} (the SQL Server procedure takes a table-valued parameter).
   IF JSON_VALID(Dependencies) THEN
-    REPLACE INTO `Reports_Params_Dependencies` (`ReportName`, `ParamName`, `DependingParamName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`)
-    SELECT COALESCE(ReportName, ObjectName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`
+    REPLACE INTO `Reports_Params_Dependencies` (`ReportName`, `ParamName`, `DependingParamName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`, `ConnStringId`, `EnabledValues`, `DisabledValues`, `VisibleValues`, `HiddenValues`, `RequiredValues`, `NotRequiredValues`, `PropertyValue`, `CusPropName`)
+    SELECT COALESCE(ReportName, ObjectName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`, j.`c`, j.`ev`, j.`dv`, j.`vv`, j.`hv`, j.`rv`, j.`nv`, j.`pv`, j.`cn`
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`d` VARCHAR(128) PATH '$.DependingPropertyName', `v` LONGTEXT PATH '$.SQLValue',
            `cs` LONGTEXT PATH '$.SQLComboSentence', `cf` LONGTEXT PATH '$.SQLComboFilter', `en` LONGTEXT PATH '$.SQLEnabled',
            `vi` LONGTEXT PATH '$.SQLVisible', `rq` LONGTEXT PATH '$.SQLRequired', `cl` LONGTEXT PATH '$.SQLClass',
-           `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty')) j;
+           `lb` LONGTEXT PATH '$.SQLLabel', `cp` LONGTEXT PATH '$.SQLCustomProperty', `c` VARCHAR(128) PATH '$.ConnStringId',
+           `ev` TEXT PATH '$.EnabledValues', `dv` TEXT PATH '$.DisabledValues', `vv` TEXT PATH '$.VisibleValues', `hv` TEXT PATH '$.HiddenValues',
+           `rv` TEXT PATH '$.RequiredValues', `nv` TEXT PATH '$.NotRequiredValues', `pv` LONGTEXT PATH '$.PropertyValue',
+           `cn` TEXT PATH '$.CusPropName')) j;
   ELSEIF Dependencies IS NOT NULL THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Dependencies is not a JSON array';
   END IF;

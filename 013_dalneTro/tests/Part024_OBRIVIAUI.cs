@@ -361,9 +361,10 @@ namespace dalneTro.Tests
             string searchId = null;
             try
             {
-                searchId = Result<string>(controller.saveFilter(new SysControllerModel.saveFilter { SearchId = "newvalue", FilterName = "Part024.f", ObjectName = "sysMenu", Type = "Text", Properties = new[] { new SysControllerModel.FilterSaveHelper { ObjectName = "sysMenu", PropertyName = "Descrip", ObjectPath = "sysMenu", Order = 1, Label = "Text" } } }));
+                searchId = Result<string>(controller.saveFilter(new SysControllerModel.saveFilter { SearchId = "newvalue", FilterName = "Part024.f", ObjectName = "sysMenu", Type = "Text", Properties = new[] { new SysControllerModel.FilterSaveHelper { ObjectName = "sysMenu", PropertyName = "Descrip", ObjectPath = "sysMenu", Order = 1, Label = "Text", PropertySearchType = "number", Size = 4 } } }));
                 var filters = JObject.FromObject(Result<Sys.FilterManagerHelper>(controller.getFilters(new SysControllerModel.getFilters { ObjectName = "sysMenu" })));
-                Assert.Equal("Descrip", (string)filters["Filters"][searchId]["Properties"]["0"]["PropertyName"]);
+                var field = filters["Filters"][searchId]["Properties"]["0"];
+                Assert.Equal(("Descrip", "number", 4), ((string)field["PropertyName"], (string)field["Type"], (int)field["Size"]));
 
                 Assert.True(Result<bool>(controller.saveUserSearchSettingsOrder(new SysControllerModel.saveUserSearchSettingsOrder { OrderedObjects = new[] { new KeyValuePairs(searchId, null) } })));
                 Assert.Equal(new[] { "1" }, Column("SELECT `Order` FROM Users_Search_Settings WHERE UserId='1' AND SearchId=@p0", searchId));
@@ -413,8 +414,8 @@ namespace dalneTro.Tests
                 Assert.True(Result<bool>(controller.ResizeProperties(new EditControllerModel.ResizeProperties { Mode = "object", Properties = new[] { new EditControllerModel.PropertyResize { Name = "systmpTest", PropertyName = "Descrip", PositionX = 3, PositionY = 4, Width = 6, Height = 2 } } })));
                 Assert.Equal(new[] { "3 4 6 2" }, Column("SELECT CONCAT_WS(' ', PositionX, PositionY, Width, Height) FROM Objects_Properties WHERE ObjectName='systmpTest' AND PropertyName='Descrip'"));
 
-                Assert.True(Result<bool>(controller.SaveDependenciesConfig(new EditControllerModel.SaveDependenciesConfig { ObjectName = "systmpTest", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyHelper { DependingPropertyName = "IntegerField", SQLValue = "SELECT 1" } } })));
-                Assert.Equal(new[] { "IntegerField SELECT 1" }, Column("SELECT CONCAT_WS(' ', DependingPropertyName, SQLValue) FROM Objects_Properties_Dependencies WHERE ObjectName='systmpTest' AND PropertyName='Descrip'"));
+                Assert.True(Result<bool>(controller.SaveDependenciesConfig(new EditControllerModel.SaveDependenciesConfig { ObjectName = "systmpTest", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyHelper { DependingPropertyName = "IntegerField", SQLValue = "SELECT 1", EnabledValues = "TOOL|FOOD" } } })));
+                Assert.Equal(new[] { "IntegerField SELECT 1 TOOL|FOOD" }, Column("SELECT CONCAT_WS(' ', DependingPropertyName, SQLValue, EnabledValues) FROM Objects_Properties_Dependencies WHERE ObjectName='systmpTest' AND PropertyName='Descrip'"));
 
                 Assert.True(Result<bool>(controller.SaveFilterDependenciesConfig(new EditControllerModel.SaveFilterDependenciesConfig { SearchId = searchId, ObjectName = "sysMenu", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyFilterHelper { DependingPropertyName = "ParentMenuId", SQLComboSentence = "SELECT 2" } } })));
                 Assert.Equal(new[] { "sysMenu ParentMenuId SELECT 2" }, Column("SELECT CONCAT_WS(' ', DependingObjectName, DependingPropertyName, SQLComboSentence) FROM Objects_Search_Dependencies WHERE SearchId=@p0", searchId));
