@@ -1567,13 +1567,25 @@ END$$
 -- Mails Reception.DownloadMails / SyncDownloadMails
 CREATE PROCEDURE `pNet_SaveEmails`(OUT `RETURN_VALUE` INT, IN `Tbl_Mails` LONGTEXT)
 BEGIN
-  -- Tbl_Mails: JSON array of mails (the SQL Server procedure takes a table-valued parameter).
+  -- Tbl_Mails: JSON array of mails (the SQL Server procedure takes a table-valued parameter); MailDate is the text of the
+  -- program's DateTime (MM/dd/yyyy HH:mm:ss), the flags the text True or False.
   IF JSON_VALID(Tbl_Mails) THEN
-    INSERT IGNORE INTO `Mails` (`MessageId`, `MailAccountId`, `FolderId`, `Uid`, `Subject`, `FromAddress`, `FromName`, `MailDate`, `Seen`)
-    SELECT j.`MessageId`, j.`MailAccountId`, j.`FolderId`, j.`Uid`, j.`Subject`, j.`FromAddress`, j.`FromName`, j.`MailDate`, COALESCE(j.`Seen`, 0)
+    INSERT IGNORE INTO `Mails` (`MessageId`, `MailAccountId`, `FolderId`, `Uid`, `Subject`, `FromAddress`, `FromName`, `MailDate`, `Seen`,
+                                `HeaderMessageId`, `MailTo`, `MailCC`, `RcptTo`, `ReturnPath`, `InReplyTo`, `Importance`, `MimeVersion`, `BodyHtml`, `BodyText`, `BodyRtf`,
+                                `HasAttachments`, `IsEncrypted`, `IsSigned`, `IsForward`, `IsReply`, `IsPartial`, `PartialId`, `IsLinked`)
+    SELECT j.`MessageId`, j.`MailAccountId`, j.`FolderId`, j.`Uid`, j.`Subject`, j.`FromAddress`, j.`FromName`, STR_TO_DATE(j.`MailDate`, '%m/%d/%Y %H:%i:%s'), j.`Seen` = 'True',
+           j.`HeaderMessageId`, j.`MailTo`, j.`MailCC`, j.`RcptTo`, j.`ReturnPath`, j.`InReplyTo`, j.`Importance`, j.`MimeVersion`, j.`BodyHtml`, j.`BodyText`, j.`BodyRtf`,
+           j.`HasAttachments` = 'True', j.`IsEncrypted` = 'True', j.`IsSigned` = 'True', j.`IsForward` = 'True', j.`IsReply` = 'True', j.`IsPartial` = 'True', j.`PartialId`,
+           j.`IsLinked` = 'True'
       FROM JSON_TABLE(Tbl_Mails, '$[*]' COLUMNS (`MessageId` VARCHAR(128) PATH '$.MessageId', `MailAccountId` VARCHAR(128) PATH '$.MailAccountId',
            `FolderId` VARCHAR(128) PATH '$.FolderId', `Uid` BIGINT PATH '$.Uid', `Subject` LONGTEXT PATH '$.Subject', `FromAddress` LONGTEXT PATH '$.FromAddress',
-           `FromName` LONGTEXT PATH '$.FromName', `MailDate` DATETIME PATH '$.MailDate', `Seen` TINYINT PATH '$.Seen')) j;
+           `FromName` LONGTEXT PATH '$.FromName', `MailDate` VARCHAR(64) PATH '$.MailDate', `Seen` VARCHAR(8) PATH '$.Seen',
+           `HeaderMessageId` LONGTEXT PATH '$.HeaderMessageId', `MailTo` LONGTEXT PATH '$.MailTo', `MailCC` LONGTEXT PATH '$.MailCC', `RcptTo` LONGTEXT PATH '$.RcptTo',
+           `ReturnPath` LONGTEXT PATH '$.ReturnPath', `InReplyTo` LONGTEXT PATH '$.InReplyTo', `Importance` VARCHAR(128) PATH '$.Importance',
+           `MimeVersion` VARCHAR(128) PATH '$.MimeVersion', `BodyHtml` LONGTEXT PATH '$.BodyHtml', `BodyText` LONGTEXT PATH '$.BodyText', `BodyRtf` LONGTEXT PATH '$.BodyRtf',
+           `HasAttachments` VARCHAR(8) PATH '$.HasAttachments', `IsEncrypted` VARCHAR(8) PATH '$.IsEncrypted', `IsSigned` VARCHAR(8) PATH '$.IsSigned',
+           `IsForward` VARCHAR(8) PATH '$.IsForward', `IsReply` VARCHAR(8) PATH '$.IsReply', `IsPartial` VARCHAR(8) PATH '$.IsPartial',
+           `PartialId` VARCHAR(128) PATH '$.PartialId', `IsLinked` VARCHAR(8) PATH '$.IsLinked')) j;
   ELSEIF Tbl_Mails IS NOT NULL THEN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'Tbl_Mails is not a JSON array';
   END IF;
