@@ -1,15 +1,21 @@
 using System.Data;
 using System.Data.Common;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Microsoft.Extensions.Configuration;
 using Moq;
 using MySql.Data.MySqlClient;
 using OBRIVIA.Data;
+using OBRIVIA.Objects;
+using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
 using OBRIVIA.QuartzSheduler;
 using OBRIVIA.Utilities.General;
+using OBRIVIA.Web;
 using Quartz;
 using Xunit;
 
@@ -377,6 +383,71 @@ namespace dalneTro.Tests
                 Sql("UPDATE AspnetUsers SET Mode = @m WHERE Id=@id", ("@m", mode), ("@id", userId));
                 RemoveProcess("Part023.ChangeCurrentUserMode");
             }
+        }
+
+        // Without a mail account of the user, each contact of the object's vcard view goes as a
+        // card to the installation's mail server (MailSettings), from its sender.
+        [Fact]
+        public void VCardsGoThroughTheInstallationsMailServer()
+        {
+            AddProcess("Part023.Envia_Vcard", "OBRIVIA.VCard", "Envia_Vcard");
+            Sql("INSERT INTO Objects_Views (ObjectName, ViewName, SqlSentence, NoFilter) VALUES ('systmpTest', 'vcard', @sql, 1)",
+                ("@sql", "SELECT n AS FirstName, 'Part023' AS LastName, '' AS CompanyName, '' AS JobTitle, '' AS StreetAdress, '' AS Zip, '' AS City, '' AS CountryName, '' AS Phone, '' AS Mobile, '' AS Fax, '' AS Email, '' AS HomePage, '' AS guid FROM (SELECT 'Ada' AS n UNION ALL SELECT 'Alan') c"));
+            _fixture._conftoken.ObjectsConfiguration.Reload("systmpTest", ObjectSettings.eReloadType.Views);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var mail = new OBRIVIA.Mails.SmtpMailClient(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+                { ["MailSettings:Host"] = "127.0.0.1", ["MailSettings:Port"] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), ["MailSettings:From"] = "part023@localhost" }).Build());
+            var provider = new Mock<IServiceProvider>();
+            provider.Setup(p => p.GetService(It.IsAny<Type>())).Returns((Type t) => t == typeof(IMailClient) ? mail : _fixture.ServiceProvider.GetService(t));
+            OBRIVIA.ServiceProvider.Initialize(provider.Object);
+            OBRIVIA.Security.EmailAccount account = GlobalVars.ConfToken.UserSecurity.EmailAccountSettings;
+            GlobalVars.ConfToken.UserSecurity.EmailAccountSettings = null;
+            try
+            {
+                Task<string> received = Task.Run(async () => await TakeMail(listener) + await TakeMail(listener));
+                var ret = new ProcessManager("Part023.Envia_Vcard", _fixture._conftoken).runProcessChain(new EntityObject("systmpTest", _fixture._conftoken), new[] { new KeyValuePairs("email", "to@example.test") });
+                Assert.True(ret.Success, ret.LastException?.Message);
+                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(2, received.Result.Split("MAIL FROM:<part023@localhost>").Length - 1);
+                Assert.Contains("Subject: Contact:Ada Part023", received.Result);
+                Assert.Contains("Subject: Contact:Alan Part023", received.Result);
+                Assert.Contains("name=card.vcf", received.Result);
+            }
+            finally
+            {
+                GlobalVars.ConfToken.UserSecurity.EmailAccountSettings = account;
+                OBRIVIA.ServiceProvider.Initialize(_fixture.ServiceProvider);
+                listener.Stop();
+                Sql("DELETE FROM Objects_Views WHERE ObjectName='systmpTest' AND ViewName='vcard'");
+                _fixture._conftoken.ObjectsConfiguration.Reload("systmpTest", ObjectSettings.eReloadType.Views);
+                RemoveProcess("Part023.Envia_Vcard");
+            }
+        }
+
+        // One SMTP session: what the client sent, up to the end of its message (the client keeps
+        // the connection open after it).
+        private static async Task<string> TakeMail(TcpListener listener)
+        {
+            using TcpClient client = await listener.AcceptTcpClientAsync();
+            using NetworkStream stream = client.GetStream();
+            var reader = new StreamReader(stream, Encoding.ASCII);
+            var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+            var received = new StringBuilder();
+            writer.WriteLine("220 127.0.0.1 ESMTP");
+            bool data = false;
+            string line;
+            while ((line = await reader.ReadLineAsync()) != null)
+            {
+                received.AppendLine(line);
+                if (data && line != ".")
+                    continue;
+                writer.WriteLine(line == "DATA" ? "354 Go ahead" : "250 OK");
+                if (data)
+                    break;
+                data = line == "DATA";
+            }
+            return received.ToString();
         }
     }
 }

@@ -147,10 +147,7 @@ namespace OBRIVIA
 
             try
             {
-                // The mail settings section is read through dynamic, so a missing or differently
-                // shaped section only fails at run time, inside the try below.
-                dynamic loMailconfig = System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
-                string sFromEmail = loMailconfig.From;
+                string sFromEmail = Config.MailClient.FromAddress;
                 // If exists a specific account use it
 
                 EmailAccount EmailAccount = null;
@@ -204,9 +201,9 @@ namespace OBRIVIA
                     );
 
                 Msg.AlternateViews.Add(avHtml);
-                // Without a user account the client takes host, port and credentials from the same
-                // smtp configuration section.
-                SmtpClient client = new SmtpClient();
+                // Without a user account the client is the installation's (Config.MailClient):
+                // the MailSettings server.
+                SmtpClient client = Config.MailClient.Client;
                 if (EmailAccount != null)
                 {
                     client.Host = EmailAccount.SMTPHost;
