@@ -6,6 +6,7 @@ using System.Text;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Moq;
 using MySql.Data.MySqlClient;
@@ -448,6 +449,35 @@ namespace dalneTro.Tests
                 data = line == "DATA";
             }
             return received.ToString();
+        }
+
+        // The token webhook's process saves the token the query carries, expiring expires_in
+        // seconds on; a request without access_token is refused.
+        [Fact]
+        public void TokenWebhookSavesTheTokenOfTheRequest()
+        {
+            AddProcess("Part023.SaveObriviaAuth", "OBRIVIA.SysProcess", "SaveObriviaAuth");
+            try
+            {
+                var request = new DefaultHttpContext().Request;
+                request.QueryString = new QueryString("?sender_Id=1&access_token=Part023a&refresh_token=Part023r&expires_in=3600");
+                var ret = Run("Part023.SaveObriviaAuth", ("WebhookId", "Part023"), ("Request", request));
+                Assert.True(ret.Success, ret.LastException?.Message);
+                DataRow row = Rows("SELECT AccessToken, RefreshToken, ExpiryDate FROM AspNetUsers_Tokens WHERE Id='1' AND TokenType='external_obrivia' AND AppName='Part023'").Rows.Cast<DataRow>().Single();
+                Assert.Equal("Part023a", row["AccessToken"]);
+                Assert.Equal("Part023r", row["RefreshToken"]);
+                Assert.InRange((DateTime)row["ExpiryDate"], DateTime.Now.AddSeconds(3590), DateTime.Now.AddSeconds(3600));
+
+                request.QueryString = new QueryString("?sender_Id=1&expires_in=3600");
+                var refused = Run("Part023.SaveObriviaAuth", ("WebhookId", "Part023"), ("Request", request));
+                Assert.False(refused.Success);
+                Assert.Equal("Can't find access_token in current request", refused.LastException.Message);
+            }
+            finally
+            {
+                Sql("DELETE FROM AspNetUsers_Tokens WHERE AppName='Part023'");
+                RemoveProcess("Part023.SaveObriviaAuth");
+            }
         }
     }
 }

@@ -18,14 +18,17 @@ namespace OBRIVIA
         {
             try
             {
+                // The webhook hands over the ASP.NET Core request: its query, and its form on a POST.
+                Microsoft.AspNetCore.Http.HttpRequest HttpRequest = Request;
+                string Param(string Key) => HttpRequest.HasFormContentType && HttpRequest.Form.ContainsKey(Key) ? HttpRequest.Form[Key] : HttpRequest.Query[Key];
 
-                if (Util.IsBlank(Request.Params["access_token"]))
+                if (Util.IsBlank(Param("access_token")))
                 {
                     throw new ArgumentException("Can't find access_token in current request");
 
                 }
             
-                if (Util.IsBlank(Request.Params["expires_in"]))
+                if (Util.IsBlank(Param("expires_in")))
                 {
                     throw new ArgumentException("Can't find expires_in in current request");
                 }
@@ -38,14 +41,14 @@ namespace OBRIVIA
                
 
                 BaseCollection Params = new BaseCollection();
-                Params.Add("Id", Request.Params["sender_Id"]);
+                Params.Add("Id", Param("sender_Id"));
                 Params.Add("TokenType", "external_obrivia");
-                Params.Add("AccessToken", Request.Params["access_token"]);
-                Params.Add("RefreshToken", Request.Params["refresh_token"]);
+                Params.Add("AccessToken", Param("access_token"));
+                Params.Add("RefreshToken", Param("refresh_token"));
 
                 Params.Add("RefreshData", DBNull.Value);
                 Params.Add("Scope", DBNull.Value);
-                Params.Add("ExpiryDate", DateTime.Now.AddSeconds(Request.Params["expires_in"]));
+                Params.Add("ExpiryDate", DateTime.Now.AddSeconds(Convert.ToDouble(Param("expires_in"))));
 
                 Params.Add("AppName", WebhookId);
 
@@ -58,11 +61,11 @@ namespace OBRIVIA
                 EventHelper Eveh = new EventHelper(eEventClass.Process, eEventType.Info);
                 Dictionary<string, object> eveSender = new Dictionary<string, object>(); 
                 eveSender.Add("AppName", WebhookId);
-                eveSender.Add("AccessToken", Request.Params["access_token"]);
+                eveSender.Add("AccessToken", Param("access_token"));
                 Eveh.sender = eveSender;
                 Eveh.masterIdentity = "authorizedPage";
 
-                OBRIVIA.SignalR.Events.FireGenericUserIDEvent(Eveh, Request.Params["sender_Id"]);
+                OBRIVIA.SignalR.Events.FireGenericUserIDEvent(Eveh, Param("sender_Id"));
                 
             }
             catch (Exception ex)
