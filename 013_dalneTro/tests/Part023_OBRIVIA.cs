@@ -1,16 +1,23 @@
 using System.Data;
 using System.Data.Common;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Moq;
 using MySql.Data.MySqlClient;
 using OBRIVIA.Data;
+using OBRIVIA.Objects;
+using OBRIVIA.Objects.Settings;
 using OBRIVIA.Processing;
 using OBRIVIA.QuartzSheduler;
 using OBRIVIA.Utilities.General;
+using OBRIVIA.Web;
 using Quartz;
 using Xunit;
 
@@ -146,11 +153,11 @@ namespace dalneTro.Tests
         [Fact]
         public async Task AGoogleCallCarriesItsContentTypeOnItsContent()
         {
-            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
-            string url = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+            string url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
             port.Stop();
-            using var listener = new System.Net.HttpListener();
+            using var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
             OBRIVIA.ServiceProvider.Initialize(new ServiceCollection().AddHttpClient().BuildServiceProvider());
@@ -408,6 +415,100 @@ namespace dalneTro.Tests
             {
                 Sql("UPDATE AspnetUsers SET Mode = @m WHERE Id=@id", ("@m", mode), ("@id", userId));
                 RemoveProcess("Part023.ChangeCurrentUserMode");
+            }
+        }
+
+        // Without a mail account of the user, each contact of the object's vcard view goes as a
+        // card to the installation's mail server (MailSettings), from its sender.
+        [Fact]
+        public void VCardsGoThroughTheInstallationsMailServer()
+        {
+            AddProcess("Part023.Envia_Vcard", "OBRIVIA.VCard", "Envia_Vcard");
+            Sql("INSERT INTO Objects_Views (ObjectName, ViewName, SqlSentence, NoFilter) VALUES ('systmpTest', 'vcard', @sql, 1)",
+                ("@sql", "SELECT n AS FirstName, 'Part023' AS LastName, '' AS CompanyName, '' AS JobTitle, '' AS StreetAdress, '' AS Zip, '' AS City, '' AS CountryName, '' AS Phone, '' AS Mobile, '' AS Fax, '' AS Email, '' AS HomePage, '' AS guid FROM (SELECT 'Ada' AS n UNION ALL SELECT 'Alan') c"));
+            _fixture._conftoken.ObjectsConfiguration.Reload("systmpTest", ObjectSettings.eReloadType.Views);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var mail = new OBRIVIA.Mails.SmtpMailClient(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+                { ["MailSettings:Host"] = "127.0.0.1", ["MailSettings:Port"] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), ["MailSettings:From"] = "part023@localhost" }).Build());
+            var provider = new Mock<IServiceProvider>();
+            provider.Setup(p => p.GetService(It.IsAny<Type>())).Returns((Type t) => t == typeof(IMailClient) ? mail : _fixture.ServiceProvider.GetService(t));
+            OBRIVIA.ServiceProvider.Initialize(provider.Object);
+            OBRIVIA.Security.EmailAccount account = GlobalVars.ConfToken.UserSecurity.EmailAccountSettings;
+            GlobalVars.ConfToken.UserSecurity.EmailAccountSettings = null;
+            try
+            {
+                Task<string> received = Task.Run(async () => await TakeMail(listener) + await TakeMail(listener));
+                var ret = new ProcessManager("Part023.Envia_Vcard", _fixture._conftoken).runProcessChain(new EntityObject("systmpTest", _fixture._conftoken), new[] { new KeyValuePairs("email", "to@example.test") });
+                Assert.True(ret.Success, ret.LastException?.Message);
+                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(2, received.Result.Split("MAIL FROM:<part023@localhost>").Length - 1);
+                Assert.Contains("Subject: Contact:Ada Part023", received.Result);
+                Assert.Contains("Subject: Contact:Alan Part023", received.Result);
+                Assert.Contains("name=card.vcf", received.Result);
+            }
+            finally
+            {
+                GlobalVars.ConfToken.UserSecurity.EmailAccountSettings = account;
+                OBRIVIA.ServiceProvider.Initialize(_fixture.ServiceProvider);
+                listener.Stop();
+                Sql("DELETE FROM Objects_Views WHERE ObjectName='systmpTest' AND ViewName='vcard'");
+                _fixture._conftoken.ObjectsConfiguration.Reload("systmpTest", ObjectSettings.eReloadType.Views);
+                RemoveProcess("Part023.Envia_Vcard");
+            }
+        }
+
+        // One SMTP session: what the client sent, up to the end of its message (the client keeps
+        // the connection open after it).
+        private static async Task<string> TakeMail(TcpListener listener)
+        {
+            using TcpClient client = await listener.AcceptTcpClientAsync();
+            using NetworkStream stream = client.GetStream();
+            var reader = new StreamReader(stream, Encoding.ASCII);
+            var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+            var received = new StringBuilder();
+            writer.WriteLine("220 127.0.0.1 ESMTP");
+            bool data = false;
+            string line;
+            while ((line = await reader.ReadLineAsync()) != null)
+            {
+                received.AppendLine(line);
+                if (data && line != ".")
+                    continue;
+                writer.WriteLine(line == "DATA" ? "354 Go ahead" : "250 OK");
+                if (data)
+                    break;
+                data = line == "DATA";
+            }
+            return received.ToString();
+        }
+
+        // The token webhook's process saves the token the query carries, expiring expires_in
+        // seconds on; a request without access_token is refused.
+        [Fact]
+        public void TokenWebhookSavesTheTokenOfTheRequest()
+        {
+            AddProcess("Part023.SaveObriviaAuth", "OBRIVIA.SysProcess", "SaveObriviaAuth");
+            try
+            {
+                var request = new DefaultHttpContext().Request;
+                request.QueryString = new QueryString("?sender_Id=1&access_token=Part023a&refresh_token=Part023r&expires_in=3600");
+                var ret = Run("Part023.SaveObriviaAuth", ("WebhookId", "Part023"), ("Request", request));
+                Assert.True(ret.Success, ret.LastException?.Message);
+                DataRow row = Rows("SELECT AccessToken, RefreshToken, ExpiryDate FROM AspNetUsers_Tokens WHERE Id='1' AND TokenType='external_obrivia' AND AppName='Part023'").Rows.Cast<DataRow>().Single();
+                Assert.Equal("Part023a", row["AccessToken"]);
+                Assert.Equal("Part023r", row["RefreshToken"]);
+                Assert.InRange((DateTime)row["ExpiryDate"], DateTime.Now.AddSeconds(3590), DateTime.Now.AddSeconds(3600));
+
+                request.QueryString = new QueryString("?sender_Id=1&expires_in=3600");
+                var refused = Run("Part023.SaveObriviaAuth", ("WebhookId", "Part023"), ("Request", request));
+                Assert.False(refused.Success);
+                Assert.Equal("Can't find access_token in current request", refused.LastException.Message);
+            }
+            finally
+            {
+                Sql("DELETE FROM AspNetUsers_Tokens WHERE AppName='Part023'");
+                RemoveProcess("Part023.SaveObriviaAuth");
             }
         }
     }
