@@ -139,9 +139,9 @@ namespace dalneTro.Tests
 
         // Takes one mail: answers each SMTP command and gives back the message, its quoted-printable
         // lines joined (the sender keeps the connection open after the message).
-        private async Task<string> ReceiveOneMail()
+        internal static async Task<string> ReceiveOneMail(TcpListener smtp)
         {
-            using TcpClient client = await _smtp.AcceptTcpClientAsync();
+            using TcpClient client = await smtp.AcceptTcpClientAsync();
             using NetworkStream stream = client.GetStream();
             var reader = new StreamReader(stream, Encoding.ASCII);
             var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
@@ -164,6 +164,8 @@ namespace dalneTro.Tests
             }
             return message.ToString().Replace("=3D", "=");
         }
+
+        private Task<string> ReceiveOneMail() => ReceiveOneMail(_smtp);
 
         // A new account, registered through the controller, with its confirmation mail.
         private async Task<(string Username, string Mail)> NewAccount()

@@ -438,11 +438,11 @@ namespace dalneTro.Tests
             GlobalVars.ConfToken.UserSecurity.EmailAccountSettings = null;
             try
             {
-                Task<string> received = Task.Run(async () => await TakeMail(listener) + await TakeMail(listener));
+                Task<string> received = Task.Run(async () => await Part004_OBRIVIAIdentity.ReceiveOneMail(listener) + await Part004_OBRIVIAIdentity.ReceiveOneMail(listener));
                 var ret = new ProcessManager("Part023.Envia_Vcard", _fixture._conftoken).runProcessChain(new EntityObject("systmpTest", _fixture._conftoken), new[] { new KeyValuePairs("email", "to@example.test") });
                 Assert.True(ret.Success, ret.LastException?.Message);
                 Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
-                Assert.Equal(2, received.Result.Split("MAIL FROM:<part023@localhost>").Length - 1);
+                Assert.Equal(2, received.Result.Split("From: part023@localhost").Length - 1);
                 Assert.Contains("Subject: Contact:Ada Part023", received.Result);
                 Assert.Contains("Subject: Contact:Alan Part023", received.Result);
                 Assert.Contains("name=card.vcf", received.Result);
@@ -456,31 +456,6 @@ namespace dalneTro.Tests
                 _fixture._conftoken.ObjectsConfiguration.Reload("systmpTest", ObjectSettings.eReloadType.Views);
                 RemoveProcess("Part023.Envia_Vcard");
             }
-        }
-
-        // One SMTP session: what the client sent, up to the end of its message (the client keeps
-        // the connection open after it).
-        private static async Task<string> TakeMail(TcpListener listener)
-        {
-            using TcpClient client = await listener.AcceptTcpClientAsync();
-            using NetworkStream stream = client.GetStream();
-            var reader = new StreamReader(stream, Encoding.ASCII);
-            var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
-            var received = new StringBuilder();
-            writer.WriteLine("220 127.0.0.1 ESMTP");
-            bool data = false;
-            string line;
-            while ((line = await reader.ReadLineAsync()) != null)
-            {
-                received.AppendLine(line);
-                if (data && line != ".")
-                    continue;
-                writer.WriteLine(line == "DATA" ? "354 Go ahead" : "250 OK");
-                if (data)
-                    break;
-                data = line == "DATA";
-            }
-            return received.ToString();
         }
 
         // The token webhook's process saves the token the query carries, expiring expires_in
