@@ -1256,6 +1256,9 @@ BEGIN
   -- RequiredValues, NotRequiredValues, PropertyValue, CusPropName, Active ("True" or "False")} (the SQL Server procedure takes a
   -- table-valued parameter).
   IF JSON_VALID(Dependencies) THEN
+    -- The list is the property's whole set: a dependency taken out of it goes.
+    DELETE d FROM `Objects_Properties_Dependencies` d WHERE d.`ObjectName` = COALESCE(ObjectName, ProcessName) AND d.`PropertyName` = PropertyName
+      AND NOT EXISTS (SELECT 1 FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`n` VARCHAR(128) PATH '$.DependingPropertyName')) j WHERE j.`n` = d.`DependingPropertyName`);
     REPLACE INTO `Objects_Properties_Dependencies` (`ObjectName`, `PropertyName`, `DependingPropertyName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`, `ConnStringId`, `EnabledValues`, `DisabledValues`, `VisibleValues`, `HiddenValues`, `RequiredValues`, `NotRequiredValues`, `PropertyValue`, `CusPropName`, `Active`)
     SELECT COALESCE(ObjectName, ProcessName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`, j.`c`, j.`ev`, j.`dv`, j.`vv`, j.`hv`, j.`rv`, j.`nv`, j.`pv`, j.`cn`, j.`a` = 'True'
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`d` VARCHAR(128) PATH '$.DependingPropertyName', `v` LONGTEXT PATH '$.SQLValue',
@@ -1279,6 +1282,9 @@ BEGIN
   -- RequiredValues, NotRequiredValues, PropertyValue, CusPropName, Active ("True" or "False"), Order} (the SQL Server procedure takes
   -- a table-valued parameter).
   IF JSON_VALID(Dependencies) THEN
+    -- The list is the parameter's whole set: a dependency taken out of it goes.
+    DELETE d FROM `Processes_Params_Dependencies` d WHERE d.`ProcessName` = COALESCE(ProcessName, ObjectName) AND d.`ParamName` = PropertyName
+      AND NOT EXISTS (SELECT 1 FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`n` VARCHAR(128) PATH '$.DependingPropertyName')) j WHERE j.`n` = d.`DependingParamName`);
     REPLACE INTO `Processes_Params_Dependencies` (`ProcessName`, `ParamName`, `DependingParamName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`, `ConnStringId`, `EnabledValues`, `DisabledValues`, `VisibleValues`, `HiddenValues`, `RequiredValues`, `NotRequiredValues`, `PropertyValue`, `CusPropName`, `Active`, `Order`)
     SELECT COALESCE(ProcessName, ObjectName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`, j.`c`, j.`ev`, j.`dv`, j.`vv`, j.`hv`, j.`rv`, j.`nv`, j.`pv`, j.`cn`, j.`a` = 'True', COALESCE(j.`n`, 0)
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`d` VARCHAR(128) PATH '$.DependingPropertyName', `v` LONGTEXT PATH '$.SQLValue',
@@ -1301,6 +1307,9 @@ BEGIN
   -- SQLRequired, SQLClass, SQLLabel, SQLCustomProperty, ConnStringId, EnabledValues, DisabledValues, VisibleValues, HiddenValues,
   -- RequiredValues, NotRequiredValues, PropertyValue, CusPropName} (the SQL Server procedure takes a table-valued parameter).
   IF JSON_VALID(Dependencies) THEN
+    -- The list is the parameter's whole set: a dependency taken out of it goes.
+    DELETE d FROM `Reports_Params_Dependencies` d WHERE d.`ReportName` = COALESCE(ReportName, ObjectName) AND d.`ParamName` = PropertyName
+      AND NOT EXISTS (SELECT 1 FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`n` VARCHAR(128) PATH '$.DependingPropertyName')) j WHERE j.`n` = d.`DependingParamName`);
     REPLACE INTO `Reports_Params_Dependencies` (`ReportName`, `ParamName`, `DependingParamName`, `SQLValue`, `SQLComboSentence`, `SQLComboFilter`, `SQLEnabled`, `SQLVisible`, `SQLRequired`, `SQLClass`, `SQLLabel`, `SQLCustomProperty`, `ConnStringId`, `EnabledValues`, `DisabledValues`, `VisibleValues`, `HiddenValues`, `RequiredValues`, `NotRequiredValues`, `PropertyValue`, `CusPropName`)
     SELECT COALESCE(ReportName, ObjectName), PropertyName, j.`d`, j.`v`, j.`cs`, j.`cf`, j.`en`, j.`vi`, j.`rq`, j.`cl`, j.`lb`, j.`cp`, j.`c`, j.`ev`, j.`dv`, j.`vv`, j.`hv`, j.`rv`, j.`nv`, j.`pv`, j.`cn`
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`d` VARCHAR(128) PATH '$.DependingPropertyName', `v` LONGTEXT PATH '$.SQLValue',
@@ -1342,6 +1351,10 @@ CREATE PROCEDURE `pNet_ConfigureFilterDependencies`(OUT `RETURN_VALUE` INT, IN `
 BEGIN
   -- Dependencies: JSON array of {DependingObjectName, DependingPropertyName, SQLComboSentence, SQLComboFilter, ConnStringId}.
   IF JSON_VALID(Dependencies) THEN
+    -- The list is the field's whole set: a dependency taken out of it goes.
+    DELETE d FROM `Objects_Search_Dependencies` d WHERE d.`SearchId` = SearchId AND d.`ObjectName` = ObjectName AND d.`PropertyName` = PropertyName
+      AND NOT EXISTS (SELECT 1 FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`o` VARCHAR(128) PATH '$.DependingObjectName', `n` VARCHAR(128) PATH '$.DependingPropertyName')) j
+                      WHERE COALESCE(j.`o`, ObjectName) = d.`DependingObjectName` AND j.`n` = d.`DependingPropertyName`);
     REPLACE INTO `Objects_Search_Dependencies` (`SearchId`, `ObjectName`, `PropertyName`, `DependingObjectName`, `DependingPropertyName`, `SQLComboSentence`, `SQLComboFilter`, `ConnStringId`)
     SELECT SearchId, ObjectName, PropertyName, COALESCE(j.`o`, ObjectName), j.`p`, j.`cs`, j.`cf`, j.`c`
       FROM JSON_TABLE(Dependencies, '$[*]' COLUMNS (`o` VARCHAR(128) PATH '$.DependingObjectName', `p` VARCHAR(128) PATH '$.DependingPropertyName',

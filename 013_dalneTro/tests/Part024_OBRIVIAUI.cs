@@ -426,7 +426,7 @@ namespace dalneTro.Tests
         }
 
         // What the form designer saves: a property's place and size, its dependencies, and a
-        // filter field's dependencies.
+        // filter field's dependencies (each list is the whole set).
         [Fact]
         public void TheFormDesignersChangesAreSaved()
         {
@@ -438,9 +438,12 @@ namespace dalneTro.Tests
                 Assert.True(Result<bool>(controller.ResizeProperties(new EditControllerModel.ResizeProperties { Mode = "object", Properties = new[] { new EditControllerModel.PropertyResize { Name = "systmpTest", PropertyName = "Descrip", PositionX = 3, PositionY = 4, Width = 6, Height = 2 } } })));
                 Assert.Equal(new[] { "3 4 6 2" }, Column("SELECT CONCAT_WS(' ', PositionX, PositionY, Width, Height) FROM Objects_Properties WHERE ObjectName='systmpTest' AND PropertyName='Descrip'"));
 
+                // Saved first with DateField as well: the save below, without it, takes it out.
+                Assert.True(Result<bool>(controller.SaveDependenciesConfig(new EditControllerModel.SaveDependenciesConfig { ObjectName = "systmpTest", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyHelper { DependingPropertyName = "IntegerField" }, new EditControllerModel.DependencyHelper { DependingPropertyName = "DateField" } } })));
                 Assert.True(Result<bool>(controller.SaveDependenciesConfig(new EditControllerModel.SaveDependenciesConfig { ObjectName = "systmpTest", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyHelper { DependingPropertyName = "IntegerField", SQLValue = "SELECT 1", EnabledValues = "TOOL|FOOD" } } })));
                 Assert.Equal(new[] { "IntegerField SELECT 1 TOOL|FOOD" }, Column("SELECT CONCAT_WS(' ', DependingPropertyName, SQLValue, EnabledValues) FROM Objects_Properties_Dependencies WHERE ObjectName='systmpTest' AND PropertyName='Descrip'"));
 
+                Assert.True(Result<bool>(controller.SaveFilterDependenciesConfig(new EditControllerModel.SaveFilterDependenciesConfig { SearchId = searchId, ObjectName = "sysMenu", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyFilterHelper { DependingPropertyName = "ParentMenuId" }, new EditControllerModel.DependencyFilterHelper { DependingPropertyName = "MenuId" } } })));
                 Assert.True(Result<bool>(controller.SaveFilterDependenciesConfig(new EditControllerModel.SaveFilterDependenciesConfig { SearchId = searchId, ObjectName = "sysMenu", PropertyName = "Descrip", Dependencies = new[] { new EditControllerModel.DependencyFilterHelper { DependingPropertyName = "ParentMenuId", SQLComboSentence = "SELECT 2" } } })));
                 Assert.Equal(new[] { "sysMenu ParentMenuId SELECT 2" }, Column("SELECT CONCAT_WS(' ', DependingObjectName, DependingPropertyName, SQLComboSentence) FROM Objects_Search_Dependencies WHERE SearchId=@p0", searchId));
             }
