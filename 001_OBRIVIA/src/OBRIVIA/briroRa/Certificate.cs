@@ -178,11 +178,8 @@ namespace OBRIVIA.briroRa
                 }
                 X509Certificate2 cert = new X509Certificate2(System.Text.Encoding.ASCII.GetBytes(rtV));
 
-                // if the server key is trustworthy don't do anything, but if not, save it to the local keystore
-                if (!IsCertTrustworthy(cert)) {
-                    SavePublicKey(cert);
-                }
-                return true;
+                // the server key is accepted only if it is already in the local keystore
+                return IsCertTrustworthy(cert);
             } catch (Exception ex) {
                 throw ex;
             }
