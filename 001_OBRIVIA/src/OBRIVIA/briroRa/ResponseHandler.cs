@@ -102,8 +102,8 @@ namespace OBRIVIA.briroRa
                         if (_conditionsNodeList.Count > 0) {
                             XmlNodeList _audienceRestrictionNodeList = response.GetElementsByTagName(StringTable.Text16());
                             if (_audienceRestrictionNodeList.Count > 0) {
-                                string _noBefore = _audienceRestrictionNodeList[0].Attributes[StringTable.Text17()]?.Value;
-                                string _noOnOrAfter = _audienceRestrictionNodeList[0].Attributes[StringTable.Text18()]?.Value;
+                                string _noBefore = _conditionsNodeList[0].Attributes[StringTable.Text17()]?.Value;
+                                string _noOnOrAfter = _conditionsNodeList[0].Attributes[StringTable.Text18()]?.Value;
                                 if (!string.IsNullOrEmpty(_noBefore) && !string.IsNullOrEmpty(_noOnOrAfter)) {
                                     DateTime _notBeforeTime = DateTime.Parse(_noBefore).ToUniversalTime();
                                     DateTime _notOnOrAfterTime = DateTime.Parse(_noOnOrAfter).ToUniversalTime();
@@ -118,7 +118,7 @@ namespace OBRIVIA.briroRa
                         
                         // COMPROBAMOS SI COINCIDE EL ID DE LA PETICIÓN PREVIA CON EL DE LA RESPUESTA RECIBIDA.
                         string _originalId = request.FirstChild.Attributes.GetNamedItem(StringTable.Text20()).InnerText;
-                        string _responseId = response.FirstChild.Attributes.GetNamedItem(StringTable.Text21()).InnerText;
+                        string _responseId = response.DocumentElement.Attributes.GetNamedItem(StringTable.Text21()).InnerText;
 
                         if (_originalId != null && _responseId != null && _originalId.Equals(_responseId)) {
                             Dictionary<string, string> possibleAttributes = Xml.GetDataAttributes(response);
