@@ -708,11 +708,9 @@ namespace OBRIVIA.Setup
     {
       get
       {
-        using (Microsoft.Data.SqlClient.SqlConnection cnn = new Microsoft.Data.SqlClient.SqlConnection(Model.MasterConnectionString.ConnectionString))
-        {
-          var svrConn = new ServerConnection(cnn);
-          _srv = new Server(svrConn);
-        }
+        var cnn = new Microsoft.Data.SqlClient.SqlConnection(Model.MasterConnectionString.ConnectionString);
+        var svrConn = new ServerConnection(cnn);
+        _srv = new Server(svrConn);
         return _srv;
       }
     }
