@@ -16,22 +16,28 @@ namespace OBRIVIA
                 return true;
             }
             // These are declared before the try so the finally block can release whatever was
-            // created. Objects created before the try are not covered by the catch if Open fails.
+            // created, including when Open fails.
             Microsoft.Office.Interop.Excel.Application excel = null;
             Microsoft.Office.Interop.Excel.Workbooks workbooks = null;
             Workbook workbook = null;
             Sheets sheets = null;
-            excel = new Microsoft.Office.Interop.Excel.Application();
-            // Suppressing alerts keeps delete and close prompts from blocking a hidden instance.
-            excel.DisplayAlerts = false;
-            excel.Visible = false;
-            workbooks = excel.Workbooks;
-            workbook = workbooks.Open(Path);
-            sheets = workbook.Sheets;
             try
             {
-                foreach (Worksheet wsheet in sheets)
+                excel = new Microsoft.Office.Interop.Excel.Application();
+                // Suppressing alerts keeps delete and close prompts from blocking a hidden instance.
+                excel.DisplayAlerts = false;
+                excel.Visible = false;
+                workbooks = excel.Workbooks;
+                workbook = workbooks.Open(Path);
+                sheets = workbook.Sheets;
+                foreach (object sheetItem in sheets)
                 {
+                    Worksheet wsheet = sheetItem as Worksheet;
+                    if (wsheet == null)
+                    {
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(sheetItem);
+                        continue;
+                    }
                     Worksheet worksheet = default;
                     worksheet = wsheet;
                     if (ClearEmptyColumns)
