@@ -399,9 +399,8 @@ namespace OBRIVIA.Identity
                     .GenerateEmailConfirmationTokenAsync(UserManager.FindByIdAsync(strUserId).Result).Result;
                 string link = IdentityHelper.GetUserConfirmationRedirectUrl(callbackUrl, strUserId, CurrentContext.Request);
                 string strUrl = link;
-                // The first format argument here is the password column, whereas NewUser passes
-                // the user name in that position.
-                string strHtmlText = String.Format(ComConstants.LITERAL_USER_NEW_MAIL_TEXT, entity[ComConstants.COLUMN_PASSWORD].ToString(), link);
+                // The first format argument here is the user name, as in NewUser.
+                string strHtmlText = String.Format(ComConstants.LITERAL_USER_NEW_MAIL_TEXT, entity[ComConstants.COLUMN_USERNAME].ToString(), link);
                 Mail.SendTemplateMail(EMail, ComConstants.LITERAL_USER_NEW_MAIL_SUBJECTT, strUrl, strHtmlText,
                 ComConstants.MAIL_GENERIC_INFO_TEMPLATE, null, null, null, entity);
 
