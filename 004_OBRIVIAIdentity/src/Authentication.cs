@@ -121,11 +121,12 @@ namespace OBRIVIA.Identity
                 if (OBRIVIA.Config.AppSettings["MFA_Type"].Value.ToLower() == "email")
                 {
                     //EMAIL
-                    EmailTexts["action"] = code;
-                    EmailTexts["UserName"] = user.UserName;
-                    EmailTexts["urlChangePassword"] = "";
-                    var template = Account.GetTemplate(AuthContext.Auth, EmailTexts["action"]);
-                    Account.ReplaceEmailTemplateTexts(ref template, EmailTexts, tr);
+                    var emailTexts = new Dictionary<string, string>(EmailTexts);
+                    emailTexts["action"] = code;
+                    emailTexts["UserName"] = user.UserName;
+                    emailTexts["urlChangePassword"] = "";
+                    var template = Account.GetTemplate(AuthContext.Auth, emailTexts["action"]);
+                    Account.ReplaceEmailTemplateTexts(ref template, emailTexts, tr);
                     Mail.SendTemplateMail(user.Email, tr.Translate("Security Code", eTranslation_Areas.Identity), template, Account.EmailImages);
                 }
                 else

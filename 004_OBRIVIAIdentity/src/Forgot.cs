@@ -125,9 +125,10 @@ namespace OBRIVIA.Identity
                 var action = "<a href=\"" + url + "\" target=\"_blank\">confirm account</a>";
                 var template = Account.GetTemplate(AuthContext.Forgot, action);
 
-                EmailTexts["link"] = url;
-                EmailTexts["UserName"] = user.UserName ?? "";
-                Account.ReplaceEmailTemplateTexts(ref template, EmailTexts, tr);
+                var emailTexts = new Dictionary<string, string>(EmailTexts);
+                emailTexts["link"] = url;
+                emailTexts["UserName"] = user.UserName ?? "";
+                Account.ReplaceEmailTemplateTexts(ref template, emailTexts, tr);
                 Mail.SendTemplateMail(user.Email, tr.Translate("Reset Password", eTranslation_Areas.Identity), template, Account.EmailImages);
             }
             catch (Exception)
