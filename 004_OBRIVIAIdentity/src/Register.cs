@@ -139,7 +139,7 @@ namespace OBRIVIA.Identity
                 return;
             }
 
-            if (!MailClient.Validate())
+            if (step == RegisterStep.AccountCreated && !MailClient.Validate())
             {
                 response.ErrorType = CreateAccountError.SmtpNotConfigured;
                 return;
@@ -166,9 +166,10 @@ namespace OBRIVIA.Identity
                 var action = "<a href=\"" + url + "\" target=\"_blank\">confirm account</a>";
                 var template = Account.GetTemplate(AuthContext.Login, action);
 
-                EmailTexts["link"] = url;
-                EmailTexts["UserName"] = user.UserName ?? "";
-                Account.ReplaceEmailTemplateTexts(ref template, EmailTexts, translator);
+                var emailTexts = new Dictionary<string, string>(EmailTexts);
+                emailTexts["link"] = url;
+                emailTexts["UserName"] = user.UserName ?? "";
+                Account.ReplaceEmailTemplateTexts(ref template, emailTexts, translator);
                 Mail.SendTemplateMail(user.Email, translator.Translate("Email Verification", eTranslation_Areas.Login), template, Account.EmailImages);
             }
             catch (Exception)
