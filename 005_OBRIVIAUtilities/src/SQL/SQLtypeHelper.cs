@@ -26,8 +26,8 @@ namespace OBRIVIA.Utilities.SQL
             typeMap[typeof(bool)] = SqlDbType.Bit;
             typeMap[typeof(DateTime)] = SqlDbType.DateTime2;
             typeMap[typeof(DateTimeOffset)] = SqlDbType.DateTimeOffset;
-            // Every decimal maps to Money, so its scale and range follow that SQL type.
-            typeMap[typeof(decimal)] = SqlDbType.Money;
+            // Every decimal maps to Decimal, so its scale and range are kept.
+            typeMap[typeof(decimal)] = SqlDbType.Decimal;
             typeMap[typeof(float)] = SqlDbType.Real;
             typeMap[typeof(double)] = SqlDbType.Float;
             typeMap[typeof(TimeSpan)] = SqlDbType.Time;

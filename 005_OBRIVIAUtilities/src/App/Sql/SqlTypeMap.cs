@@ -23,7 +23,7 @@ namespace App.Sql
             map[typeof(bool)] = SqlDbType.Bit;
             map[typeof(System.DateTime)] = SqlDbType.DateTime2;
             map[typeof(System.DateTimeOffset)] = SqlDbType.DateTimeOffset;
-            map[typeof(decimal)] = SqlDbType.Money;
+            map[typeof(decimal)] = SqlDbType.Decimal;
             map[typeof(float)] = SqlDbType.Real;
             map[typeof(double)] = SqlDbType.Float;
             map[typeof(System.TimeSpan)] = SqlDbType.Time;
