@@ -1055,10 +1055,10 @@ namespace OBRIVIA.Utilities.General
 
                                         //need to verify the date
                                         var value = Convert.ToDateTime(dsrow[col]);
-                                        // The date is stored as text in current-culture format,
-                                        // while the cell type is Date. Convert.ToDateTime above
+                                        // The date is stored as ISO 8601 text, matching the Date
+                                        // cell type. Convert.ToDateTime above
                                         // throws on values that are not dates.
-                                        cell.CellValue = new CellValue(Convert.ToString(dsrow[col], CultureInfo.CurrentCulture.DateTimeFormat));
+                                        cell.CellValue = new CellValue(value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
                                         break;
                                     case "Guid":
                                         cell.DataType = CellValues.String;
@@ -1083,23 +1083,22 @@ namespace OBRIVIA.Utilities.General
                                             break;
                                         }
 
-                                        // Number text comes from the current culture, so in a
-                                        // culture with ',' as the decimal separator the stored
-                                        // value is not a valid spreadsheet number.
-                                        object dt_val = Convert.ToString(dsrow[col]);
+                                        // Number text uses the invariant culture so the stored
+                                        // value is a valid spreadsheet number.
+                                        object dt_val = Convert.ToString(dsrow[col], CultureInfo.InvariantCulture);
                                         cell.CellValue = new CellValue(dt_val.ToString());
                                         break;
                                     case "Boolean":
-                                        cell.DataType = CellValues.Number;
+                                        cell.DataType = CellValues.Boolean;
                                         cell.StyleIndex = Convert.ToUInt32(3);
                                         if (IsBlank(dsrow[col]))
                                         {
                                             cell.CellValue = null;
                                             break;
                                         }
-                                        // Booleans convert to "True" or "False" text inside a
-                                        // Number-typed cell.
-                                        cell.CellValue = new CellValue(Convert.ToString(dsrow[col], CultureInfo.InvariantCulture.NumberFormat));
+                                        // Booleans are stored as 1 or 0 inside a
+                                        // Boolean-typed cell.
+                                        cell.CellValue = new CellValue(Convert.ToBoolean(dsrow[col]) ? "1" : "0");
                                         break;
                                     default: // "String"
                                         cell.DataType = CellValues.String;
@@ -1176,7 +1175,7 @@ namespace OBRIVIA.Utilities.General
             {
                 //creates an empty image if missing
                 Bitmap bitmap = new Bitmap(400, 128);
-                img = Image.FromHbitmap(bitmap.GetHbitmap());
+                img = new Bitmap(bitmap);
                 bitmap.Dispose();
             }
 
@@ -1258,9 +1257,8 @@ namespace OBRIVIA.Utilities.General
 
             foreach (var item in fileEntries)
             {
-                // The doubled backslash in this verbatim string never matches a real path, so
-                // node_modules files are not skipped here.
-                if (!item.Contains(ProjectPath + @"\\node_modules"))
+                // Files under node_modules are skipped here.
+                if (!item.Contains(ProjectPath + @"\node_modules"))
                 {
                     if (item.Contains(ProjectPath + @"\assets"))
                     {
