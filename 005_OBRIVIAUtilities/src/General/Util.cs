@@ -179,14 +179,16 @@ namespace OBRIVIA.Utilities.General
     {
         private string _DomainPath;
         private string _email;
+        private readonly string _RootPath;
 
         public LDAP(string aPath)
         {
             _DomainPath = aPath;
+            _RootPath = aPath;
         }
         public bool IsAuthenticated(string aUser, string aPwd)
         {
-            DirectoryEntry oDE = new DirectoryEntry(_DomainPath, aUser, aPwd);
+            DirectoryEntry oDE = new DirectoryEntry(_RootPath, aUser, aPwd);
             try
             {
                 // Reading NativeObject makes the bind happen with the given credentials; a bad
@@ -200,13 +202,12 @@ namespace OBRIVIA.Utilities.General
                 search.PropertiesToLoad.Add("mail");
                 SearchResult result = search.FindOne();
                 if (Util.IsBlank(result)) return false;
-                // Later calls bind to this user entry path instead of the domain path from the
+                // Records this user entry path; later calls still bind to the domain path from the
                 // constructor.
                 _DomainPath = result.Path; //overwrite original path with user DN, anybody can read it
 
-                // A user with no mail value makes the index throw, so the method returns false
-                // even after a good bind.
-                _email = Convert.ToString(result.Properties["mail"][0]);
+                // A user with no mail value leaves the email null.
+                _email = result.Properties["mail"].Count > 0 ? Convert.ToString(result.Properties["mail"][0]) : null;
 
                 return true;
             }
