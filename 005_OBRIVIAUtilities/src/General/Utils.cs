@@ -29,7 +29,10 @@ namespace OBRIVIA.Utilities.General
         /// </summary>
         private static bool HasAnyMatchingProperty<T>(string json, JsonSerializerOptions options)
         {
-            using var doc = JsonDocument.Parse(json);
+            JsonDocument parsed;
+            try { parsed = JsonDocument.Parse(json); }
+            catch (JsonException) { return true; } // malformed text is left to the serializer to report
+            using var doc = parsed;
             if (doc.RootElement.ValueKind != JsonValueKind.Object)
                 return true; // arrays/primitives—skip this check
 
