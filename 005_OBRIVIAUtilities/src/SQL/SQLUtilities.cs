@@ -499,6 +499,9 @@ namespace OBRIVIA.Utilities.SQL
                         if (!TheProperties.ContainsKey(dc.ColumnName))
                             TheProperties.Add(dc.ColumnName, Type.GetProperty(dc.ColumnName, BindFlags));
 
+                        if (TheProperties[dc.ColumnName] == null)
+                            continue;
+
                         if (!dr[dc].Equals(DBNull.Value))
                         {
                             if (TheProperties[dc.ColumnName].PropertyType == typeof(bool) &&
@@ -620,8 +623,8 @@ namespace OBRIVIA.Utilities.SQL
                 var orderby = capture.Value.Trim();
                 var mainSql = sql.Substring(0, sql.LastIndexOf(StringTable.Text93()));
                 extractOrderBy = sql.Substring(sql.LastIndexOf(StringTable.Text93()));
-                FinalSQL = StringTable.Text94() + extractOrderBy + StringTable.Text95();
-                return mainSql + FinalSQL;
+                FinalSQL = StringTable.Text94() + mainSql + StringTable.Text95();
+                return FinalSQL + extractOrderBy;
             }
 
             return StringTable.Text94() + sql + StringTable.Text95();
@@ -659,6 +662,7 @@ namespace OBRIVIA.Utilities.SQL
             var ParsedSortParams = new StringBuilder();
             for (i = 0; i <= SortParams.Length - 1; i++)
             {
+                strSort = StringTable.Text10();
                 if (SortParams[i].ToLower().EndsWith(StringTable.Text102()))
                 {
                     strSort = StringTable.Text103();
