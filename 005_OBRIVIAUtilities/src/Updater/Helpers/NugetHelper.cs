@@ -73,7 +73,7 @@ namespace OBRIVIA.Utilities.Updater.Helpers
                 if (specificVersion == null)
                 {
                     var latestPackageVersion = repositoryPackages
-                        .Where(v => v.IsPrerelease == preReleaseVersions)
+                        .Where(v => preReleaseVersions || !v.IsPrerelease)
                         .Max();
 
                     if (latestPackageVersion == null)
@@ -377,7 +377,8 @@ namespace OBRIVIA.Utilities.Updater.Helpers
                 var extractContext = new PackageExtractionContext(PackageSaveMode.Defaultv3, XmlDocFileSaveMode.Skip, ClientPolicyContext.GetClientPolicy(settings, NullLogger.Instance), NullLogger.Instance);
 
                 // Clean repository folders
-                var packageDirectory = Directory.EnumerateDirectories(destinationPath, packageId + "*").FirstOrDefault();
+                var packageDirectory = Directory.EnumerateDirectories(destinationPath, packageId + ".*")
+                    .FirstOrDefault(d => NuGetVersion.TryParse(Path.GetFileName(d).Substring(packageId.Length + 1), out _));
 
                 if (Directory.Exists(packageDirectory))
                 {
