@@ -84,6 +84,8 @@ namespace OBRIVIA.Utilities.Updater.Helpers
                 }
                 else // Individual file?
                 {
+                    var targetDirectory = Path.GetDirectoryName(targetPath);
+                    if (!string.IsNullOrEmpty(targetDirectory)) Directory.CreateDirectory(targetDirectory);
                     File.Copy(sourcePath, targetPath, true);
                 }
             }
