@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
@@ -13,6 +14,13 @@ namespace OBRIVIA
     /// </summary>
     public class Tracer
     {
+        private static readonly ConcurrentDictionary<string, ActivitySource> ActivitySources = new ConcurrentDictionary<string, ActivitySource>();
+
+        private static ActivitySource GetActivitySource(string Source)
+        {
+            return Source == null ? CreateActivitySource(Source) : ActivitySources.GetOrAdd(Source, CreateActivitySource);
+        }
+
         public static ActivitySource CreateActivitySource(string Source)
         {
             try
@@ -28,7 +36,7 @@ namespace OBRIVIA
         {
             // Runs before the try block, so a failure here surfaces with only the activity-source
             // prefix, not the activity prefix as well.
-            ActivitySource TmpActivitySource = CreateActivitySource(Source);
+            ActivitySource TmpActivitySource = GetActivitySource(Source);
             try
             {
                 // StartActivity returns null when no listener samples this source, which is why
@@ -57,7 +65,7 @@ namespace OBRIVIA
         }
         public static Activity AddActivityFunctionDebug(string Source,string ActivityName,string ActivityCategory, ParameterInfo[] Parameters, object[] ParametersValues)
         {
-            ActivitySource TmpActivitySource = CreateActivitySource(Source);
+            ActivitySource TmpActivitySource = GetActivitySource(Source);
             try
             {
                 Activity Activity = TmpActivitySource.StartActivity(ActivityName);
@@ -86,7 +94,7 @@ namespace OBRIVIA
 
         public static Activity AddActivityFunctionTelemetry(string Source, string ActivityCategory, ParameterInfo[] Parameters, object[] ParametersValues)
         {
-            ActivitySource TmpActivitySource = CreateActivitySource(Source);
+            ActivitySource TmpActivitySource = GetActivitySource(Source);
             try
             {
                 // The category doubles as the activity name, and no separate category tag is set
