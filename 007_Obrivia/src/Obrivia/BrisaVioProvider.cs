@@ -254,7 +254,7 @@ namespace Obrivia
 
             var result = string.Empty;
 
-            if (response.ContainsKey("object"))
+            if (response.ContainsKey("object") && response["object"].Type == JTokenType.Object)
             {
                 result = response["object"]["message"].ToString();
                 request.Content = ChatMessage.SetTextContent(result);
@@ -323,7 +323,7 @@ namespace Obrivia
                 string lastUserMsg = null;
                 if (req is not null)
                 {
-                    var lastUMsg = req.Messages.Where(x => x.Role == ChatMessage.SYS_ROLE).LastOrDefault();
+                    var lastUMsg = req.Messages.Where(x => x.Role == ChatMessage.USER_ROLE).LastOrDefault();
                     prompt = lastUMsg.GetPlainTextContent();
 
                     var lastMsg = req.Messages.LastOrDefault();
@@ -332,7 +332,7 @@ namespace Obrivia
                         lastUserMsg = lastMsg.GetPlainTextContent();
                     }
 
-                    toolCall = res.IsTool;
+                    toolCall = res?.IsTool ?? false;
                     var prefixedPrompt = string.Empty;
                     var addedFiles = lastUMsg.Content.Where(x => !string.IsNullOrEmpty(x.FileType)).ToList();
                     var docs = addedFiles.Where(x => x.FileType.ToLower() == "document").ToList();
@@ -750,7 +750,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                                 tempTool.Description = row["DESCRIP"].ToString();
                                 tempTool.Type = typeOfTool;
                                 tempTool.Required = Util.ConvertToBoolean(row["CG_REQ"]);
-                                FieldsView.RowFilter = string.Format("CG_TYPE_OF_TOOL = '{0}'", tempTool.ToolName);
+                                FieldsView.RowFilter = string.Format("CG_TYPE_OF_TOOL = '{0}'", tempTool.Type);
                                 foreach (DataRowView FieldView in FieldsView)
                                 {
                                     var tempToolParam = new ChatGPTToolParameter();
@@ -1598,8 +1598,9 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                         var rragE = new EntityObject("CG_06_BOT_RAGDOCKEYS_RBT", $@"OBJ_RAGCONFIG_ID = '{Entity["OBJ_RAGCONFIG_ID"]}' AND CGR_FILE_KEY = '{rowId}'", Ret.ConfToken);
                         if (rragE.IsNew)
                         {
-                            rragE["OBJ_RAGCONFIG_ID"] = rowId;
-                            rragE["OBJ_100_ID"] = "argument";
+                            rragE["OBJ_RAGCONFIG_ID"] = Entity["OBJ_RAGCONFIG_ID"];
+                            rragE["CGR_FILE_KEY"] = rowId;
+                            rragE["OBJ_100_ID"] = entId;
                             rragE["CGD_40_RAG_CONFIG_ID"] = Entity["OBJ_RAGCONFIG_ID"];
                             rragE.Insert();
                         }
@@ -1665,7 +1666,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                             var keyField = ragConfigEntity["CGD_40_KEYFIELD"].ToString();
                             foreach (DataRow row in idResults.Rows)
                             {
-                                var tempParamName = "IdParam" + docCounter.ToString();
+                                var tempParamName = "@IdParam" + docCounter.ToString();
                                 queryRagIds += $" {tempParamName}" + ((docCounter == (idResults.Rows.Count) - 1) ? string.Empty : " ,");
                                 parameters.Add(db._connector.GetDbParameter(tempParamName, DbType.String, 300));
                                 parameters.Last().Value = row[keyField].ToString();
@@ -1929,7 +1930,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
             {
                 throw new DirectoryNotFoundException("Error: Tesseract data directory not found: " + logPath);
             }
-            if (!File.Exists(tessDataPath))
+            if (!Directory.Exists(tessDataPath))
             {
                 throw new FileNotFoundException("Error: Tesseract data directory not found: " + tessDataPath);
             }
