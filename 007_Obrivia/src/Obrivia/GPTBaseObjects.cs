@@ -300,10 +300,10 @@ namespace Obrivia
 
                             querystring_relations = querystring_relations + StringTable.GetString15() + rel[StringTable.CachedText504()].ToString() + StringTable.GetString16();
                         }
-                        // Called with an empty column list when every field failed, in which case
-                        // the trimming in GenerateDBPrompt_Relations removes a character from the
-                        // fixed query text.
-                        _Prompt = _Prompt + GenerateDBPrompt_Relations(l_lizardTable[StringTable.CachedText473()].ToString(), querystring_relations, rDataManager);
+                        // Skipped when every field failed, so GenerateDBPrompt_Relations always
+                        // receives a non-empty column list to trim.
+                        if (!string.IsNullOrEmpty(querystring_relations))
+                            _Prompt = _Prompt + GenerateDBPrompt_Relations(l_lizardTable[StringTable.CachedText473()].ToString(), querystring_relations, rDataManager);
                     }
                 }
             }
