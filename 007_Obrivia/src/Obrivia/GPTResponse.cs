@@ -291,9 +291,8 @@ namespace Obrivia
             bool hasTools = this.json.SelectToken("choices[0].message.tool_calls") != null;
             string toolName = this.json.SelectToken("choices[0].message.tool_calls[0].function.name")?.ToString();
             string toolArguments = this.json.SelectToken("choices[0].message.tool_calls[0].function.arguments")?.ToString();
-            // A response without usage.prompt_tokens passes null to int.Parse, which throws, so
-            // such a response fails the whole SendRequest call.
-            int prompt_tokens = int.Parse(this.json.SelectToken("usage.prompt_tokens")?.ToString());
+            // A response without usage.prompt_tokens is logged with no prompt token count.
+            int? prompt_tokens = this.json.SelectToken("usage.prompt_tokens")?.ToObject<int?>();
             string tools = body.tools?.ToString();
 
             // Each exchange is written with Success false and no error code.
