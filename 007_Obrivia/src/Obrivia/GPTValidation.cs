@@ -42,7 +42,7 @@ namespace Obrivia
                 foreach (var tupla in tableGatherer.GetTableReferences)
                 {
                     string tableName = tupla.Table;
-                    if (string.IsNullOrEmpty(allowedTables) || !allowedTables.Contains(tableName))
+                    if (string.IsNullOrEmpty(allowedTables) || !IsListed(allowedTables, tableName))
                     {
                         if (OBRIVIA.Caching.MyCache.GetItem(SettingId + StringTable.GetString220() + tableName) == null)
                         {
@@ -66,9 +66,9 @@ namespace Obrivia
                     foreach (var col in tableGatherer.GetColumnNames)
                     {
 
-                        if (string.IsNullOrEmpty(allowedColumns) || !allowedColumns.Contains(col))
+                        if (string.IsNullOrEmpty(allowedColumns) || !IsListed(allowedColumns, col))
                         {
-                            if (OBRIVIA.Caching.MyCache.GetItem(SettingId + StringTable.GetString220() + col) == null)
+                            if (OBRIVIA.Caching.MyCache.GetItem(SettingId + StringTable.GetString220() + tableName + StringTable.GetString220() + col) == null)
                             {
                                 List<DbParameter> paramsCol = new List<DbParameter>
                                 {
@@ -84,7 +84,7 @@ namespace Obrivia
                                     errorInfo = StringTable.CachedText695() + col;
                                     return false;
                                 }
-                                OBRIVIA.Caching.MyCache.AddItem(SettingId + StringTable.GetString220() + col, new TimeSpan(0, 30, 0), -1);
+                                OBRIVIA.Caching.MyCache.AddItem(SettingId + StringTable.GetString220() + tableName + StringTable.GetString220() + col, new TimeSpan(0, 30, 0), -1);
                             }
                         }
                     }
@@ -101,6 +101,11 @@ namespace Obrivia
             }
 
             return true;
+        }
+
+        private static bool IsListed(string list, string name)
+        {
+            return list.Split('|').Any(item => item.Trim() == name);
         }
 
         private class SelectStatementFinder : TSqlFragmentVisitor
@@ -143,6 +148,17 @@ namespace Obrivia
             public override void Visit(SelectStarExpression node)
             {
                 GetColumnNames.Add(StringTable.ResourceString767());
+                base.Visit(node);
+            }
+
+            // Visita todas las referencias a columnas (expresiones, WHERE, JOIN, etc.)
+            public override void Visit(ColumnReferenceExpression node)
+            {
+                var columnName = node.MultiPartIdentifier?.Identifiers.LastOrDefault()?.Value;
+                if (columnName != null)
+                {
+                    GetColumnNames.Add(columnName);
+                }
                 base.Visit(node);
             }
         }
