@@ -30,6 +30,7 @@ namespace BrisaVio.Features
             // Create alternite message history and context
             List<ChatMessage> alterMessages = new List<ChatMessage>();
             ChatMessage returnMessage = new ChatMessage();
+            ChatMessage contextMessage = null;
             String toolCallResolver = Secr.SECRET13;
             try
             {
@@ -53,7 +54,7 @@ namespace BrisaVio.Features
                             // assistants' replies stay in the history for the next one.
                             alterMessages.RemoveAt(0);
                         }
-                        alterMessages.Insert(0, NewAssistantContext(messages, assistantContext));
+                        alterMessages.Insert(0, contextMessage ?? (contextMessage = NewAssistantContext(messages, assistantContext)));
 
                         mind.RefreshProviderTools(mind.GetConfig(targetAssistant));
 
