@@ -39,9 +39,9 @@ namespace BrisaVio.Features.FileProviders
                     Page page = pdfDocument.GetPage(i + 1);
                     var words = page.GetWords();
 
-                    // Pages whose word count fits MaxTokens are kept as one flat line when
+                    // Pages with words whose count fits MaxTokens are kept as one flat line when
                     // full-document embedding is on; others go through layout block detection.
-                    if (mind.FullDocumentEmbeddingEnabled && words.Count() <= mind.MaxTokens)
+                    if (mind.FullDocumentEmbeddingEnabled && words.Any() && words.Count() <= mind.MaxTokens)
                     {
                         content.AppendLine(string.Join(" ", words.Select(w => w.Text)));
                     }
@@ -169,9 +169,9 @@ namespace BrisaVio.Features.FileProviders
                             // Confianza media de la página OCR
                             float mediaConfidence = page.GetMeanConfidence();
 
-                            // Line breaks are removed without adding spaces, so words at line ends
-                            // join up.
-                            return text.Replace("\n",string.Empty).Replace("\r", string.Empty);
+                            // Line breaks are replaced by spaces, so words at line ends stay
+                            // apart.
+                            return text.Replace("\n"," ").Replace("\r", string.Empty);
                         }
                     }
                 }
