@@ -87,7 +87,7 @@ namespace dalneTro.Tests
             // With full-document embedding a document that fits is one chunk.
             var mind = Mind(100);
             mind.FullDocumentEmbeddingEnabled = true;
-            Assert.Equal(string.Concat(paragraphs), Assert.Single(Process(mind, "report.docx")).TextContent);
+            Assert.Equal(string.Join(" ", paragraphs), Assert.Single(Process(mind, "report.docx")).TextContent);
         }
 
         [Fact]

@@ -33,14 +33,15 @@ namespace BrisaVio.Features.FileProviders
 				Body? body = null;
 
 				DocumentFormat.OpenXml.Wordprocessing.Document? wordDocument = ewdDoc.MainDocumentPart.Document;
+				string fullText = string.Join(" ", wordDocument.Descendants<Paragraph>().Select(p => p.InnerText).Where(t => t.Length > 0));
 				// Words are counted by splitting on spaces. If the whole text fits MaxTokens and
 				// full-document embedding is on, it becomes one chunk.
-				if (wordDocument.InnerText.Split(' ').Length <= mind.MaxTokens && mind.FullDocumentEmbeddingEnabled)
+				if (fullText.Split(' ').Length <= mind.MaxTokens && mind.FullDocumentEmbeddingEnabled)
 				{
 					ragDoc = new RAGDocument
 					{
 						DocumentId = doc.DocumentId,
-						TextContent = wordDocument.InnerText,
+						TextContent = fullText,
 						Link = doc.Link,
 						RagId = doc.RagId,
 						Reference = doc.Reference,
@@ -64,6 +65,21 @@ namespace BrisaVio.Features.FileProviders
 							if (item.InnerText.Split(' ').Length < minWordsPerSegment)
 							{
 								remainder += string.Concat(item.InnerText, StringTable.GetString78());
+								if (remainder.Length >= mind.MaxTokens * 3)
+								{
+									ragDoc = new RAGDocument
+									{
+										DocumentId = doc.DocumentId,
+										TextContent = remainder,
+										Link = doc.Link,
+										RagId = doc.RagId,
+										Reference = doc.Reference,
+										Type = doc.Type,
+									};
+									remainder = string.Empty;
+
+									contents.Add(ragDoc);
+								}
 							}
 							else
 							{
