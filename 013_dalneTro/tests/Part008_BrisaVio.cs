@@ -133,7 +133,8 @@ namespace dalneTro.Tests
 
             Assert.Single(new RAGProcessor(vectors).ParallelSearchByDotProductThreshold(new RAGVector { Embedding = Embed("alpha") }, 3, 1));
             Assert.Throws<ArgumentException>(() => new RAGProcessor(new List<RAGVector> { new RAGVector { Embedding = new float[3] } }));
-            Assert.Throws<ArgumentException>(() => new RAGProcessor(vectors).ParallelSearchByDotProductThreshold(new RAGVector { Embedding = Embed("alpha") }, 0));
+            // The default chunk size splits the vectors across the processors.
+            Assert.Equal(new[] { "2", "1" }, new RAGProcessor(vectors).ParallelSearchByDotProductThreshold(new RAGVector { Embedding = Embed("alpha") }).Select(v => v.DocumentId));
         }
     }
 }

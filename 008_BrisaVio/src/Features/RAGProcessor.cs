@@ -49,9 +49,14 @@ namespace BrisaVio.Features
             var queryVector = query.Embedding;
             ValidateVector(queryVector); // Validar que queryVector tenga 1536 dimensiones
 
-            // The default of 0 is rejected, so every caller must pass a positive chunk size; 1000
+            // The default of 0 splits the dataset evenly across the available processors; 1000
             // vectors with chunkSize 300 give four tasks of 300, 300, 300 and 100.
-            if (chunkSize <= 0)
+            if (chunkSize == 0)
+            {
+                chunkSize = Math.Max(1, (int)Math.Ceiling(_dataset.Count / (double)Environment.ProcessorCount));
+            }
+
+            if (chunkSize < 0)
             {
                 throw new ArgumentException("El tamaño del chunk debe ser mayor que 0.", nameof(chunkSize));
             }
