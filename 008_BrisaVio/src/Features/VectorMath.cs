@@ -42,9 +42,9 @@ namespace BrisaVio.Features
         /// </summary>
         public static float CosineSimilarity(float[] a, float[] b)
         {
-            // Divides by 1536 squared (2,359,296), not by the product of the two lengths, so the
-            // result is only a scaled dot product.
-            return DotProduct(a, b) / (float)Math.Pow(VectorSize, 2);
+            // Divides by the product of the two lengths, so the
+            // result is the cosine of the angle between them.
+            return DotProduct(a, b) / (Length(a) * Length(b));
         }
 
         /// <summary>
