@@ -177,7 +177,7 @@ namespace BrisaVio.Utils
 
             // copy optional parameters
             CopyIfExists(chatRequest, responsesRequest, "temperature");
-            CopyIfExists(chatRequest, responsesRequest, "max_tokens");
+            CopyIfExists(chatRequest, responsesRequest, "max_tokens", "max_output_tokens");
             CopyIfExists(chatRequest, responsesRequest, "max_output_tokens", "max_output_tokens");
             CopyIfExists(chatRequest, responsesRequest, "stream");
 
@@ -272,9 +272,8 @@ namespace BrisaVio.Utils
                     responsesRequest["text"] = new JObject();
                 }
                 // The json_schema object becomes text.format, and the type is then written into
-                // that same object. This requires response_format to contain json_schema; the type
-                // assignment throws otherwise.
-                responsesRequest["text"]["format"] = chatRequest["response_format"]["json_schema"];
+                // that same object. Without json_schema, an empty object carries only the type.
+                responsesRequest["text"]["format"] = chatRequest["response_format"]["json_schema"] ?? new JObject();
                 responsesRequest["text"]["format"]["type"] = chatRequest["response_format"]["type"];
             }
 
@@ -379,8 +378,8 @@ namespace BrisaVio.Utils
         }
 
         /// <summary>
-        /// Maps a Responses result back to Chat Completions form. Each non-reasoning output item
-        /// becomes its own choice, and indices count only the choices that are kept.
+        /// Maps a Responses result back to Chat Completions form. All non-reasoning output items
+        /// are merged into a single choice, joining text and collecting every tool call.
         /// </summary>
         public static JObject ResponsesResponseToCompletionResponse(JObject response)
         {
@@ -404,8 +403,8 @@ namespace BrisaVio.Utils
                 } else if (type == "function_call")
                 {
                     choice["message"] = ConvertFunctionCall(item);
-                    // A standalone function_call item marks its choice as tool_calls; all other
-                    // choices finish with "stop".
+                    // A function_call item makes the merged choice finish with "tool_calls";
+                    // without one it finishes with "stop".
                     choice["finish_reason"] = "tool_calls";
                 } else
                 {
@@ -413,7 +412,7 @@ namespace BrisaVio.Utils
                     // content.
                     choice["message"] = new JObject { ["role"] = "assistant", ["content"] = item.ToString() };
                 }
-                choices.Add(choice);
+                if (choices.Count == 0) choices.Add(choice); else MergeChoice((JObject)choices[0], choice);
             }
 
             // build Chat-Completions style response
@@ -484,6 +483,24 @@ namespace BrisaVio.Utils
                 msg["refusal"] = refusalText;
             }
             return msg;
+        }
+
+        private static void MergeChoice(JObject target, JObject source)
+        {
+            var tMsg = (JObject)target["message"];
+            var sMsg = (JObject)source["message"];
+            var tText = (string)tMsg["content"];
+            var sText = (string)sMsg["content"];
+            if (sText != null) tMsg["content"] = tText == null ? sText : tText + sText;
+            var sCalls = sMsg["tool_calls"] as JArray;
+            if (sCalls != null)
+            {
+                if (!(tMsg["tool_calls"] is JArray)) tMsg["tool_calls"] = new JArray();
+                var tCalls = (JArray)tMsg["tool_calls"];
+                foreach (var call in sCalls) tCalls.Add(call.DeepClone());
+            }
+            if (sMsg["refusal"] != null) tMsg["refusal"] = sMsg["refusal"];
+            if (source.Value<string>("finish_reason") == "tool_calls") target["finish_reason"] = "tool_calls";
         }
 
         static JObject ConvertFunctionCall(JToken item)
