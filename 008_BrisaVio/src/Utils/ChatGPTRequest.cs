@@ -82,17 +82,17 @@ namespace BrisaVio.Utils
                 //Set Tools
                 requestBody.Add(Constants.Tools(), toolsArray);
                 requestBody.Add(Constants.ToolChoice(), Constants.Auto());
-                // The stream flag and its options are sent only when tools exist, so without tools
-                // the request never asks for streaming.
-                requestBody.Add(Constants.Stream(), stream);
-
-                if (stream)
-                {
-                    requestBody.Add(Constants.StreamOptions(), new JObject() { { Constants.IncludeObfuscation(), true } });
-                }
 
                 // Tool calls are requested one at a time, never in parallel.
                 requestBody.Add(Constants.ParallelToolCalls(), false);
+            }
+
+            // The stream flag and its options are sent whether or not tools exist.
+            requestBody.Add(Constants.Stream(), stream);
+
+            if (stream)
+            {
+                requestBody.Add(Constants.StreamOptions(), new JObject() { { Constants.IncludeObfuscation(), true } });
             }
 
             if (!string.IsNullOrWhiteSpace(Assistant.Reasoning))
@@ -105,10 +105,9 @@ namespace BrisaVio.Utils
                 requestBody.Add(Constants.Verbosity(), Assistant.Verbosity);
             }
 
-            // The check uses the assistant's schema, not the one passed in, so a schema given to
-            // the constructor is only sent if the assistant also has one; the stored text must
-            // parse as a JSON object.
-            if (Assistant.Schema != null && Mind.UseStructuredOutput)
+            // The check uses the schema resolved in the constructor and skips blank text; the
+            // stored text must parse as a JSON object.
+            if (!string.IsNullOrWhiteSpace(ResponsesSchema) && Mind.UseStructuredOutput)
             {
                 var schema = new JObject()
                 {
