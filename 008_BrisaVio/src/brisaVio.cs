@@ -187,6 +187,11 @@ namespace BrisaVio
 
             try
             {
+                // Runs before the schema step below, so that step reads the requested assistant's
+                // schema.
+                if (this.Assistant == null || this.Assistant.AssistantId != assistantId || string.IsNullOrWhiteSpace(this.Assistant.Token))
+                    this.Assistant = this.GetConfig(assistantId);
+
                 // An explicit schema wins over the assistant's schema. Both are passed on to the
                 // recursive calls, so they survive the following rounds.
                 string currentSchema = schema ?? this.Assistant?.Schema;
@@ -216,11 +221,6 @@ namespace BrisaVio
                             textContent.Content += " Responde en formato json.";
                     }
                 }
-
-                // Runs after the schema step above. That step reads this.Assistant before it is
-                // refreshed, so it can see the previous assistant's schema.
-                if (this.Assistant == null || this.Assistant.AssistantId != assistantId || string.IsNullOrWhiteSpace(this.Assistant.Token))
-                    this.Assistant = this.GetConfig(assistantId);
 
                 List<ChatMessage> filteredMessages = ChatMessage.FilterContext(messages, this.Assistant.ContextLevel);
 
@@ -302,6 +302,8 @@ namespace BrisaVio
 
                     this.LogProvider?.Invoke(this.Assistant, request, response, chatId, this.ChatCategory, result.Message.GetPlainTextContent(), result.IsError ? result.Message.GetPlainTextContent() : null);
 
+                    this.loopCount = 0;
+
                     return result.Message;
                 }
 
@@ -362,6 +364,9 @@ namespace BrisaVio
                         return await this.ChatAsync(messages, chatId, assistantId, currentSchema, currentSchemaName);
                     }
                 }
+
+                this.loopCount = 0;
+                this.retryCount = 0;
 
                 return response.Message;
             }
@@ -724,7 +729,7 @@ Si tienes algun problema con extraer el texto, genera una respuesta agregando el
                         if (this.RequestHandler == null)
                             message = await APIService.GetChatCompletion(request);
                         else
-                            message = RequestHandler.Invoke(this.Assistant, request);
+                            message = RequestHandler.Invoke(docAssistant, request);
 
                         this.LastResponse = message;
 
