@@ -31,7 +31,7 @@ namespace OBRIVIA
                     return false;
                 }
 
-                if (Convert.ToInt64(Entity.DataManager.GetValue($$"""SELECT count(*) from confJalsaliaSign where key = '""" + SqlValue(Entity[$$"""key"""].ToString()) + $$"""'""")) <= 0)
+                if (Convert.ToInt64(Entity.DataManager.GetValue($$"""SELECT count(*) from confJalsaliaSign where key = '""" + SqlValue(Entity[$$"""key"""].ToString()) + $$"""'""")) > 0)
                 {
                     Ret.JSCode = $$"""window.open('""" + (new Localization.Translator()).Translate($$"""info""", Localization.eTranslation_Areas.Enums) + $$"""','Documento no disponible','Ya existe un conjunto de configuración para la entidad""" + Entity[$$"""key"""].ToString() + $$"""')""";
                     Ret.Success = true;
@@ -94,7 +94,7 @@ namespace OBRIVIA
 
                 if (AfterUpdate != BeforeUpdate)
                 {
-                    if (Convert.ToInt64(Entity.DataManager.GetValue($$"""SELECT count(*) from confJalsaliaSign where key = '""" + SqlValue(AfterUpdate) + $$"""'""")) <= 0)
+                    if (Convert.ToInt64(Entity.DataManager.GetValue($$"""SELECT count(*) from confJalsaliaSign where key = '""" + SqlValue(AfterUpdate) + $$"""'""")) > 0)
                     {
                         Ret.JSCode = $$"""window.open('""" + (new Localization.Translator()).Translate($$"""info""", Localization.eTranslation_Areas.Enums) + $$"""','Documento no disponible','Ya existe un conjunto de configuración para la entidad""" + AfterUpdate + $$"""')""";
                         Ret.Success = true;
