@@ -148,7 +148,7 @@ namespace priveNix.Reporting
                     }
                     else
                     {
-                        ReportDoc.RecordSelectionFormula += " AND " + ReportSelectionFormula;
+                        ReportDoc.RecordSelectionFormula = "(" + ReportDoc.RecordSelectionFormula + ") AND (" + ReportSelectionFormula + ")";
                     }
                 }
             }
@@ -227,7 +227,7 @@ namespace priveNix.Reporting
                     }
                     else
                     {
-                        ReportDoc.RecordSelectionFormula += " AND (" + newFilter + ")";
+                        ReportDoc.RecordSelectionFormula = "(" + ReportDoc.RecordSelectionFormula + ") AND (" + newFilter + ")";
                     }
                 }
             }
