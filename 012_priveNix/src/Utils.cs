@@ -76,7 +76,7 @@ namespace priveNix
         {
             if (IsBlank(aWhere)) return aSql;
             if (IsBlank(aSql)) return aWhere;
-            if (aSql.IndexOf(aWhere) >= 0) return aSql;
+            if (Regex.IsMatch(aSql, @"(?<!\w)" + Regex.Escape(aWhere) + @"(?!\w)")) return aSql;
             ArrayList lSubQuery = new ArrayList();
 
             WhereAnalisis vWA = new WhereAnalisis(aSql);

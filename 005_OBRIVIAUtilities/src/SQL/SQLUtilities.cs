@@ -997,7 +997,7 @@ namespace OBRIVIA.Utilities.SQL
             if (Util.IsBlank(aSql))
                 return aWhere;
 
-            if (aSql.IndexOf(aWhere) >= 0)
+            if (Regex.IsMatch(aSql, @"(?<!\w)" + Regex.Escape(aWhere) + @"(?!\w)"))
                 return aSql;
 
             var TheSubQuerys = new ArrayList();
