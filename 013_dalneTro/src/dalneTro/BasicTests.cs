@@ -1541,6 +1541,7 @@ namespace dalneTro
                 dm.ExecuteSql($"delete from Security_Objects_Roles where RoleId='{testRole}' and objectname='{testObjectName}'");
                 dm.ExecuteSql($"delete from Security_Objects_Users where UserId='{testUser}' and objectname='{testObjectName}'");
                 dm.ExecuteSql($"delete from Security_Objects_Faculties where FacultyId='{FacultyIdActive}' and objectname='{testObjectName}'");
+                dm.ExecuteSql($"delete from Security_Objects_Faculties where FacultyId='{FacultyIdInactive}' and objectname='{testObjectName}'");
                 dm.ExecuteSql($"delete from ASpNetUsers_Faculties where FacultyId='{FacultyIdActive}' and UserId='{testUser}'");
                 dm.ExecuteSql($"delete from ASpNetUsers_Faculties where FacultyId='{FacultyIdInactive}' and UserId='{testUser}'");
                 dm.ExecuteSql("delete from ASpNetFaculties where FacultyId='" + FacultyIdActive + "'");
