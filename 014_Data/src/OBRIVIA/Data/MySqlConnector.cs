@@ -140,10 +140,10 @@ namespace OBRIVIA.Data
 					dtSchema = objSchemaReader.GetSchemaTable();
 					objSchemaReader.Close();
 				}
-				// The name compared with TABLE_NAME here is the quoted, schema-qualified form, so
-				// it has to match how information_schema stores it.
-				var computedColumns = new DataView(dm.DataTable("select column_name as `name` from information_schema.columns where table_name=@TableName AND length(generation_expression)>0", GetTableNameParameters(dm.QuoteName(tableName, schema))));
-				var autoincrementColumns = new DataView(dm.DataTable("select column_name as `name` from information_schema.columns where table_name=@TableName AND EXTRA like '%auto_increment%'", GetTableNameParameters(dm.QuoteName(tableName, schema))));
+				// The name compared with TABLE_NAME here is the bare table name, which is how
+				// information_schema stores it.
+				var computedColumns = new DataView(dm.DataTable("select column_name as `name` from information_schema.columns where table_name=@TableName AND length(generation_expression)>0", GetTableNameParameters(tableName)));
+				var autoincrementColumns = new DataView(dm.DataTable("select column_name as `name` from information_schema.columns where table_name=@TableName AND EXTRA like '%auto_increment%'", GetTableNameParameters(tableName)));
 				// The flags are added only when the driver's schema table lacks them; existing
 				// columns are left untouched.
 				if (!dtSchema.Columns.Contains("IsComputed"))
