@@ -407,7 +407,7 @@ namespace OBRIVIA.Data
                 case DbType.Decimal:
                 case DbType.Double:
                 case DbType.Single:
-                    return Convert.ToDouble(Value.ToString().Replace(".", ","));
+                    return Convert.ToDouble(Value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
                 case DbType.Date:
                 case DbType.DateTime:
                     return Convert.ToDateTime(Value.ToString());

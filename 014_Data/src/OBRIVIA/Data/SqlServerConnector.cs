@@ -605,7 +605,7 @@ namespace OBRIVIA.Data
         public object ConvertValue(object Value, DbType dbType)
         {
             if (dbType == DbType.Single || dbType == DbType.Double || dbType == DbType.Currency || dbType == DbType.Decimal)
-                return Convert.ToDouble(Value.ToString().Replace(".", ","));
+                return Convert.ToDouble(Value.ToString().Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             return Value;
 
         }
