@@ -117,8 +117,8 @@ namespace OBRIVIA.Data
         public void WriteXml(XmlWriter writer)
         {
             writer.WriteAttributeString("Name", this.Name);
-            // Only Value's type selects the format, so a DateTime Value with a non-DateTime
-            // OldValue fails on the cast below.
+            // Only Value's type selects the format; an OldValue that is not a DateTime is
+            // written as its own text.
             if (this.Value is DateTime)
             {
                 // The sortable "s" pattern with invariant culture gives a culture-independent text
@@ -126,7 +126,7 @@ namespace OBRIVIA.Data
                 writer.WriteAttributeString("Value", ((DateTime)this.Value).ToString("s", CultureInfo.InvariantCulture));
                 if (!Util.IsBlank(this.OldValue))
                 {
-                    writer.WriteAttributeString("OldValue", ((DateTime)this.OldValue).ToString("s", CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("OldValue", this.OldValue is DateTime ? ((DateTime)this.OldValue).ToString("s", CultureInfo.InvariantCulture) : this.OldValue.ToString());
                 }
             }
             else if (this.Value is decimal)
@@ -138,7 +138,7 @@ namespace OBRIVIA.Data
                 if (!Util.IsBlank(this.Value))
                     writer.WriteAttributeString("Value", Convert.ToDecimal(this.Value).ToString(setDecimal));
                 if (!Util.IsBlank(this.OldValue))
-                    writer.WriteAttributeString("OldValue", Convert.ToDecimal(this.OldValue).ToString(setDecimal));
+                    writer.WriteAttributeString("OldValue", Convert.ToDecimal(this.OldValue, setDecimal).ToString(setDecimal));
             }
             else
             {
