@@ -13,11 +13,12 @@ public class OracleStringSentences
                             CASE WHEN SC.NULLABLE = 'N' THEN 0 ELSE 1 END AS CanBeNull,
                             CASE WHEN FK.COLUMN_NAME IS NULL THEN 0 ELSE 1 END AS IsForeignKey,
                             CASE WHEN PK.COLUMN_NAME IS NULL THEN 0 ELSE 1 END AS IsPrimaryKey
-                            FROM ALL_TAB_COLUMNS SC INNER JOIN ALL_TABLES ""AT"" on SC.TABLE_NAME = AT.TABLE_NAME
+                            FROM ALL_TAB_COLUMNS SC INNER JOIN ALL_TABLES ""AT"" on SC.TABLE_NAME = AT.TABLE_NAME AND SC.OWNER = AT.OWNER
                             LEFT JOIN (
-                                SELECT KCU.COLUMN_NAME, KCU.TABLE_NAME
+                                SELECT DISTINCT KCU.COLUMN_NAME, KCU.TABLE_NAME
                                     FROM USER_CONS_COLUMNS KCU
                                     INNER JOIN USER_CONSTRAINTS RC ON KCU.CONSTRAINT_NAME = RC.CONSTRAINT_NAME
+                                    WHERE RC.CONSTRAINT_TYPE = 'R'
                             ) FK ON FK.TABLE_NAME = SC.TABLE_NAME AND SC.COLUMN_NAME = FK.COLUMN_NAME
                             LEFT JOIN (
                                 SELECT c.COLUMN_NAME, c.TABLE_NAME
