@@ -84,7 +84,7 @@ namespace OBRIVIA.Environment
         /// <returns>A JSon text</returns>
         public string ToJson()
         {
-            return JsonSerializer.Serialize(this);
+            return JsonSerializer.Serialize(this, new JsonSerializerOptions { IncludeFields = true });
         }
 
         /// <summary>
