@@ -494,7 +494,9 @@ namespace OBRIVIA.Environment
                 DataTable tbl = DM.DataTable($"select Top 1 [SqlSentence],[ConnStringId] from Master_Tables_Properties where TableName='{_TableName?.Replace("'", "''")}' and FieldName='{mf.ColumnName?.Replace("'", "''")}'");
                 if (tbl != null && tbl.Rows.Count > 0)
                 {
-                    DM = new DataManager(tbl.Rows[0]["ConnStringID"].ToString());
+                    DataManager listDM = new DataManager(tbl.Rows[0]["ConnStringID"].ToString());
+                    DM.Close();
+                    DM = listDM;
                     tbl = DM.DataTable(_UserSecurity.ParseDefaultVars(tbl.Rows[0]["SqlSentence"].ToString()));
                     Dictionary<string, object> row;
                     foreach (DataRow dr in tbl.Rows)
