@@ -123,6 +123,8 @@ namespace OBRIVIA.Environment
                     return false;
 
                 DataManager objectDM = new DataManager(toolBarButton.ConnStringId);
+                try
+                {
                 // Placeholders are resolved in two passes: default variables first, then the
                 // supplied key pairs, and the second pass runs only if some remain. The resolved
                 // text replaces SQLEnabled on the button itself.
@@ -141,6 +143,11 @@ namespace OBRIVIA.Environment
                         return true;
                 }
                 return false;
+                }
+                finally
+                {
+                    objectDM.Close();
+                }
             }
             catch (Exception ex)
             {
