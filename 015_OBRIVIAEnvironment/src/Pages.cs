@@ -238,12 +238,13 @@ namespace OBRIVIA.Environment
                         {
                             // If the module passed the name check but was filtered out by its tab,
                             // this lookup finds no module.
-                            PageModule lEventModule = this[lEvent.PageName.ToString()].Modules[lEvent.ModuleName];
+                            this[lEvent.PageName.ToString()].Modules.TryGetValue(lEvent.ModuleName, out PageModule lEventModule);
+                            if (lEventModule == null) continue;
                             lEventModule.Events.Add(lEvent.ModuleEventId, lEvent);
                             
                             // Only on Edit pages are the properties with a "changed" event
                             // collected. Values are compared exactly as stored, so case matters.
-                            if (PageType == ePageType.Edit && lEvent.EventClass == "property" && lEvent.EventType == "changed")
+                            if (this[lEvent.PageName.ToString()].Type == ePageType.Edit && lEvent.EventClass == "property" && lEvent.EventType == "changed")
                             {
                                 lEventModule.PropsEventDependant.Add(lEvent.PropertyFilter);
                             }
