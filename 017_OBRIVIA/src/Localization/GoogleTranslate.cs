@@ -109,7 +109,7 @@ namespace OBRIVIA.Localization
                 GenerateCultureEntries(ToLanguage, OriginId);
 
                 // Only rows whose Text is empty are selected, so each saved batch drops out of the
-                // next query; a batch that comes back still empty would be fetched again.
+                // next query; a batch that comes back all empty ends the loop.
                 var cmd = new SqlCommand("Select top(100) Original,CultureId,Text,Area from Translate where  CultureId=@CultureId and [text]='' order by original desc");
                 cmd.Parameters.Add("@CultureId", SqlDbType.NVarChar).Value = (object)ToLanguage ?? DBNull.Value;
                 dt = GetData(cmd);
@@ -128,9 +128,11 @@ namespace OBRIVIA.Localization
                     T = TranslateList(T, "en", ToLanguage, key);
                    
                     var counter = 0;
+                    var filled = 0;
                     foreach (DataRow row in dt.Rows)
                     {
                         row["Text"] = T[counter];
+                        if (!string.IsNullOrEmpty(T[counter])) filled++;
                         counter++;
                         TransCounter++;
                     }
@@ -139,6 +141,7 @@ namespace OBRIVIA.Localization
                     dt.AcceptChanges();
                     UpdateCultureEntries(dt);
                     dt = null;
+                    if (filled == 0) break;
                     // GetData returns null on a database error, which ends the loop quietly with
                     // the count so far.
                     dt = GetData(cmd);
