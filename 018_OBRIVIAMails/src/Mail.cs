@@ -243,7 +243,7 @@ namespace OBRIVIA.Mails
                 // The HTML goes in as an alternate view while Body holds the text version with
                 // IsBodyHtml false, so clients can choose either part.
                 AlternateView htmlView = AlternateView.CreateAlternateViewFromString(HTMLBody, null, "text/html");
-                m.AlternateViews.Add(htmlView);
+                m.AlternateViews.Insert(0, htmlView);
 
                 m.Body = TextBody;
                 m.BodyEncoding = System.Text.Encoding.UTF8;
@@ -327,8 +327,9 @@ namespace OBRIVIA.Mails
                             return true;
                         }
 
-                        // These assignments change the shared Config client itself, so the host
-                        // and credentials stay set for later sends that use it.
+                        // The account's host and credentials go on a client of its own, so the
+                        // shared Config client keeps its settings for later sends.
+                        SmtpMsn = new SmtpClient();
                         SmtpMsn.Host = UserEmailAccount.SMTPHost;
                         SmtpMsn.Credentials = new NetworkCredential(UserEmailAccount.UserName, UserEmailAccount.MailPassword);
                         SmtpMsn.Port = UserEmailAccount.SMTPPort;
@@ -399,7 +400,7 @@ namespace OBRIVIA.Mails
             MailMess.AlternateViews.Add(alternateView);
 
             // The prepared message carries the view with the linked images; the main overload then
-            // adds a second HTML view without them.
+            // places its own HTML view ahead of it, so the view with the images stays last.
             return (SendTemplateMail(Email, subject, HTMLBody, "", "", null, "", null, null, null, null, "", null, MailMess));
 
 
@@ -409,7 +410,7 @@ namespace OBRIVIA.Mails
         {
             // An optional "data:...;base64," prefix is stripped so that only the payload reaches
             // Convert.FromBase64String.
-            var regex = new Regex(@"(?:data:.*?;base64,)?(?<base64>[A-Za-z0-9+/=]+)");
+            var regex = new Regex(@"(?:data:.*?;base64,)?(?<base64>[A-Za-z0-9+/=\s]+)");
             var match = regex.Match(Image);
             Image = match.Success ? match.Groups["base64"].Value : Image;
 
@@ -481,9 +482,10 @@ namespace OBRIVIA.Mails
         /// <returns></returns>
         public static string GetMailTemplate(string TemplateName, string Msg, EntityObject Entity)
         {
+            DataManager DM = null;
             try
             {
-                DataManager DM = new DataManager("ConfConnectionString");
+                DM = new DataManager("ConfConnectionString");
                 object Template = DM.GetValue(string.Format("select Body from Mails_Templates where name='{0}'", TemplateName?.Replace("'", "''")));
                 if (!Util.IsBlank(Template))
                 {
@@ -530,6 +532,10 @@ namespace OBRIVIA.Mails
             {
                 throw new LocalizedException(ex, "Error building Template Mail");
             }
+            finally
+            {
+                DM?.Close();
+            }
         }
 
 
@@ -541,13 +547,14 @@ namespace OBRIVIA.Mails
         /// <returns></returns>
         public static string GetMailSubject(string TemplateName, string subject)
         {
+            DataManager DM = null;
             try
             {
-                DataManager DM = new DataManager("ConfConnectionString");
+                DM = new DataManager("ConfConnectionString");
                 object Template = DM.GetValue(string.Format("select isnull(subject,'') as subject from Mails_Templates where name='{0}'", TemplateName?.Replace("'", "''")));
-                // ISNULL turns a null subject into '', but a missing template row makes Template
-                // null and this line throws, so the caller gets the wrapped error.
-                string body = Template.ToString();
+                // ISNULL turns a null subject into '', and a missing template row makes Template
+                // null, which becomes '' here so the caller's subject is kept.
+                string body = Convert.ToString(Template);
                 if (!Util.IsBlank(body))
                 {
                     return body;
@@ -558,6 +565,10 @@ namespace OBRIVIA.Mails
             catch (Exception ex)
             {
                 throw new LocalizedException(ex, "Error getting subject from Template Mail");
+            }
+            finally
+            {
+                DM?.Close();
             }
         }
 
