@@ -62,6 +62,7 @@ namespace OBRIVIA.Mails
         public MailItem(MailHeader itm)
         {
             this.MessageId = itm.MessageId;
+            this.Uid = itm.Uid;
 
 
             this.MailDate = itm.MailDate;
