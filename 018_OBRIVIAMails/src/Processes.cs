@@ -237,8 +237,8 @@ namespace OBRIVIA.Mails {
 
                     if (folder.Parent != null)
                     {
-                        // The parent check matches on FolderId only, across all accounts.
-                        if (Convert.ToInt32(dm.GetValue("Select Count(*) as Cuenta From Mails_Folders Where FolderId = '" + folder.Parent.Name.Replace("'", "''") + "'")) == 0)
+                        // The parent check matches on FolderId within this account.
+                        if (Convert.ToInt32(dm.GetValue("Select Count(*) as Cuenta From Mails_Folders_Accounts Where FolderId = '" + folder.Parent.Name.Replace("'", "''") + "' and MailAccountId = {~@MailAccountId|16|128|" + EmailAccount.MailAccountId + "~}")) == 0)
                         {
                             // The recursive call always returns true, so the child is saved once
                             // the parent has been processed; a parent absent from Folders is
@@ -821,7 +821,7 @@ namespace OBRIVIA.Mails {
                         parms.Add("Scope", result["scope"].ToString());
                         // ExpiryDate is the local time now plus the provider's expires_in seconds;
                         // an expires_in of 3600 read at 10:00 stores 11:00.
-                        parms.Add("ExpiryDate", DateTime.Now.AddSeconds(Convert.ToDouble(result["expires_in"])));
+                        parms.Add("ExpiryDate", DateTime.Now.AddSeconds(Convert.ToDouble(result["expires_in"].ToString(), System.Globalization.CultureInfo.InvariantCulture)));
                         parms.Add("AppName", MailAccountId);
                         // The stored procedure result becomes the return value, so a failed save
                         // reports the refresh as failed.

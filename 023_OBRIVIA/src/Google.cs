@@ -957,7 +957,7 @@ namespace OBRIVIA
 
                                 // The expiry is set from the time the answer arrived. With
                                 // expires_in = 3599 it is about one hour from now.
-                                Params.Add("ExpiryDate", DateTime.Now.AddSeconds(Convert.ToDouble(resultdata["expires_in"])));
+                                Params.Add("ExpiryDate", DateTime.Now.AddSeconds(Convert.ToDouble(resultdata["expires_in"].ToString(), System.Globalization.CultureInfo.InvariantCulture)));
                                 Params.Add("AppName", DBNull.Value);
                                 // The stored procedure saves the row, and a failed save returns
                                 // false. The token variable already holds the new access token
