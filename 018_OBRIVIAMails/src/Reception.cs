@@ -537,10 +537,16 @@ namespace OBRIVIA.Mails
             //bloqueo del task en caso de que se este ejecutando ya uno para este buzon.
             string lockKey = EmailAccount.MailAccountId + Folder;
 
-            if(!DownloadMailsLock.ContainsKey(lockKey))
-                DownloadMailsLock.Add(lockKey, new object());
+            object downloadLock;
+            lock (DownloadMailsLock)
+            {
+                if(!DownloadMailsLock.ContainsKey(lockKey))
+                    DownloadMailsLock.Add(lockKey, new object());
 
-            lock (DownloadMailsLock[lockKey])
+                downloadLock = DownloadMailsLock[lockKey];
+            }
+
+            lock (downloadLock)
             {
                 if (aConfToken == null)
                 {
@@ -1132,6 +1138,8 @@ namespace OBRIVIA.Mails
             {
                 IMail mail = email;
                 MailItem mailItem = _GetEmail(EmailAccount, MessageId, true, dm, mail);
+
+                if (mailItem == null) return;
 
                 if (Convert.ToInt32(dm.GetValue(string.Format("Select count(*) as Cuenta from Mails where MessageId='{0}'", EscapeSql(MessageId)), null)) > 0)
                 {
