@@ -977,7 +977,7 @@ namespace OBRIVIA.Objects.Settings
                 // encrypted, or "" when it is blank.
                 if (this._Offline)
                 {
-                    return (this._SQLValidator.ToString());
+                    return (this._SQLValidator ?? "");
                 }
                 Encryption encrypter = new Encryption();
 
