@@ -53,6 +53,7 @@ namespace dalneTro.Tests
             Assert.Equal("abc", ObjectSettings._ProcessDefault("DEFAULT AS (N'abc')"));
             Assert.Equal("0", ObjectSettings._ProcessDefault("((0))"));
             Assert.Equal("", ObjectSettings._ProcessDefault("NULL"));
+            Assert.Equal("Casa", ObjectSettings._ProcessDefault("'Casa'"));
         }
 
         // The token of a user: the user's security and variables, the settings of the objects and

@@ -14,6 +14,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace OBRIVIA.Objects.Settings
 {
@@ -158,9 +159,9 @@ namespace OBRIVIA.Objects.Settings
             public override string ToString() => pKey;
             /// <summary>
             /// Equality compares the lower-cased keys, so a value cast from a string matches the
-            /// static instance with the same key. Either side being null throws.
+            /// static instance with the same key. A null reference equals only another null.
             /// </summary>
-            public static bool operator ==(eUpdateType a, eUpdateType b) => a.ToString().Equals(b.ToString());
+            public static bool operator ==(eUpdateType a, eUpdateType b) => ReferenceEquals(a, null) || ReferenceEquals(b, null) ? ReferenceEquals(a, b) : string.Equals(a.ToString(), b.ToString());
             public static bool operator !=(eUpdateType a, eUpdateType b) => !(a == b);
             public static implicit operator string(eUpdateType u) => u.ToString();
             public static explicit operator eUpdateType(string s) => new eUpdateType(s);
@@ -197,8 +198,8 @@ namespace OBRIVIA.Objects.Settings
 
         /// <summary>
         /// The reader has to match GetObjectData. Collections are only written when they are not
-        /// empty, and GetValue throws for a missing name, so empty collections do not round-trip.
-        /// Where and AIDescription are written but not read back.
+        /// empty, and a missing one keeps its empty initial value.
+        /// AIDescription is written but not read back.
         /// </summary>
         protected ObjectSettings(SerializationInfo info, StreamingContext context)
         {
@@ -207,6 +208,7 @@ namespace OBRIVIA.Objects.Settings
             _DefaultChild = info.GetString("DefaultChild");
             _TableName = info.GetString("TableName");
             _Schema = info.GetString("Schema");
+            _Where = info.GetString("Where");
             _Configuration = info.GetBoolean("Configuration");
             _Order = info.GetString("Order");
             _Description = info.GetString("Description");
@@ -258,26 +260,26 @@ namespace OBRIVIA.Objects.Settings
             _ConfirmOkText = info.GetBoolean("ConfirmOkText");
             _ParentName = info.GetString("ParentName");
             _FieldString = (OBRIVIA.Utilities.General.BaseCollection)info.GetValue("FieldString", typeof(OBRIVIA.Utilities.General.BaseCollection));
-            _Fields = (FieldSettingsCollection)info.GetValue("Fields", typeof(FieldSettingsCollection));
+            _Fields = (FieldSettingsCollection)_GetOptionalValue(info, "Fields", typeof(FieldSettingsCollection), _Fields);
             _ConnStringId = info.GetString("ConnStringId");
             _AdditionalOn = info.GetBoolean("AdditionalOn");
-            _AdditionalTables = (ObjectAdditionalTablesCollection)info.GetValue("AdditionalTables", typeof(ObjectAdditionalTablesCollection));
-            _WebAPI_Relations = (ObjectWebAPIRelationsSettingsCollection)info.GetValue("WebAPI_Relations", typeof(ObjectWebAPIRelationsSettingsCollection));
+            _AdditionalTables = (ObjectAdditionalTablesCollection)_GetOptionalValue(info, "AdditionalTables", typeof(ObjectAdditionalTablesCollection), _AdditionalTables);
+            _WebAPI_Relations = (ObjectWebAPIRelationsSettingsCollection)_GetOptionalValue(info, "WebAPI_Relations", typeof(ObjectWebAPIRelationsSettingsCollection), _WebAPI_Relations);
             _DataViewsLoaded = info.GetBoolean("DataViewsLoaded");
-            _DataViewList = (ObjectDataViewCollection)info.GetValue("DataViewList", typeof(ObjectDataViewCollection));
+            _DataViewList = (ObjectDataViewCollection)_GetOptionalValue(info, "DataViewList", typeof(ObjectDataViewCollection), _DataViewList);
             _RelatedObjectsLoaded = info.GetBoolean("RelatedObjectsLoaded");
-            _RelatedObjects = (ObjectRelationsSettingsCollection)info.GetValue("RelatedObjects", typeof(ObjectRelationsSettingsCollection));
+            _RelatedObjects = (ObjectRelationsSettingsCollection)_GetOptionalValue(info, "RelatedObjects", typeof(ObjectRelationsSettingsCollection), _RelatedObjects);
             _RelatedByLoaded = info.GetBoolean("RelatedByLoaded");
-            _RelatedBy = (ObjectRelationsSettingsCollection)info.GetValue("RelatedBy", typeof(ObjectRelationsSettingsCollection));
+            _RelatedBy = (ObjectRelationsSettingsCollection)_GetOptionalValue(info, "RelatedBy", typeof(ObjectRelationsSettingsCollection), _RelatedBy);
             _PropertiesLoaded = info.GetBoolean("PropertiesLoaded");
             _SearchSettingsLoaded = info.GetBoolean("SearchSettingsLoaded");
-            _Properties = (ObjectPropertyCollection)info.GetValue("Properties", typeof(ObjectPropertyCollection));
-            _SearchSettings = (SearchSettingsCollection)info.GetValue("SearchSettings", typeof(SearchSettingsCollection));
+            _Properties = (ObjectPropertyCollection)_GetOptionalValue(info, "Properties", typeof(ObjectPropertyCollection), _Properties);
+            _SearchSettings = (SearchSettingsCollection)_GetOptionalValue(info, "SearchSettings", typeof(SearchSettingsCollection), _SearchSettings);
             _ProcessesLoaded = info.GetBoolean("ProcessesLoaded");
-            _Processes = (ObjectProcessCollection)info.GetValue("Processes", typeof(ObjectProcessCollection));
+            _Processes = (ObjectProcessCollection)_GetOptionalValue(info, "Processes", typeof(ObjectProcessCollection), _Processes);
             _ReportsLoaded = info.GetBoolean("ReportsLoaded");
-            _Reports = (ObjectReportCollection)info.GetValue("Reports", typeof(ObjectReportCollection));
-            _LoadedTemplates = (Dictionary<string, object>)info.GetValue("LoadedTemplates", typeof(Dictionary<string, object>));
+            _Reports = (ObjectReportCollection)_GetOptionalValue(info, "Reports", typeof(ObjectReportCollection), _Reports);
+            _LoadedTemplates = (Dictionary<string, object>)_GetOptionalValue(info, "LoadedTemplates", typeof(Dictionary<string, object>), _LoadedTemplates);
             _FriendlyURL = info.GetBoolean("FriendlyURL");
             _DeleteConfirm = info.GetString("DeleteConfirm");
         }
@@ -329,6 +331,9 @@ namespace OBRIVIA.Objects.Settings
             info.AddValue("BeforeDelete", _BeforeDelete);
             info.AddValue("AfterDelete", _AfterDelete);
             info.AddValue("LoadProcessName", _LoadProcessName);
+            info.AddValue("InsertFlowText", _InsertFlowText);
+            info.AddValue("UpdateFlowText", _UpdateFlowText);
+            info.AddValue("DeleteFlowText", _DeleteFlowText);
             info.AddValue("HelpId", _HelpId);
             info.AddValue("OverrideObjectName", _OverrideObjectName);
             info.AddValue("OverrideObjectWhere", _OverrideObjectWhere);
@@ -341,7 +346,7 @@ namespace OBRIVIA.Objects.Settings
             info.AddValue("DeleteConfirm", _DeleteConfirm);
             info.AddValue("ParentName", _ParentName);
             info.AddValue("FieldString", _FieldString);
-            // Empty collections are not written, and the constructor above still asks for them.
+            // Empty collections are not written, and the constructor above keeps them empty.
             if (_Fields.Count() > 0) info.AddValue("Fields", _Fields);
             info.AddValue("ConnStringId", _ConnStringId);
             info.AddValue("AdditionalOn", _AdditionalOn);
@@ -364,6 +369,15 @@ namespace OBRIVIA.Objects.Settings
             info.AddValue("ReportsLoaded", _ReportsLoaded);
             if (_Reports.Count() > 0) info.AddValue("Reports", _Reports);
             if (_LoadedTemplates.Count > 0) info.AddValue("LoadedTemplates", _LoadedTemplates);
+        }
+
+        private static object _GetOptionalValue(SerializationInfo info, string name, Type type, object fallback)
+        {
+            foreach (SerializationEntry entry in info)
+            {
+                if (entry.Name == name) return info.GetValue(name, type);
+            }
+            return fallback;
         }
 
         public ObjectSettings()
@@ -1523,10 +1537,9 @@ namespace OBRIVIA.Objects.Settings
                                     DependingFilterProperties = new List<ObjectDependantFilterProperty>(),
                                     DependingFilterFrom = new List<ObjectDependantFilterProperty>()
                                 };
-                                // Property config is only attached when properties are already
-                                // loaded. This method does not load them, so the result depends on
-                                // what was accessed first.
-                                if (_Properties.Contains(prop.PropertyName) && prop.ObjectName.Equals(objectstring))
+                                // Property config is attached from Properties, which loads them
+                                // on first use.
+                                if (Properties.Contains(prop.PropertyName) && prop.ObjectName.Equals(objectstring))
                                 {
                                     prop.Config = _Properties[prop.PropertyName];
                                 }
@@ -2380,15 +2393,16 @@ namespace OBRIVIA.Objects.Settings
             string aValue = "";
             try
             {
-                position = aDefault.ToLower().IndexOf("as");
+                Match asMatch = Regex.Match(aDefault, @"(?<=^[^']*)\bas\b", RegexOptions.IgnoreCase);
+                position = asMatch.Success ? asMatch.Index : -1;
                 // The test is position > 0, not >= 0, so a default that starts with "as" falls
                 // through to the plain trimming branch.
                 if (position > 0)
                 {
                     // Strips everything up to and including the first "as", then the "(N'" prefix
                     // and any wrapping brackets, quotes, hashes and line breaks. For example
-                    // "DEFAULT AS (N'abc')" gives "abc". The search is case-insensitive, so an
-                    // "as" inside a word also matches; "(('x'))" has no "as" and becomes x.
+                    // "DEFAULT AS (N'abc')" gives "abc". The search is case-insensitive and only
+                    // matches "as" as a whole word before any quote; "(('x'))" has no "as" and becomes x.
                     aValue = aDefault.Remove(0, position + 2).Replace("(N'", "").Trim(new char[] { '(', ')', '"', '#', '\n', '\r', '\'' }).Trim();
                 }
                 else
