@@ -56,7 +56,7 @@ namespace OBRIVIA.Objects.Settings
                 try
                 {
 
-                    return ObjectTokenString.Split(new string[] { "||" }, System.StringSplitOptions.RemoveEmptyEntries)[0];
+                    return "";
                 }
                 catch
                 {
@@ -93,7 +93,7 @@ namespace OBRIVIA.Objects.Settings
                     string[] wTempWhere = ObjectTokenString.Split(new string[] { "||" }, System.StringSplitOptions.RemoveEmptyEntries);
                     if (wTempWhere.GetUpperBound(0) > 0)
                     {
-                        return wTempWhere[1];
+                        return "";
                     }
                     else
                     {
