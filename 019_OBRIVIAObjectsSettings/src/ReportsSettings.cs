@@ -237,8 +237,12 @@ namespace OBRIVIA.Objects.Settings
                         if (rt.Table.Columns.Contains("UseTLS1_2"))
                         {
                             // Uses Convert.ToBoolean rather than Util.ConvertToBoolean, so a
-                            // DBNull or a text value here throws and the whole load fails.
-                            this.UseTLS1_2 = Convert.ToBoolean(rt["UseTLS1_2"]);
+                            // text value here throws and the whole load fails; a blank or DBNull
+                            // value leaves the default.
+                            if (!Util.IsBlank(rt["UseTLS1_2"]))
+                            {
+                                this.UseTLS1_2 = Convert.ToBoolean(rt["UseTLS1_2"]);
+                            }
                         }
                     }
 
