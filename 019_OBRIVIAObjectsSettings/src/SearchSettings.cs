@@ -11,7 +11,7 @@ namespace OBRIVIA.Objects.Settings
         public string Name;
         public bool IsDefault;
         /// <summary>
-        /// Properties may be null; Clone then throws.
+        /// Properties may be null; Clone then gives an empty collection.
         /// </summary>
         public bool Generic;
         public string Type;
@@ -37,9 +37,12 @@ namespace OBRIVIA.Objects.Settings
 
             NewSetting.Properties = new SearchPropertyCollection();
 
-            foreach (System.Collections.Generic.KeyValuePair<string, SearchProperty> oProperty in Properties)
+            if (Properties != null)
             {
-                NewSetting.Properties.Add(oProperty.Key, oProperty.Value.Clone());
+                foreach (System.Collections.Generic.KeyValuePair<string, SearchProperty> oProperty in Properties)
+                {
+                    NewSetting.Properties.Add(oProperty.Key, oProperty.Value.Clone());
+                }
             }
 
             return NewSetting;
