@@ -260,8 +260,8 @@ namespace OBRIVIA.Objects.Settings
                     case "sysreport":
                     case "sysreportparamdependency":
                     case "sysreportparam":
-                        // Report tables map to the Processes reload type here, not to Reports.
-                        Reload(ObjectName, ObjectSettings.eReloadType.Processes);
+                        // Report tables map to the Reports reload type.
+                        Reload(ObjectName, ObjectSettings.eReloadType.Reports);
                         break;
                     case "sysobjectrelation":
                         Reload(ObjectName, ObjectSettings.eReloadType.RelatedObjects);
@@ -293,13 +293,13 @@ namespace OBRIVIA.Objects.Settings
                         break;
                     case ObjectSettings.eReloadType.Filters:
                         // A filter change touches both halves of the pair. For a collection it
-                        // marks its default child, and for a plain object it marks its parent. It
-                        // throws if that partner name is not in the collection.
+                        // marks its default child, and for a plain object it marks its parent if it
+                        // has one. It throws if that partner name is not in the collection.
                         if (_Collection[ObjectName]._IsCollection)
                         {
                             _Collection[_Collection[ObjectName]._DefaultChild]._SearchSettingsLoaded = false;
                         }
-                        else
+                        else if (!Util.IsBlank(_Collection[ObjectName]._ParentName))
                         {
                             _Collection[_Collection[ObjectName]._ParentName]._SearchSettingsLoaded = false;
                         }
@@ -454,7 +454,7 @@ namespace OBRIVIA.Objects.Settings
                         }
                         if (dsResult.Tables["Objects"].Columns.Contains("ConfirmOkText"))
                         {
-                            vObjectSettings._ConfirmOkText = Convert.ToBoolean(dr["ConfirmOkText"]);
+                            vObjectSettings._ConfirmOkText = !Util.IsBlank(dr["ConfirmOkText"]) && Util.ConvertToBoolean(dr["ConfirmOkText"]);
                         }
                         if (dsResult.Tables["Objects"].Columns.Contains("WebAPI_CanView"))
                         {
@@ -657,6 +657,7 @@ namespace OBRIVIA.Objects.Settings
         public virtual ObjectSettingsCollection RootObjects()
         {
             ObjectSettingsCollection vAllCollections;
+            ObjectSettingsCollection vRootObjects = new ObjectSettingsCollection();
             try
             {
                 vAllCollections = this._filterObjectList(true);
@@ -664,7 +665,7 @@ namespace OBRIVIA.Objects.Settings
                 {
                     if ((vOs.ShowInDefaultMenu) && (vOs.CanView))
                     {
-                        vAllCollections.Add(vOs);
+                        vRootObjects.Add(vOs);
                     }
                 }
             }
@@ -674,7 +675,7 @@ namespace OBRIVIA.Objects.Settings
                 throw new LocalizedException(ex, "Error Obtaining Root Objects.", LocalizedException.SeverityTypes.Error);
             }
 
-            return vAllCollections;
+            return vRootObjects;
         }
 
         /// <summary>
