@@ -72,6 +72,9 @@ namespace dalneTro.Tests
             {
                 Sql("INSERT INTO Offline_Menus (MenuId, `Order`) VALUES ('Part020.a', 24), ('Part020.b', 3)");
                 Assert.Equal(new[] { "Part020.a" }, Found("SELECT MenuId FROM Offline_Menus WHERE MenuId LIKE 'Part020.%' AND " + Search.GetSearchWhere("Part020", "Filter", Range("sysOfflineMenu", "Order", "number-range", "20|30"), "sysOfflineMenu", "1")));
+                // A range left blank after another filter adds no condition.
+                var blank = Range("sysOfflineMenu", "MenuId", "text", "Part020.b").Concat(Range("sysOfflineMenu", "Order", "number-range", "|")).ToArray();
+                Assert.Equal(new[] { "Part020.b" }, Found("SELECT MenuId FROM Offline_Menus WHERE MenuId LIKE 'Part020.%' AND " + Search.GetSearchWhere("Part020", "Filter", blank, "sysOfflineMenu", "1")));
 
                 Sql("INSERT INTO Jobs (JobName, JobGroup, LastExecutionDate) VALUES ('Part020.a', 'Part020', '2026-06-30 15:00'), ('Part020.b', 'Part020', '2026-07-01 09:00')");
                 Assert.Equal(new[] { "Part020.a" }, Found("SELECT JobName FROM Jobs WHERE JobGroup = 'Part020' AND " + Search.GetSearchWhere("Part020", "Filter", Range("sysJob", "LastExecutionDate", "date-range", "2026-06-01|2026-06-30"), "sysJob", "1")));

@@ -186,8 +186,8 @@ namespace OBRIVIA.Filtering
                                 tmpCond.Append(" " + prmName + (ParamNum ) + "|" + (int)tmpDbType + "|" + tmpSize + "|" + item + "~} ");
                                 ParamNum++;
                             }
-                            // An empty list leaves CurCond empty, but " and " may already have
-                            // been appended, so the WHERE text can end on a dangling " and ".
+                            // An empty list leaves CurCond empty, and the " and " appended for it
+                            // is removed again below.
                             if (Util.IsBlank(tmpCond))
                             {
                                 break;
@@ -316,6 +316,10 @@ namespace OBRIVIA.Filtering
                             ParamNum++;
                             break;
 
+                    }
+                    if (Util.IsBlank(CurCond) && txtWhere.ToString().EndsWith(" and "))
+                    {
+                        txtWhere.Length -= " and ".Length;
                     }
                     txtWhere.Append(CurCond);
                 }
