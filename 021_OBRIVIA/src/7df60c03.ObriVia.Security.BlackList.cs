@@ -170,7 +170,7 @@ public class BlackList
                 }
                 // A new view is returned on each call because GetChekData changes RowFilter, and
                 // the cached table itself stays unfiltered.
-                return new DataView(Dt);
+                return new DataView(Dt.Copy());
 
             }
             catch (Exception e)
