@@ -64,30 +64,33 @@ namespace OBRIVIA.Security
         /// </summary>
         public static bool IsIPBlocked(string IP)
         {
-            DataView _ds = ReadIPs();
-
-            // Single quotes are doubled so the value stays inside the filter literal. A null IP
-            // gives IP='' and matches nothing normal.
-            _ds.RowFilter = String.Format("IP='{0}'", IP?.Replace("'", "''"));
-            if (_ds.Count > 0)
+            lock (IPListLock)
             {
-                foreach (DataRowView _dr in _ds)
+                DataView _ds = ReadIPs();
+
+                // Single quotes are doubled so the value stays inside the filter literal. A null IP
+                // gives IP='' and matches nothing normal.
+                _ds.RowFilter = String.Format("IP='{0}'", IP?.Replace("'", "''"));
+                if (_ds.Count > 0)
                 {
-                    // Rechecked per call because the cached table can hold lockouts that start
-                    // later or have expired since loading.
-                    if ((DateTime)_dr["LockoutDate"] <= DateTime.Now)
+                    foreach (DataRowView _dr in _ds)
                     {
-                        if ((Util.IsBlank(_dr["LockoutEndDate"])) || ((DateTime)_dr["LockoutEndDate"] >= DateTime.Now))
+                        // Rechecked per call because the cached table can hold lockouts that start
+                        // later or have expired since loading.
+                        if ((DateTime)_dr["LockoutDate"] <= DateTime.Now)
                         {
-                            return true;
+                            if ((Util.IsBlank(_dr["LockoutEndDate"])) || ((DateTime)_dr["LockoutEndDate"] >= DateTime.Now))
+                            {
+                                return true;
+                            }
                         }
                     }
+                    return false;
                 }
-                return false;
-            }
-            else
-            {
-                return false;
+                else
+                {
+                    return false;
+                }
             }
         }
     }
