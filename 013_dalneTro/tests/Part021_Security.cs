@@ -42,6 +42,7 @@ namespace dalneTro.Tests
                 Assert.True(admin.SetSecurity("objects", "sysJob", "", "CanInsert", "false", "admins", ""));
                 Assert.True(admin.SetSecurity("objects", "sysJob", "", "CanViewCollection", "false", "admins", ""));
                 Assert.True(admin.SetSecurity("properties", "sysJob", "Descrip", "CanView", "false", "admins", ""));
+                Part024_OBRIVIAUI.Sql("INSERT INTO Security_MasterTables_Roles (RoleId, TableName, CanView, CanInsert, CanDelete) VALUES ('admins', 'ContextVars', 1, 0, 0)");
 
                 ConfToken token = ConfToken.GenerateConfToken("admin");
                 UserSecurityConfig security = token.UserSecurity;
@@ -53,6 +54,8 @@ namespace dalneTro.Tests
                 Assert.False(security.CanViewProperty("sysJob", "Descrip"));
                 Assert.True(security.CanViewProperty("sysJob", "JobName"));
                 Assert.True(security.CanInsertObject(token.ObjectsConfiguration["sysMenu"]));
+                Assert.False(security.CanInsertMasterTable("ContextVars"));
+                Assert.False(security.CanDeleteMasterTable("ContextVars"));
 
                 var job = new EntityObject("sysJob", token);
                 job["JobName"] = "Part021";
@@ -65,6 +68,7 @@ namespace dalneTro.Tests
             finally
             {
                 RemoveRules("sysJob");
+                Part024_OBRIVIAUI.Sql("DELETE FROM Security_MasterTables_Roles WHERE RoleId = 'admins' AND TableName = 'ContextVars'");
             }
         }
     }

@@ -29,6 +29,7 @@ namespace OBRIVIA.Security
 
     virtual public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
     {
+      info.AddValue("UserId", _UserId);
       info.AddValue("UserName", _UserName);
       info.AddValue("RoleId", _RoleId);
       info.AddValue("RoleName", _RoleName);
@@ -46,6 +47,8 @@ namespace OBRIVIA.Security
       info.AddValue("Reference", _Reference);
       info.AddValue("SubReference", _SubReference);
       info.AddValue("Mode", _Mode);
+      info.AddValue("ExclusiveWebAPI", _ExclusiveWebAPI);
+      info.AddValue("WebAPIAuthorized", WebAPIAuthorized);
 
       info.AddValue("ObjSecurityLoaded", _ObjSecurityLoaded);
       info.AddValue("ObjectSecurity", _ObjectSecurity);
@@ -81,6 +84,7 @@ namespace OBRIVIA.Security
 
     protected UserSecurityConfig(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
     {
+      _UserId = info.GetString("UserId");
       _UserName = info.GetString("UserName");
       _RoleId = info.GetString("RoleId");
       _RoleName = info.GetString("RoleName");
@@ -98,6 +102,8 @@ namespace OBRIVIA.Security
       _Reference = info.GetString("Reference");
       _SubReference = Convert.ToString(info.GetString("SubReference"));
       _Mode = Convert.ToString(info.GetString("Mode"));
+      _ExclusiveWebAPI = info.GetBoolean("ExclusiveWebAPI");
+      WebAPIAuthorized = info.GetBoolean("WebAPIAuthorized");
 
       _ObjSecurityLoaded = Util.ConvertToBoolean(info.GetString("ObjSecurityLoaded"));
       _ObjectSecurity = (UserObjectSecurityCollection)info.GetValue("ObjectSecurity", typeof(UserObjectSecurityCollection));
@@ -676,7 +682,7 @@ namespace OBRIVIA.Security
     {
       try
       {
-        return Util.IsBlank(ObjectSecurity[ObjectName]._EditFilter);
+        return !Util.IsBlank(ObjectSecurity[ObjectName]._EditFilter);
       }
       catch (Exception exc) { throw new LocalizedException(exc, string.Format("Error checking can Update Security Filter {0}", ObjectName), LocalizedException.SeverityTypes.Critical, null); }
     }
@@ -861,7 +867,7 @@ namespace OBRIVIA.Security
         if (!MasterTablesSecurity.Contains(TableName))
           return true;
 
-        return MasterTablesSecurity[TableName].CanView;
+        return MasterTablesSecurity[TableName].CanInsert;
       }
       catch (Exception exc) { throw new LocalizedException(exc, "Error checking can insert master table {0}", TableName.ToUpper()); }
     }
@@ -873,7 +879,7 @@ namespace OBRIVIA.Security
         if (!MasterTablesSecurity.Contains(TableName))
           return true;
 
-        return MasterTablesSecurity[TableName].CanView;
+        return MasterTablesSecurity[TableName].CanDelete;
       }
       catch (Exception exc) { throw new LocalizedException(exc, "Error Checking can view master table {0}", TableName.ToUpper()); }
     }
