@@ -381,7 +381,8 @@ namespace OBRIVIA.User.Interface
                             else
                             {
                                 Nodes.Add(node);
-                                _loadNodes(node.ChildNodes, node.NodeId, aUserSecurityConfig, aDataManager, row, tbNodes, false, HideAutoSQLNodes, NodeLevel + 1);
+                                if (NodeLevel < MaxNodeLevel)
+                                    _loadNodes(node.ChildNodes, node.NodeId, aUserSecurityConfig, aDataManager, row, tbNodes, false, HideAutoSQLNodes, NodeLevel + 1);
                             }
                         }
                     }
@@ -683,9 +684,9 @@ namespace OBRIVIA.User.Interface
                 {
                     if (dm != null)
                         dm.Close();
-                    // When the view is passed in as childNodes, this also disposes the caller's
-                    // view while the caller may still be iterating it.
-                    result.Dispose();
+                    // A view passed in as childNodes belongs to the caller and is left open.
+                    if (childNodes == null)
+                        result.Dispose();
                 }
             }
 
@@ -1027,10 +1028,11 @@ namespace OBRIVIA.User.Interface
             public static bool _checkNodeSqlEnable(NavigationNode Node, UserSecurityConfig aUserSecurityConfig)
             {
                 /*General Nodes Security: Node SQL Enabled*/
+                DataManager dm = null;
                 try
                 {
-                    // The DataManager created here is not closed in this method.
-                    DataManager dm = new DataManager(Node.ConnStringId);
+                    // The DataManager created here is closed in finally.
+                    dm = new DataManager(Node.ConnStringId);
                     if (Node.SQLEnabled.Contains("{{"))
                     {
                         Node.SQLEnabled = aUserSecurityConfig.ParseDefaultVars(Node.SQLEnabled);
@@ -1048,6 +1050,11 @@ namespace OBRIVIA.User.Interface
                 catch (Exception ex)
                 {
                     throw new LocalizedException(ex, "Error in CheckSQLEnable NodeId={0}", Node.NodeId);
+                }
+                finally
+                {
+                    if (dm != null)
+                        dm.Close();
                 }
 
             }
