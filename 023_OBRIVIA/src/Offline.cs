@@ -123,7 +123,7 @@ namespace OBRIVIA
 
                         if (System.IO.File.Exists(AvatarFile))
                         {
-                            using (FileStream fs = new FileStream(AvatarFile, FileMode.Open))
+                            using (FileStream fs = new FileStream(AvatarFile, FileMode.Open, FileAccess.Read))
                             {
                                 avat = Convert.ToBase64String(new BinaryReader(fs).ReadBytes(Convert.ToInt32(fs.Length)));
 
@@ -257,7 +257,7 @@ namespace OBRIVIA
             {
                 Ret.Success = true;
                 
-                EntityObject oApp = new EntityObject("sysOfflineApp", string.Format("AppName='{0}'", Entity["AppName"]), Ret.ConfToken);
+                EntityObject oApp = new EntityObject("sysOfflineApp", string.Format("AppName='{0}'", Entity["AppName"]?.ToString().Replace("'", "''")), Ret.ConfToken);
                 if (Util.IsBlank(oApp["SyncDataProcessName"])) throw new ArgumentException("Can't find any sync process name to in app " + Entity["AppName"]);
 
                 DataView DataTables = new DataView(Entity.RelatedObjects("sysOfflineSyncTables").GetPageData(0, 5000, false, "Order by TableName asc, PageNumber asc", false, false));
@@ -690,7 +690,7 @@ namespace OBRIVIA
                 {
                     if (System.IO.File.Exists(Path))
                     {
-                        using (FileStream fs = new FileStream(Path, FileMode.Open))
+                        using (FileStream fs = new FileStream(Path, FileMode.Open, FileAccess.Read))
                         {
                             byte[] bytes = new BinaryReader(fs).ReadBytes(Convert.ToInt32(fs.Length));
                             B64 = Convert.ToBase64String(bytes);
