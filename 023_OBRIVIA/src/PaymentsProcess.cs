@@ -32,18 +32,18 @@ namespace OBRIVIA {
 				using var ctx = new DataManager(DataManager.ConfConnectionString, false, null, null, null);
 				// The next merchant order is the highest logged order plus one. On an empty log
 				// table it starts at 1000.
-				string objectToken = Entity.GetObjectToken, transactionID = ctx.GetValue(@"Select CAST(NEWID() AS nvarchar(100))").ToString(), merchantOrder = ctx.GetValue(@"Select ISNULL(MAX(MerchantOrder), 999) + 1 FROM Redsys_Logs").ToString();
+				string objectToken = Entity.GetObjectToken, transactionID = ctx.GetValue(@"Select CAST(NEWID() AS nvarchar(100))").ToString(), merchantOrder;
 
 				List<DbParameter> oParams = new List<DbParameter>();
 				oParams.Add(new SqlParameter("@transactionId", SqlDbType.NVarChar, 100) { Value = transactionID });
-				oParams.Add(new SqlParameter("@merchantOrder", SqlDbType.NVarChar, 100) { Value = merchantOrder });
 				oParams.Add(new SqlParameter("@id", SqlDbType.NVarChar, -1) { Value = objectToken });
 				oParams.Add(new SqlParameter("@userName", SqlDbType.NVarChar, 256) { Value = Ret.ConfToken.UserSecurity.UserName });
 
 				// The Pending row is written before the settings are read, so a request that fails
 				// later still leaves a log entry.
-				ctx.ExecuteSql("INSERT INTO Redsys_Logs(TransactionId, MerchantOrder, StatusId, CreatedDate, ObjectToken, UserName) VALUES(@transactionId, @merchantOrder,'Pending',GETDATE(),@id,@userName)",
+				ctx.ExecuteSql("INSERT INTO Redsys_Logs(TransactionId, MerchantOrder, StatusId, CreatedDate, ObjectToken, UserName) SELECT @transactionId, ISNULL(MAX(MerchantOrder), 999) + 1,'Pending',GETDATE(),@id,@userName FROM Redsys_Logs WITH (UPDLOCK, HOLDLOCK)",
 							   oParams);
+				merchantOrder = ctx.GetValue("Select MerchantOrder FROM Redsys_Logs WHERE TransactionId=@transactionId", new List<DbParameter>() { new SqlParameter("@transactionId", SqlDbType.NVarChar, 100) { Value = transactionID } }).ToString();
 				DataTable objectInfo = new DataTable();
 				// The return value is not checked. A missing settings row surfaces as an exception
 				// caught below.
@@ -84,9 +84,7 @@ namespace OBRIVIA {
 
 				// The merchant order sent to the gateway is the same value logged as MerchantOrder
 				// above.
-				PaymentsProcess.RedsysPayment(Entity, merchantOrder, i_amount.ToString(), url, urlOK, urlKO, ref Ret);
-
-				return true;
+				return PaymentsProcess.RedsysPayment(Entity, merchantOrder, i_amount.ToString(), url, urlOK, urlKO, ref Ret);
 			}
 			catch (Exception ex) {
 				Ret.Success = false;
