@@ -243,8 +243,7 @@ namespace OBRIVIA.QuartzSheduler
         static object CreateSchedulerLock = new object();
 
         /// <summary>
-        /// Saves a new job record, then reloads every job into the scheduler without waiting for
-        /// it.
+        /// Saves a new job record, then reloads every job into the scheduler and waits for it.
         /// </summary>
         public static bool InsertJob(EntityObject Entity, ProcessManager.ProcessHelper Ret)
         {
@@ -304,8 +303,7 @@ namespace OBRIVIA.QuartzSheduler
 
                 if (Entity.UpdateProcess(ObjectSettings.eUpdateType.Standard))
                 {
-                    // The lock covers only the call that starts ClearJob, not the background task
-                    // it runs.
+                    // The lock is held until ClearJob finishes.
                     lock (CreateSchedulerLock)
                     {
                         AsyncHelper.Sync(() => ClearJob(JobName, JobGroup, true));
@@ -416,12 +414,12 @@ namespace OBRIVIA.QuartzSheduler
         }
 
         /// <summary>
-        /// Run async scheduler calls from synchronous code; Sync(Func&lt;Task&gt;) starts the task
-        /// and returns without waiting for it.
+        /// Run async scheduler calls from synchronous code; Sync(Func&lt;Task&gt;) blocks until the
+        /// task completes and rethrows its exception.
         /// </summary>
         public static class AsyncHelper
         {
-            public static void Sync(Func<Task> func) => Task.Run(func).ConfigureAwait(false);
+            public static void Sync(Func<Task> func) => Task.Run(func).GetAwaiter().GetResult();
 
             /// <summary>
             /// Blocks the caller until the task completes, and throws AggregateException on
@@ -531,8 +529,8 @@ namespace OBRIVIA.QuartzSheduler
         }
 
         /// <summary>
-        /// startDate is not applied to the trigger; only the cron expression, the misfire policy
-        /// and the end date shape it.
+        /// The cron expression, the misfire policy, a future start date and the end date shape
+        /// the trigger.
         /// </summary>
         public static ITrigger CreateTrigger(string TriggerName, string TriggerGroup, string CronExpression, DateTime startDate, object endDate,
             bool ExecuteInmediatlyAfterMisfire)
@@ -548,6 +546,11 @@ namespace OBRIVIA.QuartzSheduler
             else
             {
                 triggerBuilder = triggerBuilder.WithCronSchedule(CronExpression, (x => x.WithMisfireHandlingInstructionDoNothing()));
+            }
+
+            if (startDate > DateTime.Now)
+            {
+                triggerBuilder = triggerBuilder.StartAt(startDate);
             }
 
             // endDate may arrive as null or DBNull, and both mean no end.
