@@ -248,16 +248,18 @@ namespace dalneTro.Tests
         public void AStructureIsInstalledAfterItsDependency()
         {
             AddProcess("Part023.CreateObject", "OBRIVIA.StructuresObjects", "CreateObject");
-            Sql("INSERT INTO Structures (StructureId) VALUES ('Part023.Base'), ('Part023.App')");
-            Sql("INSERT INTO Structures_Relations (StructureId, StructureRelationId) VALUES ('Part023.App', 'Part023.Base')");
+            // App depends on Base and on Mid, and Mid on Base too: Base runs first, then Mid.
+            Sql("INSERT INTO Structures (StructureId) VALUES ('Part023.Base'), ('Part023.Mid'), ('Part023.App')");
+            Sql("INSERT INTO Structures_Relations (StructureId, StructureRelationId) VALUES ('Part023.App', 'Part023.Base'), ('Part023.App', 'Part023.Mid'), ('Part023.Mid', 'Part023.Base')");
             Sql("INSERT INTO Structures_Scripts (StructureScriptId, StructureId, Script, ConnStringId, ExecuteOrder) VALUES " +
-                "('Part023.App', 'Part023.App', 'UPDATE _Test SET Descrip = ''app'' WHERE testId = 2301', 'ConfConnectionString', 1), ('Part023.Base', 'Part023.Base', 'INSERT INTO _Test (testId, Descrip) VALUES (2301, ''base'')', 'ConfConnectionString', 1)");
+                "('Part023.App', 'Part023.App', 'UPDATE _Test SET Descrip = CONCAT(Descrip, ''+app'') WHERE testId = 2301', 'ConfConnectionString', 1), ('Part023.Base', 'Part023.Base', 'INSERT INTO _Test (testId, Descrip) VALUES (2301, ''base'')', 'ConfConnectionString', 1), " +
+                "('Part023.Mid', 'Part023.Mid', 'UPDATE _Test SET Descrip = CONCAT(Descrip, ''+mid'') WHERE testId = 2301', 'ConfConnectionString', 1)");
             try
             {
                 var ret = Run("Part023.CreateObject", ("StructureId", "Part023.App"));
                 Assert.True(ret.Success, ret.LastException?.ToString());
-                Assert.Equal("app", Rows("SELECT Descrip FROM _Test WHERE testId = 2301").Rows[0][0]);
-                Assert.Equal(2, Rows("SELECT StructureId FROM Structures WHERE StructureId LIKE 'Part023.%' AND IsInstalled = 1 AND InstalledDate IS NOT NULL").Rows.Count);
+                Assert.Equal("base+mid+app", Rows("SELECT Descrip FROM _Test WHERE testId = 2301").Rows[0][0]);
+                Assert.Equal(3, Rows("SELECT StructureId FROM Structures WHERE StructureId LIKE 'Part023.%' AND IsInstalled = 1 AND InstalledDate IS NOT NULL").Rows.Count);
             }
             finally
             {

@@ -15,8 +15,8 @@ namespace OBRIVIA
     public class StructuresObjects
     {
         /// <summary>
-        /// Walks the relation graph depth first and appends every uninstalled dependency to
-        /// structuresToInstall, which is both filled in and returned. Any failure returns null
+        /// Walks the relation graph depth first and adds every uninstalled dependency, dependents
+        /// ahead of their dependencies, to structuresToInstall, which is both filled in and returned. Any failure returns null
         /// instead of the list.
         /// </summary>
         public static List<string> AddStrucutresRelations(string StructureId, List<string> structuresToInstall)
@@ -29,16 +29,17 @@ namespace OBRIVIA
                 {
                     foreach (DataRow row in dr.Rows)
                     {
-                        // Contains<object> compares the raw cell object with the string entries,
-                        // so the duplicate check depends on how the cell value compares to a
-                        // string.
-                        if (structuresToInstall.Contains<object>(row["StructureRelationId"]) == false)
+                        // The cell value is compared as a string with the listed entries.
+                        string relationId = row["StructureRelationId"].ToString();
+                        if (structuresToInstall.Contains(relationId) == false)
                         {
-                            structuresToInstall.Add(row["StructureRelationId"].ToString());
+                            structuresToInstall.Add(relationId);
+                            // Recurses only for ids not yet listed, then moves the id to the front
+                            // so that it precedes all of its dependencies.
+                            AddStrucutresRelations(relationId, structuresToInstall);
+                            structuresToInstall.Remove(relationId);
+                            structuresToInstall.Insert(0, relationId);
                         }
-                        // Recurses even when the id was already listed, so a dependency cycle
-                        // among uninstalled structures keeps recursing with no stopping point.
-                        AddStrucutresRelations(row["StructureRelationId"].ToString(), structuresToInstall);
                     }
 
                     
@@ -149,8 +150,8 @@ namespace OBRIVIA
                     catch (Exception ex)
                     {
 
-                        // Only script connections are rolled back here. After the break, execution
-                        // falls through to the commit loop below.
+                        // Script connections and the configuration transaction are rolled back
+                        // here, and the method returns without committing.
                         foreach (DataManager d in ConnStrings.Values)
                         {
                             if (d.InTrans)
@@ -162,7 +163,8 @@ namespace OBRIVIA
 
                         Ret.Success = false;
                         Ret.LastException = ex;
-                        break;
+                        _Dm.RollbackTrans();
+                        return false;
                     }
                 }
 
