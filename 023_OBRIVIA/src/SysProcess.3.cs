@@ -55,9 +55,14 @@ namespace OBRIVIA
                 aoParams.Add("BitValue", BitValue);
                 aoParams.Add("IsBoolean", IsBoolean);
 
-                // The procedure's boolean result is ignored, so Ret.Success is true unless an
-                // exception is thrown.
-                new DataManager(Ret.ConfToken.UserSecurity.ConnectionStrings["ConfConnectionString"]).ExecuteStored("pNetUpdateQuickSetting", aoParams);
+                // A false result from the procedure is reported as a failure.
+                DataManager dm = new DataManager(Ret.ConfToken.UserSecurity.ConnectionStrings["ConfConnectionString"]);
+                if (!dm.ExecuteStored("pNetUpdateQuickSetting", aoParams))
+                {
+                    Ret.Success = false;
+                    Ret.LastException = dm.LastException;
+                    return false;
+                }
                 if (!ObjectName.IsBlank())
                 {
                     // Property settings are reloaded only for a named object. Blank ObjectName
