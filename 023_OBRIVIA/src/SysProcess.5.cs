@@ -144,17 +144,9 @@ namespace OBRIVIA
                                 int idx = combined.LastIndexOf(')');
                                 if (idx != -1)
                                 {
-                                    // A separating comma is only added when table-level
-                                    // constraints were found. With none, the foreign key just gets
-                                    // a leading space.
-                                    if (constraintsMatchCollection.Count > 0)
-                                    {
-                                        combined = combined.Insert(idx - 1, "," + System.Environment.NewLine + " " + foreignKeyMatch.Value.Replace("\r\n", " "));
-                                    }
-                                    else
-                                    {
-                                        combined = combined.Insert(idx - 1, " " + foreignKeyMatch.Value.Replace("\r\n", " "));
-                                    }
+                                    // A separating comma is always added, since the foreign key
+                                    // follows a column definition or an earlier constraint.
+                                    combined = combined.Insert(idx - 1, "," + System.Environment.NewLine + " " + foreignKeyMatch.Value.Replace("\r\n", " "));
                                 }
                                 else
                                 {
