@@ -131,13 +131,14 @@ namespace OBRIVIA
                     // change.
                     var myReq = WebRequest.Create(new Uri(Ret.ConfToken.ResolveUrlFullPath("~/token")));
                     myReq.GetResponse();
+                    Ret.Data = new Utilities.General.BaseCollection() { { "Enabled", true } };
                 }
                 catch (WebException wex)
                 {
                     // A 404 means the token route is not mapped, so the API is reported as
                     // disabled even though the setting says enabled; any other HTTP error status,
                     // such as 400 for a bare GET, still proves the route exists.
-                    if (((HttpWebResponse)wex.Response).StatusCode != HttpStatusCode.NotFound)
+                    if (wex.Response != null && ((HttpWebResponse)wex.Response).StatusCode != HttpStatusCode.NotFound)
                     {
                         Ret.Data = new Utilities.General.BaseCollection() { { "Enabled", true } }; ;
                     }
