@@ -59,6 +59,7 @@ namespace OBRIVIA
                         // Update ReportSourceUrl for each XRSubreport
                         foreach (var subReport in subReports)
                         {
+                            if (subReport.Attribute("ReportSourceUrl") == null) { continue; }
                             string Path_ = Ret.ConfToken.MapBackPath(subReport.Attribute("ReportSourceUrl").Value);
                             string newFileName = System.IO.Path.GetFileNameWithoutExtension(Path_).Replace(" ", "_");
                             subReport.Attribute("ReportSourceUrl").Value = newFileName;
