@@ -48,7 +48,7 @@ namespace OBRIVIA
 
                     offset = (int)(hourServerTime - hourClientTime).TotalHours;
                     //Adds the offset to the original client time.
-                    eventHelper.detailIdentity = MaintenanceDate.Value.AddHours(offset * -1).ToString("yyyy-MM-dd HH:mm:ss");
+                    eventHelper.detailIdentity = MaintenanceDate.Value.AddHours(offset).ToString("yyyy-MM-dd HH:mm:ss");
                 }
 
                 // Update the maintenance setting
