@@ -94,8 +94,12 @@ namespace OBRIVIA
                         // Members are fetched per list, one request for each list Id.
                         IEnumerable<Member> miembros = GetListMembers(ApiKey, list.Id);
 
-                        // Rows are only inserted, never deleted, so running this again adds the
-                        // same addresses a second time unless the table itself rejects duplicates.
+                        // Existing rows for this list are removed first, so running this again
+                        // replaces the addresses rather than adding them a second time.
+                        var pListId = cdm._connector.GetDbParameter();
+                        pListId.ParameterName = cdm.ParameterNamePrefix + "ListId";
+                        pListId.Value = Convert.ToString((object)list.Id);
+                        cdm.ExecuteSql("Delete from MailChimp_Lists_Contacts where ListId = " + pListId.ParameterName, new List<System.Data.Common.DbParameter> { pListId });
                         foreach (Member member in miembros)
                             cdm.ExecuteSql("Insert into MailChimp_Lists_Contacts(ListId, EmailAddress) values ('" + member.ListId?.Replace("'", "''") + "', '" + member.EmailAddress?.Replace("'", "''") + "')");
                     }
