@@ -166,6 +166,17 @@ namespace OBRIVIA.UI
                         if (!Util.IsBlank(AdditionalWhere))
                             sqlSentence = SQLUtilities.AddWhere(dic["sql"], AdditionalWhere);
 
+                        if (dtRes != null)
+                        {
+                            dtRes.Dispose();
+                            dtRes = null;
+                        }
+                        if (dm != null)
+                        {
+                            dm.Close();
+                            dm = null;
+                        }
+
                         dm = new DataManager(modDef.ConnStringID, false, null);
                         dtRes = dm.DataTable(sqlSentence);
 
