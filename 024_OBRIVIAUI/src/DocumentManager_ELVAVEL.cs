@@ -74,7 +74,7 @@ namespace OBRIVIA.UI
 
                 DocumentsObjects = new EntityCollection("Documents_Object", where, GlobalVars.ConfToken);
                 folder = GlobalVars.ConfToken.MapDocumentPath("~\\custom\\downloads\\");
-                name = "DocumentsDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("hhmmss") + ".zip";
+                name = "DocumentsDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("HHmmss") + "_" + Guid.NewGuid().ToString("N") + ".zip";
 
                 return (DocumentManagerControllerModel.DocumentResult)impersonate.startImpersonation(() =>
                 {
@@ -385,7 +385,7 @@ namespace OBRIVIA.UI
                     docResult.path = GlobalVars.ConfToken.MapDocumentPath(rw["FilePath"].ToString());
                     docResult.downloadLink = GlobalVars.ConfToken.MapDocumentPath(rw["FilePath"].ToString());
                     docResult.DownloadDbName = Convert.ToBoolean(documentsObjectConfig["DownloadBDName"]);
-                    docResult.DbName = rw["Name"].ToString().EndsWith(rw["DownloadLink"].ToString().Substring(rw["DownloadLink"].ToString().LastIndexOf(".")), StringComparison.OrdinalIgnoreCase) ? rw["Name"].ToString() : rw["Name"].ToString() + rw["DownloadLink"].ToString().Substring(rw["DownloadLink"].ToString().LastIndexOf("."));
+                    docResult.DbName = !rw["DownloadLink"].ToString().Contains(".") ? rw["Name"].ToString() : rw["Name"].ToString().EndsWith(rw["DownloadLink"].ToString().Substring(rw["DownloadLink"].ToString().LastIndexOf(".")), StringComparison.OrdinalIgnoreCase) ? rw["Name"].ToString() : rw["Name"].ToString() + rw["DownloadLink"].ToString().Substring(rw["DownloadLink"].ToString().LastIndexOf("."));
 
                     if (tb.Columns.Contains("inProgress"))
                     {//This column does not exist in older versions of vNet

@@ -75,7 +75,7 @@ namespace OBRIVIA.UI
                 DocumentsObjects = new EntityCollection("RENRAVIA_Documentos_Tablas", additionalWhere1, GlobalVars.ConfToken);
 
                 folder = GlobalVars.ConfToken.MapDocumentPath("~\\" + "custom" + "\\" + "downloads" + "\\");
-                name = "DocumentsDownload_" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + System.DateTime.Now.ToString("hhmmss") + ".zip";
+                name = "DocumentsDownload_" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + System.DateTime.Now.ToString("HHmmss") + "_" + Guid.NewGuid().ToString("N") + ".zip";
 
                 return (DocumentManagerControllerModel.DocumentResult)imp.startImpersonation(() =>
                 {

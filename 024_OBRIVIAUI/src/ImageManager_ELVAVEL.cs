@@ -59,7 +59,7 @@ namespace OBRIVIA.UI
                     return imageResult;
                 }
                 string folder = GlobalVars.ConfToken.MapImagePath(@"~\Custom\downloads\");
-                string name = "ImagesDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("hhmmss") + ".zip";
+                string name = "ImagesDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("HHmmss") + "_" + Guid.NewGuid().ToString("N") + ".zip";
 
                 return (ImageResult)imp.startImpersonation(() =>
                 {

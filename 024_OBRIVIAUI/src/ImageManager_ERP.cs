@@ -67,7 +67,7 @@ namespace OBRIVIA.UI
                 }
 
                 string folder = Web.GlobalVars.ConfToken.MapFrontPath("~\\Custom\\downloads\\");
-                string name = "ImagesDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("hhmmss") + ".zip";
+                string name = "ImagesDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("HHmmss") + "_" + Guid.NewGuid().ToString("N") + ".zip";
 
                 return (norbeDor.Models.ui.ImageManagerControllerModel.ImageResult)impersonate.startImpersonation(delegate
                 {

@@ -685,7 +685,7 @@ namespace OBRIVIA.UI
                    String path = Web.GlobalVars.ConfToken.MapFrontPath("~\\Custom\\downloads\\");
 
                 //make temp path
-                String tempPath = "ImagesDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("hhmmss") + ".zip";
+                String tempPath = "ImagesDownload_" + DateTime.Now.ToString("yyyyMMdd") + "_" + DateTime.Now.ToString("HHmmss") + "_" + Guid.NewGuid().ToString("N") + ".zip";
 
                    using (var ms = new MemoryStream())
                    {
