@@ -236,7 +236,7 @@ namespace OBRIVIA.UI
                                 path = GlobalVars.ConfToken.MapDocumentPath(item["FilePath"].ToString()),
                                 downloadLink = GlobalVars.ConfToken.MapDocumentPath(item["DownloadLink"].ToString()),
                                 DownloadDbName = System.Convert.ToBoolean(_object1["DownloadBDName"]),
-                                DbName = item["Nombre"].ToString().EndsWith(item["DownloadLink"].ToString().Substring(item["DownloadLink"].ToString().LastIndexOf(".")), StringComparison.OrdinalIgnoreCase) ?  item["Nombre"].ToString() : item["Nombre"].ToString() + item["DownloadLink"].ToString().Substring(item["DownloadLink"].ToString().LastIndexOf("."))
+                                DbName = !item["DownloadLink"].ToString().Contains(".") ? item["Nombre"].ToString() : item["Nombre"].ToString().EndsWith(item["DownloadLink"].ToString().Substring(item["DownloadLink"].ToString().LastIndexOf(".")), StringComparison.OrdinalIgnoreCase) ?  item["Nombre"].ToString() : item["Nombre"].ToString() + item["DownloadLink"].ToString().Substring(item["DownloadLink"].ToString().LastIndexOf("."))
 
                             });
                         if (item["DownloadLink"].ToString().Contains("."))
