@@ -1231,7 +1231,7 @@ namespace OBRIVIA.UI
 			try
 			{
 				EntityObject Entity = new EntityObject(ObjectName, GlobalVars.ConfToken);
-				string viewFilter = ValueField+" = '"+(Value ?? "").Replace("'", "''")+"'";
+				string viewFilter = CheckFieldName(ValueField)+" = '"+(Value ?? "").Replace("'", "''")+"'";
 				var data = Entity.GetDataView(ViewName, 0, 5000, viewFilter);
 				if (data != null && data.Rows.Count > 0)
 				{
@@ -1276,11 +1276,11 @@ namespace OBRIVIA.UI
 						{
 							if (lowerFilter.Contains("'"+ PreFix + "findstring'"))
 							{
-								filter = Util.ReplaceStr(filter, PreFix + "findstring", '%' + value + '%');
+								filter = ReplacePlaceholder(filter, PreFix + "findstring", "%" + value + "%");
 							}
 							else
 							{
-								filter = Util.ReplaceStr(filter, PreFix + "findstring", "'%" + value + "%'");
+								filter = ReplacePlaceholder(filter, PreFix + "findstring", "'%" + value + "%'");
 							}
 						}
 
@@ -1324,7 +1324,7 @@ namespace OBRIVIA.UI
 				}
 				else if (!Util.IsBlank(Value) && !Util.IsBlank(DisplayField))
 				{
-					viewFilter = "("+DisplayField+" like '%" + Value.Replace("'", "''") + "%')";
+					viewFilter = "("+CheckFieldName(DisplayField)+" like '%" + Value.Replace("'", "''") + "%')";
 				}
 				if (!Util.IsBlank(AdditionalWhere))
 				{
@@ -1355,6 +1355,20 @@ namespace OBRIVIA.UI
 			{
 				if (Dm != null) Dm.Close();
 			}
+		}
+
+		private static string CheckFieldName(string FieldName)
+		{
+			if (FieldName == null || !System.Text.RegularExpressions.Regex.IsMatch(FieldName, @"^([\w\.]|\[[^\]]+\]|`[^`]+`)+$"))
+			{
+				throw new LocalizedException("Invalid field name", LocalizedException.SeverityTypes.Critical);
+			}
+			return FieldName;
+		}
+
+		private static string ReplacePlaceholder(string Text, string Name, string NewValue)
+		{
+			return System.Text.RegularExpressions.Regex.Replace(Text, System.Text.RegularExpressions.Regex.Escape(Name) + @"(?!\w)", m => NewValue, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 		}
 
 		public static bool ResizeProperties(string Mode, PropertyResize[] Properties)
