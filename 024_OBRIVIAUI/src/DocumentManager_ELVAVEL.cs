@@ -166,9 +166,10 @@ namespace OBRIVIA.UI
                     throw new LocalizedException("File extension not accepted.", LocalizedException.SeverityTypes.Error, null);
                 }
 
-                if (documentName.ToLower().EndsWith(".aspx") || documentName.ToLower().EndsWith(".asmx"))
+                string lowerName = documentName.ToLower().TrimEnd('.', ' ');
+                if (new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
                 {
-                    throw new LocalizedException("You cannot upload a file with aspx or asmx extension", LocalizedException.SeverityTypes.Error, null);
+                    throw new LocalizedException("You cannot upload a file with a server executable extension", LocalizedException.SeverityTypes.Error, null);
                 }
 
 

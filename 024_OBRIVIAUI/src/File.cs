@@ -25,9 +25,10 @@ namespace OBRIVIA.UI
                 String actualExt = Name.Substring(Name.LastIndexOf(".")).ToLower();
                 if (arrayExt.Contains(actualExt) | ext == ".*")
                 {
-                    if(Name.ToLower().EndsWith(".aspx") || Name.ToLower().EndsWith(".asmx"))
+                    String lowerName = Name.ToLower().TrimEnd('.', ' ');
+                    if(new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
                     {
-                        throw new Exceptions.LocalizedException("You cannot upload a file with aspx or asmx extension", Exceptions.LocalizedException.SeverityTypes.Error, null);
+                        throw new Exceptions.LocalizedException("You cannot upload a file with a server executable extension", Exceptions.LocalizedException.SeverityTypes.Error, null);
                     }
                     //ext allowed
                     results = new FileResult();

@@ -43,8 +43,9 @@ namespace OBRIVIA.UI
 					}
 					if (allow)
 					{
-						if (Name.ToLower().EndsWith(".aspx") || Name.ToLower().EndsWith(".asmx"))
-							throw (new OBRIVIA.Exceptions.LocalizedException("You cannot upload a file with aspx or asmx extension", LocalizedException.SeverityTypes.Exception));
+						String lowerName = Name.ToLower().TrimEnd('.', ' ');
+						if (new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
+							throw (new OBRIVIA.Exceptions.LocalizedException("You cannot upload a file with a server executable extension", LocalizedException.SeverityTypes.Exception));
 						UploadResult _aux = new UploadResult();
 						return (UploadResult)i.startImpersonation(() =>
 						{
@@ -88,8 +89,9 @@ namespace OBRIVIA.UI
 					}
 					if (allow)
 					{
-						if (Name.ToLower().EndsWith(".aspx") || Name.ToLower().EndsWith(".asmx"))
-							throw (new OBRIVIA.Exceptions.LocalizedException("You cannot upload a file with aspx or asmx extension", LocalizedException.SeverityTypes.Exception));
+						String lowerName = Name.ToLower().TrimEnd('.', ' ');
+						if (new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
+							throw (new OBRIVIA.Exceptions.LocalizedException("You cannot upload a file with a server executable extension", LocalizedException.SeverityTypes.Exception));
 						UploadResult _aux = new UploadResult();
 						return (UploadResult)i.startImpersonation(() =>
 						{
