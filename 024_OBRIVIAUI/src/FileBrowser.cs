@@ -247,6 +247,7 @@ namespace OBRIVIA.UI
 
                 if (DocumentType == "diskfile" || DocumentType == "diskfolder")
                 {
+                    CheckPathIsSecure(CurrentPath + DocumentName);
                     decFile = System.Convert.FromBase64String(Base64);
                     System.IO.File.WriteAllBytes(RootPath + CurrentPath + DocumentName, decFile);
 
@@ -269,6 +270,7 @@ namespace OBRIVIA.UI
             {
                 return (Boolean)ip.startImpersonation(() =>
                 {
+                    CheckPathIsSecure(CurrentPath + DocumentName);
                     string RootPath = GetRootPath(ObjectName, ObjectWhere, ModuleName) + CurrentPath + DocumentName;
 
                     byte[] decFile = System.Convert.FromBase64String(Base64);
