@@ -117,6 +117,10 @@ namespace OBRIVIA.UI
 						}
 						else
 						{
+							if (CurrentValue == null || HasParentSegment(CurrentValue)
+								|| (op.RootPathType != "FullPath" && System.IO.Path.IsPathRooted(CurrentValue))
+								|| (op.RootPathType == "FullPath" && !CurrentValue.StartsWith(GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(rootpath.Split(new[] { "{{" }, StringSplitOptions.None)[0]), StringComparison.OrdinalIgnoreCase)))
+								throw new LocalizedException("Invalid path value.", LocalizedException.SeverityTypes.Error);
 							ret.Value = CurrentValue;
 						}
 						switch (op.RootPathType)
