@@ -131,7 +131,7 @@ namespace OBRIVIA.UI
 					};
 					return sr;
 				}
-				return null;
+				throw new InvalidOperationException("No image settings found for object '" + ObjectName + "'.");
 			}
             catch (Exception ex)
             {
