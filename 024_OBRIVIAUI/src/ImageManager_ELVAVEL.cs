@@ -435,8 +435,8 @@ namespace OBRIVIA.UI
                     imageResult.imageError = true;
                     return imageResult;
                 }
-                if (Util.IsBlank(lastAfterProcessName) && !Util.IsBlank(image.Configuration.BeforeInsert) && (image.Configuration.InsertType == ObjectSettings.eUpdateType.Standard || image.Configuration.InsertType == ObjectSettings.eUpdateType.ERPStoredProcedure)
-                    || !Util.IsBlank(image.Configuration.InsertProcessName))
+                if (Util.IsBlank(lastAfterProcessName) && (!Util.IsBlank(image.Configuration.BeforeInsert) && (image.Configuration.InsertType == ObjectSettings.eUpdateType.Standard || image.Configuration.InsertType == ObjectSettings.eUpdateType.ERPStoredProcedure)
+                    || !Util.IsBlank(image.Configuration.InsertProcessName)))
                 {
                     ProcessManager.ProcessHelper process;
                     ProcessManager pm;
