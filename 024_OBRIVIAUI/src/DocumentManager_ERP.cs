@@ -338,7 +338,7 @@ namespace OBRIVIA.UI
                     return result;
                 }
                 ObjectSettings objCfg = dataObject2.Configuration;
-                if ((Util.IsBlank(lastAfterProcessName) && !Util.IsBlank(objCfg.BeforeDelete) && (objCfg.InsertType == ObjectSettings.eUpdateType.Standard | objCfg.InsertType == ObjectSettings.eUpdateType.ERPStoredProcedure)) || !Util.IsBlank(objCfg.DeleteProcessName))
+                if (Util.IsBlank(lastAfterProcessName) && ((!Util.IsBlank(objCfg.BeforeDelete) && (objCfg.InsertType == ObjectSettings.eUpdateType.Standard | objCfg.InsertType == ObjectSettings.eUpdateType.ERPStoredProcedure)) || !Util.IsBlank(objCfg.DeleteProcessName)))
                 {
 
                     ProcessManager.ProcessHelper ph;

@@ -391,7 +391,7 @@ namespace OBRIVIA.UI
                 if (string.IsNullOrEmpty(rootPath))
                     throw new InvalidOperationException("Asegurese de tener configurado el parámetro PATHIMAGENES en la BD");
 
-                if (Util.IsBlank(lastAfterProcessName) && !Util.IsBlank(image.Configuration.BeforeInsert) && (image.Configuration.InsertType == ObjectSettings.eUpdateType.Standard || image.Configuration.InsertType == ObjectSettings.eUpdateType.ERPStoredProcedure) || !Util.IsBlank(image.Configuration.InsertProcessName))
+                if (Util.IsBlank(lastAfterProcessName) && (!Util.IsBlank(image.Configuration.BeforeInsert) && (image.Configuration.InsertType == ObjectSettings.eUpdateType.Standard || image.Configuration.InsertType == ObjectSettings.eUpdateType.ERPStoredProcedure) || !Util.IsBlank(image.Configuration.InsertProcessName)))
                 {
                     ProcessManager.ProcessHelper beforeInsertAttachResult;
                     ProcessManager processManager;
