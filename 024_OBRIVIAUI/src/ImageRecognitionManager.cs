@@ -210,6 +210,9 @@ namespace OBRIVIA.UI
 																						sysObjectImages_Recognition_Settings["KeyProperty"].ToString(),
                                                                                         EscapeSqlValue(ObjectId)), ConfToken);
 
+                    if (ConfToken == null)
+                        ConfToken = oImage.ConfToken;
+
                     if (oImage.CanInsert && relatedObject.CanView)
                     {
                         string extensionImages_Recognition_Settings = Convert.ToString(oImage.DataManager.GetValue(String.Format("SELECT Extensions.Extensions FROM Objects_Images_Recognition_Settings INNER JOIN Extensions ON Objects_Images_Recognition_Settings.ExtensionId = Extensions.ExtensionId WHERE ObjectName = '{0}';", EscapeSqlValue(ObjectName)), null));
