@@ -295,10 +295,11 @@ namespace OBRIVIA.UI
                 if (!Util.IsBlank(searchId) && filterValues != null)
                 {
                     EntityObject searchObj = new EntityObject("sysGenericSearch", "SearchId = " + SQLUtilities.FormatField(typeof(string), searchId, eDBType.eDBType_SQLSERVER), Web.GlobalVars.ConfToken);
+                    string SearchCardWhere = Filtering.Search.GetSearchWhere(Convert.ToString(searchId), searchObj["Type"].ToString(), filterValues, CollectionCards.Name, Web.GlobalVars.ConfToken.UserSecurity.UserId);
                     if (Util.IsBlank(CardWhere))
-                        CardWhere = Filtering.Search.GetSearchWhere(Convert.ToString(searchId), searchObj["Type"].ToString(), filterValues, CollectionCards.Name, Web.GlobalVars.ConfToken.UserSecurity.UserId);
-                    else
-                        CardWhere = CardWhere + " and ( " + Filtering.Search.GetSearchWhere(Convert.ToString(searchId), searchObj["Type"].ToString(), filterValues, CollectionCards.Name, Web.GlobalVars.ConfToken.UserSecurity.UserId) + " )";
+                        CardWhere = SearchCardWhere;
+                    else if (!Util.IsBlank(SearchCardWhere))
+                        CardWhere = CardWhere + " and ( " + SearchCardWhere + " )";
                 }
                 if (!Util.IsBlank(AdditionalWhere))
                 {
