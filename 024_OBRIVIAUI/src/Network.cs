@@ -16,13 +16,14 @@ namespace OBRIVIA.UI
 
         public static NetworkHelper GetData(string ObjectName, string ObjectWhere, string ModuleName, bool Details, int ParentId, int MaxId, string ParentObjectName, string ParentObjectWhere)
         {
+            DataManager m_DataMgr = null;
             try
             {
                 NetworkHelper result = new NetworkHelper();
 
                 DataSet m_ds = new DataSet();
 
-                DataManager m_DataMgr = new DataManager("ConfConnectionString");
+                m_DataMgr = new DataManager("ConfConnectionString");
 
                 if (Details == false)
                 {
@@ -75,6 +76,10 @@ namespace OBRIVIA.UI
             catch (Exception ex)
             {
                 throw new LocalizedException(ex);
+            }
+            finally
+            {
+                if (m_DataMgr != null) m_DataMgr.Close();
             }
         }
 
