@@ -531,6 +531,10 @@ namespace OBRIVIA.UI
             try
             {
                 var o = new EntityObject(ObjectName, ObjectWhere, GlobalVars.ConfToken);
+                if (!o.IsNew && !o.CanView)
+                {
+                    throw new LocalizedException("Not enough credentials to view object", LocalizedException.SeverityTypes.Warning, "Security Warning");
+                }
 
                 var p = GlobalVars.ConfToken.EnvironmentSettings.FindPage((Environment.ePageType)StringEnum.Parse(typeof(Environment.ePageType), StrType, true), ObjectName, o.ParentName, GlobalVars.ConfToken.UserSecurity.Profile.ActiveInterface().InterfaceName, GlobalVars.ConfToken.UserSecurity);
                 if (p == null)
@@ -602,7 +606,17 @@ namespace OBRIVIA.UI
                                 m.SQLEnabled = IObject.ParseString(m.SQLEnabled, true);
                             }
                         }
-                        enabled = dm.GetValue(m.SQLEnabled);
+                        try
+                        {
+                            enabled = dm.GetValue(m.SQLEnabled);
+                        }
+                        finally
+                        {
+                            if (!Util.IsBlank(m.ConnStringID))
+                            {
+                                dm.Close();
+                            }
+                        }
 
                         // Only a result of exactly "0" hides the module. A null or empty result,
                         // or any other value, keeps it.
