@@ -115,6 +115,7 @@ namespace OBRIVIA.UI
                     ObjectWhere = innerModuleObjectWhere;
 
                 EntityObject objPlanner = new EntityObject("sysPlanner", "PlannerId = '" + PlannerId + "'", GlobalVars.ConfToken);
+                objDBManager.Close();
                 objDBManager = new DataManager(objPlanner.Configuration.ConnStringId, false);
                 _ = (string?)objDBManager.GetValue(string.Format("select ObjectChildName from Objects where ObjectName = '{0}'", ObjectName));
 
@@ -324,6 +325,7 @@ namespace OBRIVIA.UI
                     firstCols = SQLUtilities.AddWhere(firstCols, GroupsFilter);
 
                 DataTable groupsData = objDBManagerSched.DataSet(firstCols, 0, 50000).Tables[0];
+                objDBManagerSched.Close();
                 foreach (DataColumn col in groupsData.Columns)
                 {
                     groupsData.Columns[col.ColumnName].ColumnName = col.ColumnName.ToLower();
@@ -373,11 +375,12 @@ namespace OBRIVIA.UI
                     intDraggableConfIndex = System.Convert.ToInt16(eoModeCard["MaxDraggableItems"]);
 
 
+                    dteControlTool.Close();
                     dteControlTool = new DataManager(eoModeCard.Configuration.ConnStringId, false);
                     object objParentName = dteControlTool.GetValue(string.Format("select ObjectName from Objects where ObjectChildName=  '{0}'", eoModeCard["CardObjectName"]));
 
 
-                    string sqlWhere = "(" + eoModeCard["CardDateField"]?.ToString() + " BETWEEN '" + DateStart.ToString() + "' AND '" + DateEnd.ToString() + "')";
+                    string sqlWhere = "(" + eoModeCard["CardDateField"]?.ToString() + " >= '" + DateStart.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + "' AND " + eoModeCard["CardDateField"]?.ToString() + " < '" + DateEnd.Date.AddDays(1).ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + "')";
 
                     if (!Util.IsBlank(PlannerFilter))
                     {
@@ -418,11 +421,16 @@ namespace OBRIVIA.UI
                             string objWhere = FirstColumns.ParseString((string)eoModeCard["DraggableObjectWhere"]);
                               objWhere = Utils.ParseTextWithDefaults(objWhere, Defaults);
                             availableJobs = SQLUtilities.AddWhere(availableJobs, objWhere);
+                        }
+
+                        if (!Util.IsBlank(DraggableFilter))
+                        {
                             availableJobs = SQLUtilities.AddWhere(availableJobs, DraggableFilter);
                         }
 
 
                         DataTable availableJobsData = objDBManagerSched.DataSet(availableJobs, 0, intDraggableConfIndex).Tables[0];
+                        objDBManagerSched.Close();
 
                         if (!availableJobsData.Columns.Contains("_CardModeId"))
                         {
@@ -587,6 +595,8 @@ namespace OBRIVIA.UI
             {
                 if (objDBManagerPlannerId != null)
                     objDBManagerPlannerId.Close();
+                if (objDBManagerSched != null)
+                    objDBManagerSched.Close();
             }
         }
 
