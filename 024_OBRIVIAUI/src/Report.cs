@@ -48,7 +48,7 @@ namespace OBRIVIA.UI
             {
                 var lResult = OBRIVIA.Utilities.SQL.SQLUtilities.DataTableToList(x1, GlobalVars.ConfToken, false);
                 BaseCollection lNewParam = lResult[0];
-                if ((int)lNewParam["MaxRows"] > 0 & GlobalVars.ConfToken.ObjectsConfiguration[ObjectName].IsCollection)
+                if ((int)lNewParam["MaxRows"] > 0 && !Util.IsBlank(ObjectName) && GlobalVars.ConfToken.ObjectsConfiguration[ObjectName].IsCollection)
                 {
                     EntityCollection lCollection = new EntityCollection(ObjectName, ObjectWhere, GlobalVars.ConfToken);
                     lNewParam.Add("CurrentRows", lCollection.Count);
@@ -158,10 +158,11 @@ namespace OBRIVIA.UI
                         EntityObject dm = new EntityObject(ObjectName, ObjectWhere, GlobalVars.ConfToken);
                         ds = dm.GetDataView(Report["ViewName"].ToString(), 0, 1000000, AdditionalWhere, "", "", null, params_view).DataSet;
                     }
-                    if (Util.DataSetToExcel(GlobalVars.ConfToken.MapFrontPath("~/custom/" + Report["ReportDescrip"].ToString() + ".xlsx"), ds))
+                    string lExcelPath = GlobalVars.ConfToken.MapFrontPath("~/custom/" + Report["ReportDescrip"].ToString() + "_" + Guid.NewGuid().ToString("N") + ".xlsx");
+                    if (Util.DataSetToExcel(lExcelPath, ds))
                     {
                         Download d = new Download();
-                        d.Path = GlobalVars.ConfToken.MapFrontPath("~/custom/" + Report["ReportDescrip"].ToString() + ".xlsx");
+                        d.Path = lExcelPath;
                         d.DeleteAfterDownload = true;
                         ReportExcel.Success = true;
                         ReportExcel.Link = string.Format("window.open('{0}')", GlobalVars.ConfToken.ResolveUrl(d.GetLink(false)));
@@ -204,10 +205,11 @@ namespace OBRIVIA.UI
                     FileName = ModuleName;
                 }
 
-                if (Util.DataSetToExcel(GlobalVars.ConfToken.MapFrontPath("~/custom/" + FileName + ".xlsx"), ds))
+                string lExcelPath = GlobalVars.ConfToken.MapFrontPath("~/custom/" + FileName + "_" + Guid.NewGuid().ToString("N") + ".xlsx");
+                if (Util.DataSetToExcel(lExcelPath, ds))
                 {
                     Download d = new Download();
-                    d.Path = GlobalVars.ConfToken.MapFrontPath("~/custom/" + FileName + ".xlsx");
+                    d.Path = lExcelPath;
                     d.DeleteAfterDownload = true;
                     ReportExcel.Success = true;
                     ReportExcel.Link = string.Format("window.open('{0}')", GlobalVars.ConfToken.ResolveUrl(d.GetLink(false)));
