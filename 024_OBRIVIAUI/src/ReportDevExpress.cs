@@ -131,6 +131,9 @@ namespace OBRIVIA.UI
 
                     replaceSqlSentence(report, strWhere, strTableName, Entity.Configuration.ConnStringId);
 
+                    if (Util.IsBlank(ReportSelectionFormula) == false)
+                        report.FilterString = ParseWhereSentence(ReportSelectionFormula, strTableName, arrPropList);
+
                 }
 
             }
@@ -693,8 +696,8 @@ namespace OBRIVIA.UI
 
         private static string ParseWhereSentence(string where, string EntityTable, string[] properties)
         {
-            // Eliminar paréntesis.
-            var cleanWhere = Regex.Replace(where, @"[()]", "");
+            // Eliminar las llaves de los campos ({Tabla.campo}); se conservan los paréntesis.
+            var cleanWhere = Regex.Replace(where, @"[{}]", "");
 
             // Expresión regular que captura Entity.prop y lo reemplaza por [prop].
             var pattern = $@"\b{Regex.Escape(EntityTable)}\.({string.Join("|", properties.Select(Regex.Escape))})\b";

@@ -2,7 +2,7 @@
 // .Web.ReportDesigner), which no registry serves here. No report engine or renderer is rebuilt:
 // an XtraReport only keeps the layout XML it is given and saves that same XML back; a report
 // made new, with nothing given, saves an empty <XtraReport Name="..."/> element. The layout is
-// not parsed, so Parameters, DataSource and DataMember hold only what code sets. ExportToPdf, ExportToXlsx and
+// not parsed, so Parameters, DataSource, DataMember and FilterString hold only what code sets. ExportToPdf, ExportToXlsx and
 // ExportToDocx throw NotSupportedException, because there is no renderer to draw the report.
 using System.ComponentModel.Design;
 using System.Collections.ObjectModel;
@@ -24,6 +24,8 @@ namespace DevExpress.XtraReports.UI
         public object DataSource { get; set; }
 
         public string DataMember { get; set; }
+
+        public string FilterString { get; set; }
 
         public static XtraReport FromStream(Stream stream, bool loadState)
         {
