@@ -138,7 +138,8 @@ namespace dalneTro.Tests
         [Fact]
         public void SqlFeedGivesTheRowsAsXml()
         {
-            WithModule("Part024.Feed", new[] { ("SQLSentence", (object)PlannerObjects) }, () =>
+            // A parameter value may hold a space.
+            WithModule("Part024.Feed", new[] { ("SQLSentence", (object)PlannerObjects), ("Params", "Title=two words") }, () =>
             {
                 var feed = Result<SQLFeed.SQLFeedHelper>(new SQLFeedController().GetHTML(new SQLFeedControllerModel.GetHTML { ModuleName = "Part024.Feed" }));
                 Assert.Contains("<Label>sysPlannerModeCard</Label>", feed.Html);

@@ -163,7 +163,13 @@ public class Rss
 
 				for (int i = 0; i <= sparams.Count() - 1; i++)
 				{
-					string[] keyVal = sparams[i].Split('=');
+					string current = sparams[i];
+					while (i + 1 <= sparams.Count() - 1 && sparams[i + 1].IndexOf('=') < 0)
+					{
+						i++;
+						current += " " + sparams[i];
+					}
+					string[] keyVal = current.Split('=');
 					arguments.AddParam(keyVal[0].Trim(), "", keyVal[1].Replace("\"", "").Trim());
 				}
 			}

@@ -121,7 +121,13 @@ namespace OBRIVIA.UI
                     string[] aParams = Params.Split(' ');
                     for (int i = 0; i <= aParams.Count() - 1; i++)
                     {
-                        string[] par = aParams[i].Split('=');
+                        string current = aParams[i];
+                        while (i + 1 <= aParams.Count() - 1 && aParams[i + 1].IndexOf('=') < 0)
+                        {
+                            i++;
+                            current += " " + aParams[i];
+                        }
+                        string[] par = current.Split('=');
                         args.AddParam(par[0].Trim(), "", par[1].Replace("\"", "").Trim());
                     }
                 }
