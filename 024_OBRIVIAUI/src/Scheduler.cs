@@ -309,7 +309,7 @@ namespace OBRIVIA.UI
                     }
                     else
                     {
-                        Where = StartDate + " <= '" + End + "' and " + EndDate + " >= '" + Start + "' and " + UserIdField + " in ('" + Filter + "')";
+                        Where = StartDate + " <= '" + End + "' and " + EndDate + " >= '" + Start + "' and " + UserIdField + " in ('" + string.Join("','", System.Text.RegularExpressions.Regex.Split(Filter, @"'\s*,\s*'").Select(v => v.Replace("'", "''"))) + "')";
 
                     }
                 }
@@ -446,7 +446,7 @@ namespace OBRIVIA.UI
                             if (((Duration != "") && (EndTime == "") && (EndDate == "")) || ((Duration != "") && (EndTime == "")) || ((Duration != "") && (EndDate == "")))
                             {
                                 var FromDate = DateTime.Parse(row[StartDate].ToString());
-                                int fromtime = ConvertTimeStringToHours(row[StartTime].ToString());
+                                int fromtime = ConvertTimeStringToHours(result.StartTime);
                                 int totalduration;
                                 if (row[Duration].ToString() == "")
                                 {
