@@ -46,6 +46,8 @@ namespace OBRIVIA.UI
 		/// </summary>
 		public static List<moduleObserver> observersUsers { get; set; } = new List<moduleObserver>();
 
+		private static readonly object observersLock = new object();
+
 		public class moduleObserver
 		{
 			public string userId { get; set; }
@@ -250,9 +252,10 @@ namespace OBRIVIA.UI
 					}
 					if (loadOnMonaco)
 					{
-						// The schema query is run on the configuration connection for every user
-						// connection, with only the SQL text varying by that connection's DBType.
-						foreach (DbSchemaColumn dt in SQLUtilities.DataTableToTypedList<DbSchemaColumn>(dmCONF.DataSet(SQLQuery).Tables[0]))
+						// The schema query is run on each user connection, with the SQL text
+						// varying by that connection's DBType.
+						DataManager dmUser = new DataManager(userCons.Value);
+						foreach (DbSchemaColumn dt in SQLUtilities.DataTableToTypedList<DbSchemaColumn>(dmUser.DataSet(SQLQuery).Tables[0]))
 						{
 							if (tableDict.ContainsKey(dt.TableName))
 							{
@@ -265,6 +268,7 @@ namespace OBRIVIA.UI
 								tableDict.Add(dt.TableName, colList);
 							}
 						}
+						dmUser.Close();
 						schemaDict.Add(userCons.Key, tableDict);
 					}
 				}
@@ -1259,6 +1263,8 @@ namespace OBRIVIA.UI
 				// The observer key is the full tuple of user, module, object and where clause, so
 				// one user viewing two records holds two entries. The list is static and shared by
 				// every request.
+				lock (observersLock)
+				{
 				if (!observersUsers.Exists(x => x.userId == UserId && x.moduleName == ModuleName && x.objectName == ObjectName && x.objectWhere == ObjectWhere))
 				{
 					observersUsers.Add(new moduleObserver
@@ -1291,9 +1297,10 @@ namespace OBRIVIA.UI
 					}
 				}
 
-				// The whole static list is returned, covering every module and record, not only
-				// the observers of the requested one.
-				return observersUsers;
+				// A copy of the whole static list is returned, covering every module and record,
+				// not only the observers of the requested one.
+				return new List<moduleObserver>(observersUsers);
+				}
 
 			}
 			catch (Exception ex)
