@@ -301,7 +301,7 @@ namespace OBRIVIA.UI
                     GroupViewName = dtAux.Rows[0]["GroupViewName"].ToString();
                     if (!Advanced && WithGroups)
                     {
-                        if (GlobalVars.ConfToken.ObjectsConfiguration[EntityConfiguration.ObjectName].Properties[PropertyGroup].ControlType == "dbcombo" || GlobalVars.ConfToken.ObjectsConfiguration[EntityConfiguration.ObjectName].Properties[PropertyGroup].ControlType == "combo")
+                        if (GlobalVars.ConfToken.ObjectsConfiguration[EntityConfiguration.ObjectName].Properties[PropertyGroup].ControlType == "dbcombo" || GlobalVars.ConfToken.ObjectsConfiguration[EntityConfiguration.ObjectName].Properties[PropertyGroup].ControlType == "combo" || GlobalVars.ConfToken.ObjectsConfiguration[EntityConfiguration.ObjectName].Properties[PropertyGroup].ControlType == "multicombo")
                         {
                             GroupIdField = GlobalVars.ConfToken.ObjectsConfiguration[EntityConfiguration.ObjectName].Properties[PropertyGroup].SQLValueField;
                             GroupDescripField = GlobalVars.ConfToken.ObjectsConfiguration[EntityConfiguration.ObjectName].Properties[PropertyGroup].SQLDisplayField;
