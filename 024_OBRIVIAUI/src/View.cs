@@ -152,7 +152,7 @@ namespace OBRIVIA.UI
 
 					foreach (ProcessManager.FormAction action in form)
 					{
-						if (!Util.IsBlank(action.PropertyName))
+						if (!Util.IsBlank(action.PropertyName) && helper.Properties != null)
 						{
 							if (action.changeClass)
 							{
