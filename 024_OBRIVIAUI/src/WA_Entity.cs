@@ -53,7 +53,7 @@ namespace OBRIVIA.UI
                 if (cnf.IsCollection)
                 {
                     cnf = GlobalVars.ConfToken.ObjectsConfiguration.AllObjects()[cnf.DefaultChild];
-                    ObjectName = cnf.DefaultChild;
+                    ObjectName = cnf.ObjectName;
                 }
 
                 if (!cnf.WebAPICanView)
@@ -124,7 +124,7 @@ namespace OBRIVIA.UI
             }
         }
 
-        public static List<BaseCollection> GetView(string ObjectName, string ViewName, string filter = "", int page = defaultPagesize, int pagesize = 0, string orderBy = "")
+        public static List<BaseCollection> GetView(string ObjectName, string ViewName, string filter = "", int page = 0, int pagesize = defaultPagesize, string orderBy = "")
         {
             ObjectSettings cnf = GlobalVars.ConfToken.ObjectsConfiguration.AllObjects()[ObjectName];
 
@@ -159,7 +159,7 @@ namespace OBRIVIA.UI
             if (cnf.IsCollection)
             {
                 cnf = GlobalVars.ConfToken.ObjectsConfiguration.AllObjects()[cnf.DefaultChild];
-                ObjectName = cnf.DefaultChild;
+                ObjectName = cnf.ObjectName;
             }
 
             if (!cnf.WebAPICanView)
@@ -389,7 +389,7 @@ namespace OBRIVIA.UI
                             jsonDataRelatedItem[def.Split('=')[1].Trim()] = JToken.FromObject(parent.Properties[def.Split('=')[0].Trim()].Value);
                         }
 
-                        var retData = InsertEntityRelated(CnfObject, jItem.Key, jsonDataRelatedItem, dm);
+                        var retData = InsertEntityRelated(childCnf, jItem.Key, jsonDataRelatedItem, dm);
 
                         childrenList.Add(retData);
                     }
@@ -452,7 +452,7 @@ namespace OBRIVIA.UI
             if (cnf.IsCollection)
             {
                 cnf = GlobalVars.ConfToken.ObjectsConfiguration.AllObjects()[cnf.DefaultChild];
-                ObjectName = cnf.DefaultChild;
+                ObjectName = cnf.ObjectName;
             }
 
             if (!cnf.WebAPICanEdit)
@@ -478,7 +478,7 @@ namespace OBRIVIA.UI
             if (cnf.IsCollection)
             {
                 cnf = GlobalVars.ConfToken.ObjectsConfiguration.AllObjects()[cnf.DefaultChild];
-                ObjectName = cnf.DefaultChild;
+                ObjectName = cnf.ObjectName;
             }
 
             if (!cnf.WebAPICanDelete)
