@@ -1738,7 +1738,7 @@ BEGIN
   SET `RETURN_VALUE` = 1;
 END$$
 
--- SysProcess.6 OfflineCloneObject: Code (JSCode)
+-- SysProcess.OfflineCloneObject: Code (JSCode)
 CREATE PROCEDURE `pNet_OfflineCloneObject`(OUT `RETURN_VALUE` INT, IN `AppName` VARCHAR(128), IN `ObjectName` VARCHAR(128), IN `Properties` LONGTEXT, IN `NewObjectName` VARCHAR(128), IN `NewCollectionName` VARCHAR(128))
 BEGIN
   -- Copies ObjectName as the offline object NewObjectName (and its collection NewCollectionName) with the properties

@@ -1,5 +1,5 @@
 // The missing part of 007's hidden-string table (App.Resources.StringTable, parts StringTable.cs
-// and StringTable.2.cs). Its byte table and the GetString entries are not in this code base, so
+// and StringTable.ResourceStrings.cs). Its byte table and the GetString entries are not in this code base, so
 // no entry can be read: every entry throws, and a job that reaches one stops there.
 using OBRIVIA.Exceptions;
 
