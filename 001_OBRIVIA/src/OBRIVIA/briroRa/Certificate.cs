@@ -90,8 +90,7 @@ namespace OBRIVIA.briroRa
         //Carga el certificado desde la ruta especificada en la configuración
         public static X509Certificate2 CreateCert(){
             try {
-                X509Certificate2 cert = new X509Certificate2(Current.MapBackPath(Config.AppSettings[StringTable.Text5()].Value), Config.AppSettings[StringTable.Text6()].Value);
-                return cert;
+                return new X509Certificate2(Current.MapBackPath(Config.AppSettings[StringTable.Text5()].Value), Config.AppSettings[StringTable.Text6()].Value);
             } catch(Exception ex) {
                 throw ex;
             }
@@ -118,8 +117,7 @@ namespace OBRIVIA.briroRa
                     rsaParams.ProviderName = info.ProviderName;
                 }
 
-                RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(rsaParams);
-                return rsa;
+                return new RSACryptoServiceProvider(rsaParams);
 
             } catch (Exception ex) {
                 throw ex;
@@ -158,9 +156,7 @@ namespace OBRIVIA.briroRa
         {
             try
             {
-                bool liavalida;
-                liavalida = VerifyCertInKeyStore(xml, logout) && VerifySignature(xml, true, logout);
-                return liavalida;
+                return VerifyCertInKeyStore(xml, logout) && VerifySignature(xml, true, logout);
             }
             catch (Exception ex)
             {
