@@ -201,7 +201,7 @@ namespace OBRIVIA.briroRa
             string paramSeparator = StringTable.Text36();
             string _postRequest = StringTable.Text37() + paramSeparator + 
                                   StringTable.Text38() + paramSeparator + 
-                                  StringTable.Text39() + ((ISetting)Config.AppSettings[StringTable.Text40()]).Value + 
+                                  StringTable.Text39() + Config.AppSettings[StringTable.Text40()].Value + 
                                   StringTable.Text41() + requestParamName + 
                                   StringTable.Text42() + request + 
                                   StringTable.Text43() + string.Format(StringTable.Text44(), Settings.relayState) + 
