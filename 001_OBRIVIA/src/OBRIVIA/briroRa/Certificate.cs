@@ -166,13 +166,13 @@ namespace OBRIVIA.briroRa
 
         public static bool VerifyCertInKeyStore(XmlDocument xml, bool logout) {
             try {
-                string rtV = null;
+                string pubKey = null;
                 if (logout) {
-                    rtV = Xml.ReadPublicKey(xml, StringTable.Text8(), true);
+                    pubKey = Xml.ReadPublicKey(xml, StringTable.Text8(), true);
                 } else {
-                    rtV = Xml.ReadPublicKey(xml, StringTable.Text9(), true);
+                    pubKey = Xml.ReadPublicKey(xml, StringTable.Text9(), true);
                 }
-                X509Certificate2 cert = new X509Certificate2(System.Text.Encoding.ASCII.GetBytes(rtV));
+                X509Certificate2 cert = new X509Certificate2(System.Text.Encoding.ASCII.GetBytes(pubKey));
 
                 // the server key is accepted only if it is already in the local keystore
                 return IsCertTrustworthy(cert);
