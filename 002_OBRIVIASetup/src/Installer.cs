@@ -301,7 +301,7 @@ namespace OBRIVIA.Setup
           cnn.Open();
 
           SqlCommand cmd = new SqlCommand("UPDATE AspNetUsers SET Email=@email WHERE [name] in ('admin','guest')", cnn);
-          cmd.Parameters.AddWithValue("@email", (object)mailSettings.From?.ToString() ?? string.Empty);
+          cmd.Parameters.AddWithValue("@email", mailSettings.From?.ToString() ?? string.Empty);
           cmd.ExecuteNonQuery();
           cmd.Dispose();
 

@@ -375,7 +375,7 @@ namespace OBRIVIA.Setup
 
                 DacPackage dacpac = DacPackage.Load(dacpacPath, DacSchemaModelStorageType.Memory);
 
-                sql = new DacServices((string)_confConnectionString);
+                sql = new DacServices(_confConnectionString);
 
                 // Get default paths for new database files
                 string defaultDataPath = null;
