@@ -166,10 +166,10 @@ namespace OBRIVIA.Setup
             var currentStep = _tracker.Step;
             try
             {
-                var sP = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
+                var appInfo = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
                 foreach (RollbackData rd in _rollbacks.Values)
                 {
-                    string newDBName = PathUtils.BuildDatabaseName(rd.Model.DbName, sP.CurrentProductVersion);
+                    string newDBName = PathUtils.BuildDatabaseName(rd.Model.DbName, appInfo.CurrentProductVersion);
                     DeleteDB(rd.Model.MasterConnectionString.ConnectionString, newDBName);
                 }
             }
@@ -181,8 +181,8 @@ namespace OBRIVIA.Setup
 
         private void BackupAndRestoreDB(DatabaseModel model)
         {
-            var sP = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
-            string restoredDbName = PathUtils.BuildDatabaseName(model.DbName, sP.CurrentProductVersion);
+            var appInfo = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
+            string restoredDbName = PathUtils.BuildDatabaseName(model.DbName, appInfo.CurrentProductVersion);
             var stepBackup = model.IsConf ? DatabaseStep.BackupConfDB : DatabaseStep.BackupDataDB;
             var stepRestore = model.IsConf ? DatabaseStep.RestoreConfDB : DatabaseStep.RestoreDataDB;
 
@@ -282,8 +282,8 @@ namespace OBRIVIA.Setup
 
                 // Logical names are read from the live database before the restore, because
                 // RelocateFile must match the logical names stored in the backup.
-                string currentLogFileName = smoSrv.Databases[model.DbName].FileGroups[0].Files[0].Name;
-                string currentLogLogFileName = smoSrv.Databases[model.DbName].LogFiles[0].Name;
+                string currentDataFileName = smoSrv.Databases[model.DbName].FileGroups[0].Files[0].Name;
+                string currentLogFileName = smoSrv.Databases[model.DbName].LogFiles[0].Name;
 
                 smoSrv.Databases.Refresh();
                 // An existing copy from an earlier failed run is dropped first so the restore
@@ -303,12 +303,12 @@ namespace OBRIVIA.Setup
                 restore.Devices.Add(bdi);
                 RelocateFile relocateFile = new RelocateFile
                 {
-                    LogicalFileName = currentLogFileName,
+                    LogicalFileName = currentDataFileName,
                     PhysicalFileName = $"{smoSrv.DefaultFile}{_projectName}_{DateTime.Now.ToString("yyyyMMddHHmmss")}_Data.mdf"
                 };
                 RelocateFile relocateLog = new RelocateFile
                 {
-                    LogicalFileName = currentLogLogFileName,
+                    LogicalFileName = currentLogFileName,
                     PhysicalFileName = $"{smoSrv.DefaultFile}{_projectName}_{DateTime.Now.ToString("yyyyMMddHHmmss")}_Log.ldf"
                 };
                 restore.RelocateFiles.Add(relocateFile);
@@ -353,7 +353,7 @@ namespace OBRIVIA.Setup
             _tracker.StatusText = "Deploy at 0%...";
             try
             {
-                var sP = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
+                var appInfo = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
 
                 // Dacpac for this DB
                 if (!Directory.Exists(dacpacDirectory))
@@ -370,7 +370,7 @@ namespace OBRIVIA.Setup
 
                 // SQL name for restored DB which contains old version
                 string dbName = model.BackupDataModel || model.IsConf
-                            ? PathUtils.BuildDatabaseName(model.DbName, sP.CurrentProductVersion)
+                            ? PathUtils.BuildDatabaseName(model.DbName, appInfo.CurrentProductVersion)
                             : model.DbName;
 
                 DacPackage dacpac = DacPackage.Load(dacpacPath, DacSchemaModelStorageType.Memory);
@@ -403,7 +403,7 @@ namespace OBRIVIA.Setup
                 if (model.IsConf)
                 {
                     deployOption.SqlCommandVariableValues.Add("OriginDatabaseName", model.DbName);
-                    deployOption.SqlCommandVariableValues.Add("CurrentDacVersion", sP.CurrentProductVersion);
+                    deployOption.SqlCommandVariableValues.Add("CurrentDacVersion", appInfo.CurrentProductVersion);
                 }
                 else
                 {
@@ -425,8 +425,8 @@ namespace OBRIVIA.Setup
                     Directory.CreateDirectory(deployLogPath);
 
                     var fileName = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + dbName + ".sql";
-                    var dac = Path.Combine(deployLogPath, fileName);
-                    File.WriteAllText(dac, report);
+                    var reportPath = Path.Combine(deployLogPath, fileName);
+                    File.WriteAllText(reportPath, report);
                     throw;
                 }
             }
@@ -462,7 +462,7 @@ namespace OBRIVIA.Setup
 
             try
             {
-                var sP = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
+                var appInfo = (IApplicationInfoProvider)ServiceProvider.GetService(typeof(IApplicationInfoProvider));
 
                 foreach (var model in modelsToSwitch)
                 {
@@ -470,7 +470,7 @@ namespace OBRIVIA.Setup
                     // while the new name uses the product version, so they differ only when the
                     // versions differ.
                     string oldDbName = PathUtils.BuildDatabaseName(model.DbName, DbVersion);
-                    string newDbName = PathUtils.BuildDatabaseName(model.DbName, sP.CurrentProductVersion);
+                    string newDbName = PathUtils.BuildDatabaseName(model.DbName, appInfo.CurrentProductVersion);
 
                     DeleteDB(model.MasterConnectionString.ConnectionString, oldDbName);
                     RenameDB(model.MasterConnectionString.ConnectionString, model.DbName, oldDbName);
