@@ -648,7 +648,7 @@ namespace OBRIVIA.Setup
         // The configuration dacpac is the first top-level file whose name contains neither "_data"
         // nor "master" in any case; an empty string is returned when there is none, and RunDeploy
         // then fails on the missing file.
-        var dacpac = Directory.EnumerateFiles(dacpacDirectory, "*.dacpac", SearchOption.TopDirectoryOnly)
+        return Directory.EnumerateFiles(dacpacDirectory, "*.dacpac", SearchOption.TopDirectoryOnly)
           .Where(f =>
           {
             var filename = Path.GetFileName(f);
@@ -657,8 +657,6 @@ namespace OBRIVIA.Setup
           })
           .Select(Path.GetFileName)
           .FirstOrDefault() ?? "";
-
-        return dacpac;
       }
       catch (Exception e)
       {
