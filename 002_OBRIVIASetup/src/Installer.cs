@@ -314,13 +314,13 @@ namespace OBRIVIA.Setup
       Util.UpdateJson("MailSettings:Configured", true, default);
     }
 
-    private static void CreateDatabase(RequestConfigureConnection connString, string dacpacDirectory)
+    private static void CreateDatabase(RequestConfigureConnection requestConnection, string dacpacDirectory)
     {
       var confConnString = ((IConfiguration)ServiceProvider.GetService(typeof(IConfiguration))).GetConnectionString("ConfConnectionString");
 
       try
       {
-        var dm = LoadDataModelConfig(confConnString, connString);
+        var dm = LoadDataModelConfig(confConnString, requestConnection);
 
         // When the configuration database holds a model for this connection that asks for a
         // data-model update, that model's dacpac and master connection are used; otherwise a
@@ -333,9 +333,9 @@ namespace OBRIVIA.Setup
             srv.Databases.Refresh();
 
             // This membership test uses the connection string name, while the deploy below targets
-            // connString.Datamodel as the database name.
-            if (!srv.Databases.Contains(connString.CnnStringName))
-              RunDeploy(dacpacDirectory, dm.DacPacName + ".dacpac", connString.Datamodel, dm.MasterConnectionString.ConnectionString, false);
+            // requestConnection.Datamodel as the database name.
+            if (!srv.Databases.Contains(requestConnection.CnnStringName))
+              RunDeploy(dacpacDirectory, dm.DacPacName + ".dacpac", requestConnection.Datamodel, dm.MasterConnectionString.ConnectionString, false);
           }
         }
         else
@@ -353,10 +353,10 @@ namespace OBRIVIA.Setup
 
           var connStringBld = new SqlConnectionStringBuilder()
           {
-            DataSource = connString.Server,
+            DataSource = requestConnection.Server,
             InitialCatalog = "master",
-            UserID = connString.Username,
-            Password = connString.Password,
+            UserID = requestConnection.Username,
+            Password = requestConnection.Password,
             Encrypt = false
           };
 
@@ -365,13 +365,13 @@ namespace OBRIVIA.Setup
             Server srv = new Server(new ServerConnection(cnn));
             srv.Databases.Refresh();
 
-            if (!srv.Databases.Contains(connString.Datamodel))
+            if (!srv.Databases.Contains(requestConnection.Datamodel))
             {
               if (!string.IsNullOrEmpty(data_dacpac))
-                RunDeploy(dacpacDirectory, data_dacpac, connString.Datamodel, connStringBld.ConnectionString, false);
+                RunDeploy(dacpacDirectory, data_dacpac, requestConnection.Datamodel, connStringBld.ConnectionString, false);
               else
                 //create empty database when none data dacpac is provided
-                new Database(srv, connString.Datamodel).Create();
+                new Database(srv, requestConnection.Datamodel).Create();
 
               // Refreshing makes the server's database collection include the newly created
               // database.
@@ -620,20 +620,20 @@ namespace OBRIVIA.Setup
       return projectName;
     }
 
-    private static DatabaseModel LoadDataModelConfig(string confConnectionString, RequestConfigureConnection connString)
+    private static DatabaseModel LoadDataModelConfig(string confConnectionString, RequestConfigureConnection requestConnection)
     {
       var dbConnString = new SqlConnectionStringBuilder()
       {
-        DataSource = connString.Server,
-        InitialCatalog = connString.Datamodel,
-        UserID = connString.Username,
-        Password = connString.Password,
+        DataSource = requestConnection.Server,
+        InitialCatalog = requestConnection.Datamodel,
+        UserID = requestConnection.Username,
+        Password = requestConnection.Password,
         Encrypt = false
       };
 
       // Only the first model registered under the connection name is used; its connection string
       // is replaced with one built from the request.
-      var dm = Util.LoadDataModels(confConnectionString, connString.CnnStringName, false).FirstOrDefault();
+      var dm = Util.LoadDataModels(confConnectionString, requestConnection.CnnStringName, false).FirstOrDefault();
 
       if (dm is not null)
         dm.ConnectionString = dbConnString.ConnectionString;
