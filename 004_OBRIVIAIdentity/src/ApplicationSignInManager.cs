@@ -102,7 +102,7 @@ namespace OBRIVIA.Identity
                 return loginResult;
             }
 
-            TwoFactorProviders provider = 0;
+            TwoFactorProviders provider = TwoFactorProviders.None;
             if (user.TwoFactorEnabled && !CheckMFAConfiguration(user, out string reason, ref provider))
             {
                 var forceResult = await ForceSignIn(user, isPersistent, false);
