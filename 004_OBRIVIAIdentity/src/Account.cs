@@ -325,9 +325,7 @@ namespace OBRIVIA.Identity
 
                     // Si la validación está ok encriptamos el password
                     var passwordHash = new PasswordHasher<ApplicationUser>();
-                    var password = passwordHash.HashPassword(user, strPass);
-
-                    user.PasswordHash = password;
+                    user.PasswordHash = passwordHash.HashPassword(user, strPass);
                     // Confirming here is what suppresses the confirmation mail further down,
                     // together with the internal-account check.
                     user.EmailConfirmed = true;
@@ -358,9 +356,8 @@ namespace OBRIVIA.Identity
 
                         string link = IdentityHelper.GetUserConfirmationRedirectUrl(code, user.Id, request);
 
-                        string strUrl = link;
                         string strHtmlText = String.Format(ComConstants.LITERAL_USER_NEW_MAIL_TEXT, UserName, link);
-                        Mail.SendTemplateMail(EMail, ComConstants.LITERAL_USER_NEW_MAIL_SUBJECTT, strUrl, strHtmlText,
+                        Mail.SendTemplateMail(EMail, ComConstants.LITERAL_USER_NEW_MAIL_SUBJECTT, link, strHtmlText,
                         ComConstants.MAIL_GENERIC_INFO_TEMPLATE, null, null, null, entity);
                     }
 
@@ -398,10 +395,9 @@ namespace OBRIVIA.Identity
                 string callbackUrl = UserManager
                     .GenerateEmailConfirmationTokenAsync(UserManager.FindByIdAsync(strUserId).Result).Result;
                 string link = IdentityHelper.GetUserConfirmationRedirectUrl(callbackUrl, strUserId, CurrentContext.Request);
-                string strUrl = link;
                 // The first format argument here is the user name, as in NewUser.
                 string strHtmlText = String.Format(ComConstants.LITERAL_USER_NEW_MAIL_TEXT, entity[ComConstants.COLUMN_USERNAME].ToString(), link);
-                Mail.SendTemplateMail(EMail, ComConstants.LITERAL_USER_NEW_MAIL_SUBJECTT, strUrl, strHtmlText,
+                Mail.SendTemplateMail(EMail, ComConstants.LITERAL_USER_NEW_MAIL_SUBJECTT, link, strHtmlText,
                 ComConstants.MAIL_GENERIC_INFO_TEMPLATE, null, null, null, entity);
 
                 ret.Success = true;
