@@ -101,7 +101,7 @@ namespace OBRIVIA.Identity
         /// </summary>
         public static bool ChangePasswordAdmin(EntityObject entity, string userId, string newPassword, string repeatPassword, ref ProcessManager.ProcessHelper ret)
         {
-            var _aliasTranslator = new Translator(ret.ConfToken.UserSecurity.CultureId);
+            var translator = new Translator(ret.ConfToken.UserSecurity.CultureId);
 
             try
             {
@@ -138,7 +138,7 @@ namespace OBRIVIA.Identity
                 }
                 else
                 {
-                    ret.LastException = new LocalizedException(_aliasTranslator.Translate(ComConstants.LITERAL_PASSWORD_REPEAT_NOT_MATCH_ERROR, eTranslation_Areas.Backend));
+                    ret.LastException = new LocalizedException(translator.Translate(ComConstants.LITERAL_PASSWORD_REPEAT_NOT_MATCH_ERROR, eTranslation_Areas.Backend));
                     ret.Success = false;
                 }
 
@@ -159,14 +159,14 @@ namespace OBRIVIA.Identity
         /// </summary>
         public static bool ChangePasswordProcess(EntityObject entity, string lastPassword, string newPassword, string repeatPassword, ref ProcessManager.ProcessHelper ret)
         {
-            var _aliasTranslator = new Translator(ret.ConfToken.UserSecurity.CultureId);
+            var translator = new Translator(ret.ConfToken.UserSecurity.CultureId);
             try
             {
                 // All three fields must be non-empty before comparing them. That way an empty new
                 // password cannot pass the repeat check by matching an empty repeat.
                 if (string.IsNullOrEmpty(newPassword) || string.IsNullOrEmpty(lastPassword) || string.IsNullOrEmpty(repeatPassword))
                 {
-                    ret.LastException = new LocalizedException(_aliasTranslator.Translate(ComConstants.LITERAL_PASSWORD_EMPTY_ERROR, eTranslation_Areas.Backend));
+                    ret.LastException = new LocalizedException(translator.Translate(ComConstants.LITERAL_PASSWORD_EMPTY_ERROR, eTranslation_Areas.Backend));
                     ret.Success = false;
                 }
                 else
@@ -200,13 +200,13 @@ namespace OBRIVIA.Identity
                         }
                         else
                         {
-                            ret.LastException = new LocalizedException(_aliasTranslator.Translate(ComConstants.LITERAL_PASSWORD_AND_LAST_PASSWORD_SAME_ERROR, eTranslation_Areas.Backend));
+                            ret.LastException = new LocalizedException(translator.Translate(ComConstants.LITERAL_PASSWORD_AND_LAST_PASSWORD_SAME_ERROR, eTranslation_Areas.Backend));
                             ret.Success = false;
                         }
                     }
                     else
                     {
-                        ret.LastException = new LocalizedException(_aliasTranslator.Translate(ComConstants.LITERAL_PASSWORD_REPEAT_NOT_MATCH_ERROR, eTranslation_Areas.Backend));
+                        ret.LastException = new LocalizedException(translator.Translate(ComConstants.LITERAL_PASSWORD_REPEAT_NOT_MATCH_ERROR, eTranslation_Areas.Backend));
                         ret.Success = false;
                     }
                 }
@@ -226,7 +226,7 @@ namespace OBRIVIA.Identity
         public static bool NewUser(EntityObject entity, ref ProcessManager.ProcessHelper ret)
         {
 
-            var _aliasTranslator = new Translator(ret.ConfToken.UserSecurity.CultureId);
+            var translator = new Translator(ret.ConfToken.UserSecurity.CultureId);
 
             try
             {
@@ -236,7 +236,7 @@ namespace OBRIVIA.Identity
                     // refused. The check runs only when there is an HttpContext.
                     if (Convert.ToBoolean(Config.AppSettings["AutoCreateIdentityTables"]?.Value))
                     {
-                        throw new InvalidOperationException(_aliasTranslator.Translate(ComConstants.LITERAL_CREATE_SCRIPTS_NOT_AVAIABLE, eTranslation_Areas.Backend));
+                        throw new InvalidOperationException(translator.Translate(ComConstants.LITERAL_CREATE_SCRIPTS_NOT_AVAIABLE, eTranslation_Areas.Backend));
                     }
                 }
 
@@ -308,7 +308,7 @@ namespace OBRIVIA.Identity
                     if (strPass != entity[ComConstants.COLUMN_PASSWORD_REPEAT].ToString())
                     {
                         ret.Success = false;
-                        ret.LastException = new LocalizedException(_aliasTranslator.Translate(ComConstants.LITERAL_PASSWORD_REPEAT_NOT_MATCH_ERROR, eTranslation_Areas.Backend), LocalizedException.SeverityTypes.Error);
+                        ret.LastException = new LocalizedException(translator.Translate(ComConstants.LITERAL_PASSWORD_REPEAT_NOT_MATCH_ERROR, eTranslation_Areas.Backend), LocalizedException.SeverityTypes.Error);
                         return false;
                     }
 
@@ -324,8 +324,8 @@ namespace OBRIVIA.Identity
                     }
 
                     // Si la validación está ok encriptamos el password
-                    var passwordHash = new PasswordHasher<ApplicationUser>();
-                    user.PasswordHash = passwordHash.HashPassword(user, strPass);
+                    var passwordHasher = new PasswordHasher<ApplicationUser>();
+                    user.PasswordHash = passwordHasher.HashPassword(user, strPass);
                     // Confirming here is what suppresses the confirmation mail further down,
                     // together with the internal-account check.
                     user.EmailConfirmed = true;
@@ -392,9 +392,9 @@ namespace OBRIVIA.Identity
                 string strUserId = entity[ComConstants.COLUMN_ID].ToString();
                 string EMail = entity[ComConstants.COLUMN_EMAIL].ToString();
 
-                string callbackUrl = UserManager
+                string token = UserManager
                     .GenerateEmailConfirmationTokenAsync(UserManager.FindByIdAsync(strUserId).Result).Result;
-                string link = IdentityHelper.GetUserConfirmationRedirectUrl(callbackUrl, strUserId, CurrentContext.Request);
+                string link = IdentityHelper.GetUserConfirmationRedirectUrl(token, strUserId, CurrentContext.Request);
                 // The first format argument here is the user name, as in NewUser.
                 string strHtmlText = String.Format(ComConstants.LITERAL_USER_NEW_MAIL_TEXT, entity[ComConstants.COLUMN_USERNAME].ToString(), link);
                 Mail.SendTemplateMail(EMail, ComConstants.LITERAL_USER_NEW_MAIL_SUBJECTT, link, strHtmlText,
@@ -438,13 +438,13 @@ namespace OBRIVIA.Identity
         /// </summary>
         public static bool UnlockUser(EntityObject entity, string userId, ref ProcessManager.ProcessHelper ret)
         {
-            var _aliasTranslator = new Translator(ret.ConfToken.UserSecurity.CultureId);
+            var translator = new Translator(ret.ConfToken.UserSecurity.CultureId);
             try
             {
                 // Unlike NewUser, this check runs whether or not there is a request.
                 if (Convert.ToBoolean(Config.AppSettings["AutoCreateIdentityTables"]?.Value))
                 {
-                    throw new InvalidOperationException(_aliasTranslator.Translate(ComConstants.LITERAL_CREATE_SCRIPTS_NOT_AVAIABLE, eTranslation_Areas.Backend));
+                    throw new InvalidOperationException(translator.Translate(ComConstants.LITERAL_CREATE_SCRIPTS_NOT_AVAIABLE, eTranslation_Areas.Backend));
                 }
 
                 DataManager DataManager = new DataManager(GlobalVars.ConfToken.UserSecurity.ConnectionStrings[DATA_LOGIN.connectionName]);
