@@ -447,14 +447,14 @@ namespace OBRIVIA.Identity
                     throw new InvalidOperationException(translator.Translate(ComConstants.LITERAL_CREATE_SCRIPTS_NOT_AVAIABLE, eTranslation_Areas.Backend));
                 }
 
-                DataManager DataManager = new DataManager(GlobalVars.ConfToken.UserSecurity.ConnectionStrings[DATA_LOGIN.connectionName]);
+                DataManager dataManager = new DataManager(GlobalVars.ConfToken.UserSecurity.ConnectionStrings[DATA_LOGIN.connectionName]);
 
                 BaseCollection col = new BaseCollection();
                 col.Add(ComConstants.TABLE_LOGIN_USERID, userId);
 
-                if (!DataManager.ExecuteStored(DATA_LOGIN.spUnlockUser, col))
+                if (!dataManager.ExecuteStored(DATA_LOGIN.spUnlockUser, col))
                 {
-                    ret.LastException = DataManager.LastException;
+                    ret.LastException = dataManager.LastException;
                     return ret.Success = false;
                 }
 

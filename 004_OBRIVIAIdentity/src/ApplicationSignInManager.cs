@@ -116,8 +116,8 @@ namespace OBRIVIA.Identity
 
             loginResult.TwoFactorProvider = provider;
 
-            var LoginType = GetLoginType(username, password, token);
-            switch (LoginType)
+            var loginType = GetLoginType(username, password, token);
+            switch (loginType)
             {
                 case LoginType.Token:
                     {
@@ -171,7 +171,7 @@ namespace OBRIVIA.Identity
                         break;
                     }
                 default:
-                    throw new NotSupportedException("The login type " + LoginType + " is not available");
+                    throw new NotSupportedException("The login type " + loginType + " is not available");
             }
 
             if (!loginResult.Succeeded)
@@ -285,10 +285,10 @@ namespace OBRIVIA.Identity
                     && user != null && !Util.IsBlank(user.Name) && user.Name != null
                     && MySession.UserSession(user.Name).ContainsKey("Conftoken"))
                 {
-                    ProcessManager ProcessManager = new ProcessManager(Config.AppSettings["AfterLogoffProcess"].Value, GlobalVars.ConfToken);
+                    ProcessManager processManager = new ProcessManager(Config.AppSettings["AfterLogoffProcess"].Value, GlobalVars.ConfToken);
                     var entity = new EntityObject("sysUser", "UserName='" + GlobalVars.ConfToken.UserSecurity.UserName?.Replace("'", "''") + "'", GlobalVars.ConfToken);
 
-                    var ph = ProcessManager.run(entity, true);
+                    var ph = processManager.run(entity, true);
                     if (!ph.Success)
                     {
                         string sysName = "Obrivia";
