@@ -325,7 +325,7 @@ public static class UpdateHelper
 
             // A null result means the feed has no version matching the request and pre-release
             // setting.
-            if ((SemanticVersion?)versionFound == null)
+            if (versionFound == null)
                 throw new Exception($"No versions found in '{metadata.NugetUrl}' repository");
 
             return versionFound.ToString();
@@ -596,7 +596,7 @@ public static class UpdateHelper
             // only when PreReleaseVersions allows them.
             var versionFound = await NugetHelper.GetLatestOrRequestedVersion(packageId, requestedVersion, metadata.PreReleaseVersions, remoteRepository);
             // Ensure the requested version is available
-            if ((SemanticVersion?)versionFound == null)
+            if (versionFound == null)
                 throw new Exception($"Version '{requestedVersion}' could not be obtained for package '{packageId}' at '{remoteRepository.PackageSource.Source}'.");
             // Get cache repository details.
             var cacheRepository = NugetHelper.GetRepository(cachePath, "Cache repository", true);
