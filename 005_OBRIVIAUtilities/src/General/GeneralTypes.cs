@@ -347,11 +347,11 @@ namespace OBRIVIA.Utilities.General
             {
                 case "edit":
                 case "item":
-                    return 1;
+                    return (int)PageType.edit;
                 case "list":
-                    return 2;
+                    return (int)PageType.list;
                 case "view":
-                    return 3;
+                    return (int)PageType.view;
             }
             return -1;
         }
