@@ -383,9 +383,9 @@ namespace OBRIVIA.Utilities.General
             if (!Util.IsBlank(ErrorMessage))
                 o.Add("errorMessage", ErrorMessage);
 
-            byte[] _uploadRequest = System.Text.Encoding.UTF8.GetBytes(o.ToString());
+            byte[] jsonBytes = System.Text.Encoding.UTF8.GetBytes(o.ToString());
             // The link is the prefix "#DALObject;" followed by the Base64 of the UTF-8 JSON.
-            return "#DALObject;" + Convert.ToBase64String(_uploadRequest);
+            return "#DALObject;" + Convert.ToBase64String(jsonBytes);
         }
 
 
@@ -405,8 +405,8 @@ namespace OBRIVIA.Utilities.General
             if (!Util.IsBlank(Defaults))
                 o.Add("defaults", Defaults);
 
-            byte[] _uploadRequest = System.Text.Encoding.UTF8.GetBytes(o.ToString());
-            return "#DALObject;" + Convert.ToBase64String(_uploadRequest);
+            byte[] jsonBytes = System.Text.Encoding.UTF8.GetBytes(o.ToString());
+            return "#DALObject;" + Convert.ToBase64String(jsonBytes);
         }
 
     }
