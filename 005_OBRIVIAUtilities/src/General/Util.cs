@@ -817,7 +817,7 @@ namespace OBRIVIA.Utilities.General
                 img.RotateFlip(rotateflip);
                 // After the pixels are rotated, the first byte of the orientation tag is reset so
                 // viewers do not rotate the image a second time.
-                prop.Value[0] = Convert.ToByte(0);
+                prop.Value[0] = 0;
                 img.SetPropertyItem(prop);
             }
 
@@ -941,9 +941,9 @@ namespace OBRIVIA.Utilities.General
             // headers, 2 dates (numFmt 14), 3 numFmt 4 (#,##0.00), and 4 numFmt 1 (0).
             var CellFormat1 = new CellFormat() { FontId = 0U, FillId = 0U, BorderId = 0U };
             var CellFormat2 = new CellFormat() { FontId = 1U }; //is bold
-            var CellFormat3 = new CellFormat() { BorderId = (UInt32Value)0U, FillId = (UInt32Value)0U, FontId = (UInt32Value)0U, NumberFormatId = (UInt32Value)14U, FormatId = (UInt32Value)0U, ApplyNumberFormat = true };
-            var CellFormat4 = new CellFormat() { BorderId = (UInt32Value)0U, FillId = (UInt32Value)0U, FontId = (UInt32Value)0U, NumberFormatId = (UInt32Value)4U, FormatId = (UInt32Value)0U, ApplyNumberFormat = true };
-            var CellFormat5 = new CellFormat() { BorderId = (UInt32Value)0U, FillId = (UInt32Value)0U, FontId = (UInt32Value)0U, NumberFormatId = (UInt32Value)1U, FormatId = (UInt32Value)0U, ApplyNumberFormat = true };
+            var CellFormat3 = new CellFormat() { BorderId = 0U, FillId = 0U, FontId = 0U, NumberFormatId = 14U, FormatId = 0U, ApplyNumberFormat = true };
+            var CellFormat4 = new CellFormat() { BorderId = 0U, FillId = 0U, FontId = 0U, NumberFormatId = 4U, FormatId = 0U, ApplyNumberFormat = true };
+            var CellFormat5 = new CellFormat() { BorderId = 0U, FillId = 0U, FontId = 0U, NumberFormatId = 1U, FormatId = 0U, ApplyNumberFormat = true };
 
             CellFormats.Append(CellFormat1);
             CellFormats.Append(CellFormat2);
@@ -1023,7 +1023,7 @@ namespace OBRIVIA.Utilities.General
                             cell.CellReference = GetCellName(cn, rn);
                             cell.DataType = CellValues.String;
                             cell.CellValue = new CellValue(column.ColumnName);
-                            cell.StyleIndex = Convert.ToUInt32(1);
+                            cell.StyleIndex = 1U;
                             headerRow.AppendChild(cell);
                         }
                         sheetData.AppendChild(headerRow);
@@ -1045,7 +1045,7 @@ namespace OBRIVIA.Utilities.General
                                 {
                                     case "DateTime":
                                         cell.DataType = CellValues.Date;
-                                        cell.StyleIndex = Convert.ToUInt32(2);
+                                        cell.StyleIndex = 2U;
 
                                         if (IsBlank(dsrow[col]))
                                         {
@@ -1062,7 +1062,7 @@ namespace OBRIVIA.Utilities.General
                                         break;
                                     case "Guid":
                                         cell.DataType = CellValues.String;
-                                        cell.StyleIndex = Convert.ToUInt32(0);
+                                        cell.StyleIndex = 0U;
                                         if (IsBlank(dsrow[col]))
                                         {
                                             cell.CellValue = null;
@@ -1076,7 +1076,7 @@ namespace OBRIVIA.Utilities.General
                                     case "Decimal":
                                     case "Double":
                                         cell.DataType = CellValues.Number;
-                                        cell.StyleIndex = Convert.ToUInt32(4);
+                                        cell.StyleIndex = 4U;
                                         if (IsBlank(dsrow[col]))
                                         {
                                             cell.CellValue = null;
@@ -1090,7 +1090,7 @@ namespace OBRIVIA.Utilities.General
                                         break;
                                     case "Boolean":
                                         cell.DataType = CellValues.Boolean;
-                                        cell.StyleIndex = Convert.ToUInt32(3);
+                                        cell.StyleIndex = 3U;
                                         if (IsBlank(dsrow[col]))
                                         {
                                             cell.CellValue = null;
@@ -1102,7 +1102,7 @@ namespace OBRIVIA.Utilities.General
                                         break;
                                     default: // "String"
                                         cell.DataType = CellValues.String;
-                                        cell.StyleIndex = Convert.ToUInt32(0);
+                                        cell.StyleIndex = 0U;
                                         if (IsBlank(dsrow[col]))
                                         {
                                             cell.CellValue = null;
