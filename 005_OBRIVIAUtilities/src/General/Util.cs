@@ -682,8 +682,7 @@ namespace OBRIVIA.Utilities.General
 
                 foreach (DirectoryInfo di in aDirOrg.GetDirectories())
                 {
-                    DirectoryInfo xx = new DirectoryInfo(System.IO.Path.Combine(aDirDst.FullName, di.Name));
-                    DirCopy(di, xx);
+                    DirCopy(di, new DirectoryInfo(System.IO.Path.Combine(aDirDst.FullName, di.Name)));
                 }
             }
             catch (Exception ex)
