@@ -19,17 +19,17 @@ namespace OBRIVIA.Utilities.SQL
     {
         public class WhereAnalisis
         {
-            private string A;
+            private string _where;
 
             public WhereAnalisis(string aWhere)
             {
-                A = aWhere;
+                _where = aWhere;
             }
 
             public string Where
             {
-                get { return A; }
-                set { A = value; }
+                get { return _where; }
+                set { _where = value; }
             }
 
             public bool IsSubWhere()
@@ -37,10 +37,10 @@ namespace OBRIVIA.Utilities.SQL
                 try
                 {
 
-                    if (A.Length <= StringTable.Text283().Length)
+                    if (_where.Length <= StringTable.Text283().Length)
                         return false;
 
-                    if (A.ToUpper().IndexOf(StringTable.Text283(), StringTable.Text283().Length) >= 0)
+                    if (_where.ToUpper().IndexOf(StringTable.Text283(), StringTable.Text283().Length) >= 0)
                         return true;
                     else
                         return false;
@@ -60,14 +60,14 @@ namespace OBRIVIA.Utilities.SQL
                     int i, Len;
                     int EndOfSubQuery = 0;
 
-                    Len = A.ToUpper().IndexOf(StringTable.Text283(), StringTable.Text283().Length);
+                    Len = _where.ToUpper().IndexOf(StringTable.Text283(), StringTable.Text283().Length);
                     if (Len < 0)
                         return StringTable.Text10();
 
                     int cnt = 1;
-                    for (i = Len; i <= A.Length - 1; i++)
+                    for (i = Len; i <= _where.Length - 1; i++)
                     {
-                        if (A[i].ToString() == StringTable.Text108())
+                        if (_where[i].ToString() == StringTable.Text108())
                         {
                             if (cnt == 1)
                             {
@@ -77,13 +77,13 @@ namespace OBRIVIA.Utilities.SQL
                             else
                                 cnt -= 1;
                         }
-                        else if (A[i].ToString() == StringTable.Text180())
+                        else if (_where[i].ToString() == StringTable.Text180())
                             cnt += 1;
                     }
                     if (EndOfSubQuery == 0)
-                        EndOfSubQuery = A.Length;
+                        EndOfSubQuery = _where.Length;
 
-                    return A.Substring(Len, EndOfSubQuery - Len);
+                    return _where.Substring(Len, EndOfSubQuery - Len);
                 }
                 catch (Exception er)
                 {
