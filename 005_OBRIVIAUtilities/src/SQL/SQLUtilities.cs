@@ -1360,20 +1360,20 @@ namespace OBRIVIA.Utilities.SQL
                     return StringTable.Text10();
 
                 var result = aWhere;
-                string S3;
-                WhereAnalisis Ti;
+                string TheSubQuery;
+                WhereAnalisis TheAnalisis;
                 var TheSubQuerys = new ArrayList();
-                Ti = new WhereAnalisis(result);
+                TheAnalisis = new WhereAnalisis(result);
 
-                while (Ti.IsSubWhere())
+                while (TheAnalisis.IsSubWhere())
                 {
-                    S3 = Ti.SubQuery();
-                    TheSubQuerys.Add(S3.Replace(new WhereAnalisis(S3).WhereSimpleSQL(S3), AddTableToWhere(S3, aMode)));
-                    var rx = new Regex(Regex.Escape(S3));
-                    Ti.Where = rx.Replace(Ti.Where, StringTable.Text157() + Convert.ToString(TheSubQuerys.Count - 1), 1);
+                    TheSubQuery = TheAnalisis.SubQuery();
+                    TheSubQuerys.Add(TheSubQuery.Replace(new WhereAnalisis(TheSubQuery).WhereSimpleSQL(TheSubQuery), AddTableToWhere(TheSubQuery, aMode)));
+                    var rx = new Regex(Regex.Escape(TheSubQuery));
+                    TheAnalisis.Where = rx.Replace(TheAnalisis.Where, StringTable.Text157() + Convert.ToString(TheSubQuerys.Count - 1), 1);
                 }
 
-                result = AddTableToWhereSimple(Ti.Where, aTable, aMode);
+                result = AddTableToWhereSimple(TheAnalisis.Where, aTable, aMode);
 
                 if (TheSubQuerys != null)
                 {
@@ -1392,7 +1392,7 @@ namespace OBRIVIA.Utilities.SQL
         public string AddTableToWhereSimple(string aWhere, string aTable, eWhereType aMode)
         {
             string TheTable;
-            var Cj = new List<WhereStruct>();
+            var TheStructs = new List<WhereStruct>();
             if (Util.IsBlank(aTable))
                 return StringTable.Text10();
 
@@ -1401,23 +1401,23 @@ namespace OBRIVIA.Utilities.SQL
             else
                 TheTable = aTable;
 
-            var J1 = aWhere.Replace(StringTable.Text159(), StringTable.Text5());
+            var TheWhere = aWhere.Replace(StringTable.Text159(), StringTable.Text5());
 
-            if (WhereToStruct(Cj, J1) > 0)
+            if (WhereToStruct(TheStructs, TheWhere) > 0)
             {
-                foreach (WhereStruct F2 in Cj)
+                foreach (WhereStruct TheStruct in TheStructs)
                 {
-                    if (F2.FieldName.IndexOf(StringTable.Text49()) < 0)
+                    if (TheStruct.FieldName.IndexOf(StringTable.Text49()) < 0)
                     {
                         if (aMode == eWhereType.Table)
-                            F2.FieldName = TheTable + StringTable.Text49() + F2.FieldName;
+                            TheStruct.FieldName = TheTable + StringTable.Text49() + TheStruct.FieldName;
                         else
-                            F2.FieldName = StringTable.Text9() + TheTable + StringTable.Text49() +
-                                           F2.FieldName + StringTable.Text11();
+                            TheStruct.FieldName = StringTable.Text9() + TheTable + StringTable.Text49() +
+                                           TheStruct.FieldName + StringTable.Text11();
                     }
                 }
 
-                return StructToWhere(Cj, StringTable.Text10());
+                return StructToWhere(TheStructs, StringTable.Text10());
             }
 
             return StringTable.Text10();
@@ -1483,7 +1483,7 @@ namespace OBRIVIA.Utilities.SQL
                 .Replace(StringTable.Text168(), StringTable.Text13()).Split('|');
             foreach (var k in WhereArray)
             {
-                var O1 = StringTable.Text10();
+                var TheField = StringTable.Text10();
                 var TheCondition = StringTable.Text10();
                 Struct = new WhereStruct();
                 Index = k.IndexOf(StringTable.Text169());
@@ -1556,21 +1556,21 @@ namespace OBRIVIA.Utilities.SQL
 
                 if (Index >= 0)
                 {
-                    O1 = k.Substring(0, Index);
+                    TheField = k.Substring(0, Index);
                     TheCondition = k.Substring(Index + Struct.Condition.Length);
                 }
 
                 Index = 0;
                 var Open = new StringBuilder();
-                while ((O1.Substring(Index, 1) == StringTable.Text180() || O1.Substring(Index, 1) == StringTable.Text0()))
+                while ((TheField.Substring(Index, 1) == StringTable.Text180() || TheField.Substring(Index, 1) == StringTable.Text0()))
                 {
-                    if (O1.Substring(Index, 1) == StringTable.Text180())
+                    if (TheField.Substring(Index, 1) == StringTable.Text180())
                         Open.Append(StringTable.Text180());
                     Index += 1;
                 }
 
                 Struct.Open = Open.ToString();
-                Struct.FieldName = O1.Substring(Index).Trim();
+                Struct.FieldName = TheField.Substring(Index).Trim();
                 Index = TheCondition.Length - 1;
                 var Close = new StringBuilder();
                 while ((TheCondition.Substring(Index, 1) == StringTable.Text108() || TheCondition.Substring(Index, 1) == StringTable.Text0()))
