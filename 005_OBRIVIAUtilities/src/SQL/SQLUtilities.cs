@@ -310,16 +310,16 @@ namespace OBRIVIA.Utilities.SQL
                 {
                     var f = new Regex(StringTable.Text54());
 
-                    foreach (Match choSinAcento in f.Matches(sqlsentence))
+                    foreach (Match TheMatch in f.Matches(sqlsentence))
                     {
-                        string campo = choSinAcento.Value.TrimStart('{').TrimEnd('}').TrimStart('~').TrimEnd('~');
+                        string campo = TheMatch.Value.TrimStart('{').TrimEnd('}').TrimStart('~').TrimEnd('~');
                         campo = campo.Substring(campo.IndexOf(StringTable.Text13()) + 1);
                         DbType tipo = (DbType)Enum.Parse(typeof(DbType),
                             campo.Substring(0, campo.IndexOf(StringTable.Text13())));
                         campo = campo.Substring(campo.IndexOf(StringTable.Text13()) + 1);
                         campo = campo.Substring(campo.IndexOf(StringTable.Text13()) + 1);
                         string valor = campo;
-                        sqlsentence = sqlsentence.Replace(choSinAcento.Value,
+                        sqlsentence = sqlsentence.Replace(TheMatch.Value,
                             SQLUtilities.FormatField(tipo, valor, true, true, StringTable.Text10()));
                     }
                 }
