@@ -60,7 +60,7 @@ namespace Obrivia
             {
                 return LoadAssistantSettings(assistantId, context: cContext);
             };
-            mind.RequestHandler = (X, req) => ObriviaRequestHandler(X, req);
+            mind.RequestHandler = (asst, req) => ObriviaRequestHandler(asst, req);
             mind.FileEmbeddingHandler = (asst, doc) =>
             {
                 return ObriviaEmbeddingRequestHandler(asst, doc);
@@ -385,17 +385,17 @@ namespace Obrivia
 
                 string userId = cContext.UserSecurity.UserId;
 
-                List<DbParameter> paramzz = new List<DbParameter>()
+                List<DbParameter> parameters = new List<DbParameter>()
                 {
                    mng._connector.GetDbParameter("@USR_CODE", DbType.String, 128)};
-                paramzz[0].Value = userId;
+                parameters[0].Value = userId;
 
                 // Obtain user description
                 string userDescription = string.Empty;
 
                 try
                 {
-                    userDescription = mng.GetValue("OBJ_SP_HLP_FK_USER_DESCRIP", paramzz).ToString();
+                    userDescription = mng.GetValue("OBJ_SP_HLP_FK_USER_DESCRIP", parameters).ToString();
                 }
                 catch { }
 
@@ -1595,14 +1595,14 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
 
                     if (detectDocumentsProc.Success)
                     {
-                        var rragE = new EntityObject("CG_06_BOT_RAGDOCKEYS_RBT", $@"OBJ_RAGCONFIG_ID = '{Entity["OBJ_RAGCONFIG_ID"]}' AND CGR_FILE_KEY = '{rowId}'", Ret.ConfToken);
-                        if (rragE.IsNew)
+                        var ragKey = new EntityObject("CG_06_BOT_RAGDOCKEYS_RBT", $@"OBJ_RAGCONFIG_ID = '{Entity["OBJ_RAGCONFIG_ID"]}' AND CGR_FILE_KEY = '{rowId}'", Ret.ConfToken);
+                        if (ragKey.IsNew)
                         {
-                            rragE["OBJ_RAGCONFIG_ID"] = Entity["OBJ_RAGCONFIG_ID"];
-                            rragE["CGR_FILE_KEY"] = rowId;
-                            rragE["OBJ_100_ID"] = entId;
-                            rragE["CGD_40_RAG_CONFIG_ID"] = Entity["OBJ_RAGCONFIG_ID"];
-                            rragE.Insert();
+                            ragKey["OBJ_RAGCONFIG_ID"] = Entity["OBJ_RAGCONFIG_ID"];
+                            ragKey["CGR_FILE_KEY"] = rowId;
+                            ragKey["OBJ_100_ID"] = entId;
+                            ragKey["CGD_40_RAG_CONFIG_ID"] = Entity["OBJ_RAGCONFIG_ID"];
+                            ragKey.Insert();
                         }
                     }
 
@@ -1752,7 +1752,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                     throw new Exception($"Cannot retrieve the REG_ID {row["CGR_FILE_KEY"]}");
                 }
 
-                var cTTo = tempR.Rows[0]["CGR_TEXTPATH"]?.ToString();
+                var textPath = tempR.Rows[0]["CGR_TEXTPATH"]?.ToString();
 
                 var cLink = tempR.Rows[0]["CGR_TEXTPATH"]?.ToString();
                 cLink = new Download()
@@ -1760,10 +1760,10 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                     Path = context.MapDocumentPath(cLink),
                     DeleteAfterDownload = false,
                     ExpiredDate = DateTime.Now.AddHours(1),
-                    Name = cTTo
+                    Name = textPath
                 }.GetLink();
 
-                var returnDictionary = new RAGDocument
+                var document = new RAGDocument
                 {
                     RagId = row["OBJ_RAGCONFIG_ID"].ToString(),
                     DocumentId = row["CGR_FILE_KEY"].ToString(),
@@ -1772,7 +1772,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                     Link = cLink.Replace("public/", "Images/")
                 };
 
-                documents.Add(returnDictionary);
+                documents.Add(document);
             }
             return documents;
         }
@@ -1834,12 +1834,12 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
                     return description;
                 }
 
-                List<DbParameter> parameterss = new List<DbParameter>()
+                List<DbParameter> parameters = new List<DbParameter>()
                 {
                    rDataManager._connector.GetDbParameter("@OBJ_100_ID", DbType.String, 50)};
-                parameterss[0].Value = description;
+                parameters[0].Value = description;
 
-                var retVal = rDataManager.GetValue("OBJ_SP_VLD_GPT_FUNCTION", parameterss)?.ToString();
+                var retVal = rDataManager.GetValue("OBJ_SP_VLD_GPT_FUNCTION", parameters)?.ToString();
                 if (string.IsNullOrEmpty(retVal))
                 {
                     return "Target description not valid";
@@ -1923,19 +1923,19 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
 
         public static string AssignTesseractPath()
         {
-            string logPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tesseract");
-            string tessDataPath = System.IO.Path.Combine(logPath, "tessdata");
+            string tesseractPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tesseract");
+            string tessDataPath = System.IO.Path.Combine(tesseractPath, "tessdata");
 
-            if (!Directory.Exists(logPath))
+            if (!Directory.Exists(tesseractPath))
             {
-                throw new DirectoryNotFoundException("Error: Tesseract data directory not found: " + logPath);
+                throw new DirectoryNotFoundException("Error: Tesseract data directory not found: " + tesseractPath);
             }
             if (!Directory.Exists(tessDataPath))
             {
                 throw new FileNotFoundException("Error: Tesseract data directory not found: " + tessDataPath);
             }
 
-            return logPath;
+            return tesseractPath;
         }
 
         public static void AddTools(BrisaVio.BrisaVio mind, ConfToken confToken, Boolean IsOffline = false)
