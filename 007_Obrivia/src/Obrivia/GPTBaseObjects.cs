@@ -74,7 +74,7 @@ namespace Obrivia
     {
         public JArray Get()
         {
-            return JArray.FromObject(this.Select(d => (JObject)d.Get()));
+            return JArray.FromObject(this.Select(d => d.Get()));
         }
         
         private JArray Get(string toolType, string settingId)
@@ -88,7 +88,7 @@ namespace Obrivia
                 // served from the tools registered in this list.
                 if (toolType != StringTable.CachedText648())
                 {
-                    return JArray.FromObject(this.Where(d => d.Type == toolType).Select(d => (JObject)d.Get()));
+                    return JArray.FromObject(this.Where(d => d.Type == toolType).Select(d => d.Get()));
                 }
 
                 //Read from Governance
@@ -128,7 +128,7 @@ namespace Obrivia
                 
                 // Every tool in result was created with Type = toolType, so this filter keeps all
                 // of them.
-                return JArray.FromObject(result.Where(d => d.Type == toolType).Select(d => (JObject)d.Get()));
+                return JArray.FromObject(result.Where(d => d.Type == toolType).Select(d => d.Get()));
 
             }
             catch (Exception ex)
@@ -177,7 +177,7 @@ namespace Obrivia
                 if (!mytoolsAPI.Any(d => !d.Required))
                     toolChoice = StringTable.CachedText664();
 
-                tools = JArray.FromObject(mytoolsAPI.Select(d => (JObject)d.Get()));
+                tools = JArray.FromObject(mytoolsAPI.Select(d => d.Get()));
             }
             else
             {
@@ -190,7 +190,7 @@ namespace Obrivia
                 var mytoolsAPI = this.Where(d => d.Type == functionType && namelist.Contains(d.Name)).ToList();
 
                 if (mytoolsAPI.Count > 0)
-                    tools.Merge(JArray.FromObject(mytoolsAPI.Select(d=> (JObject)d.Get())));
+                    tools.Merge(JArray.FromObject(mytoolsAPI.Select(d=> d.Get())));
             }
         }
     }
