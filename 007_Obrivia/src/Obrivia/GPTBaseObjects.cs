@@ -250,7 +250,7 @@ namespace Obrivia
         public static string GenerateDBPrompt(DataRowCollection tables, DataManager lDataManager, DataManager rDataManager)
         {
             //"l" general table vars
-            DataSet l_lizardTables = new DataSet();
+            DataSet tableStructure = new DataSet();
             // The local _Prompt and ExceptionTranslations hide the instance fields of the same
             // names, since this method is static.
             var _Prompt = StringTable.GetString14();
@@ -258,41 +258,41 @@ namespace Obrivia
             
 
             var tr = new Translator();
-            foreach (DataRow l_lizardTable in tables)
+            foreach (DataRow tableRow in tables)
             {
-                var parameters = new BaseCollection { { StringTable.GetString12(), l_lizardTable[StringTable.GetString12()].ToString() }, { StringTable.CachedText473(), l_lizardTable[StringTable.CachedText473()].ToString() } };
+                var parameters = new BaseCollection { { StringTable.GetString12(), tableRow[StringTable.GetString12()].ToString() }, { StringTable.CachedText473(), tableRow[StringTable.CachedText473()].ToString() } };
                 string querystring_relations = StringTable.GetString14();
 
-                if (lDataManager.ExecuteStoredResult(StringTable.CachedText500(), parameters, ref l_lizardTables, StringTable.CachedText501()))
+                if (lDataManager.ExecuteStoredResult(StringTable.CachedText500(), parameters, ref tableStructure, StringTable.CachedText501()))
                 {
-                    String _l_lizardTable = l_lizardTable[StringTable.CachedText473()].ToString();
-                    string keyCacheTable = l_lizardTable[StringTable.GetString12()].ToString() + StringTable.GetString220() + _l_lizardTable;
+                    String tableName = tableRow[StringTable.CachedText473()].ToString();
+                    string keyCacheTable = tableRow[StringTable.GetString12()].ToString() + StringTable.GetString220() + tableName;
                     if (MyCache.GetItem(keyCacheTable) == null)
                     {
-                        MyCache.AddItem(keyCacheTable, _l_lizardTable, TimeSpan.FromMinutes(30));
+                        MyCache.AddItem(keyCacheTable, tableName, TimeSpan.FromMinutes(30));
                     }
 
-                    _Prompt = _Prompt + StringTable.CachedText502() + _l_lizardTable + StringTable.CachedText503();
+                    _Prompt = _Prompt + StringTable.CachedText502() + tableName + StringTable.CachedText503();
                     // Row 0 is read before the loop, so an empty result table throws here; a
                     // marker value in the first row means the table has no fields to list.
-                    if (l_lizardTables.Tables[StringTable.CachedText501()].Rows[0][StringTable.CachedText504()].ToString() != StringTable.CachedText505())
+                    if (tableStructure.Tables[StringTable.CachedText501()].Rows[0][StringTable.CachedText504()].ToString() != StringTable.CachedText505())
                     {
-                        foreach (DataRow rel in l_lizardTables.Tables[StringTable.CachedText501()].Rows)
+                        foreach (DataRow rel in tableStructure.Tables[StringTable.CachedText501()].Rows)
                         {
                             String relName = rel[StringTable.CachedText504()].ToString();
                             try
                             {
-                                _Prompt = _Prompt + StringTable.CachedText506() + relName + StringTable.CachedText507() + GenerateDBPrompt_Type(rDataManager, _l_lizardTable, relName) + StringTable.GetString269();
+                                _Prompt = _Prompt + StringTable.CachedText506() + relName + StringTable.CachedText507() + GenerateDBPrompt_Type(rDataManager, tableName, relName) + StringTable.GetString269();
                             }
                             catch (Exception)
                             {
-                                ExceptionTranslations = ExceptionTranslations + StringTable.GetString15() + _l_lizardTable + StringTable.CachedText508() + relName + StringTable.CachedText509();
+                                ExceptionTranslations = ExceptionTranslations + StringTable.GetString15() + tableName + StringTable.CachedText508() + relName + StringTable.CachedText509();
                                 // A field whose type cannot be resolved is also left out of the
                                 // relations query and the per-field cache entry.
                                 continue;
                             }
 
-                            String keyCacheRel = l_lizardTable[StringTable.GetString12()].ToString() + StringTable.GetString220() + relName;
+                            String keyCacheRel = tableRow[StringTable.GetString12()].ToString() + StringTable.GetString220() + relName;
                             if (MyCache.GetItem(keyCacheRel) == null)
                             {
                                 MyCache.AddItem(keyCacheRel, relName, TimeSpan.FromMinutes(30));
@@ -303,7 +303,7 @@ namespace Obrivia
                         // Skipped when every field failed, so GenerateDBPrompt_Relations always
                         // receives a non-empty column list to trim.
                         if (!string.IsNullOrEmpty(querystring_relations))
-                            _Prompt = _Prompt + GenerateDBPrompt_Relations(l_lizardTable[StringTable.CachedText473()].ToString(), querystring_relations, rDataManager);
+                            _Prompt = _Prompt + GenerateDBPrompt_Relations(tableRow[StringTable.CachedText473()].ToString(), querystring_relations, rDataManager);
                     }
                 }
             }
