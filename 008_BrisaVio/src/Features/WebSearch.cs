@@ -73,7 +73,7 @@ namespace BrisaVio.Features
             if (data.ContainsKey("error"))
             {
                 result.IsError = true;
-                string error = (string)data["error"]["message"].ToString();
+                string error = data["error"]["message"].ToString();
                 // This exact provider message is matched verbatim to give the user a
                 // quota-exceeded reply; any change in its wording falls through to the raw error
                 // text.
