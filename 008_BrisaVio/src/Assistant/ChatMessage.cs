@@ -68,10 +68,10 @@ namespace BrisaVio.Assistant
 		public string GetPlainTextContent()
 		{
 			// Only content of the text type is kept, and the parts are joined with no separator.
-			List<ChatMessageContent>? nonTextContent = Content?.Where(c => c.Type == StringTable.GetString38())?.ToList();
-			if (nonTextContent == null || !nonTextContent.Any()) return string.Empty;
+			List<ChatMessageContent>? textContent = Content?.Where(c => c.Type == StringTable.GetString38())?.ToList();
+			if (textContent == null || !textContent.Any()) return string.Empty;
 
-			return string.Join(string.Empty, nonTextContent?.Select(c => c.Content)) ?? string.Empty;
+			return string.Join(string.Empty, textContent?.Select(c => c.Content)) ?? string.Empty;
 		}
 
 		/// <summary>
