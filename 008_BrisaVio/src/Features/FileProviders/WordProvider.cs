@@ -52,7 +52,7 @@ namespace BrisaVio.Features.FileProviders
 				else
 				{
 					string remainder = string.Empty;
-					string sbBuilder = string.Empty;
+					string buffer = string.Empty;
 
 					body = wordDocument.Body;
 
@@ -87,7 +87,7 @@ namespace BrisaVio.Features.FileProviders
 								// 500 a chunk closes at 1500 characters.
 								if (item.InnerText.Length >= mind.MaxTokens * 3)
 								{
-									sbBuilder += remainder;
+									buffer += remainder;
 									// A long paragraph is cut run by run. Pending short text goes
 									// first, and a chunk is emitted each time the buffer reaches
 									// the limit.
@@ -95,20 +95,20 @@ namespace BrisaVio.Features.FileProviders
 									{
 										if (element is Run run)
 										{
-											sbBuilder += run.InnerText;
+											buffer += run.InnerText;
 										}
-										if (sbBuilder.Length >= mind.MaxTokens * 3)
+										if (buffer.Length >= mind.MaxTokens * 3)
 										{
 											ragDoc = new RAGDocument
 											{
 												DocumentId = doc.DocumentId,
-												TextContent = sbBuilder,
+												TextContent = buffer,
 												Link = doc.Link,
 												RagId = doc.RagId,
 												Reference = doc.Reference,
 												Type = doc.Type,
 											};
-											sbBuilder = string.Empty;
+											buffer = string.Empty;
 
 											contents.Add(ragDoc);
 										}
@@ -119,28 +119,28 @@ namespace BrisaVio.Features.FileProviders
 									// The chained assignment also appends the paragraph to
 									// remainder. If the result stays short, the next step sets
 									// remainder to the whole buffer.
-									sbBuilder += remainder += item.InnerText;
+									buffer += remainder += item.InnerText;
 								}
 
 								// Text still under the word minimum moves into remainder so it
 								// joins the next paragraph.
-								if (sbBuilder.Split(' ').Length < minWordsPerSegment)
+								if (buffer.Split(' ').Length < minWordsPerSegment)
 								{
-									remainder = string.Concat(sbBuilder, StringTable.GetString78());
-									sbBuilder = string.Empty;
+									remainder = string.Concat(buffer, StringTable.GetString78());
+									buffer = string.Empty;
 								}
 								else
 								{
 									ragDoc = new RAGDocument
 									{
 										DocumentId = doc.DocumentId,
-										TextContent = sbBuilder,
+										TextContent = buffer,
 										Link = doc.Link,
 										RagId = doc.RagId,
 										Reference = doc.Reference,
 										Type = doc.Type,
 									};
-									sbBuilder = string.Empty;
+									buffer = string.Empty;
 									remainder = string.Empty;
 
 									contents.Add(ragDoc);
@@ -152,9 +152,9 @@ namespace BrisaVio.Features.FileProviders
 
 					// Whatever is left after the last paragraph becomes a final chunk, even if it
 					// is below the minimum.
-					if (sbBuilder.Length > 0 || remainder.Length > 0)
+					if (buffer.Length > 0 || remainder.Length > 0)
 					{
-						string finalChunk = remainder + sbBuilder;
+						string finalChunk = remainder + buffer;
 						ragDoc = new RAGDocument
 						{
 							DocumentId = doc.DocumentId,
