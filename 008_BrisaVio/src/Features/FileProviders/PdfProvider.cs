@@ -78,9 +78,7 @@ namespace BrisaVio.Features.FileProviders
 
                 // The chunk limit is measured in characters at three per token, e.g. MaxTokens 500
                 // gives chunks under 1500 characters.
-                var splitContent = GenerateDocuments(content.ToString(), (mind.MaxTokens * 3), doc);
-
-                return splitContent;
+                return GenerateDocuments(content.ToString(), (mind.MaxTokens * 3), doc);
             }
         }
 
