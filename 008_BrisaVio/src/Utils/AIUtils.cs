@@ -209,11 +209,11 @@ namespace BrisaVio.Utils
                                 // content is always emitted.
                                 if (ExtractedContent.Type != JTokenType.String || !string.IsNullOrWhiteSpace(ExtractedContent.ToString()))
                                 {
-                                    ((JArray)input).Add(new JObject(){ ["role"] = "assistant", ["content"] = ExtractedContent });
+                                    input.Add(new JObject(){ ["role"] = "assistant", ["content"] = ExtractedContent });
                                 }
                                 foreach(var tool_call in tool_calls)
                                 {
-                                    ((JArray)input).Add(new JObject() {["type"] = "function_call", ["call_id"] = tool_call.Value<string>("id"), ["name"] = tool_call["function"]?["name"], ["arguments"] = tool_call["function"]?["arguments"]?.ToString()??"{}" });
+                                    input.Add(new JObject() {["type"] = "function_call", ["call_id"] = tool_call.Value<string>("id"), ["name"] = tool_call["function"]?["name"], ["arguments"] = tool_call["function"]?["arguments"]?.ToString()??"{}" });
                                 }
                                 // Skips the generic role/content item below, because this turn has
                                 // already been emitted as function_call items.
@@ -222,10 +222,10 @@ namespace BrisaVio.Utils
                         }
                         if(role == "tool")
                         {
-                            ((JArray)input).Add(new JObject() { ["type"] = "function_call_output", ["call_id"] = msg.Value<string>("tool_call_id"), ["output"] = ExtractText(msg["content"]) });
+                            input.Add(new JObject() { ["type"] = "function_call_output", ["call_id"] = msg.Value<string>("tool_call_id"), ["output"] = ExtractText(msg["content"]) });
                         } else
                         {
-                            ((JArray)input).Add(new JObject() { ["role"] = role, ["content"] = ExtractText(msg["content"]) });
+                            input.Add(new JObject() { ["role"] = role, ["content"] = ExtractText(msg["content"]) });
                         }
                     }
                 }
