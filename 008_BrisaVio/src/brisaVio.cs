@@ -601,12 +601,10 @@ Si tienes algun problema con extraer el texto, genera una respuesta agregando el
 
             // The value 4 is passed the same way AnalyzeDocument passes it for its document
             // assistant.
-            ChatGPTAssistant assistant = new ChatGPTAssistant("DEFAULT", documentPrompt, token, model, Runtime, 4)
+            return new ChatGPTAssistant("DEFAULT", documentPrompt, token, model, Runtime, 4)
             {
                 Name = "document_assistant"
             };
-
-            return assistant;
         }
 
         /// <summary>
@@ -744,9 +742,7 @@ Si tienes algun problema con extraer el texto, genera una respuesta agregando el
 
                 mind.UseStream = retryUseStream;
 
-                string rawResult = chatMessage.GetPlainTextContent().Replace("```json", "").Replace("```", "");
-
-                return rawResult;
+                return chatMessage.GetPlainTextContent().Replace("```json", "").Replace("```", "");
             }
             catch (Exception ex)
             {

@@ -15,11 +15,10 @@ namespace BrisaVio.Utils
     {
         public static JObject GetErrorMessage(string message)
         {
-            JObject obj = new JObject()
+            return new JObject()
             {
                 { "content", message }
             };
-            return obj;
         }
 
         /// <summary>
