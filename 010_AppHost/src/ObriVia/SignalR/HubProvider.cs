@@ -63,7 +63,7 @@ namespace ObriVia.SignalR
 
             // One user can hold several connections, and each matching connection gets the event.
             // The names are lower-cased on both sides, so the match ignores case.
-            foreach (KeyValuePair<string, OnlineUser> item in (Dictionary<string, OnlineUser>)OnlineUsers)
+            foreach (KeyValuePair<string, OnlineUser> item in OnlineUsers)
             {
                 if (item.Value != null && Operators.CompareString(item.Value.Username.ToLower(), UserName.ToLower(), false) == 0)
                     objHub.Clients.Client(item.Key).SendAsync(Strings.StringDecoder.ClientEventName(), eventInfo);
@@ -82,7 +82,7 @@ namespace ObriVia.SignalR
             {
                 IHubContext<genericHub> objHub = (IHubContext<genericHub>)OBRIVIA.ServiceProvider.GetService(typeof(IHubContext<genericHub>));
 
-                foreach (KeyValuePair<string, OnlineUser> item in (Dictionary<string, OnlineUser>)OnlineUsers)
+                foreach (KeyValuePair<string, OnlineUser> item in OnlineUsers)
                 {
                     if (item.Value != null && Operators.CompareString(item.Value.Username.ToLower(), UserName.ToLower(), false) == 0)
                         objHub.Clients.Client(item.Key).SendAsync(Strings.StringDecoder.ClientEventName(), eventInfo);
@@ -96,7 +96,7 @@ namespace ObriVia.SignalR
         /// </summary>
         public static string _getUserName(string UserId)
         {
-            foreach (KeyValuePair<string, OnlineUser> item in (Dictionary<string, OnlineUser>)OnlineUsers)
+            foreach (KeyValuePair<string, OnlineUser> item in OnlineUsers)
             {
                 if (item.Value != null && Operators.CompareString(item.Value.UserId, UserId, false) == 0)
                     return item.Value.Username;
