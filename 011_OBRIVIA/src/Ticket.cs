@@ -376,11 +376,11 @@ namespace OBRIVIA
                 }
                 if (UpdatedAfter != null)
                 {
-                    DateTime Dmax = (DateTime)UpdatedAfter;
+                    DateTime tupdated = (DateTime)UpdatedAfter;
                     // As with the other dates, only the yyyy-MM-dd part of UpdatedAfter reaches
                     // the query.
-                    if (filters == "") filters += "updatedAfter=" + Dmax.ToString("yyyy-MM-dd");
-                    else filters += "&updatedAfter=" + Dmax.ToString("yyyy-MM-dd");
+                    if (filters == "") filters += "updatedAfter=" + tupdated.ToString("yyyy-MM-dd");
+                    else filters += "&updatedAfter=" + tupdated.ToString("yyyy-MM-dd");
                 }
 
                 RestClient client = new RestClient(url + "/" + companyId + "/reports?" + filters);
