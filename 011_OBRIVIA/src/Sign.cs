@@ -342,7 +342,7 @@ namespace OBRIVIA
             {
 
                 Objects.EntityObject objConfPToJalsaliaSignDoc = new Objects.EntityObject($$"""confProcess""", $$"""gEntity = '""" + SqlValue(Entity.Name) + $$"""'""", Ret.ConfToken);
-                DataTable dtOrderReq = (new Objects.EntityObject($$"""sysDOCItems""", $$"""code = '""" + SqlValue(DocId) + $$"""' AND gEntity = '""" + SqlValue(objConfPToJalsaliaSignDoc[$$"""gEntity"""].ToString()) + $$"""' AND cross = '""" + SqlValue(Entity[((objConfPToJalsaliaSignDoc[$$"""EntityIdent"""]).ToString()).ToString()].ToString()) + $$"""'""", Ret.ConfToken)).GetDataView($$"""sysDocumentsFiles""", 0, 5000, "", "", "");
+                DataTable dtOrderReq = (new Objects.EntityObject($$"""sysDOCItems""", $$"""code = '""" + SqlValue(DocId) + $$"""' AND gEntity = '""" + SqlValue(objConfPToJalsaliaSignDoc[$$"""gEntity"""].ToString()) + $$"""' AND cross = '""" + SqlValue(Entity[objConfPToJalsaliaSignDoc[$$"""EntityIdent"""].ToString()].ToString()) + $$"""'""", Ret.ConfToken)).GetDataView($$"""sysDocumentsFiles""", 0, 5000, "", "", "");
 
 
                 string docAttrFile;
