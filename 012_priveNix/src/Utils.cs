@@ -223,8 +223,7 @@ namespace priveNix
                         System.Data.DbType auxType = (System.Data.DbType)Enum.Parse(typeof(System.Data.DbType), aux.Substring(0, aux.IndexOf("|")));
                         aux = aux.Substring(aux.IndexOf("|") + 1);
                         aux = aux.Substring(aux.IndexOf("|") + 1);
-                        string auxValue = aux;
-                        sqlsentence = sqlsentence.Replace(m.Value, FormatField(auxType, auxValue));
+                        sqlsentence = sqlsentence.Replace(m.Value, FormatField(auxType, aux));
                     }
                 }
                 return sqlsentence;
@@ -399,8 +398,7 @@ namespace priveNix
                         }
                         if (aEscapeQuotes)
                         {
-                            string lAux = aValue.ToString();
-                            return (Nvarchar? "N" : "") + @"'" + lAux.Replace("'", "''") + @"'";
+                            return (Nvarchar? "N" : "") + @"'" + aValue.ToString().Replace("'", "''") + @"'";
                         }
                         else
                         {
