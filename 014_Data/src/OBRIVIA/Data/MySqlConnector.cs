@@ -310,11 +310,11 @@ namespace OBRIVIA.Data
 		{
 			try
 			{
-				var tdbmsqlp = GetDbParameter();
-				tdbmsqlp.ParameterName = paramName;
-				tdbmsqlp.DbType = paramType;
-				tdbmsqlp.Size = size;
-				return tdbmsqlp;
+				var param = GetDbParameter();
+				param.ParameterName = paramName;
+				param.DbType = paramType;
+				param.Size = size;
+				return param;
 			}
 			catch (Exception ex)
 			{
