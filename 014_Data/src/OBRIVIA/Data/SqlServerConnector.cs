@@ -60,8 +60,7 @@ namespace OBRIVIA.Data
         {
             try
             {
-                var cmd = new SqlDataAdapter(sentence, (SqlConnection)connection);
-                return cmd;
+                return new SqlDataAdapter(sentence, (SqlConnection)connection);
             }
             catch (Exception e)
             {
@@ -73,8 +72,7 @@ namespace OBRIVIA.Data
         {
             try
             {
-                var conn = new SqlConnection(connectionString);
-                return conn;
+                return new SqlConnection(connectionString);
             }
             catch (Exception e)
             {
@@ -120,7 +118,7 @@ namespace OBRIVIA.Data
             DbParameter param = this.GetDbParameter(paramName, DbType.String, 4000);
             // A null value is sent as an empty string, not DBNull, so the query compares against
             // "" rather than NULL.
-            param.Value = (object)value ?? "";
+            param.Value = value ?? "";
             return param;
         }
 
