@@ -86,9 +86,9 @@ namespace OBRIVIA.Data
         /// </summary>
         public DbType GetStandardDbType(int customParamType)
         {
-            var type = new SqlParameter();
-            type.SqlDbType = (SqlDbType)customParamType;
-            return type.DbType;
+            var param = new SqlParameter();
+            param.SqlDbType = (SqlDbType)customParamType;
+            return param.DbType;
         }
 
         public int InsertRowAndReturnIdentity(DataManager dm, string tableName, string schema, string sql)
