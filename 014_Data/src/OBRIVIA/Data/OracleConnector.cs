@@ -148,8 +148,8 @@ namespace OBRIVIA.Data
                 // The timestamp is used as the table alias, so the alias is a string of digits
                 // such as 20240101093015123. It must stay double-quoted below, because an unquoted
                 // identifier cannot start with a digit.
-                string guid = DateTime.Now.ToString("yyyyMMddhhmmssfff");
-                var strSQL = $"SELECT * FROM {dm.QuoteName(tableName, schema, "")} \"{guid}\"";
+                string tableAlias = DateTime.Now.ToString("yyyyMMddhhmmssfff");
+                var strSQL = $"SELECT * FROM {dm.QuoteName(tableName, schema, "")} \"{tableAlias}\"";
                 // buildSentence runs before the command is created so that the reader sees the
                 // final SQL text.
                 strSQL = dm.buildSentence(strSQL);
@@ -161,9 +161,9 @@ namespace OBRIVIA.Data
                     schemaTable = reader.GetSchemaTable();
                     reader.Close();
                 }
-                // Despite the variable name, this query selects virtual columns, and they are what
-                // marks a column IsComputed below.
-                string sqlIdentity =$@"SELECT SC.COLUMN_NAME as ""name"" 
+                // This query selects virtual columns, and they are what marks a column IsComputed
+                // below.
+                string sqlComputed =$@"SELECT SC.COLUMN_NAME as ""name"" 
                                     FROM ALL_TAB_COLS SC INNER JOIN ALL_TABLES ""AT"" ON SC.TABLE_NAME = AT.TABLE_NAME
                                     WHERE AT.OWNER NOT IN ('SYS','SYSTEM','ORDSYS','ORDDATA') AND 
                                     AT.TABLESPACE_NAME NOT IN ('SYSTEM','SYSAUX') AND 
@@ -174,7 +174,7 @@ namespace OBRIVIA.Data
                                     AT.TABLESPACE_NAME NOT IN ('SYSTEM','SYSAUX') AND 
                                     SC.TABLE_NAME = '{EscapeLiteral(tableName)}' and SC.OWNER = '{EscapeLiteral(schema)}' and SC.IDENTITY_COLUMN = 'YES'";
 
-                DataView viewComputed = new DataView(dm.DataTable(sqlIdentity, null));
+                DataView viewComputed = new DataView(dm.DataTable(sqlComputed, null));
                 DataView viewIdentity = new DataView(dm.DataTable(identityTable, null));
 
                 // Each flag column is added and filled only when the provider's schema table lacks
