@@ -221,7 +221,7 @@ namespace OBRIVIA.Data
                     foreach (DataRow row in schemaTable.Rows)
                     {
                         //Get NUMBER(1,0) as Boolean
-                        if (Convert.ToInt32(row["ProviderType"]) == 111 && Convert.ToInt16(row["NumericScale"]) == 0 && Convert.ToInt16(row["NumericPrecision"]) == 1)
+                        if (Convert.ToInt32(row["ProviderType"]) == (int)OracleDbType.Int16 && Convert.ToInt16(row["NumericScale"]) == 0 && Convert.ToInt16(row["NumericPrecision"]) == 1)
                         {
                             row["CustomDataType"] = Type.GetType("System.Boolean");
                         }
