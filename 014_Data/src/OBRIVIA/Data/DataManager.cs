@@ -2078,7 +2078,7 @@ public class DataManager : MarshalByRefObject, IDisposable
                 // Default table names follow DataAdapter naming. An empty set gives "Table". With
                 // 2 existing tables it gives "Table1", although the adapter may then create a
                 // table with its own name.
-                aDataTable = Convert.ToString("Table" + (tablesCount == 0 ? "" : (tablesCount - 1).ToString()));
+                aDataTable = "Table" + (tablesCount == 0 ? "" : (tablesCount - 1).ToString());
             }
             else
             {
