@@ -1118,12 +1118,12 @@ public class DataManager : MarshalByRefObject, IDisposable
                 Command.Connection.Open();
             }
 
-            int cmdSqlSentence;
+            int rowsAffected;
             try
             {
                 EnsureSafeOpenConnection(Command.Connection, Command.Transaction);
 
-                cmdSqlSentence = Command.ExecuteNonQuery();
+                rowsAffected = Command.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -1136,7 +1136,7 @@ public class DataManager : MarshalByRefObject, IDisposable
                 EnsureSafeCloseConnection(Command.Connection, Command.Transaction);
             }
 
-            return cmdSqlSentence;
+            return rowsAffected;
         }
         catch (Exception e)
         {
@@ -1221,12 +1221,12 @@ public class DataManager : MarshalByRefObject, IDisposable
                 Command.Connection.Open();
             }
 
-            int cmdSqlSentence;
+            int rowsAffected;
             try
             {
                 EnsureSafeOpenConnection(Command.Connection, Command.Transaction);
 
-                cmdSqlSentence = Command.ExecuteNonQuery();
+                rowsAffected = Command.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -1237,7 +1237,7 @@ public class DataManager : MarshalByRefObject, IDisposable
                 EnsureSafeCloseConnection(Command.Connection, Command.Transaction);
             }
 
-            return cmdSqlSentence;
+            return rowsAffected;
         }
         catch (Exception e)
         {
@@ -2222,7 +2222,7 @@ public class DataManager : MarshalByRefObject, IDisposable
                     {
                         // Substring(1, ...) drops the token's first character before the first
                         // '|'. A token with fewer than three '|' throws, and the error is wrapped.
-                        var prmPosition = _connector.ParameterNamePrefix + encodedParam.Substring(1, encodedParam.IndexOf("|") - 1);
+                        var paramName = _connector.ParameterNamePrefix + encodedParam.Substring(1, encodedParam.IndexOf("|") - 1);
                         encodedParam = encodedParam.Substring(encodedParam.IndexOf("|") + 1);
                         var dataType = (DbType)Convert.ToInt32(encodedParam.Substring(0, encodedParam.IndexOf("|")));
                         encodedParam = encodedParam.Substring(encodedParam.IndexOf("|") + 1);
@@ -2230,14 +2230,14 @@ public class DataManager : MarshalByRefObject, IDisposable
                         encodedParam = encodedParam.Substring(encodedParam.IndexOf("|") + 1);
                         string value = encodedParam;
 
-                        var aP = _connector.GetDbParameter(prmPosition, dataType, Convert.ToInt32(length));
+                        var aP = _connector.GetDbParameter(paramName, dataType, Convert.ToInt32(length));
                         aP.Value = ConvertValue(value, aP.DbType);
                         Params.Add(aP);
 
                         // Replace affects every occurrence of the same token text. Identical
                         // tokens therefore share one parameter name, but a parameter is added once
                         // per match, which gives duplicate names.
-                        SQLSentence = SQLSentence.Replace(match.Value, prmPosition);
+                        SQLSentence = SQLSentence.Replace(match.Value, paramName);
 
                     }
                 }
@@ -2500,9 +2500,9 @@ public class DataManager : MarshalByRefObject, IDisposable
                 {
                     foreach (object msSQl in this.PostSQLInstructions)
                     {
-                        var PreCommand = _connector.GetDbCommand(msSQl.ToString(), Command.Connection);
-                        PreCommand.Transaction = Command.Transaction;
-                        PreCommand.ExecuteNonQuery();
+                        var PostCommand = _connector.GetDbCommand(msSQl.ToString(), Command.Connection);
+                        PostCommand.Transaction = Command.Transaction;
+                        PostCommand.ExecuteNonQuery();
                     }
                 }
             }
@@ -2808,13 +2808,13 @@ public class DataManager : MarshalByRefObject, IDisposable
     /// Setup statements run on the connection that raised the event, before any command the caller
     /// issues.
     /// </summary>
-    private void OnStateChange(object SqlSentenceConnection, StateChangeEventArgs args)
+    private void OnStateChange(object sender, StateChangeEventArgs args)
     {
         if (_SQLInstructions != null && args.OriginalState == ConnectionState.Closed && args.CurrentState == ConnectionState.Open)
         {
             for (int i = 0; i <= _SQLInstructions.Count - 1; i++)
             {
-                var Command = _connector.GetDbCommand(_SQLInstructions[i].ToString(), (DbConnection)SqlSentenceConnection);
+                var Command = _connector.GetDbCommand(_SQLInstructions[i].ToString(), (DbConnection)sender);
                 Command.ExecuteNonQuery();
                 Command.Dispose();
             }
@@ -3026,9 +3026,9 @@ public class DataManager : MarshalByRefObject, IDisposable
                 }
             }
         }
-        catch (Exception exception3)
+        catch (Exception exception)
         {
-            throw exception3;
+            throw exception;
         }
         if (ex != null)
         {
