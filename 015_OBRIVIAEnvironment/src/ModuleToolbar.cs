@@ -59,7 +59,7 @@ namespace OBRIVIA.Environment
                         wToolButton.Text = wTranslator.Translate(row["Text"].ToString(),eTranslation_Areas.Mods);
                         wToolButton.ToolTip = wTranslator.Translate(row["Tooltip"].ToString(), eTranslation_Areas.Mods);
                         wToolButton.TypeId = row["TypeId"].ToString();
-                        wToolButton.HideText =(bool) Util.ConvertToBoolean(row["HideText"]);
+                        wToolButton.HideText = Util.ConvertToBoolean(row["HideText"]);
                         wToolButton.CssClass = row["CssClass"].ToString();
                         wToolButton.SQlSentence = row["SQlSentence"].ToString();
                         wToolButton.ProcessName = row["ProcessName"].ToString();
@@ -73,7 +73,7 @@ namespace OBRIVIA.Environment
                         wToolButton.ImagePath = row["ImagePath"].ToString();
                         wToolButton.ReportHasParams = Util.ConvertToBoolean(row["ReportHasParams"]);
                         if (row.Table.Columns.Contains("ExcludeHist"))
-                            wToolButton.ExcludeHist = (bool)Util.ConvertToBoolean(row["ExcludeHist"]);
+                            wToolButton.ExcludeHist = Util.ConvertToBoolean(row["ExcludeHist"]);
                         if (row.Table.Columns.Contains("SQLEnabledDescrip"))
                             wToolButton.SQLEnabledDescrip = row["SQLEnabledDescrip"].ToString();
                         if (row.Table.Columns.Contains("SQLEnabled"))
