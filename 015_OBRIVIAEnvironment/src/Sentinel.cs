@@ -60,9 +60,9 @@ namespace OBRIVIA.Environment
 
         public static void logBlackListErrors(string ActionName, IDictionary<string, object> ActionParameters, eErrorSeverity Severity, string UserName, string UserId, string MoreInfo)
         { 
-            // The blacklist path bypasses the SentinelLevel check and always reaches logError. The
-            // all-ones cast sets an ActionType that is no specific CRUD action.
-            logError(new Exception("Malicious request detected"), Severity, eErrorLevel.Blacklist, ActionName, ActionParameters, "", "", "", UserName, UserId, unchecked((eDBAction)0xFFFFFFFF), "666", MoreInfo);
+            // The blacklist path bypasses the SentinelLevel check and always reaches logError.
+            // ActionType OTHER is no specific CRUD action.
+            logError(new Exception("Malicious request detected"), Severity, eErrorLevel.Blacklist, ActionName, ActionParameters, "", "", "", UserName, UserId, eDBAction.OTHER, "666", MoreInfo);
         }
         
         /// <summary>
@@ -155,7 +155,7 @@ namespace OBRIVIA.Environment
                     if (UserName == null) { UserName = ""; }
                     if (UserId == null) { UserId = ""; }
                     
-                    logError(exc, Severity, eErrorLevel.ProcessExecution, ProcessName, ProcessParams, ObjectName, ObjectWhere, ConnStringId, UserName, UserId, unchecked((eDBAction)0xFFFFFFFF), "", MoreInfo);
+                    logError(exc, Severity, eErrorLevel.ProcessExecution, ProcessName, ProcessParams, ObjectName, ObjectWhere, ConnStringId, UserName, UserId, eDBAction.OTHER, "", MoreInfo);
                 }
             }
             catch (Exception)
@@ -184,7 +184,7 @@ namespace OBRIVIA.Environment
                 // data-access or the process flag is on.
                 if (Util.ConvertToBoolean(Util.SentinelLevel & 5))
                 {
-                    logError(exc, Severity, eErrorLevel.WebController, ProcessName, null, ObjectName, ObjectWhere, ConnStringId, UserName, UserId, unchecked((eDBAction)0xFFFFFFFF), "", MoreInfo);
+                    logError(exc, Severity, eErrorLevel.WebController, ProcessName, null, ObjectName, ObjectWhere, ConnStringId, UserName, UserId, eDBAction.OTHER, "", MoreInfo);
                 }
             }
             catch (Exception e)
