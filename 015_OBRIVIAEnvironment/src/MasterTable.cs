@@ -30,8 +30,7 @@ namespace OBRIVIA.Environment
                 {
                     _loadSchema();
                 }
-                MasterTableSettings ret = new MasterTableSettings(_TableName, _TableFields, _UserSecurity);
-                return ret;
+                return new MasterTableSettings(_TableName, _TableFields, _UserSecurity);
             }
         }
         public MasterTableFields GetSchema
