@@ -441,12 +441,12 @@ namespace OBRIVIA.Environment
             DM.Close();
             return ret.ToString();
         }
-        private string _buildUpdateFields(MasterTableProperties keys)
+        private string _buildUpdateFields(MasterTableProperties values)
         {
             System.Text.StringBuilder ret = new StringBuilder();
             MasterTableField mfd;
             DataManager DM = new DataManager(_ConnStringId);
-            foreach (MasterTableProperty prop in keys.Values)
+            foreach (MasterTableProperty prop in values.Values)
             {
                 mfd = TableFields[prop.name];
                 if (mfd.ReadOnly == false)
@@ -461,13 +461,13 @@ namespace OBRIVIA.Environment
             DM.Close();
             return ret.ToString();
         }
-        private string _buildInsertSentence(MasterTableProperties keys)
+        private string _buildInsertSentence(MasterTableProperties values)
         {
             StringBuilder sqlFields = new StringBuilder();
             StringBuilder sqlValues = new StringBuilder();
             MasterTableField mfd;
             DataManager DM = new DataManager(_ConnStringId);
-            foreach (MasterTableProperty prop in keys.Values)
+            foreach (MasterTableProperty prop in values.Values)
             {
                 if (prop.Value != null)
                 {
