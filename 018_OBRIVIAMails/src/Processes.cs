@@ -552,11 +552,11 @@ namespace OBRIVIA.Mails {
                 Caching.MyCache.Clear();
                 Caching.MySession.Clear();
 
-                if (((object)ea["AuthTypeId"]).ToString() == "basic")
+                if (ea["AuthTypeId"].ToString() == "basic")
                 {
                     // For basic accounts success depends on reading unread mail; if that test
                     // fails, Ret.Success is left as the test set it.
-                    if (Reception.TestGetUnreadMails(null, ((object)ea["MailAccountId"]).ToString(), ref Ret))
+                    if (Reception.TestGetUnreadMails(null, ea["MailAccountId"].ToString(), ref Ret))
                     {
                         Ret.Success = true;
                         // Reinitialises every mail list element on the page so it reloads with the
@@ -567,7 +567,7 @@ namespace OBRIVIA.Mails {
                 else
                 {
                     // OAuth accounts return the sign-in or refresh result from getAuthMail.
-                    authMail = getAuthMail(((object)ea["MailAccountId"]).ToString(), Ret.ConfToken.UserSecurity.UserId);
+                    authMail = getAuthMail(ea["MailAccountId"].ToString(), Ret.ConfToken.UserSecurity.UserId);
                     Ret.JSCode = authMail.AuthJSCode;
                     Ret.Success = authMail.AuthSuccess;
                 }
