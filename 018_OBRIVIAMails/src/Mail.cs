@@ -554,10 +554,10 @@ namespace OBRIVIA.Mails
                 object Template = DM.GetValue(string.Format("select isnull(subject,'') as subject from Mails_Templates where name='{0}'", TemplateName?.Replace("'", "''")));
                 // ISNULL turns a null subject into '', and a missing template row makes Template
                 // null, which becomes '' here so the caller's subject is kept.
-                string body = Convert.ToString(Template);
-                if (!Util.IsBlank(body))
+                string templateSubject = Convert.ToString(Template);
+                if (!Util.IsBlank(templateSubject))
                 {
-                    return body;
+                    return templateSubject;
                 }
                 else
                     return subject;
