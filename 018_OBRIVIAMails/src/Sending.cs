@@ -98,8 +98,8 @@ namespace OBRIVIA.Mails
                     smtp.LoginOAUTH2(EmailAccount.UserName, token);
                 };
 
-                var sendResutl = smtp.SendMessage(email);
-                if (sendResutl.Status == SendMessageStatus.Success && Mode == "bd")
+                var sendResult = smtp.SendMessage(email);
+                if (sendResult.Status == SendMessageStatus.Success && Mode == "bd")
                 {
                     var sendFolder = dm.GetValue($"Select Mails_Folders.FolderId as Cuenta From Mails_Folders_Accounts INNER JOIN Mails_Folders ON Mails_Folders_Accounts.FolderId = Mails_Folders.FolderId where MailAccountId='{EscapeSql(EmailAccount.MailAccountId)}' and IsSent=1");
 
@@ -216,8 +216,8 @@ namespace OBRIVIA.Mails
                     smtp.LoginOAUTH2(EmailAccount.UserName, token);
                 };
 
-                var sendResutl = smtp.SendMessage(email);
-                if (sendResutl.Status == SendMessageStatus.Success && Mode == "bd")
+                var sendResult = smtp.SendMessage(email);
+                if (sendResult.Status == SendMessageStatus.Success && Mode == "bd")
                 {
                     var sendFolder = dm.GetValue($"Select Mails_Folders.FolderId as Cuenta From Mails_Folders_Accounts INNER JOIN Mails_Folders ON Mails_Folders_Accounts.FolderId = Mails_Folders.FolderId where MailAccountId='{EscapeSql(EmailAccount.MailAccountId)}' and IsSent=1");
                     var messageGuid = Guid.NewGuid().ToString();
@@ -333,8 +333,8 @@ namespace OBRIVIA.Mails
                     smtp.LoginOAUTH2(EmailAccount.UserName, token);
                 };
 
-                var sendResutl = smtp.SendMessage(email);
-                if (sendResutl.Status == SendMessageStatus.Success && Mode == "bd")
+                var sendResult = smtp.SendMessage(email);
+                if (sendResult.Status == SendMessageStatus.Success && Mode == "bd")
                 {
                     var sendFolder = dm.GetValue($"Select Mails_Folders.FolderId as Cuenta From Mails_Folders_Accounts INNER JOIN Mails_Folders ON Mails_Folders_Accounts.FolderId = Mails_Folders.FolderId where MailAccountId='{EscapeSql(EmailAccount.MailAccountId)}' and IsSent=1");
                     var messageGuid = Guid.NewGuid().ToString();
@@ -643,8 +643,8 @@ namespace OBRIVIA.Mails
                     smtp.LoginOAUTH2(EmailAccount.UserName, token);
                 };
 
-                var sendResutl = smtp.SendMessage(email);
-                if (sendResutl.Status == SendMessageStatus.Success && Mode == "bd")
+                var sendResult = smtp.SendMessage(email);
+                if (sendResult.Status == SendMessageStatus.Success && Mode == "bd")
                 {
                     var sendFolder = dm.GetValue($"Select Mails_Folders.FolderId as Cuenta From Mails_Folders_Accounts INNER JOIN Mails_Folders ON Mails_Folders_Accounts.FolderId = Mails_Folders.FolderId where MailAccountId='{EscapeSql(EmailAccount.MailAccountId)}' and IsSent=1");
                     var messageGuid = Guid.NewGuid().ToString();
