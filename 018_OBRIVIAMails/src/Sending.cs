@@ -561,8 +561,8 @@ namespace OBRIVIA.Mails
                 builder.From.Add(new Limilabs.Mail.Headers.MailBox(EmailAccount.Account, EmailAccount.VisibleName));
                 if (Attachs)
                 {
-                    string selectFolID = $"Select FileName,FilePath from Mails_Attachments where MessageId='{EscapeSql(MessageId)}'";
-                    foreach (DataRow mail in dm.DataTable(string.Format(selectFolID)).Rows)
+                    string selectAttachments = $"Select FileName,FilePath from Mails_Attachments where MessageId='{EscapeSql(MessageId)}'";
+                    foreach (DataRow mail in dm.DataTable(string.Format(selectAttachments)).Rows)
                     {
                         builder.AddAttachment(File.ReadAllBytes(mail["FilePath"].ToString())).FileName = mail["FileName"].ToString();
                     }
