@@ -364,14 +364,14 @@ namespace OBRIVIA.Objects.Settings
                             // as empty strings.
                             if (!Util.IsBlank(PR["minValue"]))
                             {
-                                P._minValue = (string)(PR["minValue"].ToString());
+                                P._minValue = PR["minValue"].ToString();
                             }
 
                             P._minValueMessage = t.Translate(PR["minValueMessage"].ToString(), eTranslation_Areas.ProcessParams);
 
                             if (!Util.IsBlank(PR["maxValue"]))
                             {
-                                P._maxValue = (string)(PR["maxValue"].ToString());
+                                P._maxValue = PR["maxValue"].ToString();
                             }
 
                             P._maxValueMessage = t.Translate(PR["maxValueMessage"].ToString(), eTranslation_Areas.ProcessParams);
@@ -447,7 +447,7 @@ namespace OBRIVIA.Objects.Settings
 
                             if (PR.Table.Columns.Contains("ExtensionId") && !Util.IsBlank(PR["ExtensionId"]))
                             {
-                                P._ExtensionId = (string)(PR["ExtensionId"].ToString());
+                                P._ExtensionId = PR["ExtensionId"].ToString();
                             }
 
 
