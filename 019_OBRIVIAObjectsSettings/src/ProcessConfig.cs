@@ -655,7 +655,6 @@ namespace OBRIVIA.Objects.Settings
         /// </summary>
         private System.Type _getTypeFromControl(string ControlType)
         {
-            System.Type _getTypeFromControlRet = default(System.Type);
             var tReturn = typeof(string);
 
             switch (ControlType.ToLower())
@@ -683,8 +682,7 @@ namespace OBRIVIA.Objects.Settings
                     break;
             }
 
-            _getTypeFromControlRet = tReturn;
-            return _getTypeFromControlRet;
+            return tReturn;
         }
     }
 }
