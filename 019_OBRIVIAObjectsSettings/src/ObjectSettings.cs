@@ -1206,7 +1206,7 @@ namespace OBRIVIA.Objects.Settings
                     prop._DataTypeSQL = (SqlDbType)fs.DataTypeSQL;
                     prop._ControlType = _SetDefaultControlType(fs);
                     prop._Label = fs.FieldName;
-                    prop._MaxNumOfChars = Convert.ToInt32(fs.FieldType.Name == "String" ? fs.Length : 0);
+                    prop._MaxNumOfChars = fs.FieldType.Name == "String" ? fs.Length : 0;
                     // IgnoreDBRequired clears the required flag set from nullability. Identity
                     // columns are never made required here, because the database generates them.
                     if (IgnoreDBRequired)
@@ -1344,7 +1344,7 @@ namespace OBRIVIA.Objects.Settings
                         }
                         else
                         {
-                            p._IsRequired = Convert.ToBoolean(Convert.ToBoolean(dr["IsRequired"]) || p._IsRequired);
+                            p._IsRequired = Convert.ToBoolean(dr["IsRequired"]) || p._IsRequired;
                         }
                         p._IsRequiredMessage = dr["IsRequiredMessage"].ToString();
                         if (!Util.IsBlank(dr["minValue"]))
@@ -2241,9 +2241,9 @@ namespace OBRIVIA.Objects.Settings
                         opr.Order = Convert.ToInt32(dr["Order"]);
                         opr.SQLEnabled = dr["SQLEnabled"].ToString();
                         opr.SQLEnabledDescrip = dr["SQLEnabledDescrip"].ToString();
-                        opr.EnabledProperty = ds.Tables["Process"].Columns.Contains("EnabledProperty") ? dr["EnabledProperty"].ToString() : "".ToString() ;
-                        opr._EnabledValues = ds.Tables["Process"].Columns.Contains("EnabledValues") ? dr["EnabledValues"].ToString() : "".ToString();
-                        opr._DisabledValues = ds.Tables["Process"].Columns.Contains("DisabledValues") ? dr["DisabledValues"].ToString() : "".ToString();
+                        opr.EnabledProperty = ds.Tables["Process"].Columns.Contains("EnabledProperty") ? dr["EnabledProperty"].ToString() : "" ;
+                        opr._EnabledValues = ds.Tables["Process"].Columns.Contains("EnabledValues") ? dr["EnabledValues"].ToString() : "";
+                        opr._DisabledValues = ds.Tables["Process"].Columns.Contains("DisabledValues") ? dr["DisabledValues"].ToString() : "";
                         opr.AdminOnly = Util.ConvertToBoolean(dr["AdminOnly"]);
                         opr.TypeId = (eProcessType)(dr["TypeId"]);
                         opr.ConfirmText = dr["ConfirmText"].ToString();
@@ -2252,13 +2252,13 @@ namespace OBRIVIA.Objects.Settings
                         opr.IconClass = dr["IconCSSClass"].ToString();
                         opr.IconPath = dr["IconImagePath"].ToString();
                         opr.MenuText = dr["MenuText"].ToString();
-                        opr.MenuDisabled = (ds.Tables["Process"].Columns.Contains("MenuDisabled") ? dr["MenuDisabled"].ToString() : "False").ToString();
-                        opr.ParentMenuId = Convert.ToString(Util.IsBlank(dr["ParentMenuId"]) ? "" : dr["ParentMenuId"].ToString());
-                        opr.ParentIconClass = Convert.ToString(Util.IsBlank(dr["ParentIconCSSClass"]) ? "" : dr["ParentIconCSSClass"].ToString());
-                        opr.ParentIconPath = Convert.ToString(Util.IsBlank(dr["ParentIconImagePath"]) ? "" : dr["ParentIconImagePath"].ToString());
-                        opr.ParentMenuText = Convert.ToString(Util.IsBlank(dr["ParentMenuText"]) ? "" : dr["ParentMenuText"].ToString());
+                        opr.MenuDisabled = (ds.Tables["Process"].Columns.Contains("MenuDisabled") ? dr["MenuDisabled"].ToString() : "False");
+                        opr.ParentMenuId = Util.IsBlank(dr["ParentMenuId"]) ? "" : dr["ParentMenuId"].ToString();
+                        opr.ParentIconClass = Util.IsBlank(dr["ParentIconCSSClass"]) ? "" : dr["ParentIconCSSClass"].ToString();
+                        opr.ParentIconPath = Util.IsBlank(dr["ParentIconImagePath"]) ? "" : dr["ParentIconImagePath"].ToString();
+                        opr.ParentMenuText = Util.IsBlank(dr["ParentMenuText"]) ? "" : dr["ParentMenuText"].ToString();
                         opr.BagOnly = ds.Tables["Process"].Columns.Contains("BagOnly") ? Util.ConvertToBoolean(dr["BagOnly"]) : false;
-                        opr.Defaults = (ds.Tables["Process"].Columns.Contains("Defaults") ? Convert.ToString(dr["Defaults"].ToString()) : "");
+                        opr.Defaults = (ds.Tables["Process"].Columns.Contains("Defaults") ? dr["Defaults"].ToString() : "");
                         opr.ClearSelectionBag = (ds.Tables["Process"].Columns.Contains("ClearSelectionBag") ? Util.ConvertToBoolean(dr["ClearSelectionBag"]) : false);
                         opr.IconMenuClass = (ds.Tables["Process"].Columns.Contains("IconMenuClass") ? dr["IconMenuClass"].ToString() : "");
                         opr.TextMenuClass = (ds.Tables["Process"].Columns.Contains("TextMenuClass") ? dr["TextMenuClass"].ToString() : "");
@@ -2302,11 +2302,11 @@ namespace OBRIVIA.Objects.Settings
                         repr.ReportDescrip = dr["ReportDescrip"].ToString();
                         repr.ReportTypeId = dr["TypeId"].ToString();
                         repr.SqlEnabled = dr["SqlEnabled"].ToString();
-                        repr.SQLEnabledDescrip = dtb.Columns.Contains("SqlEnabledDescrip") ? dr["SqlEnabledDescrip"].ToString() : "".ToString();
+                        repr.SQLEnabledDescrip = dtb.Columns.Contains("SqlEnabledDescrip") ? dr["SqlEnabledDescrip"].ToString() : "";
                         repr.MaxRows = (dtb.Columns.Contains("MaxRows") ? Convert.ToInt32(dr["MaxRows"]) : 0);
-                        repr.EnabledProperty = dtb.Columns.Contains("EnabledProperty") ? dr["EnabledProperty"].ToString() : "".ToString();
-                        repr._EnabledValues = dtb.Columns.Contains("EnabledValues") ? dr["EnabledValues"].ToString() : "".ToString();
-                        repr._DisabledValues = dtb.Columns.Contains("DisabledValues") ? dr["DisabledValues"].ToString() : "".ToString();
+                        repr.EnabledProperty = dtb.Columns.Contains("EnabledProperty") ? dr["EnabledProperty"].ToString() : "";
+                        repr._EnabledValues = dtb.Columns.Contains("EnabledValues") ? dr["EnabledValues"].ToString() : "";
+                        repr._DisabledValues = dtb.Columns.Contains("DisabledValues") ? dr["DisabledValues"].ToString() : "";
                         repr.ParamCount = Convert.ToInt32(dr["ParamCount"]);
                         repr.Order = Convert.ToInt32(dr["Order"]);
                         repr.IconClass = dr["CSSClass"].ToString();
@@ -2442,7 +2442,7 @@ namespace OBRIVIA.Objects.Settings
                 // A table other than the main one is multi-table mode: the main table's key
                 // columns that also exist in that table are put first, and the tracking columns
                 // are added when present.
-                bool ismultitable = Util.ConvertToBoolean(aTable != _TableName);
+                bool ismultitable = aTable != _TableName;
 
                 var ConnMain = new OBRIVIA.Data.DataManager(ConnStringId);
                 var dtmCols = ConnMain.DataTable(SqlResources.getColumnsTable(ConnMain.Type, aTable, Schema));
