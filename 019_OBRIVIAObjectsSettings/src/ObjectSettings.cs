@@ -2106,8 +2106,7 @@ namespace OBRIVIA.Objects.Settings
                             0, 0);
                         if (dtSchema.Columns.Contains("CustomDataType"))
                         {
-                            Type tipo = _loadType(aRow["CustomDataType"]);
-                            aField.CustomFieldType = tipo;
+                            aField.CustomFieldType = _loadType(aRow["CustomDataType"]);
                         }
                         // Duplicate column names are skipped, and any exception from the add is
                         // swallowed so a single field cannot stop the load.
@@ -2194,8 +2193,7 @@ namespace OBRIVIA.Objects.Settings
                                 0, 0);
                             if (dtSchema.Columns.Contains("CustomDataType"))
                             {
-                                Type tipo = _loadType(aRow["CustomDataType"]);
-                                aField.CustomFieldType = tipo;
+                                aField.CustomFieldType = _loadType(aRow["CustomDataType"]);
                             }
                             //Esto es necesario por efectividad
                             //Si es un colección de más de una tabla, entonces puede ser
