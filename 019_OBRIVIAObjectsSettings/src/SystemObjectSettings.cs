@@ -544,11 +544,11 @@ namespace OBRIVIA.Objects.Settings
 
                     foreach (DataRow drMap in dsResult.Tables["WebAPI_Relations"].Rows)
                     {
-                        ObjectWebAPIRelationsSettings vAdditionalTable = new ObjectWebAPIRelationsSettings();
-                        vAdditionalTable._ObjectName = drMap["ObjectName"].ToString();
-                        vAdditionalTable._ChildObject = drMap["ChildObject"].ToString();
-                        vAdditionalTable._CanInsert = Util.ConvertToBoolean(drMap["CanInsert"]);
-                        this._Collection[drMap["ObjectName"].ToString()]._WebAPI_Relations.Add(vAdditionalTable);
+                        ObjectWebAPIRelationsSettings vWebAPIRelation = new ObjectWebAPIRelationsSettings();
+                        vWebAPIRelation._ObjectName = drMap["ObjectName"].ToString();
+                        vWebAPIRelation._ChildObject = drMap["ChildObject"].ToString();
+                        vWebAPIRelation._CanInsert = Util.ConvertToBoolean(drMap["CanInsert"]);
+                        this._Collection[drMap["ObjectName"].ToString()]._WebAPI_Relations.Add(vWebAPIRelation);
                     }
                 }
                 else
