@@ -150,10 +150,10 @@ namespace OBRIVIA.Filtering
                     int tmpSize = 200;
                     // Token delimiters are removed from the user value so it cannot close its own
                     // parameter token and open another inside the generated SQL.
-                    string ConditionValue = ParamTokenValue(((object)filterHelper.Value).ToString());
+                    string ConditionValue = ParamTokenValue(filterHelper.Value.ToString());
                     // Combos and guid properties keep the String type and size 200. Other
                     // properties take the configured SQL type and length.
-                    if (!(bool)isCombo  && !cnfProperty.DataType.ToLower().Contains("guid"))
+                    if (!isCombo  && !cnfProperty.DataType.ToLower().Contains("guid"))
                     {
                         tmpDbType = (DbType)cnfProperty.DataTypeSQL;
                         if (cnfProperty.MaxNumOfChars > 0)
@@ -869,7 +869,7 @@ namespace OBRIVIA.Filtering
             {
                 // Every other additional table is joined to the given table. It uses KeyMap
                 // "a=b|c=d" pairs when set, otherwise the same key name on both sides.
-                if ((addTable.TableName as string) != (ParentTableName as string))
+                if (addTable.TableName != ParentTableName)
                 {
                     System.Text.StringBuilder localConds = new System.Text.StringBuilder();
                     if (Util.IsBlank(addTable.KeyMap))
