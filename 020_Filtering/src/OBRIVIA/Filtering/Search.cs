@@ -33,8 +33,8 @@ namespace OBRIVIA.Filtering
                 string k_where = "";
                 System.Text.StringBuilder txtJoins = new System.Text.StringBuilder();
                 System.Text.StringBuilder txtWhere = new System.Text.StringBuilder();
-                string _A = "FlxTblFilter";
-                string _C = "FlxCmb";
+                string filterTableAlias = "FlxTblFilter";
+                string comboAliasPrefix = "FlxCmb";
                 ObjectSettings cnf = Web.GlobalVars.ConfToken.ObjectsConfiguration[ObjectName];
                 DataManager dm = new DataManager(cnf.ConnStringId);
                 // Each parameter is written as a text token: "{~" plus the prefix and "Param",
@@ -91,7 +91,7 @@ namespace OBRIVIA.Filtering
                                     // table name.
                                     if (cnfCurr.ObjectName.ToLower() == ObjectName.ToLower())
                                     {
-                                        localConds.Append(" " + dm.QuoteName(_A, cond.Split('=')[0]).Trim() + "=" + dm.QuoteName(cnfRelated.TableName, cond.Split('=')[1].Trim(), cnfRelated.Schema, cnfRelated.ConnStringId));
+                                        localConds.Append(" " + dm.QuoteName(filterTableAlias, cond.Split('=')[0]).Trim() + "=" + dm.QuoteName(cnfRelated.TableName, cond.Split('=')[1].Trim(), cnfRelated.Schema, cnfRelated.ConnStringId));
                                     }
                                     else
                                     {
@@ -113,7 +113,7 @@ namespace OBRIVIA.Filtering
                     // FlxTblFilter alias, which matches the correlated outer table.
                     if (Web.GlobalVars.ConfToken.ObjectsConfiguration[filterHelper.ObjectName].AreParents(ObjectName) && cnfProperty.TableName == Web.GlobalVars.ConfToken.ObjectsConfiguration[filterHelper.ObjectName].TableName)
                     {
-                        tableName = _A;
+                        tableName = filterTableAlias;
                     }
                     if ((cnfProperty.ControlType == "combo" || cnfProperty.ControlType == "dbcombo" ) )
                     {
@@ -125,7 +125,7 @@ namespace OBRIVIA.Filtering
                             // Each lookup join gets its own alias (FlxCmb1, FlxCmb2, ...), so
                             // several combo filters do not clash. The filter then compares against
                             // the display field.
-                            tableName = _C + FlxCmbNum;
+                            tableName = comboAliasPrefix + FlxCmbNum;
                             valueField = cnfProperty.SQLDisplayField;
                             txtJoins.Append(string.Format(" LEFT JOIN ({0}) {1} ON " + dm.OpenQuote + "{1}" + dm.CloseQuote + "." + dm.OpenQuote + "{2}" + dm.CloseQuote + "= {3} ",
                                 SQLUtilities.RemoveOrderBy(cnfProperty._SQlSentence), tableName, cnfProperty.SQLValueField, dm.QuoteName(cnfProperty.TableName, cnfProperty.Name, Web.GlobalVars.ConfToken.ObjectsConfiguration[cnfProperty.ObjectName].Schema, cnfProperty.ConnStringId)));
@@ -334,13 +334,13 @@ namespace OBRIVIA.Filtering
                     {
                         ColsWhere.Append(" AND ");
                     }
-                    ColsWhere.Append(string.Format(" " + dm.OpenQuote + "{0}" + dm.CloseQuote + "." + dm.OpenQuote + "{1}" + dm.CloseQuote  + " = " + dm.OpenQuote + "{2}" + dm.CloseQuote + "." + dm.OpenQuote + "{1}" + dm.CloseQuote + " ", fld.TableName, fld.FieldName, _A) + System.Environment.NewLine);
+                    ColsWhere.Append(string.Format(" " + dm.OpenQuote + "{0}" + dm.CloseQuote + "." + dm.OpenQuote + "{1}" + dm.CloseQuote  + " = " + dm.OpenQuote + "{2}" + dm.CloseQuote + "." + dm.OpenQuote + "{1}" + dm.CloseQuote + " ", fld.TableName, fld.FieldName, filterTableAlias) + System.Environment.NewLine);
                 }
 
                 //Build final query
                 k_where += "( EXISTS (" + System.Environment.NewLine;
-                k_where += string.Format(" SELECT 1 FROM {0} {1} ", dm.QuoteName(cnf.TableName, cnf.Schema, ""), dm.QuoteName(_A)) + System.Environment.NewLine;
-                k_where += getAditionalJoins(_A, cnf, dm);
+                k_where += string.Format(" SELECT 1 FROM {0} {1} ", dm.QuoteName(cnf.TableName, cnf.Schema, ""), dm.QuoteName(filterTableAlias)) + System.Environment.NewLine;
+                k_where += getAditionalJoins(filterTableAlias, cnf, dm);
                 k_where += txtJoins.ToString() + System.Environment.NewLine;
                 k_where += " WHERE (" + txtWhere.ToString() + ")" + System.Environment.NewLine;
                 k_where += " AND " + ColsWhere.ToString() + System.Environment.NewLine;
@@ -650,8 +650,8 @@ namespace OBRIVIA.Filtering
                 string k_where = "";
                 System.Text.StringBuilder txtJoins = new System.Text.StringBuilder();
                 System.Text.StringBuilder txtWhere = new System.Text.StringBuilder();
-                string _A = "FlxTblFilter";
-                string _C = "FlxCmb";
+                string filterTableAlias = "FlxTblFilter";
+                string comboAliasPrefix = "FlxCmb";
                 ObjectSettings cnf = Web.GlobalVars.ConfToken.ObjectsConfiguration[ObjectName];
                 DataManager dm = new DataManager(cnf.ConnStringId);
                 System.Collections.ArrayList AddedObjects = new System.Collections.ArrayList();
@@ -690,7 +690,7 @@ namespace OBRIVIA.Filtering
                                     string tableLeftH = cnfCurr.TableName;
                                     if (cnfCurr.ObjectName.ToLower() == ObjectName.ToLower())
                                     {
-                                        tableLeftH = dm.QuoteName(_A, cond.Split('=')[0]);
+                                        tableLeftH = dm.QuoteName(filterTableAlias, cond.Split('=')[0]);
                                     }
                                     else
                                     {
@@ -713,12 +713,12 @@ namespace OBRIVIA.Filtering
                     // the FlxTblFilter alias.
                     if (drFilter["ObjectName"].ToString().ToLower() == ObjectName.ToLower())
                     {
-                        tableName = _A;
+                        tableName = filterTableAlias;
                     }
                     if ((cnfProperty.ControlType == "combo" || cnfProperty.ControlType == "dbcombo" ))
                     {
                         isCombo = true;
-                        tableName = _C + FlxCmbNum;
+                        tableName = comboAliasPrefix + FlxCmbNum;
                         valueField = cnfProperty.SQLDisplayField;
                         txtJoins.Append(string.Format(" LEFT JOIN ({0}) {1} ON {1}.{2}={3} ",
                             SQLUtilities.RemoveOrderBy(cnfProperty._SQlSentence), dm.QuoteName(tableName), dm.QuoteName(cnfProperty.SQLValueField), dm.QuoteName(cnfProperty.TableName, cnfProperty.Name, Web.GlobalVars.ConfToken.ObjectsConfiguration[cnfProperty.ObjectName].Schema, cnfProperty.ConnStringId)));
@@ -782,13 +782,13 @@ namespace OBRIVIA.Filtering
                     {
                         ColsWhere.Append(" AND ");
                     }
-                    ColsWhere.Append(string.Format(" {0} = {1} ", dm.QuoteName(cnf.TableName, fld.FieldName, cnf.Schema, cnf.ConnStringId), dm.QuoteName(_A, fld.FieldName)) + System.Environment.NewLine);
+                    ColsWhere.Append(string.Format(" {0} = {1} ", dm.QuoteName(cnf.TableName, fld.FieldName, cnf.Schema, cnf.ConnStringId), dm.QuoteName(filterTableAlias, fld.FieldName)) + System.Environment.NewLine);
                 }
 
                 //Build final query
                 k_where += "( EXISTS (" + System.Environment.NewLine;
-                k_where += string.Format(" SELECT * FROM {0} {1} ", dm.QuoteName(cnf.TableName, cnf.Schema, cnf.ConnStringId), _A) + System.Environment.NewLine;
-                k_where += getAditionalJoins(_A, cnf, dm);
+                k_where += string.Format(" SELECT * FROM {0} {1} ", dm.QuoteName(cnf.TableName, cnf.Schema, cnf.ConnStringId), filterTableAlias) + System.Environment.NewLine;
+                k_where += getAditionalJoins(filterTableAlias, cnf, dm);
                 k_where += txtJoins.ToString() + System.Environment.NewLine;
                 k_where += " WHERE (" + txtWhere.ToString() + ")" + System.Environment.NewLine;
                 k_where += " AND " + ColsWhere.ToString() + System.Environment.NewLine;
