@@ -100,8 +100,8 @@ namespace OBRIVIA.Security
       _IsLocked = Convert.ToBoolean(info.GetString("IsLocked"));
       _IsDesigner = Util.ConvertToBoolean(info.GetString("IsDesigner"));
       _Reference = info.GetString("Reference");
-      _SubReference = Convert.ToString(info.GetString("SubReference"));
-      _Mode = Convert.ToString(info.GetString("Mode"));
+      _SubReference = info.GetString("SubReference");
+      _Mode = info.GetString("Mode");
       _ExclusiveWebAPI = info.GetBoolean("ExclusiveWebAPI");
       WebAPIAuthorized = info.GetBoolean("WebAPIAuthorized");
 
@@ -1202,8 +1202,8 @@ namespace OBRIVIA.Security
                 lCanview = false;
                 lCanEdit = false;
               }
-              lCanview = Util.ConvertToBoolean(lCanview) ? lCanview : Util.ConvertToBoolean(Row["CanView"]);
-              lCanEdit = Util.ConvertToBoolean(lCanEdit) ? lCanEdit : Util.ConvertToBoolean(Row["CanEdit"]);
+              lCanview = lCanview ? lCanview : Util.ConvertToBoolean(Row["CanView"]);
+              lCanEdit = lCanEdit ? lCanEdit : Util.ConvertToBoolean(Row["CanEdit"]);
 
               lastPropertyName = Row["PropertyName"].ToString();
               lastObjectName = Row["ObjectName"].ToString();
@@ -1341,7 +1341,7 @@ namespace OBRIVIA.Security
       ObjectSecurity._ObjectName = lastObjectName;
       ObjectSecurity._ProcessName = lastProcessName;
       ObjectSecurity._CanRun = lCanview;
-      ObjectSecurity._Condition = !Util.IsBlank(lCanviewFilter) ? "(" + lCanviewFilter + ")" : "".ToString();
+      ObjectSecurity._Condition = !Util.IsBlank(lCanviewFilter) ? "(" + lCanviewFilter + ")" : "";
 
       if (_ObjectProcessSecurity.Contains(lastObjectName, lastProcessName))
       {
@@ -1672,7 +1672,7 @@ namespace OBRIVIA.Security
 
       ObjectSecurity._ModuleName = lastModulename;
       ObjectSecurity._CanView = lCanview;
-      ObjectSecurity._viewFilter = !Util.IsBlank(lCanviewFilter) ? "(" + lCanviewFilter + ")" : "".ToString();
+      ObjectSecurity._viewFilter = !Util.IsBlank(lCanviewFilter) ? "(" + lCanviewFilter + ")" : "";
       if (_ModulesSecurity.Contains(lastModulename))
         _ModulesSecurity.Remove(lastModulename);
 
