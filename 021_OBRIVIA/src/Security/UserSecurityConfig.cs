@@ -597,10 +597,7 @@ namespace OBRIVIA.Security
         if (!PagesSecurity.Contains(PageName))
           return true;
 
-        UserPageSecurity retval = new UserPageSecurity();
-        retval = PagesSecurity[PageName];
-
-        return retval.CanView;
+        return PagesSecurity[PageName].CanView;
       }
       catch (Exception exc) { throw new LocalizedException(exc, "Error checking can view page {0}", PageName); }
     }
