@@ -138,7 +138,7 @@ namespace OBRIVIA.User.Interface
             /// </summary>
             private NavigationNode _getErrorNode(Exception ex, string ParentId, int NodeLevel)
             {
-                NavigationNode n = new NavigationNode()
+                return new NavigationNode()
                 {
                     NodeLevel = NodeLevel,
                     Title = "Node Error",
@@ -149,7 +149,6 @@ namespace OBRIVIA.User.Interface
                     Descrip = (ex.InnerException ?? ex).Message + " ParentId=" + ParentId
 
                 };
-                return n;
             }
 
             /// <summary>
@@ -731,8 +730,7 @@ namespace OBRIVIA.User.Interface
                     //General Node Security
                     if (securityConfig.NodesSecurity.Contains(Node.NodeId))
                     {
-                        var nodec = securityConfig.NodesSecurity[Node.NodeId];
-                        IsGranted = nodec._CanView;
+                        IsGranted = securityConfig.NodesSecurity[Node.NodeId]._CanView;
                     }
                     else
                     { //If not specified grant access.
