@@ -580,7 +580,7 @@ namespace OBRIVIA
 
                 // The & operator does not short-circuit, so both sides always run. TypeId must
                 // convert to an int even when Code is blank.
-                if((Convert.ToInt32(Entity["TypeId"]) == 6) & !Entity["Code"].IsBlank())
+                if((Convert.ToInt32(Entity["TypeId"]) == (int)eProcessType.CSharpEmbedded) & !Entity["Code"].IsBlank())
                 {
                     // The assembly is built from the code before the row is saved. An exception
                     // here skips both the insert and the update.
