@@ -495,9 +495,7 @@ namespace OBRIVIA
                     return false;
                 }
                
-                bool test=Entity.UpdateProcess(ObjectSettings.eUpdateType.Standard, "");
-                
-                if (test)
+                if (Entity.UpdateProcess(ObjectSettings.eUpdateType.Standard, ""))
                 {
 
                     // Runs without being awaited, so the response comes back at once while the
