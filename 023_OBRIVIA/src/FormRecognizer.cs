@@ -570,7 +570,7 @@ namespace OBRIVIA
                     // Training completion is judged by an HTTP 200 on the Location URL, not by a
                     // status field. As with analysis, the method returns true after at most 10
                     // retries even if 200 never came.
-                    while ((Convert.ToInt32(Response.StatusCode) != 200) && (i < 10))
+                    while ((Convert.ToInt32(Response.StatusCode) != (int)System.Net.HttpStatusCode.OK) && (i < 10))
                     {
                         i = i + 1;
                         System.Threading.Thread.Sleep(3000);
@@ -617,7 +617,7 @@ namespace OBRIVIA
                 {
                     Response = APIActions(EndPoint + "formrecognizer/documentModels?api-version=2022-08-31", headers, emptyList, MethodType: "GET");
                 }
-                if (Convert.ToInt32(Response.StatusCode) == 200)
+                if (Convert.ToInt32(Response.StatusCode) == (int)System.Net.HttpStatusCode.OK)
                 {
                     Ret.Success = true;
                     return true;
@@ -679,7 +679,7 @@ namespace OBRIVIA
             Response = APIActions($"https://{StorageName}.blob.core.windows.net/{ContainerName}/{fileNameWeb}", headers, ApiParams, MethodType: "PUT");
             // Only 201 Created counts as an upload. Every other status throws, with the file name
             // appended straight after the message text.
-            if (Convert.ToInt32(Response.StatusCode) == 201)
+            if (Convert.ToInt32(Response.StatusCode) == (int)System.Net.HttpStatusCode.Created)
             {
                 if (Response.StatusCode.ToString() == "Created")
                 {
@@ -716,7 +716,7 @@ namespace OBRIVIA
             Response = APIActions($"https://{StorageName}.blob.core.windows.net/{ContainerName}/{fileNameWeb}", headers, ApiParams, MethodType: "DELETE");
             // Blob deletion answers 202 Accepted. Anything else throws, including 404 when the
             // blob is already gone.
-            if (Convert.ToInt32(Response.StatusCode) == 202)
+            if (Convert.ToInt32(Response.StatusCode) == (int)System.Net.HttpStatusCode.Accepted)
             {
                 if (Response.StatusCode.ToString() == "Accepted")
                 {
@@ -752,7 +752,7 @@ namespace OBRIVIA
                 headerItem = new HeaderApi { Name = "Authorization", Value = $"SharedKey {StorageName}:{GetSharedKey(StorageKey, "GET", "", "application/json", HeaderResource, UrlResource)}" };
                 headers.Add(headerItem);
                 Response = APIActions($"https://{StorageName}.blob.core.windows.net/{ContainerName}?restype=container&comp=list", headers, ApiParams, MethodType: "GET");
-                if (Convert.ToInt32(Response.StatusCode) == 200)
+                if (Convert.ToInt32(Response.StatusCode) == (int)System.Net.HttpStatusCode.OK)
                 {
                     Ret.Success = true;
                     return true;
@@ -798,7 +798,7 @@ namespace OBRIVIA
                 headerItem = new HeaderApi { Name = "Authorization", Value = $"SharedKey {StorageName}:{GetSharedKey(StorageKey, "GET", "", "application/json", HeaderResource, UrlResource)}" };
                 headers.Add(headerItem);
                 Response = APIActions($"https://{StorageName}.blob.core.windows.net/?comp=list", headers, ApiParams, MethodType: "GET");
-                if (Convert.ToInt32(Response.StatusCode) == 200)
+                if (Convert.ToInt32(Response.StatusCode) == (int)System.Net.HttpStatusCode.OK)
                 {
                     Ret.Success = true;
                     return true;
@@ -849,7 +849,7 @@ namespace OBRIVIA
                 headerItem = new HeaderApi { Name = "Authorization", Value = $"SharedKey {StorageName}:{GetSharedKey(StorageKey, apiMethod, "", "application/json", HeaderResource, UrlResource)}" };
                 headers.Add(headerItem);
                 Response = APIActions($"https://{StorageName}.blob.core.windows.net/{ContainerName}/{BlobName}", headers, ApiParams, MethodType: apiMethod);
-                if (Convert.ToInt32(Response.StatusCode) == 200)
+                if (Convert.ToInt32(Response.StatusCode) == (int)System.Net.HttpStatusCode.OK)
                 {
                     Ret.Success = true;
                     return true;
