@@ -349,8 +349,8 @@ namespace OBRIVIA
             }
             // Scans every response header. If several are named Operation-Location, the last one
             // wins, and multiple values in one header are joined with commas.
-            int UxVariable = Response.Headers.Count() - 1;
-            for (int y = 0; y <= UxVariable; y++)
+            int lastHeaderIndex = Response.Headers.Count() - 1;
+            for (int y = 0; y <= lastHeaderIndex; y++)
             {
                 if (Response.Headers.ElementAt(y).Key.ToString() == "Operation-Location")
                 {
@@ -417,8 +417,8 @@ namespace OBRIVIA
                     apiParams.Add(ParamItem);
                     Response = APIActions(EndPoint + "formrecognizer/documentModels/prebuilt-invoice:analyze?api-version=2022-08-31", headers, apiParams, MethodType: "POST");
                 }
-                int UxVariable = Response.Headers.Count() - 1;
-                for (int y = 0; y <= UxVariable; y++)
+                int lastHeaderIndex = Response.Headers.Count() - 1;
+                for (int y = 0; y <= lastHeaderIndex; y++)
                 {
                     if (Response.Headers.ElementAt(y).Key.ToString() == "Operation-Location")
                     {
@@ -486,8 +486,8 @@ namespace OBRIVIA
                 // ModelId is put into the path as is, so it must already be URL-safe.
                 Response = APIActions(EndPoint + string.Format("formrecognizer/documentModels/{0}:analyze?api-version=2022-08-31", ModelId), headers, apiParams, MethodType: "POST");
             }
-            int UxVariable = Response.Headers.Count() - 1;
-            for (int y = 0; y <= UxVariable; y++)
+            int lastHeaderIndex = Response.Headers.Count() - 1;
+            for (int y = 0; y <= lastHeaderIndex; y++)
             {
                 if (Response.Headers.ElementAt(y).Key.ToString() == "Operation-Location")
                 {
@@ -553,8 +553,8 @@ namespace OBRIVIA
                     Response = APIActions(EndPoint + "formrecognizer/documentModels:build?api-version=2022-08-31", headers, apiParams, MethodType: "POST");
 
                 }
-                int UxVariable = Response.Headers.Count() - 1;
-                for (int y = 0; y <= UxVariable; y++)
+                int lastHeaderIndex = Response.Headers.Count() - 1;
+                for (int y = 0; y <= lastHeaderIndex; y++)
                 {
                     // Training answers with a Location header, not Operation-Location, and that
                     // URL is polled below.
