@@ -352,7 +352,7 @@ namespace OBRIVIA
             int lastHeaderIndex = Response.Headers.Count() - 1;
             for (int y = 0; y <= lastHeaderIndex; y++)
             {
-                if (Response.Headers.ElementAt(y).Key.ToString() == "Operation-Location")
+                if (Response.Headers.ElementAt(y).Key == "Operation-Location")
                 {
                     urlHeaders = string.Join(",", Response.Headers.ElementAt(y).Value);
                 }
@@ -420,7 +420,7 @@ namespace OBRIVIA
                 int lastHeaderIndex = Response.Headers.Count() - 1;
                 for (int y = 0; y <= lastHeaderIndex; y++)
                 {
-                    if (Response.Headers.ElementAt(y).Key.ToString() == "Operation-Location")
+                    if (Response.Headers.ElementAt(y).Key == "Operation-Location")
                     {
                         urlHeaders = string.Join(",", Response.Headers.ElementAt(y).Value);
                     }
@@ -489,7 +489,7 @@ namespace OBRIVIA
             int lastHeaderIndex = Response.Headers.Count() - 1;
             for (int y = 0; y <= lastHeaderIndex; y++)
             {
-                if (Response.Headers.ElementAt(y).Key.ToString() == "Operation-Location")
+                if (Response.Headers.ElementAt(y).Key == "Operation-Location")
                 {
                     urlHeaders = string.Join(",", Response.Headers.ElementAt(y).Value);
                 }
@@ -558,7 +558,7 @@ namespace OBRIVIA
                 {
                     // Training answers with a Location header, not Operation-Location, and that
                     // URL is polled below.
-                    if (Response.Headers.ElementAt(y).Key.ToString() == "Location")
+                    if (Response.Headers.ElementAt(y).Key == "Location")
                     {
                         urlHeaders = string.Join(",", Response.Headers.ElementAt(y).Value);
                     }
