@@ -556,7 +556,7 @@ namespace OBRIVIA.QuartzSheduler
             // endDate may arrive as null or DBNull, and both mean no end.
             if (endDate != null && !(endDate is DBNull))
             {
-                triggerBuilder = triggerBuilder.EndAt((DateTime)Convert.ToDateTime(endDate));
+                triggerBuilder = triggerBuilder.EndAt(Convert.ToDateTime(endDate));
             }
 
             return triggerBuilder.Build();
