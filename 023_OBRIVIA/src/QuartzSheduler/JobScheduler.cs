@@ -107,16 +107,16 @@ namespace OBRIVIA.QuartzSheduler
 
                         // The chain's outcome is read from Success and LastException rather than
                         // from thrown exceptions.
-                        var lProcessManager = new ProcessManager(lProcess, lConfToken)
+                        var lResult = new ProcessManager(lProcess, lConfToken)
                             .runProcessChain(lEntity, lProcessParamsArray, null, false);
 
-                        if (lProcessManager.Success)
+                        if (lResult.Success)
                         {
                             LogEnd(executionId, lName, DateTime.Now, false, $"Process {lProcess} executed successfully.");
                         }
-                        else if (lProcessManager.LastException != null)
+                        else if (lResult.LastException != null)
                         {
-                            LogEnd(executionId, lName, DateTime.Now, true, $"Fail executing process {lProcess}: {lProcessManager.LastException.Message}");
+                            LogEnd(executionId, lName, DateTime.Now, true, $"Fail executing process {lProcess}: {lResult.LastException.Message}");
                         }
                         else
                         {
