@@ -36,13 +36,13 @@ namespace OBRIVIA
             Impersonate impersonate = new Impersonate();
             try
             {
-                DataManager dt = new DataManager("ConfConnectionString");
+                DataManager dm = new DataManager("ConfConnectionString");
                 DataSet ds = new DataSet();
                 BaseCollection SendOK = new BaseCollection();
                 BaseCollection SendErr = new BaseCollection();
                 BaseCollection par = new BaseCollection();
 
-                if (dt.ExecuteStoredResult("pNet_LoadPendingOutboxMails", par, ref ds, "mails,attachments"))
+                if (dm.ExecuteStoredResult("pNet_LoadPendingOutboxMails", par, ref ds, "mails,attachments"))
                 {
                     if (ds.Tables["mails"].Rows.Count > 0)
                     {
@@ -105,7 +105,7 @@ namespace OBRIVIA
                     // removing the last character is safe. For example, Ids 7 and 9 give "7,9,"
                     // and then "7,9", which is sent as one comma-separated OKList parameter.
                     SendedList.Add("OKList", OkList.ToString().Remove(OkList.ToString().Length - 1, 1));
-                    dt.ExecuteStored("pNet_MailSendUpdateStatusOK", SendedList);
+                    dm.ExecuteStored("pNet_MailSendUpdateStatusOK", SendedList);
                 }
                 if (SendErr.Count > 0)
                 {
@@ -114,7 +114,7 @@ namespace OBRIVIA
                     {
                         par1.Add("Id", item.Key);
                         par1.Add("ErrorMsg", item.Value);
-                        dt.ExecuteStored("pNet_MailSendUpdateStatusErr", par1);
+                        dm.ExecuteStored("pNet_MailSendUpdateStatusErr", par1);
                         // The collection is emptied after each call so that every stored-procedure
                         // call receives only the current Id and its message.
                         par1.Clear();
@@ -137,14 +137,14 @@ namespace OBRIVIA
         /// </summary>
         public static bool SendSms(EntityObject Entity, ref ProcessManager.ProcessHelper Ret)
         {
-            DataManager dt = new DataManager("ConfConnectionString");
+            DataManager dm = new DataManager("ConfConnectionString");
             try
             {
                 DataTable dts = new DataTable();
                 BaseCollection SendOK = new BaseCollection();
                 BaseCollection SendErr = new BaseCollection();
                 BaseCollection par = new BaseCollection();
-                if (dt.ExecuteStoredResult("pNet_LoadPendingOutboxSms", par, ref dts))
+                if (dm.ExecuteStoredResult("pNet_LoadPendingOutboxSms", par, ref dts))
                 {
                     if (dts.Rows.Count > 0)
                     {
@@ -184,7 +184,7 @@ namespace OBRIVIA
                     // example, Ids 3, 4 and 8 give "3,4,8," and then "3,4,8", which is passed as a
                     // single OKList value.
                     SendedList.Add("OKList", OkList.ToString().Remove(OkList.ToString().Length - 1, 1));
-                    dt.ExecuteStored("pNet_SmsSendUpdateStatusOK", SendedList);
+                    dm.ExecuteStored("pNet_SmsSendUpdateStatusOK", SendedList);
                 }
                 if (SendErr.Count > 0)
                 {
@@ -193,7 +193,7 @@ namespace OBRIVIA
                     {
                         par1.Add("Id", item.Key);
                         par1.Add("ErrorMsg", item.Value);
-                        dt.ExecuteStored("pNet_SmsSendUpdateStatusErr", par1);
+                        dm.ExecuteStored("pNet_SmsSendUpdateStatusErr", par1);
                         // The collection is emptied after each call so that each status update
                         // carries just one Id and one ErrorMsg.
                         par1.Clear();
@@ -214,7 +214,7 @@ namespace OBRIVIA
             }
             finally
             {
-                dt.Close();
+                dm.Close();
             }
 
         }
