@@ -567,8 +567,7 @@ namespace OBRIVIA
                 // Substring drops the trailing comma. For example, two guids give
                 // "@DocGuid0,@DocGuid1,", which becomes "@DocGuid0,@DocGuid1" inside the IN list.
                 string sql = string.Format("Select Filepath From Documents_Versions Where DocGuid in ({0})", sb.ToString().Substring(0, sb.Length - 1));
-                DataManager dt = ent.DataManager;
-                DataTable dtAtt = dt.DataTable(sql, parameters);
+                DataTable dtAtt = ent.DataManager.DataTable(sql, parameters);
                 foreach (DataRow item in dtAtt.Rows)
                 {
                     mAttachment att = new mAttachment();
