@@ -245,15 +245,15 @@ namespace OBRIVIA
 
             // Sustitución entre corchetes de todos los nombres de tablas definidos
             string[] names = TableNames.Split('|');
-            foreach (string managerName in names)
+            foreach (string tableName in names)
             {
                 // The word boundaries wrap only whole occurrences of each name in brackets. The
                 // same loop builds the statements that switch constraint checking off and back on
                 // for every listed table.
-                string wm = "\\b" + Regex.Escape(managerName) + "\\b";
-                Script = Regex.Replace(Script, wm, "[" + managerName + "]");
-                NOCHECK += $"ALTER TABLE [{managerName}] NOCHECK CONSTRAINT ALL;" + System.Environment.NewLine;
-                CHECK += $"ALTER TABLE [{managerName}] CHECK CONSTRAINT ALL;" + System.Environment.NewLine;
+                string wm = "\\b" + Regex.Escape(tableName) + "\\b";
+                Script = Regex.Replace(Script, wm, "[" + tableName + "]");
+                NOCHECK += $"ALTER TABLE [{tableName}] NOCHECK CONSTRAINT ALL;" + System.Environment.NewLine;
+                CHECK += $"ALTER TABLE [{tableName}] CHECK CONSTRAINT ALL;" + System.Environment.NewLine;
             }
 
 
