@@ -22,7 +22,7 @@ namespace OBRIVIA
         {
             IEnumerable<List> listaTemp;
             EntityObject eoTemp;
-            Translator x = new Translator();
+            Translator translator = new Translator();
 
             try
             {
@@ -83,12 +83,12 @@ namespace OBRIVIA
                             // members are still fetched for that list and the method can still
                             // return true.
                             if (!eoTemp.InsertProcess(eoTemp.TableName, ObjectSettings.eUpdateType.Standard))
-                                listaErrores.AppendLine(x.Translate("Error saving a list: ", eTranslation_Areas.BaseArea) + eoTemp.LastException);
+                                listaErrores.AppendLine(translator.Translate("Error saving a list: ", eTranslation_Areas.BaseArea) + eoTemp.LastException);
                         }
                         else
                         {
                             if (!eoTemp.UpdateProcess(ObjectSettings.eUpdateType.Standard))
-                                listaErrores.AppendLine(x.Translate("Error updating a list: ", eTranslation_Areas.BaseArea) + eoTemp.LastException);
+                                listaErrores.AppendLine(translator.Translate("Error updating a list: ", eTranslation_Areas.BaseArea) + eoTemp.LastException);
                         }
 
                         // Members are fetched per list, one request for each list Id.
@@ -105,7 +105,7 @@ namespace OBRIVIA
                     }
                 }
                 else
-                    listaErrores.AppendLine(x.Translate("No MailChimp lists found", eTranslation_Areas.BaseArea));
+                    listaErrores.AppendLine(translator.Translate("No MailChimp lists found", eTranslation_Areas.BaseArea));
 
                 return true;
             }
