@@ -24,10 +24,10 @@ namespace OBRIVIA
             DataManager _Dm = new DataManager("ConfConnectionString");
             try
             {
-                DataTable dr = _Dm.DataTable(string.Format("SELECT Structures_Relations.StructureRelationId FROM Structures_Relations INNER JOIN Structures ON Structures_Relations.StructureId = Structures.StructureId INNER JOIN Structures R ON Structures_Relations.StructureRelationId = R.StructureId WHERE Structures_Relations.StructureId = '{0}' AND R.IsInstalled = 0", StructureId?.Replace("'", "''")));
-                if (dr != null)
+                DataTable dt = _Dm.DataTable(string.Format("SELECT Structures_Relations.StructureRelationId FROM Structures_Relations INNER JOIN Structures ON Structures_Relations.StructureId = Structures.StructureId INNER JOIN Structures R ON Structures_Relations.StructureRelationId = R.StructureId WHERE Structures_Relations.StructureId = '{0}' AND R.IsInstalled = 0", StructureId?.Replace("'", "''")));
+                if (dt != null)
                 {
-                    foreach (DataRow row in dr.Rows)
+                    foreach (DataRow row in dt.Rows)
                     {
                         // The cell value is compared as a string with the listed entries.
                         string relationId = row["StructureRelationId"].ToString();
