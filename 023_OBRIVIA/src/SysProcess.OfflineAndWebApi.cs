@@ -23,14 +23,14 @@ namespace OBRIVIA
             Data.DataManager Emg = new Data.DataManager("ConfConnectionString");
             try
             {
-                var RetVal = new Utilities.General.BaseCollection();
-                RetVal.Add("AppName", AppName);
-                RetVal.Add("ObjectName", ObjectName);
-                RetVal.Add("Properties", Properties);
-                RetVal.Add("NewObjectName", NewObjectName);
-                RetVal.Add("NewCollectionName", NewCollectionName);
+                var parameters = new Utilities.General.BaseCollection();
+                parameters.Add("AppName", AppName);
+                parameters.Add("ObjectName", ObjectName);
+                parameters.Add("Properties", Properties);
+                parameters.Add("NewObjectName", NewObjectName);
+                parameters.Add("NewCollectionName", NewCollectionName);
                 DataSet DTResult = new DataSet();
-                if (Emg.ExecuteStoredResult("pNet_OfflineCloneObject", RetVal, ref DTResult, "Code"))
+                if (Emg.ExecuteStoredResult("pNet_OfflineCloneObject", parameters, ref DTResult, "Code"))
                 {
                     if (DTResult.Tables.Count > 0)
                     {
