@@ -214,12 +214,12 @@ namespace OBRIVIA
                 {
                     // An update that returns false is turned into an exception so it reaches the
                     // outer catch and sets Ret.LastException.
-                    throw new Exceptions.LocalizedException("Error " + (Enable ? "enabling" : "disabling").ToString() + " WebApi", Exceptions.LocalizedException.SeverityTypes.Medium, null);
+                    throw new Exceptions.LocalizedException("Error " + (Enable ? "enabling" : "disabling") + " WebApi", Exceptions.LocalizedException.SeverityTypes.Medium, null);
                 }
                 // The page is reloaded after both a successful enable and a successful disable,
                 // whether or not the restart ran.
                 Ret.JSCode = "document.location.reload();";
-                Ret.SuccessMessage = (Enable ? "Enabled" : "Disabled").ToString() + " WebApi";
+                Ret.SuccessMessage = (Enable ? "Enabled" : "Disabled") + " WebApi";
                 Ret.Success = true;
                 return true;
             }
