@@ -161,9 +161,7 @@ namespace OBRIVIA {
 						oRequest.Images.Add(PassbookImage.Thumbnail3X, aThumbnail);
 					}
 
-					Byte[] oGenerated = oGenerator.Generate(oRequest);
-
-					return oGenerated;
+					return oGenerator.Generate(oRequest);
 				});
 			}
 			catch (Exception) {
