@@ -63,9 +63,9 @@ namespace OBRIVIA {
 		/// The exception is discarded, so callers see only the null.
 		/// </summary>
 		public Byte[] generatePassbook() {
-			var s = new Impersonate();
+			var impersonate = new Impersonate();
 			try {
-				return (Byte[])s.startImpersonation(() =>
+				return (Byte[])impersonate.startImpersonation(() =>
 				{
 					// A new GUID on every call gives each pass its own serial number, even when
 					// the fields are the same.

@@ -114,7 +114,7 @@ namespace OBRIVIA
         public static string ExcelToJSON(string Path, Boolean SuccessDeleteFile, Boolean ErrorDeleteFile, ref OBRIVIA.Processing.ProcessManager.ProcessHelper Ret)
         {
            
-            Impersonate i = new Impersonate();
+            Impersonate impersonate = new Impersonate();
 
             Boolean success = false;
 
@@ -125,7 +125,7 @@ namespace OBRIVIA
             {             
                 string JSONString = "{";           
 
-                i.startImpersonation(() => {
+                impersonate.startImpersonation(() => {
 
                     if (!File.Exists(_ret.ConfToken.MapFrontPath(Path)))
                     {
