@@ -300,7 +300,7 @@ namespace OBRIVIA
                         ApiDato = new ParamApi
                         {
                             Name = "application/json",
-                            Value = Request.ToString()
+                            Value = Request
                         };
                         param.Add(ApiDato);
                         response = APIActions("https://people.googleapis.com/v1/people:batchCreateContacts", headers, param, "POST");
@@ -366,7 +366,7 @@ namespace OBRIVIA
                         ApiDato = new ParamApi
                         {
                             Name = "application/json",
-                            Value = Request.ToString()
+                            Value = Request
                         };
                         param.Add(ApiDato);
                         response = APIActions("https://people.googleapis.com/v1/people:batchUpdateContacts", headers, param, "POST");
@@ -433,7 +433,7 @@ namespace OBRIVIA
                         ApiDato = new ParamApi
                         {
                             Name = "application/json",
-                            Value = Request.ToString()
+                            Value = Request
                         };
                         param.Add(ApiDato);
                         response = APIActions("https://people.googleapis.com/v1/people:batchDeleteContacts", headers, param, "POST");
