@@ -858,8 +858,7 @@ namespace OBRIVIA
                     message.Content.Headers.Add(Header.Name, Header.Value);
                 }
             }
-            var result = client.Send(message);
-            return result;
+            return client.Send(message);
         }
         // Fdoc - Method: ReadToken
         public static bool ReadToken(string tokenType, object userId, ref string errorMsg, ref string token, ConfToken aConfToken)
