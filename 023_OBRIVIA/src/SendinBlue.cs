@@ -171,7 +171,7 @@ namespace OBRIVIA
                     // The whole contact object is sent as one JSON body. Because nulls are
                     // omitted, fields that are not set are not sent.
                     var serializedOption = JsonSerializer.Serialize(nContact, jsonSettings);
-                    param = new ParamApi() { Name = "application/json", Value = serializedOption.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedOption };
                     Params.Add(param);
                     response = APIActions("https://api.sendinblue.com/v3/contacts", Headers, Params, "POST");
                 }
@@ -526,7 +526,7 @@ namespace OBRIVIA
                     Headers.Add(HeaderData);
                     HeaderData = new HeaderApi() { Name = "api-key", Value = sbApiKey };
                     Headers.Add(HeaderData);
-                    param = new ParamApi() { Name = "application/json", Value = serializedContacts.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedContacts };
                     Params.Add(param);
                     response = APIActions($"https://api.sendinblue.com/v3/contacts/lists/{listId}/contacts/add", Headers, Params, "POST");
                 }
@@ -595,7 +595,7 @@ namespace OBRIVIA
                     Headers.Add(HeaderData);
                     HeaderData = new HeaderApi() { Name = "api-key", Value = sbApiKey };
                     Headers.Add(HeaderData);
-                    param = new ParamApi() { Name = "application/json", Value = serializedContacts.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedContacts };
                     Params.Add(param);
                     response = APIActions($"https://api.sendinblue.com/v3/contacts/lists/{listId}/contacts/remove", Headers, Params, "POST");
                 }
@@ -685,7 +685,7 @@ namespace OBRIVIA
                     ParamApi param;
                     // The attribute options form the body. Members left null are not sent.
                     var serializedOption = JsonSerializer.Serialize(attributeOptions, jsonSettings);
-                    param = new ParamApi() { Name = "application/json", Value = serializedOption.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedOption };
                     Params.Add(param);
                     // Category and name are placed in the path without URL-encoding, so they must
                     // already be valid path segments.
@@ -858,7 +858,7 @@ namespace OBRIVIA
                     Headers.Add(HeaderData);
                     ParamApi param;
                     var serializedOption = JsonSerializer.Serialize(nEmailCampaign, jsonSettings);
-                    param = new ParamApi() { Name = "application/json", Value = serializedOption.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedOption };
                     Params.Add(param);
                     response = APIActions("https://api.sendinblue.com/v3/emailCampaigns", Headers, Params, "POST");
                 }
@@ -902,7 +902,7 @@ namespace OBRIVIA
                     Headers.Add(HeaderData);
                     ParamApi param;
                     var serializedOption = JsonSerializer.Serialize(nEmailCampaign, jsonSettings);
-                    param = new ParamApi() { Name = "application/json", Value = serializedOption.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedOption };
                     Params.Add(param);
                     response = APIActions($"https://api.sendinblue.com/v3/emailCampaigns/{emailCampaignId}", Headers, Params, "POST");
                 }
@@ -1073,7 +1073,7 @@ namespace OBRIVIA
                     // The recipients and the report settings come from the SBSendReport object as
                     // serialized.
                     var serializedOption = JsonSerializer.Serialize(emails, jsonSettings);
-                    param = new ParamApi() { Name = "application/json", Value = serializedOption.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedOption };
                     Params.Add(param);
                     response = APIActions($"https://api.sendinblue.com/v3/emailCampaigns/{campaignId}/sendReport", Headers, Params, "POST");
                 }
@@ -1122,7 +1122,7 @@ namespace OBRIVIA
                     // or header value that contains "sender_ip" or "X_Mailin_custom" is rewritten
                     // too.
                     var serializedOption = JsonSerializer.Serialize(nTransactionalEmail, jsonSettings).Replace("sender_ip", "sender.ip").Replace("X_Mailin_custom", "X-Mailin-custom");
-                    param = new ParamApi() { Name = "application/json", Value = serializedOption.ToString() };
+                    param = new ParamApi() { Name = "application/json", Value = serializedOption };
                     Params.Add(param);
                     response = APIActions($"https://api.sendinblue.com/v3/smtp/email", Headers, Params, "POST");
                 }
