@@ -146,9 +146,8 @@ namespace OBRIVIA {
 				return result;
 			}
 			catch (Exception exception) {
-				var result = false;
 				lastException = exception;
-				return result;
+				return false;
 			}
 			finally {
 				ctx?.Close();
