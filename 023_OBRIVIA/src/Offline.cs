@@ -139,7 +139,7 @@ namespace OBRIVIA
                     ((List<Utilities.General.BaseCollection>)Ret.Data["Profile"])[0]["Avatar"] = "data:image/jpeg;base64," + avat;
                 }
 
-                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Ret.Data)["Templates"])
+                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)Ret.Data["Templates"])
                 {
                     Row["Title"] = Tr.Translate(Row["Title"].ToString(), Localization.eTranslation_Areas.USERDEFINEDCONTENT);
                     Row["Body"] = Tr.TranslateMarker(Row["Body"].ToString());
@@ -154,7 +154,7 @@ namespace OBRIVIA
                     }
                 }
 
-                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Ret.Data)["Scripts"])
+                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)Ret.Data["Scripts"])
                 {
                     if (Row.ContainsKey("UseJSFile") && Util.ConvertToBoolean(Row["UseJSFile"]))
                     {
@@ -166,7 +166,7 @@ namespace OBRIVIA
                     }
                 }
 
-                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Ret.Data)["Styles"])
+                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)Ret.Data["Styles"])
                 {
                     if (Row.ContainsKey("UseCSSFile") && Util.ConvertToBoolean(Row["UseCSSFile"]))
                     {
@@ -185,15 +185,15 @@ namespace OBRIVIA
                     Row["Title"] = Tr.Translate(Row["Title"].ToString(), Localization.eTranslation_Areas.MENUS);
                 }
 
-                ((Dictionary<string, object>)Ret.Data)["Menus"] = DV;
+                Ret.Data["Menus"] = DV;
 
-                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Ret.Data)["TemplatesGroups"])
+                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)Ret.Data["TemplatesGroups"])
                 {
                     Row["Header"] = Tr.TranslateMarker(Row["Header"].ToString());
                     Row["Footer"] = Tr.TranslateMarker(Row["Footer"].ToString());
                 }
 
-                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Ret.Data)["DocConfig"])
+                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)Ret.Data["DocConfig"])
                 {
                     if (!Util.IsBlank(Row["OfflineFilter"]))
                     {
@@ -201,7 +201,7 @@ namespace OBRIVIA
                     }
                 }
 
-                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Ret.Data)["ImgConfig"])
+                foreach (Utilities.General.BaseCollection Row in (List<Utilities.General.BaseCollection>)Ret.Data["ImgConfig"])
                 {
                     if (!Util.IsBlank(Row["OfflineFilter"]))
                     {
@@ -493,7 +493,7 @@ namespace OBRIVIA
                 ProcessManager.ProcessHelper Rt = P.run(Entity, ref PK, true);
 
                 List<MobileObjectSchema> oList = new List<MobileObjectSchema>();
-                foreach (var i in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Rt.Data)["Objects"])
+                foreach (var i in (List<Utilities.General.BaseCollection>)Rt.Data["Objects"])
                 {
                     MobileObjectSchema obj = new MobileObjectSchema();
                     obj.ObjectName = (string)((dynamic)i)["ObjectName"];
@@ -510,7 +510,7 @@ namespace OBRIVIA
                     }
 
                     obj.Views = new List<MobileTableSchema>();
-                    foreach (var i2 in (List<Utilities.General.BaseCollection>)((Dictionary<string, object>)Rt.Data)["Views"])
+                    foreach (var i2 in (List<Utilities.General.BaseCollection>)Rt.Data["Views"])
                     {
                         string ViewName = (string)((dynamic)i2)["TableName"];
                         if (((string)((dynamic)i2)["ObjectName"] == obj.ObjectName) && Ret.ConfToken.ObjectsConfiguration[obj.ObjectName].DataViews.Contains(ViewName))
