@@ -41,7 +41,7 @@ namespace OBRIVIA
                     // The connection is looked up by the process's ConnStringID among the
                     // designer's own connections. An unknown id throws KeyNotFoundException, which
                     // the catch turns into a failed result.
-                    databaseHelper = new DataManager(((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)[Entity["ConnStringID"].ToString()]);
+                    databaseHelper = new DataManager(Entity.ConfToken.UserSecurity.ConnectionStrings[Entity["ConnStringID"].ToString()]);
                     // The drop and the create run in one transaction. If the new text fails, the
                     // rollback restores the old procedure instead of leaving the process without
                     // one.
@@ -176,27 +176,27 @@ namespace OBRIVIA
                 Localization.Translator translator = new Localization.Translator();
                 // Guest sessions get no ERP context and always succeed. The comparison ignores
                 // case.
-                if (((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentUserLogin"].ToString().ToLower() != "guest")
+                if (Entity.ConfToken.UserSecurity.DefaultVars["currentUserLogin"].ToString().ToLower() != "guest")
                 {
                     // Both values are required before calling the session procedure. Blank values
                     // throw, and the catch reports the error as a failed login process.
-                    if (Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"]))
+                    if (Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentReference"]))
                     {
                         throw new ArgumentException(translator.Translate("Error creating Renravia Sesion. The field reference must include IdEmpleado", Localization.eTranslation_Areas.Settings));
                     }
 
-                    if (Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentSubreference"]))
+                    if (Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentSubreference"]))
                     {
                         throw new ArgumentException(translator.Translate("Error creating Renravia Sesion. The field Subreference must include IdDelegacion", Localization.eTranslation_Areas.Settings));
                     }
 
                     // Each list may be null when the procedure returned no rows for it. Null is
                     // assigned as is, which clears any earlier context on the connection.
-                    Dictionary<string, ArrayList> renraviaSessionInstructions = AfterLoginERP(((IDictionary<string, ISetting>)Config.AppSettings)["ProjectName"].Value.ToString(), ((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"].ToString(), ((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentSubreference"].ToString(), "DataConnectionString");
+                    Dictionary<string, ArrayList> renraviaSessionInstructions = AfterLoginERP(((IDictionary<string, ISetting>)Config.AppSettings)["ProjectName"].Value.ToString(), Entity.ConfToken.UserSecurity.DefaultVars["currentReference"].ToString(), Entity.ConfToken.UserSecurity.DefaultVars["currentSubreference"].ToString(), "DataConnectionString");
 
-                    ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PreSQLContext = renraviaSessionInstructions["PreSQLInstructions"];
-                    ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].SQLContext = renraviaSessionInstructions["SQLInstructions"];
-                    ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PostSQLContext = renraviaSessionInstructions["PostSQLInstructions"];
+                    Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PreSQLContext = renraviaSessionInstructions["PreSQLInstructions"];
+                    Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].SQLContext = renraviaSessionInstructions["SQLInstructions"];
+                    Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PostSQLContext = renraviaSessionInstructions["PostSQLInstructions"];
                 }
 
                 Ret.Success = true;
@@ -223,27 +223,27 @@ namespace OBRIVIA
             try
             {
                 Localization.Translator translator = new Localization.Translator();
-                if (((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentUserLogin"].ToString().ToLower() != "guest")
+                if (Entity.ConfToken.UserSecurity.DefaultVars["currentUserLogin"].ToString().ToLower() != "guest")
                 {
-                    if (Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"]))
+                    if (Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentReference"]))
                     {
                         throw new ArgumentException(translator.Translate("Error creating Renravia Sesion. The field reference must include IdEmpleado", Localization.eTranslation_Areas.Settings));
                     }
 
-                    if (Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentSubreference"]))
+                    if (Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentSubreference"]))
                     {
                         throw new ArgumentException(translator.Translate("Error creating Renravia Sesion. The field Subreference must include IdDelegacion", Localization.eTranslation_Areas.Settings));
                     }
                     
                     // Quotes are doubled because the reference is embedded in the SQL literal.
-                    string sql = $"Select [Login] from empleados_datos where IdEmpleado='{((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"].ToString().Replace("'", "''")}'";
+                    string sql = $"Select [Login] from empleados_datos where IdEmpleado='{Entity.ConfToken.UserSecurity.DefaultVars["currentReference"].ToString().Replace("'", "''")}'";
 
                     // Null when no employee row matches, which IsBlank treats like an empty login.
                     string login = (string)dataManager.GetValue(sql);
                     // SQLContext is assigned before the early return below, so employees without a
                     // login still get the session instructions.
-                    Dictionary<string, ArrayList> renraviaSessionInstructions = AfterLoginERP(((IDictionary<string, ISetting>)Config.AppSettings)["ProjectName"].Value.ToString(), ((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"].ToString(), ((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentSubreference"].ToString(), "DataConnectionString");
-                    ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].SQLContext = renraviaSessionInstructions["SQLInstructions"];
+                    Dictionary<string, ArrayList> renraviaSessionInstructions = AfterLoginERP(((IDictionary<string, ISetting>)Config.AppSettings)["ProjectName"].Value.ToString(), Entity.ConfToken.UserSecurity.DefaultVars["currentReference"].ToString(), Entity.ConfToken.UserSecurity.DefaultVars["currentSubreference"].ToString(), "DataConnectionString");
+                    Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].SQLContext = renraviaSessionInstructions["SQLInstructions"];
 
                     // A blank login or the literal "NOLOGIN" (any case) means no impersonation.
                     // Pre and Post contexts are then left untouched.
@@ -256,22 +256,22 @@ namespace OBRIVIA
                     // Instructions returned by the procedure win over the default EXECUTE AS.
                     if (!Utilities.General.Util.IsBlank(renraviaSessionInstructions["PreSQLInstructions"]))
                     {
-                        ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PreSQLContext = renraviaSessionInstructions["PreSQLInstructions"];
+                        Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PreSQLContext = renraviaSessionInstructions["PreSQLInstructions"];
                     }
                     else
                     {
-                        ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PreSQLContext = new ArrayList() { $"EXECUTE AS USER = '{login.Replace("'", "''")}';" };
+                        Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PreSQLContext = new ArrayList() { $"EXECUTE AS USER = '{login.Replace("'", "''")}';" };
                     }
 
                     // Keep this pair consistent with the PreSQLContext choice: a default EXECUTE
                     // AS needs the default REVERT to undo it.
                     if (!Utilities.General.Util.IsBlank(renraviaSessionInstructions["PostSQLInstructions"]))
                     {
-                        ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PostSQLContext = renraviaSessionInstructions["PostSQLInstructions"];
+                        Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PostSQLContext = renraviaSessionInstructions["PostSQLInstructions"];
                     }
                     else
                     {
-                        ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PostSQLContext = new ArrayList() { "REVERT;" };
+                        Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PostSQLContext = new ArrayList() { "REVERT;" };
                     }
 
                 }
@@ -304,14 +304,14 @@ namespace OBRIVIA
         {
             try
             {
-                if (((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentUserLogin"].ToString().ToLower() != "guest")
+                if (Entity.ConfToken.UserSecurity.DefaultVars["currentUserLogin"].ToString().ToLower() != "guest")
                 {
                     // The portal has no employee or branch, so "0" is passed for both.
                     Dictionary<string, ArrayList> renraviaSessionInstructions = AfterLoginERP(((IDictionary<string, ISetting>)Config.AppSettings)["ProjectName"].Value.ToString(), "0", "0", "DataConnectionString");
 
-                    ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PreSQLContext = renraviaSessionInstructions["PreSQLInstructions"];
-                    ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].SQLContext = renraviaSessionInstructions["SQLInstructions"];
-                    ((Dictionary<string, UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].PostSQLContext = renraviaSessionInstructions["PostSQLInstructions"];
+                    Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PreSQLContext = renraviaSessionInstructions["PreSQLInstructions"];
+                    Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].SQLContext = renraviaSessionInstructions["SQLInstructions"];
+                    Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].PostSQLContext = renraviaSessionInstructions["PostSQLInstructions"];
                 }
 
                 Ret.Success = true;
@@ -419,33 +419,33 @@ namespace OBRIVIA
         {
             try
             {
-                if (((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentUserLogin"].ToString().ToLower() != "guest")
+                if (Entity.ConfToken.UserSecurity.DefaultVars["currentUserLogin"].ToString().ToLower() != "guest")
                 {
                     // Uses the user's connection, so the user's current session context applies to
                     // the call that removes the session.
-                    DataManager dataManager = new DataManager(((Dictionary<string, Data.UserConnection>)Entity.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"]);
+                    DataManager dataManager = new DataManager(Entity.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"]);
                     DataTable dataTable = new DataTable();
                     BaseCollection storedParameters = new BaseCollection();
                     // Both checks throw before any parameter is added, so the conditional Adds
                     // below always add.
-                    if (Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"]))
+                    if (Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentReference"]))
                     {
                         throw new InvalidOperationException("Error eliminado Renravia Sesion. El campo reference debe incluir el IdEmpleado");
                     }
-                    if (Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentSubreference"]))
+                    if (Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentSubreference"]))
                     {
                         throw new InvalidOperationException("Error eliminando Renravia Sesion. El campo Subreference debe incluir el IdDelegacion");
                     }
 
                     storedParameters.Add("ProjectName", ((IDictionary<string, ISetting>)Config.AppSettings)["ProjectName"].Value.ToString());
 
-                    if (!Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"]))
+                    if (!Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentReference"]))
                     {
-                        storedParameters.Add("Reference", ((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentReference"]);
+                        storedParameters.Add("Reference", Entity.ConfToken.UserSecurity.DefaultVars["currentReference"]);
                     }
-                    if (!Utilities.General.Util.IsBlank(((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentSubreference"]))
+                    if (!Utilities.General.Util.IsBlank(Entity.ConfToken.UserSecurity.DefaultVars["currentSubreference"]))
                     {
-                        storedParameters.Add("Subreference", ((Dictionary<string, object>)Entity.ConfToken.UserSecurity.DefaultVars)["currentSubreference"]);
+                        storedParameters.Add("Subreference", Entity.ConfToken.UserSecurity.DefaultVars["currentSubreference"]);
                     }
 
                     bool exstential = true;
@@ -643,11 +643,11 @@ namespace OBRIVIA
                     string connectionString;
                     if (bConf)
                     {
-                        connectionString = ((Dictionary<string, UserConnection>)Ret.ConfToken.UserSecurity.ConnectionStrings)["ConfConnectionString"].ConnString;
+                        connectionString = Ret.ConfToken.UserSecurity.ConnectionStrings["ConfConnectionString"].ConnString;
                     }
                     else
                     {
-                        connectionString = ((Dictionary<string, UserConnection>)Ret.ConfToken.UserSecurity.ConnectionStrings)["DataConnectionString"].ConnString;
+                        connectionString = Ret.ConfToken.UserSecurity.ConnectionStrings["DataConnectionString"].ConnString;
                     }
                     GenerateStructureScripts(connectionString, stDestination + "dbo");
 
