@@ -191,8 +191,8 @@ namespace OBRIVIA.Objects.Settings
             ObjectDependantProperty Property;
             ObjectDependantProperty Dependency;
 
-            BaseCollection prop = new BaseCollection();
-            DataSet dt = new DataSet();
+            BaseCollection parameters = new BaseCollection();
+            DataSet ds = new DataSet();
             Translator t = new Translator();
             try
             {
@@ -200,15 +200,15 @@ namespace OBRIVIA.Objects.Settings
                 // Close on it.
                 DataManager = new DataManager("ConfConnectionString");
 
-                prop.Add("ReportName", ReportName);
+                parameters.Add("ReportName", ReportName);
 
                 // The third argument names the result tables; the loops below read them as
                 // "Reports", "Params" and "Dependencies".
-                if (DataManager.ExecuteStoredResult("pNet_LoadReportDefinition", prop, ref dt, "reports,params,dependencies"))
+                if (DataManager.ExecuteStoredResult("pNet_LoadReportDefinition", parameters, ref ds, "reports,params,dependencies"))
                 {
                     // If several rows come back, each overwrites the previous one, so the last row
                     // wins; with no rows the fields keep their defaults.
-                    foreach (DataRow rt in dt.Tables["Reports"].Rows)
+                    foreach (DataRow rt in ds.Tables["Reports"].Rows)
                     {
                         this.ReportName = rt["ReportName"].ToString();
                         this.ReportDescrip = rt["ReportDescrip"].ToString();
@@ -250,7 +250,7 @@ namespace OBRIVIA.Objects.Settings
 
                     // Parameters must be loaded before dependencies, because the dependency loop
                     // indexes Params by name.
-                    foreach (DataRow rt in dt.Tables["Params"].Rows)
+                    foreach (DataRow rt in ds.Tables["Params"].Rows)
                     {
                         Param = new ObjectReportsParam();
                         // Every parameter read from the database is shown on the form and flagged
@@ -564,7 +564,7 @@ namespace OBRIVIA.Objects.Settings
                     // Each dependency row is stored twice: on the driving parameter under
                     // _DependingProperties, and as a mirrored copy on the dependent parameter
                     // under _DependingFrom.
-                    foreach (DataRow rt in dt.Tables["Dependencies"].Rows)
+                    foreach (DataRow rt in ds.Tables["Dependencies"].Rows)
                     {
                         Property = new ObjectDependantProperty();
                         Property.ConnStringId = rt["ConnStringId"].ToString();
@@ -631,7 +631,7 @@ namespace OBRIVIA.Objects.Settings
             }
             finally
             {
-                dt.Dispose();
+                ds.Dispose();
                 // Throws NullReferenceException if the DataManager constructor itself failed,
                 // which replaces the original exception.
                 DataManager.Close();
