@@ -1299,24 +1299,24 @@ namespace OBRIVIA.Objects.Settings
             catch (Exception ex)
             {
 
-                string ss = String.Format("Error loading List for Object {0} Property {1} and SQL sentence {2}", ObjectName, Name, sqlSent);
+                string errorMessage = String.Format("Error loading List for Object {0} Property {1} and SQL sentence {2}", ObjectName, Name, sqlSent);
                 // In test runs the error is rethrown with the object, property and SQL in the
                 // message. Everywhere else it is shown on the field instead.
                 if (((ICurrent)OBRIVIA.ServiceProvider.GetService(typeof(ICurrent))).IsTest)
                 {
-                    throw new InvalidOperationException(ss, ex);
+                    throw new InvalidOperationException(errorMessage, ex);
                 }
                 else
                 {
                     BaseCollection err1 = new BaseCollection();
                     err1.Add("Key", "0");
-                    err1.Add("value", ss);
+                    err1.Add("value", errorMessage);
                     err.Add(err1);
 
                     // This overwrites the configured CssClass and PlaceHolder on this instance, so
                     // the error styling stays on the field afterwards.
                     this.CssClass = "Error";
-                    this.PlaceHolder = ss;
+                    this.PlaceHolder = errorMessage;
                 }
 
             }
