@@ -612,15 +612,15 @@ namespace OBRIVIA
                         {
                             lProperties.Clear();
                             lProperties.AddRange(new List<string> { "GroupIdField", "GroupDescripField", "GroupClassNameField", "GroupStyleField" });
-                            foreach (string porp in lProperties)
+                            foreach (string prop in lProperties)
                             {
                                 CustomActions.Add(new FormAction()
                                 {
-                                    PropertyName = porp,
+                                    PropertyName = prop,
                                     changeSQL = true,
                                     newSqlItems = ObjectEntity.GetViewColumnsNames((Utilities.General.Util.IsBlank(aSender.FormValues["GroupViewName"]) || aSender.PropertyName == "ObjectName") ? 
                                                                                                    null : aSender.FormValues["GroupViewName"].ToString(), 
-                                                                                                   GlobalVars.ConfToken.ObjectsConfiguration["sysTimeline_Setting"].Properties[porp].SQLValueField)
+                                                                                                   GlobalVars.ConfToken.ObjectsConfiguration["sysTimeline_Setting"].Properties[prop].SQLValueField)
                                 });
                             }
                         }
@@ -629,15 +629,15 @@ namespace OBRIVIA
                         {
                             lProperties.Clear();
                             lProperties.AddRange(new List<string> { "ItemDescripField", "ItemGroupField", "ItemStartDateField", "ItemEndDateField", "ItemEditableField", "ItemClassNameField", "ItemStyleField", "ItemTypeField" });
-                            foreach (string porp in lProperties)
+                            foreach (string prop in lProperties)
                             {
                                 CustomActions.Add(new FormAction()
                                 {
-                                    PropertyName = porp,
+                                    PropertyName = prop,
                                     changeSQL = true,
                                     newSqlItems = ObjectEntity.GetViewColumnsNames((Utilities.General.Util.IsBlank(aSender.FormValues["ItemViewName"]) || aSender.PropertyName == "ObjectName") ? 
                                                                                                     null : aSender.FormValues["ItemViewName"].ToString(),
-                                                                                                    GlobalVars.ConfToken.ObjectsConfiguration["sysTimeline_Setting"].Properties[porp].SQLValueField)
+                                                                                                    GlobalVars.ConfToken.ObjectsConfiguration["sysTimeline_Setting"].Properties[prop].SQLValueField)
                                 });
                             }
                         }
