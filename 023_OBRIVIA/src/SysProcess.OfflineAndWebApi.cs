@@ -432,19 +432,19 @@ namespace OBRIVIA
             {
                 string Filter = "";
                 string PowerBiroles = "";
-                string PowerBiDataSet = "";
+                string PowerBIReportId = "";
                 
                 // The first ref argument receives the report's ReportPath, which is passed to
                 // EmbedReport as the report identifier.
                 GetPBIReportInfo(ReportName, Ret.ConfToken,
-                                ref PowerBiDataSet, ref Filter, ref PowerBiroles);
+                                ref PowerBIReportId, ref Filter, ref PowerBiroles);
 
                 var EmbedSrv = new PowerBI.Services.EmbedService();
                 Utilities.General.BaseCollection Token = new Utilities.General.BaseCollection();
 
                 // EmbedReport fills Token with the keys Token, Url and Id, and only those three
                 // are copied to the client.
-                if (EmbedSrv.EmbedReport(PowerBiDataSet, Token, Filter, PowerBiroles))
+                if (EmbedSrv.EmbedReport(PowerBIReportId, Token, Filter, PowerBiroles))
                 {
                     Ret.Data = new Utilities.General.BaseCollection();
                     Ret.Data.Add("Token", Token["Token"]);
