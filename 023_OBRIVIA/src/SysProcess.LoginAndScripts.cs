@@ -247,7 +247,7 @@ namespace OBRIVIA
 
                     // A blank login or the literal "NOLOGIN" (any case) means no impersonation.
                     // Pre and Post contexts are then left untouched.
-                    if (Utilities.General.Util.IsBlank(login) || login.ToString().ToUpper() == "NOLOGIN")
+                    if (Utilities.General.Util.IsBlank(login) || login.ToUpper() == "NOLOGIN")
                     {
                         Ret.Success = true;
                         return true;
