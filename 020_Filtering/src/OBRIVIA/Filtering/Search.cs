@@ -65,7 +65,7 @@ namespace OBRIVIA.Filtering
                 {
                     if (filterHelper.ObjectPath.Contains("|"))
                     {
-                        string[] pathObjects = filterHelper.ObjectPath.ToString().Split('|');
+                        string[] pathObjects = filterHelper.ObjectPath.Split('|');
                         //Skip last parent
                         for (int pathIndex = 0; pathIndex <= pathObjects.Length - 2; pathIndex++)
                         {
@@ -423,7 +423,7 @@ namespace OBRIVIA.Filtering
                                 // Saved filters keep the placeholder "|FindString~}". The cleaned
                                 // search text, wrapped in "%", is put in its place, so "abc"
                                 // becomes "|%abc%~}".
-                                tmpSearchCriteria.Filter = GetSqlFilter(drFilterPers["ObjectName"].ToString(), DvDetails, GenericFilter).ToString().Replace("|FindString~}", "|%" + findString + "%~}");
+                                tmpSearchCriteria.Filter = GetSqlFilter(drFilterPers["ObjectName"].ToString(), DvDetails, GenericFilter).Replace("|FindString~}", "|%" + findString + "%~}");
                             }
                             else
                             {
@@ -481,7 +481,7 @@ namespace OBRIVIA.Filtering
                 {
                     if (DvDetails.Count > 0)
                     {
-                       sqlSentence= GetSqlFilter(drFilterPers["ObjectName"].ToString(), DvDetails, GenericFilter).ToString().Replace("|FindString~}", "|%" + findString + "%~}");
+                       sqlSentence= GetSqlFilter(drFilterPers["ObjectName"].ToString(), DvDetails, GenericFilter).Replace("|FindString~}", "|%" + findString + "%~}");
                     }
                     else
                     {
@@ -837,7 +837,7 @@ namespace OBRIVIA.Filtering
             }
             // A table that is one of the object's additional tables, but not its main table, is
             // joined back to the main table first.
-            if (ParentTableName.ToString().ToLower() != cnf.TableName.ToString().ToLower() && cnf.AdditionalTables.Contains(ParentTableName))
+            if (ParentTableName.ToLower() != cnf.TableName.ToLower() && cnf.AdditionalTables.Contains(ParentTableName))
             {
                 ObjectAditionalTableSettings additional = cnf.AdditionalTables[ParentTableName];
                 System.Text.StringBuilder localConds = new System.Text.StringBuilder();
