@@ -319,7 +319,7 @@ namespace OBRIVIA.UI
                     DocumentManagerControllerModel.CategoryResult[] aux = categories;
                     categories = new DocumentManagerControllerModel.CategoryResult[i + 1];
                     if (aux != null)
-                        Array.Copy((Array)aux, (Array)categories, Math.Min(i + 1, aux.Length));
+                        Array.Copy(aux, categories, Math.Min(i + 1, aux.Length));
                     categories.SetValue(aCat, i);
                     i++;
                 }
@@ -652,7 +652,7 @@ namespace OBRIVIA.UI
                         if (Util.IsBlank(configuration.InsertProcessName))
                         {
                             ProcessManager processManager = new ProcessManager(configuration.BeforeInsert, confToken);
-                            processHelper = processManager.runProcessChain(documentObject, (KeyValuePairs[])null, docResult.lastProcessName, true, true);
+                            processHelper = processManager.runProcessChain(documentObject, null, docResult.lastProcessName, true, true);
                         }
                         else
                         {
@@ -698,21 +698,21 @@ namespace OBRIVIA.UI
                                 docResult.downloadLink = docResult.path;
                             }
                             BaseCollection baseCollection = new BaseCollection();
-                            baseCollection.Add("DocumentName", (object)docResult.name);
-                            baseCollection.Add("DocumentExtension", (object)docResult.extension);
-                            baseCollection.Add("ObjectName", (object)docResult.objectName);
-                            baseCollection.Add("DocumentType", (object)documentType);
-                            baseCollection.Add("ObjectId", (object)docResult.objectId);
-                            baseCollection.Add("Path", (object)docResult.path);
-                            baseCollection.Add("DownloadLink", (object)docResult.downloadLink);
-                            baseCollection.Add("InProgress", (object)docResult.inProgress);
-                            baseCollection.Add("CloudId", (object)DBNull.Value);
+                            baseCollection.Add("DocumentName", docResult.name);
+                            baseCollection.Add("DocumentExtension", docResult.extension);
+                            baseCollection.Add("ObjectName", docResult.objectName);
+                            baseCollection.Add("DocumentType", documentType);
+                            baseCollection.Add("ObjectId", docResult.objectId);
+                            baseCollection.Add("Path", docResult.path);
+                            baseCollection.Add("DownloadLink", docResult.downloadLink);
+                            baseCollection.Add("InProgress", docResult.inProgress);
+                            baseCollection.Add("CloudId", DBNull.Value);
                             if (!Util.IsBlank(docResult.categoryId))
-                                baseCollection.Add("DefaultCategory", (object)docResult.categoryId);
+                                baseCollection.Add("DefaultCategory", docResult.categoryId);
                             else
-                                baseCollection.Add("DefaultCategory", (object)DBNull.Value);
+                                baseCollection.Add("DefaultCategory", DBNull.Value);
                             DataTable table = new DataTable();
-                            if (!documentObject.DataManager.ExecuteStoredResult("pNet_SaveDocument", (BaseCollection)baseCollection, ref table))
+                            if (!documentObject.DataManager.ExecuteStoredResult("pNet_SaveDocument", baseCollection, ref table))
                             {
                                 docResult.documentError = true;
                                 return false;
@@ -726,8 +726,8 @@ namespace OBRIVIA.UI
                                 ExpiredDate = DateTime.Now.AddHours(1),
                                 Name = (Convert.ToBoolean(documentsObjectConfig["DownloadBDName"]) ? name + docResult.extension : "")
                             };
-                            docResult.path = download.GetLink(false, (object)null);
-                            docResult.downloadLink = download.GetLink(false, (object)null);
+                            docResult.path = download.GetLink(false, null);
+                            docResult.downloadLink = download.GetLink(false, null);
                             docResult.name = name;
                             docResult.documentType = documentType;
                             docResult.docGuid = table.Rows[0]["DocGuid"].ToString();
@@ -752,7 +752,7 @@ namespace OBRIVIA.UI
                         if (Util.IsBlank(configuration.InsertProcessName))
                         {
                             ProcessManager processManager = new ProcessManager(configuration.AfterInsert, confToken);
-                            processHelper = processManager.runProcessChain(documentObject, (KeyValuePairs[])null, docResult.lastAfterProcessName, true, true);
+                            processHelper = processManager.runProcessChain(documentObject, null, docResult.lastAfterProcessName, true, true);
                         }
                         else
                         {
