@@ -678,12 +678,12 @@ namespace OBRIVIA.UI
                         impersonate.startImpersonation(() =>
                         {
                             string name = docResult.name;
-                            string str1 = confToken.MapDocumentPath(docResult.path);
+                            string folderPath = confToken.MapDocumentPath(docResult.path);
                             if (documentType == "diskfile" || documentType == "diskfolder")
                             {
-                                if (!Directory.Exists(str1))
-                                    Directory.CreateDirectory(str1);
-                                for (int index = 0; System.IO.File.Exists(str1 + name + docResult.extension); name = docResult.name + "_" + index.ToString())
+                                if (!Directory.Exists(folderPath))
+                                    Directory.CreateDirectory(folderPath);
+                                for (int index = 0; System.IO.File.Exists(folderPath + name + docResult.extension); name = docResult.name + "_" + index.ToString())
                                 {
                                     if (ignoreIfExists)
                                     {
