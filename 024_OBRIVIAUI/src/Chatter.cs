@@ -110,7 +110,7 @@ public class Chatter
                 if (Convert.IsDBNull(row["UserOwner"]))
                 {
                     row["author"] = Convert.ToString(row["LoginOwner"]);
-                    row["Avatar"] = Convert.ToString("~/img/Avatars/avatar_blank.png");
+                    row["Avatar"] = "~/img/Avatars/avatar_blank.png";
                 }
 
                 results.Add(new MessageResult()

@@ -343,7 +343,7 @@ namespace OBRIVIA.UI
                         }
                         else
                         {
-                            result.AllDayField = Convert.ToBoolean(0);
+                            result.AllDayField = false;
                         }
                     }
                     catch (Exception ex)

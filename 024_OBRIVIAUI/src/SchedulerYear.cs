@@ -217,7 +217,7 @@ namespace OBRIVIA.UI
                     }
                     else if (StrDefaultRoles != "")
                     {
-                        query = query + " and " + UserIdField + " in ('" + Convert.ToString(StrDefaultRoles) + "')";
+                        query = query + " and " + UserIdField + " in ('" + StrDefaultRoles + "')";
                     }
                 }
                 if (Util.IsBlank(AdditionalWhere) == false)
