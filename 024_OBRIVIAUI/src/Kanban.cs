@@ -121,9 +121,9 @@ namespace OBRIVIA.UI
                     else
                     {
                         if (SearchObject.Contains("{{"))
-                            SearchObject = (string)Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchObject);
+                            SearchObject = Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchObject);
                         if (SearchWhere.Contains("{{"))
-                            SearchWhere = (string)Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchWhere);
+                            SearchWhere = Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchWhere);
                     }
                 }
 
@@ -274,9 +274,9 @@ namespace OBRIVIA.UI
                     else
                     {
                         if (SearchObject.Contains("{{"))
-                            SearchObject = (string)Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchObject);
+                            SearchObject = Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchObject);
                         if (SearchWhere.Contains("{{"))
-                            SearchWhere = (string)Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchWhere);
+                            SearchWhere = Web.GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(SearchWhere);
                     }
                 }
 

@@ -125,7 +125,7 @@ namespace OBRIVIA.UI
                         "SearchId = " + SQLUtilities.FormatField(typeof(string),
                          SearchId, eDBType.Unknown, true, true, ""), GlobalVars.ConfToken);
                     PresetFilter = Search.GetSearchWhere(Convert.ToString(SearchId),
-                        ((object)objSearch["Type"]).ToString(), FilterValues, _objectName,
+                        objSearch["Type"].ToString(), FilterValues, _objectName,
                         GlobalVars.ConfToken.UserSecurity.UserId);
                     if (!Util.IsBlank(PresetFilter))
                     {
@@ -488,7 +488,7 @@ namespace OBRIVIA.UI
                         "SearchId = " + SQLUtilities.FormatField(typeof(string),
                          SearchId, eDBType.Unknown, true, true, ""), GlobalVars.ConfToken);
                     PresetFilter = Search.GetSearchWhere(Convert.ToString(SearchId),
-                        ((object)objSearch["Type"]).ToString(), FilterValues, _objectName,
+                        objSearch["Type"].ToString(), FilterValues, _objectName,
                         GlobalVars.ConfToken.UserSecurity.UserId);
                     if (!Util.IsBlank(PresetFilter))
                     {
