@@ -467,7 +467,7 @@ namespace OBRIVIA.UI
                 XtraReport report;
                 if (Util.IsBlank(Entity["xmlLayout"]))
                 {
-                    report = new XtraReport { Name = (((EntityObject)Entity)["ReportName"]).ToString() };
+                    report = new XtraReport { Name = Entity["ReportName"].ToString() };
                 }
                 else
                 {
@@ -520,7 +520,7 @@ namespace OBRIVIA.UI
                             break;
                     }
 
-                    EntityObject Param = new EntityObject("sysReportParam", string.Format("ReportName='{0}' and ParamName='{1}'", Convert.ToString(((EntityObject)Entity)["ReportName"])?.Replace("'", "''"), param.Name?.Replace("'", "''")), Entity.ConfToken);
+                    EntityObject Param = new EntityObject("sysReportParam", string.Format("ReportName='{0}' and ParamName='{1}'", Convert.ToString(Entity["ReportName"])?.Replace("'", "''"), param.Name?.Replace("'", "''")), Entity.ConfToken);
 
                     currentParams.Add(param.Name);
                     if (Param.IsNew)
@@ -566,14 +566,14 @@ namespace OBRIVIA.UI
                 }
 
                 //borro params que quite
-                var collectionReportParams = new EntityCollection("sysReportParams", string.Format("ReportName='{0}' and ParamName not in('{1}') and DetachedFromProcess=0", Convert.ToString(((EntityObject)Entity)["ReportName"])?.Replace("'", "''"), string.Join("','", currentParams.Select(name => name?.Replace("'", "''")))), Entity.ConfToken);
+                var collectionReportParams = new EntityCollection("sysReportParams", string.Format("ReportName='{0}' and ParamName not in('{1}') and DetachedFromProcess=0", Convert.ToString(Entity["ReportName"])?.Replace("'", "''"), string.Join("','", currentParams.Select(name => name?.Replace("'", "''")))), Entity.ConfToken);
 
                 foreach (EntityObject param in collectionReportParams)
                 {
                     if (param.Delete(true) == false)
                     {
                         string paramObj = (param["ParamName"]).ToString()?.ToUpper() ?? "";
-                        throw new LocalizedException(((EntityObject)param).LastException, "Error in insert process parameter Name {0}", [paramObj]);
+                        throw new LocalizedException(param.LastException, "Error in insert process parameter Name {0}", [paramObj]);
                     }
                 }
 
