@@ -332,7 +332,6 @@ namespace OBRIVIA.UI
 
         public static bool SaveReportLayout(string reportName, byte[] reportLayout, string reportPath)
         {
-            bool result;
             var rptDefine = new EntityObject("sysReport", string.Format("Reports.ReportName='{0}'", reportName?.Replace("'", "''")), GlobalVars.ConfToken);
             if (rptDefine.IsNew)
             {
@@ -377,8 +376,7 @@ namespace OBRIVIA.UI
                         throw new Exception("The report location is not defined");
                 }
             }
-            result = true;
-            return result;
+            return true;
         }
 
         public static Dictionary<string, string> GetReportsInfo()
