@@ -550,7 +550,7 @@ namespace OBRIVIA.UI
                 In = ParameterLocation.Query,
                 Schema = new OpenApiSchema
                 {
-                    Default = new OpenApiInteger(5000),
+                    Default = new OpenApiInteger(WA_Entity.defaultPagesize),
                     Nullable = true,
                     Type = "integer"
                 }
@@ -631,7 +631,7 @@ namespace OBRIVIA.UI
                 In = ParameterLocation.Query,
                 Schema = new OpenApiSchema
                 {
-                    Default = new OpenApiInteger(5000),
+                    Default = new OpenApiInteger(WA_Entity.defaultPagesize),
                     Nullable = true,
                     Type = "integer"
                 }
@@ -1307,7 +1307,7 @@ namespace OBRIVIA.UI
                             In = ParameterLocation.Query,
                             Schema = new OpenApiSchema
                             {
-                                Default = new OpenApiInteger(5000),
+                                Default = new OpenApiInteger(WA_Entity.defaultPagesize),
                                 Nullable = true,
                                 Type = "integer"
                             }
@@ -1367,7 +1367,7 @@ namespace OBRIVIA.UI
                                 In = ParameterLocation.Query,
                                 Schema = new OpenApiSchema
                                 {
-                                    Default = new OpenApiInteger(5000),
+                                    Default = new OpenApiInteger(WA_Entity.defaultPagesize),
                                     Nullable = true,
                                     Type = "integer"
                                 }
