@@ -1024,8 +1024,8 @@ namespace OBRIVIA.UI
 							string displayTableName = tableField.SQLDisplayField;
 
 							//Creo un left join por que los valores que no estén en la tabla de combos que usamos tmb aparezcan
-							string boo = string.Format("  LEFT JOIN ({0}) " + dm.QuoteName("{1}") + " ON " + dm.QuoteName("{1}") + "." + dm.QuoteName("{2}") + "=" + dm.QuoteName("{3}") + "." + dm.QuoteName("{4}") + " ", SQLUtilities.RemoveOrderBy(tableField._SQlSentence), tableName, tableField.SQLValueField, tableField.TableName, tableField.Name);
-							sbJoin.Append(boo);
+							string lookupJoin = string.Format("  LEFT JOIN ({0}) " + dm.QuoteName("{1}") + " ON " + dm.QuoteName("{1}") + "." + dm.QuoteName("{2}") + "=" + dm.QuoteName("{3}") + "." + dm.QuoteName("{4}") + " ", SQLUtilities.RemoveOrderBy(tableField._SQlSentence), tableName, tableField.SQLValueField, tableField.TableName, tableField.Name);
+							sbJoin.Append(lookupJoin);
 
 							if (!string.IsNullOrEmpty(tableField.WhereSentence))
 							{
