@@ -136,9 +136,9 @@ namespace OBRIVIA.UI
 				{
 					BaseCollection FormValues = new BaseCollection();
 
-					foreach (BasicProperty foo in helper.Template.Data.Values)
+					foreach (BasicProperty property in helper.Template.Data.Values)
 					{
-						FormValues.Add(foo.Name, foo.Value);
+						FormValues.Add(property.Name, property.Value);
 					}
 
 					ProcessManager.FormSender sender = new ProcessManager.FormSender()
@@ -181,9 +181,9 @@ namespace OBRIVIA.UI
 
 				if (!Util.IsBlank(module) && module.ModuleViewers)
 				{
-					BaseCollection dSC = Page.GetSetModuleViewers(GlobalVars.ConfToken.UserSecurity.UserId, ModuleName, ObjectName, ObjectWhere, false);
+					BaseCollection viewers = Page.GetSetModuleViewers(GlobalVars.ConfToken.UserSecurity.UserId, ModuleName, ObjectName, ObjectWhere, false);
 					helper.CurrentViewers = new BaseCollection();
-					helper.CurrentViewers = dSC;
+					helper.CurrentViewers = viewers;
 				}
 
 				return helper;
