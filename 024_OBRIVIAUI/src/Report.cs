@@ -30,7 +30,7 @@ namespace OBRIVIA.UI
 
         public static BaseCollection GetReportConfig(string ReportName, string ObjectName, string ObjectWhere)
         {
-            OBRIVIA.Data.DataManager x = new OBRIVIA.Data.DataManager("ConfConnectionString");
+            OBRIVIA.Data.DataManager lDataManager = new OBRIVIA.Data.DataManager("ConfConnectionString");
             BaseCollection lParams = new BaseCollection();
             lParams.Add("ReportName", ReportName.ToString());
 
@@ -41,12 +41,12 @@ namespace OBRIVIA.UI
             }
 
 
-            System.Data.DataTable x1 = new System.Data.DataTable();
+            System.Data.DataTable lReportConfig = new System.Data.DataTable();
 
-            x.ExecuteStoredResult("pNet_getReportConfig", lParams, ref x1);
-            if (x1.Rows.Count > 0)
+            lDataManager.ExecuteStoredResult("pNet_getReportConfig", lParams, ref lReportConfig);
+            if (lReportConfig.Rows.Count > 0)
             {
-                var lResult = OBRIVIA.Utilities.SQL.SQLUtilities.DataTableToList(x1, GlobalVars.ConfToken, false);
+                var lResult = OBRIVIA.Utilities.SQL.SQLUtilities.DataTableToList(lReportConfig, GlobalVars.ConfToken, false);
                 BaseCollection lNewParam = lResult[0];
                 if ((int)lNewParam["MaxRows"] > 0 && !Util.IsBlank(ObjectName) && GlobalVars.ConfToken.ObjectsConfiguration[ObjectName].IsCollection)
                 {
@@ -155,8 +155,8 @@ namespace OBRIVIA.UI
                     }
                     else
                     {
-                        EntityObject dm = new EntityObject(ObjectName, ObjectWhere, GlobalVars.ConfToken);
-                        ds = dm.GetDataView(Report["ViewName"].ToString(), 0, 1000000, AdditionalWhere, "", "", null, params_view).DataSet;
+                        EntityObject entityObject = new EntityObject(ObjectName, ObjectWhere, GlobalVars.ConfToken);
+                        ds = entityObject.GetDataView(Report["ViewName"].ToString(), 0, 1000000, AdditionalWhere, "", "", null, params_view).DataSet;
                     }
                     string lExcelPath = GlobalVars.ConfToken.MapFrontPath("~/custom/" + Report["ReportDescrip"].ToString() + "_" + Guid.NewGuid().ToString("N") + ".xlsx");
                     if (Util.DataSetToExcel(lExcelPath, ds))
