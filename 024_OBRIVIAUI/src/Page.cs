@@ -328,7 +328,7 @@ namespace OBRIVIA.UI
         }
         public static Environment.Page GetPageByObject(string StrType, string ObjectName, string ObjectWhere, bool IsClone)
         {
-            string len;
+            string collectionName;
             IEntity o;
             bool HasToCreate = false;
             try
@@ -418,20 +418,20 @@ namespace OBRIVIA.UI
                     o = eo;
                 }
 
-                // len carries the collection name that FindPage uses for lookup. For a collection
+                // collectionName carries the collection name that FindPage uses for lookup. For a collection
                 // it is the collection itself and FirstName becomes its child; for a single object
                 // it is the parent.
-                len = "";
+                collectionName = "";
                 if (objSettings.IsCollection)
                 {
-                    len = FirstName;
+                    collectionName = FirstName;
                     FirstName = objSettings.DefaultChild;
                 }
                 else
                 {
-                    len = objSettings.ParentName;
+                    collectionName = objSettings.ParentName;
                 }
-                var response = GlobalVars.ConfToken.EnvironmentSettings.FindPage((Environment.ePageType)StringEnum.Parse(typeof(Environment.ePageType), StrType, true), FirstName, len, GlobalVars.ConfToken.UserSecurity.Profile.ActiveInterface().InterfaceName, GlobalVars.ConfToken.UserSecurity);
+                var response = GlobalVars.ConfToken.EnvironmentSettings.FindPage((Environment.ePageType)StringEnum.Parse(typeof(Environment.ePageType), StrType, true), FirstName, collectionName, GlobalVars.ConfToken.UserSecurity.Profile.ActiveInterface().InterfaceName, GlobalVars.ConfToken.UserSecurity);
                 // No matching page visible to this user is reported as a rights problem, not as a
                 // missing page.
                 if (response == null)
