@@ -609,8 +609,8 @@ namespace OBRIVIA.UI
                 bool currentMainImage = Convert.ToBoolean(image["Principal"].ToString());
                 short currentOrderNumber = Convert.ToInt16(image["Orden"].ToString());
 
-                string copera;
-                string counterORC;
+                string orderShift;
+                string orderRange;
 
                 image["Principal"] = mainImage;
                 image["Orden"] = orderNumber;
@@ -633,16 +633,16 @@ namespace OBRIVIA.UI
                 {
                     if (orderNumber < currentOrderNumber)
                     {
-                        copera = "+";
-                        counterORC = orderNumber.ToString() + " AND " + currentOrderNumber.ToString();
+                        orderShift = "+";
+                        orderRange = orderNumber.ToString() + " AND " + currentOrderNumber.ToString();
                     }
                     else
                     {
-                        copera = "-";
-                        counterORC = currentOrderNumber.ToString() + " AND " + orderNumber.ToString();
+                        orderShift = "-";
+                        orderRange = currentOrderNumber.ToString() + " AND " + orderNumber.ToString();
                     }
 
-                    image.DataManager.ExecuteSql(string.Format("UPDATE Objetos_Imagenes SET Orden = Orden {0} 1 WHERE Objeto = '{1}' AND IdDocObjeto = '{2}' AND IdDoc <> '{3}' AND Orden BETWEEN {4}", copera, objectNameERP, objectId, EscapeSql(imageId), counterORC));
+                    image.DataManager.ExecuteSql(string.Format("UPDATE Objetos_Imagenes SET Orden = Orden {0} 1 WHERE Objeto = '{1}' AND IdDocObjeto = '{2}' AND IdDoc <> '{3}' AND Orden BETWEEN {4}", orderShift, objectNameERP, objectId, EscapeSql(imageId), orderRange));
                 }
 
                 imageResult.imageId = Convert.ToString(image.DataManager.GetValue(string.Format("SELECT IdDoc FROM Objetos_Imagenes WHERE Objeto = '{0}'  AND IdDocObjeto = '{1}' AND Principal = 1", objectNameERP, objectId)));
