@@ -172,7 +172,7 @@ namespace OBRIVIA.UI
                         objectId = item["IdDocObjeto"].ToString(),
                         name = item["NombreFichero"].ToString(),
                         descrip = item["Descrip"].ToString(),
-                        classId = Convert.ToString(item["IdClasificacion"].ToString()),
+                        classId = item["IdClasificacion"].ToString(),
                         classDescrip = Convert.ToString(images.DataManager.GetValue(string.Format("SELECT Descrip FROM Objetos_Imagenes_Clasificacion WHERE IdClasificacion = '{0}';", item["IdClasificacion"].ToString()))),
                         mainImage = Convert.ToBoolean(item["Principal"].ToString()),
                         orderNumber = Convert.ToInt16(item["Orden"].ToString()),
