@@ -340,45 +340,45 @@ namespace OBRIVIA.UI
                         ObjectWhere = "";
                     }
 
-                    String cFullPath = modDef.ObjectName;
-                    String cFullPath2 = modDef.ObjectFilter;
+                    String cModuleObjectName = modDef.ObjectName;
+                    String cModuleObjectWhere = modDef.ObjectFilter;
                         
-                    if (cFullPath.ToLower() == "{{objectname}}")
+                    if (cModuleObjectName.ToLower() == "{{objectname}}")
                     {
-                        cFullPath = cObjectName;
+                        cModuleObjectName = cObjectName;
                     }
-                    if (cFullPath2.ToLower() == "{{objectwhere}}")
+                    if (cModuleObjectWhere.ToLower() == "{{objectwhere}}")
                     {
-                        cFullPath2 = ObjectWhere;
+                        cModuleObjectWhere = ObjectWhere;
                     }
 
-                    if (cFullPath.Contains("{{") || cFullPath2.Contains("{{"))
+                    if (cModuleObjectName.Contains("{{") || cModuleObjectWhere.Contains("{{"))
                     {
                         if (!Util.IsBlank(cObjectName))
                         {
                             Objects.EntityObject eo = new Objects.EntityObject(cObjectName,ObjectWhere,GlobalVars.ConfToken);
-                            if (cFullPath.Contains("{{"))
+                            if (cModuleObjectName.Contains("{{"))
                             {
-                                cFullPath = eo.ParseString(cFullPath);
+                                cModuleObjectName = eo.ParseString(cModuleObjectName);
                             }
-                            if (cFullPath2.Contains("{{"))
+                            if (cModuleObjectWhere.Contains("{{"))
                             {
-                                cFullPath2 = eo.ParseString(cFullPath2);
+                                cModuleObjectWhere = eo.ParseString(cModuleObjectWhere);
                             }
                         } else
                         {
-                            if (cFullPath.Contains("{{"))
+                            if (cModuleObjectName.Contains("{{"))
                             {
-                                cFullPath = GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(cFullPath);
+                                cModuleObjectName = GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(cModuleObjectName);
                             }
-                            if (cFullPath2.Contains("{{"))
+                            if (cModuleObjectWhere.Contains("{{"))
                             {
-                                cFullPath2 = GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(cFullPath2);
+                                cModuleObjectWhere = GlobalVars.ConfToken.UserSecurity.ParseDefaultVars(cModuleObjectWhere);
                             }
                         }
                     }
 
-                    sPath = new Objects.EntityObject(cFullPath, cFullPath2, GlobalVars.ConfToken).ParseString(sPath);
+                    sPath = new Objects.EntityObject(cModuleObjectName, cModuleObjectWhere, GlobalVars.ConfToken).ParseString(sPath);
 
                 }
 
