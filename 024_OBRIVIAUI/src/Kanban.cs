@@ -154,7 +154,7 @@ namespace OBRIVIA.UI
                     RetVal.BoardOrder = boardOrderObj["JsonData"].ToString();
 
                 string CardWhere = "";
-                string CardOrder = CollectionCards.Where;
+                string FilterWhere = CollectionCards.Where;
                 string ColumnOrder = "";
 
                 //Get Search filters
@@ -164,18 +164,18 @@ namespace OBRIVIA.UI
                     CardWhere = Filtering.Search.GetSearchWhere(Convert.ToString(searchId), searchObj["Type"].ToString(), filterValues, CollectionCards.Name, Web.GlobalVars.ConfToken.UserSecurity.UserId);
                     if (!Util.IsBlank(CardWhere))
                     {
-                        if (Util.IsBlank(CardOrder))
-                            CardOrder = CardWhere;
+                        if (Util.IsBlank(FilterWhere))
+                            FilterWhere = CardWhere;
                         else
-                            CardOrder = "(" + CardOrder + ") and (" + CardWhere + ")";
+                            FilterWhere = "(" + FilterWhere + ") and (" + CardWhere + ")";
                     }
                 }
                 if (!Util.IsBlank(AdditionalWhere))
                 {
-                    if (Util.IsBlank(CardOrder))
-                        CardOrder = AdditionalWhere;
+                    if (Util.IsBlank(FilterWhere))
+                        FilterWhere = AdditionalWhere;
                     else
-                        CardOrder = CardOrder + " and ( " + AdditionalWhere + " )";
+                        FilterWhere = FilterWhere + " and ( " + AdditionalWhere + " )";
 
                     if (Util.IsBlank(CardWhere))
                         CardWhere = AdditionalWhere;
@@ -199,7 +199,7 @@ namespace OBRIVIA.UI
                     RetVal.Buttons = CollectionCards.GetToolBar(_module.Toolbar);
 
                 RetVal.FilterObjectName = CollectionCards.Name;
-                RetVal.FilterObjectWhere = CardOrder;
+                RetVal.FilterObjectWhere = FilterWhere;
 
                 //Get saved search
                 RetVal.SearchSettings = !Util.IsBlank(CollectionCards.Name) ? List.LoadFilters(CollectionCards.Name) : new SearchSettingsCollection();
