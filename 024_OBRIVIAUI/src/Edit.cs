@@ -425,20 +425,20 @@ namespace OBRIVIA.UI
 			}
 			else if (Proc.Config.TypeId == eProcessType.StoredProcedure)
 			{
-				string Value1;
+				string senderObjectName;
 				if (ActionSender.Entity != null)
 				{
-					Value1 = ActionSender.Entity.Name;
+					senderObjectName = ActionSender.Entity.Name;
 				}
 				else
 				{
-					Value1 = ActionSender.ObjectName;
+					senderObjectName = ActionSender.ObjectName;
 				}
 
 				System.Text.StringBuilder SB = new System.Text.StringBuilder();
 				System.Xml.XmlWriter W = System.Xml.XmlWriter.Create(SB);
 				W.WriteStartElement("Row");
-				W.WriteAttributeString("ObjectName", Value1);
+				W.WriteAttributeString("ObjectName", senderObjectName);
 				foreach (System.Collections.Generic.KeyValuePair<string, object> s in ActionSender.FormValues)
 				{
 					W.WriteStartElement("Property");
@@ -455,14 +455,14 @@ namespace OBRIVIA.UI
 				DataSet ResultSet = new System.Data.DataSet();
 				BaseCollection Parameters = new BaseCollection();
 				
-				string di = pc.StoredName;
+				string storedName = pc.StoredName;
 				Parameters.Add("Values", SB.ToString());
 				Parameters.Add("ContextVars", GlobalVars.ConfToken.UserSecurity.ContextVarsToXML());
-				if (DataM.ExecuteStoredResult(di, Parameters, ref ResultSet, "StoredRes"))
+				if (DataM.ExecuteStoredResult(storedName, Parameters, ref ResultSet, "StoredRes"))
 				{
-					System.Collections.Generic.List<BaseCollection> dm = Utilities.SQL.SQLUtilities.DataTableToList(ResultSet.Tables[0]);
+					System.Collections.Generic.List<BaseCollection> rows = Utilities.SQL.SQLUtilities.DataTableToList(ResultSet.Tables[0]);
 					System.Collections.Generic.List<FormAction> r_action = new System.Collections.Generic.List<FormAction>();
-					foreach (BaseCollection thisRow in dm)
+					foreach (BaseCollection thisRow in rows)
 					{
 						FormAction actionResult = new FormAction();
 						if (thisRow.ContainsKey("PropertyName"))
