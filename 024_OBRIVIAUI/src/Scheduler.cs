@@ -446,7 +446,7 @@ namespace OBRIVIA.UI
                             if (((Duration != "") && (EndTime == "") && (EndDate == "")) || ((Duration != "") && (EndTime == "")) || ((Duration != "") && (EndDate == "")))
                             {
                                 var FromDate = DateTime.Parse(row[StartDate].ToString());
-                                int fromtime = ConvertTimeStringToHours(result.StartTime);
+                                int fromtime = ConvertTimeStringToMinutes(result.StartTime);
                                 int totalduration;
                                 if (row[Duration].ToString() == "")
                                 {
@@ -493,7 +493,7 @@ namespace OBRIVIA.UI
             }
 
         }
-        private static int ConvertTimeStringToHours(string Time)
+        private static int ConvertTimeStringToMinutes(string Time)
         {
             string[] time = Time.Split(':');
             int hours = Convert.ToInt32(time[0]);
