@@ -498,8 +498,7 @@ namespace OBRIVIA.UI
             string[] time = Time.Split(':');
             int hours = Convert.ToInt32(time[0]);
             int minutes = Convert.ToInt32(time[1]);
-            int Total = hours * 60 + minutes;
-            return Total;
+            return hours * 60 + minutes;
         }
     }
 }

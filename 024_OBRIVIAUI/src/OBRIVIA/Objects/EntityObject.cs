@@ -1017,8 +1017,7 @@ namespace OBRIVIA.Objects
 
         internal static Template _DefaultOfType(TemplatesCollection list, string TemplateType)
         {
-            Template t = list.Values.FirstOrDefault(x => x.IsDefault) ?? list.Values.FirstOrDefault();
-            return t;
+            return list.Values.FirstOrDefault(x => x.IsDefault) ?? list.Values.FirstOrDefault();
         }
 
         private Template _WithData(Template source, KeyValuePairs[] Defaults)
