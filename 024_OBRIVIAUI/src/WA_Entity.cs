@@ -550,21 +550,21 @@ namespace OBRIVIA.UI
         /// <returns></returns>
         private static string GetObjectWhere(string ObjectName, string Id, string Filter)
         {
-            string hp = "";
+            string objectWhere = "";
 
             if (!Util.IsBlank(ObjectName))
             {
                 if (!Util.IsBlank(Filter))
                 {
-                    hp = Filter;
+                    objectWhere = Filter;
                 }
                 else if (!Util.IsBlank(Id))
                 {
-                    hp = GetWhereFromId(ObjectName, Id);
+                    objectWhere = GetWhereFromId(ObjectName, Id);
                 }
                 else if (GlobalVars.ConfToken.ObjectsConfiguration[ObjectName].IsCollection)
                 {
-                    hp = "";
+                    objectWhere = "";
                 }
                 else
                 {
@@ -572,7 +572,7 @@ namespace OBRIVIA.UI
                 }
             }
 
-            return hp;
+            return objectWhere;
         }
 
         /// <summary>
