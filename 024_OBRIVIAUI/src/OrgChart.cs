@@ -34,10 +34,10 @@ namespace OBRIVIA.UI
 
 
                 ModuleDefinition modDef = Utils.GetModuleInfo(ref m_obj, ref ObjectWhere, ModuleName, PageName, Defaults);
-                OrgChartHelper m_pivot = new OrgChartHelper();
+                OrgChartHelper m_orgChart = new OrgChartHelper();
 
-                m_pivot.Options = modDef.JsonOptions;
-                m_pivot.Buttons = modDef.Toolbar;
+                m_orgChart.Options = modDef.JsonOptions;
+                m_orgChart.Buttons = modDef.Toolbar;
 
                 if (Util.IsBlank(modDef.SQLSentence))
                     throw new LocalizedException("SQL sentence can not be blank", SeverityTypes.Error);
@@ -59,9 +59,9 @@ namespace OBRIVIA.UI
                 };
 
                 template.TableData = GetSQLData(modDef, AdditionalWhere).DataTableToList(GlobalVars.ConfToken);
-                m_pivot.Template = template;
+                m_orgChart.Template = template;
 
-                return m_pivot;
+                return m_orgChart;
             }
             catch (Exception ex)
             {
