@@ -25,10 +25,10 @@ namespace OBRIVIA.Context
                     // Counts cached entries with empty values and compares them with the
                     // configuration. The cache is rebuilt only on first use or when the cache has
                     // more empty entries than the file, e.g. once a value has been filled in.
-                    int numberOfCharacters = _ConnectionStrings == null ? 0 : _ConnectionStrings.Values.Count(cnn => string.IsNullOrEmpty(cnn.ConnectionString.ToString()));
-                    int numberOfCharactersInFile = connections.GetChildren().Count(cnn => string.IsNullOrEmpty(cnn.Value));
+                    int emptyCachedCount = _ConnectionStrings == null ? 0 : _ConnectionStrings.Values.Count(cnn => string.IsNullOrEmpty(cnn.ConnectionString.ToString()));
+                    int emptyInFileCount = connections.GetChildren().Count(cnn => string.IsNullOrEmpty(cnn.Value));
 
-                    if (_ConnectionStrings == null || numberOfCharacters > numberOfCharactersInFile)
+                    if (_ConnectionStrings == null || emptyCachedCount > emptyInFileCount)
                     {
                         _ConnectionStrings = new Dictionary<string, IConnectionString>();
                         // Each entry takes its provider from ConnectionStringProviders, else
