@@ -273,17 +273,17 @@ namespace OBRIVIA.Context
                 string rootPath = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.DirectorySeparatorChar, '/');
                 // Everything from the first "/bin" on is cut, so a base directory such as
                 // "C:/app/bin/Debug/net9.0/" gives "C:/app".
-                string indexofbin = rootPath.IndexOf("/bin") == -1 ? rootPath : rootPath.Substring(0, rootPath.IndexOf("/bin"));
-                if (indexofbin.EndsWith(@"\") || indexofbin.EndsWith("/"))
+                string backPath = rootPath.IndexOf("/bin") == -1 ? rootPath : rootPath.Substring(0, rootPath.IndexOf("/bin"));
+                if (backPath.EndsWith(@"\") || backPath.EndsWith("/"))
                 {
-                    indexofbin = indexofbin.TrimEnd('\\', '/');
+                    backPath = backPath.TrimEnd('\\', '/');
                 }
                 // A root of "/" becomes empty, so "~/x" maps to "/x" and not "//x".
-                if (indexofbin == "/")
+                if (backPath == "/")
                 {
-                    indexofbin = "";
+                    backPath = "";
                 }
-                return indexofbin;
+                return backPath;
             }
         }
 
