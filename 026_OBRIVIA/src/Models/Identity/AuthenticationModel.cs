@@ -181,8 +181,7 @@ namespace OBRIVIA.Models.Identity
 
             // Throws KeyNotFoundException when either language is Undefined or has no row in the
             // table.
-            var comparerResult = comparer[preferredLang][language];
-            return comparerResult;
+            return comparer[preferredLang][language];
         }
 
         /// <summary>
