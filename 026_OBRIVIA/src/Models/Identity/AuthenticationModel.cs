@@ -98,7 +98,7 @@ namespace OBRIVIA.Models.Identity
             if (preferredLang == AvailableLanguages.English)
                 return language.ToString();
             // The table is rebuilt on every call and has no Undefined entry in either dimension.
-            var comparer = new Dictionary<AvailableLanguages, Dictionary<AvailableLanguages, string>>()
+            var languageNames = new Dictionary<AvailableLanguages, Dictionary<AvailableLanguages, string>>()
             {
                 {
                     AvailableLanguages.Catalan,
@@ -181,7 +181,7 @@ namespace OBRIVIA.Models.Identity
 
             // Throws KeyNotFoundException when either language is Undefined or has no row in the
             // table.
-            return comparer[preferredLang][language];
+            return languageNames[preferredLang][language];
         }
 
         /// <summary>
