@@ -322,9 +322,8 @@ namespace OBRIVIA
 
                 string path = current.MapFrontPath(@"~\Custom\Scripting\");
 
-                // "hh" is the 12-hour clock. Runs twelve hours apart on the same day produce the
-                // same name, and the older file is deleted below.
-                string fileName = string.Format(@"ObriviaScript_{0}_{1}.zip", DateTime.Now.ToString("yyyyMMdd"), DateTime.Now.ToString("hhmmss"));
+                // The 24-hour time and a GUID keep each run's file apart in the shared folder.
+                string fileName = string.Format(@"ObriviaScript_{0}_{1}_{2}.zip", DateTime.Now.ToString("yyyyMMdd"), DateTime.Now.ToString("HHmmss"), Guid.NewGuid().ToString("N"));
 
                 if (!Directory.Exists(path))
                 {
