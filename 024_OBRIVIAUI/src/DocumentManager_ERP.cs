@@ -537,8 +537,7 @@ namespace OBRIVIA.UI
                 if (!acceptedExtensions.Contains(extension) && strAcceptedExtensions != ".*")
                     throw new LocalizedException("File extension not accepted.", LocalizedException.SeverityTypes.Alert);
 
-                string lowerName = documentName.ToLower().TrimEnd('.', ' ');
-                if (new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
+                if (File.IsServerExecutable(documentName))
                 {
                     throw new LocalizedException("You cannot upload a file with a server executable extension", LocalizedException.SeverityTypes.Alert);
                 }

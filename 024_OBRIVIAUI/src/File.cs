@@ -25,8 +25,7 @@ namespace OBRIVIA.UI
                 String actualExt = Name.Substring(Name.LastIndexOf(".")).ToLower();
                 if (arrayExt.Contains(actualExt) | ext == ".*")
                 {
-                    String lowerName = Name.ToLower().TrimEnd('.', ' ');
-                    if(new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
+                    if(IsServerExecutable(Name))
                     {
                         throw new Exceptions.LocalizedException("You cannot upload a file with a server executable extension", Exceptions.LocalizedException.SeverityTypes.Error, null);
                     }
@@ -65,6 +64,16 @@ namespace OBRIVIA.UI
                     dm.Close();
                 }
             }
+        }
+
+        /// <summary>
+        /// True when the name ends in an extension that the web server runs or serves as code
+        /// (trailing dots and spaces aside); such files are never uploaded.
+        /// </summary>
+        internal static bool IsServerExecutable(string name)
+        {
+            string lowerName = name.ToLower().TrimEnd('.', ' ');
+            return new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x));
         }
 
         public class FileResult

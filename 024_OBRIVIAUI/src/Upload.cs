@@ -43,8 +43,7 @@ namespace OBRIVIA.UI
 					}
 					if (allow)
 					{
-						String lowerName = Name.ToLower().TrimEnd('.', ' ');
-						if (new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
+						if (File.IsServerExecutable(Name))
 							throw (new OBRIVIA.Exceptions.LocalizedException("You cannot upload a file with a server executable extension", LocalizedException.SeverityTypes.Exception));
 						UploadResult _aux = new UploadResult();
 						return (UploadResult)i.startImpersonation(() =>
@@ -89,8 +88,7 @@ namespace OBRIVIA.UI
 					}
 					if (allow)
 					{
-						String lowerName = Name.ToLower().TrimEnd('.', ' ');
-						if (new[] { ".aspx", ".asmx", ".ashx", ".asax", ".ascx", ".axd", ".svc", ".config", ".cshtml", ".vbhtml", ".asp", ".asa", ".cdx", ".master", ".rem", ".soap", ".shtml", ".shtm", ".stm" }.Any(x => lowerName.EndsWith(x)))
+						if (File.IsServerExecutable(Name))
 							throw (new OBRIVIA.Exceptions.LocalizedException("You cannot upload a file with a server executable extension", LocalizedException.SeverityTypes.Exception));
 						UploadResult _aux = new UploadResult();
 						return (UploadResult)i.startImpersonation(() =>
