@@ -309,7 +309,7 @@ namespace OBRIVIA.UI
                     }
                     else
                     {
-                        Where = StartDate + " <= '" + End + "' and " + EndDate + " >= '" + Start + "' and " + UserIdField + " in ('" + string.Join("','", System.Text.RegularExpressions.Regex.Split(Filter, @"'\s*,\s*'").Select(v => v.Replace("'", "''"))) + "')";
+                        Where = StartDate + " <= '" + End + "' and " + EndDate + " >= '" + Start + "' and " + UserIdField + " in ('" + SchedulerYear.QuoteInList(Filter) + "')";
 
                     }
                 }

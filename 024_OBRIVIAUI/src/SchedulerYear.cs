@@ -286,7 +286,7 @@ namespace OBRIVIA.UI
             }
         }
 
-        private static string QuoteInList(string values)
+        internal static string QuoteInList(string values)
         {
             string[] parts = Regex.Split(values ?? "", @"'\s*,\s*'");
             for (int n = 0; n < parts.Length; n++)
