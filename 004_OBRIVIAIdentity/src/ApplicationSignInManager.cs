@@ -105,6 +105,11 @@ namespace OBRIVIA.Identity
             TwoFactorProviders provider = TwoFactorProviders.None;
             if (user.TwoFactorEnabled && !CheckMFAConfiguration(user, out string reason, ref provider))
             {
+                if (GetLoginType(username, password, token) == LoginType.SQL && !await UserManager.CheckPasswordAsync(user, password))
+                {
+                    loginResult.ErrorCode = LoginErrorCode.IncorrectPassword;
+                    return loginResult;
+                }
                 var forceResult = await ForceSignIn(user, isPersistent, false);
                 if (!forceResult.Succeeded)
                     return forceResult;
