@@ -223,7 +223,8 @@ namespace OBRIVIA.Identity
                     response.ErrorMessage = translator.Translate(result.Errors?.FirstOrDefault()?.Description, eTranslation_Areas.Account);
                 }
 
-                new DataManager(GlobalVars.ConfToken.UserSecurity.ConnectionStrings["ConfConnectionString"]).ExecuteSql("UPDATE AspNetUsers SET MustChangePassword=0 WHERE id='" + (GlobalVars.ConfToken.UserSecurity.UserId ?? "").Replace("'", "''") + "'");
+                if (result.Succeeded)
+                    new DataManager(GlobalVars.ConfToken.UserSecurity.ConnectionStrings["ConfConnectionString"]).ExecuteSql("UPDATE AspNetUsers SET MustChangePassword=0 WHERE id='" + (GlobalVars.ConfToken.UserSecurity.UserId ?? "").Replace("'", "''") + "'");
 
                 response.Succeeded = result.Succeeded;
 

@@ -288,6 +288,21 @@ namespace dalneTro.Tests
 
             Assert.Equal(LoginErrorCode.InvalidUsernameOrEmail, SignIn("part004_nobody", Password).ErrorCode);
 
+            // Two-factor on, but its SMS service not set up: the password is still checked.
+            var mfa = OBRIVIA.Config.AppSettings["MFA_Type"];
+            string saved = mfa.Value;
+            try
+            {
+                mfa.Value = "sms";
+                await UserManager.SetTwoFactorEnabledAsync(await UserManager.FindByNameAsync("admin"), true);
+                Assert.Equal(LoginErrorCode.IncorrectPassword, SignIn("admin", "Not-" + Password).ErrorCode);
+            }
+            finally
+            {
+                mfa.Value = saved;
+                await UserManager.SetTwoFactorEnabledAsync(await UserManager.FindByNameAsync("admin"), false);
+            }
+
             // The licence is never valid here: only admin is let through.
             var (username, _) = await NewAccount();
             var unlicensed = SignIn(username, Password);
@@ -327,9 +342,14 @@ namespace dalneTro.Tests
         {
             await SetAdminPassword();
             await Bearer(SignIn("admin", Password).Token);
+            var dm = new OBRIVIA.Data.DataManager("ConfConnectionString", false);
+            dm.ExecuteSql("UPDATE AspNetUsers SET MustChangePassword=1 WHERE UserName='admin'");
             var wrong = Answer<AuthenticatedChangePasswordResponse>(Account.ChangePassword(new AuthenticatedChangePasswordRequest { CurrentPassword = "Not-" + Password, NewPassword = Password + "2" }));
             Assert.Equal(ChangePasswordErrorCode.IncorrectPassword, wrong.ErrorCode);
+            Assert.Equal("True", dm.GetValue("SELECT MustChangePassword FROM AspNetUsers WHERE UserName='admin'")?.ToString());
             Assert.True(Answer<AuthenticatedChangePasswordResponse>(Account.ChangePassword(new AuthenticatedChangePasswordRequest { CurrentPassword = Password, NewPassword = Password + "2" })).Succeeded);
+            Assert.Equal("False", dm.GetValue("SELECT MustChangePassword FROM AspNetUsers WHERE UserName='admin'")?.ToString());
+            dm.Close();
             Assert.True(SignIn("admin", Password + "2").Succeeded);
         }
 
