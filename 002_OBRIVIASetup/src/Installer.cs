@@ -332,9 +332,7 @@ namespace OBRIVIA.Setup
             Server srv = new Server(new ServerConnection(cnn));
             srv.Databases.Refresh();
 
-            // This membership test uses the connection string name, while the deploy below targets
-            // requestConnection.Datamodel as the database name.
-            if (!srv.Databases.Contains(requestConnection.CnnStringName))
+            if (!srv.Databases.Contains(requestConnection.Datamodel))
               RunDeploy(dacpacDirectory, dm.DacPacName + ".dacpac", requestConnection.Datamodel, dm.MasterConnectionString.ConnectionString, false);
           }
         }
