@@ -95,7 +95,7 @@ namespace OBRIVIA.Objects.Settings
         public string SQLLabel;
 
         /// <summary>
-        /// Copies every field except SQLLabel.
+        /// Copies every field.
         /// </summary>
         public void CloneFrom(ObjectDependantProperty aProperty)
         {
@@ -119,6 +119,7 @@ namespace OBRIVIA.Objects.Settings
             this.SQLClass = aProperty.SQLClass;
 
             this.SQLCustomProperty = aProperty.SQLCustomProperty;
+            this.SQLLabel = aProperty.SQLLabel;
 
             this.EnabledValues = aProperty.EnabledValues;
             this.DisabledValues = aProperty.DisabledValues;

@@ -605,8 +605,6 @@ namespace OBRIVIA.Objects.Settings
                         // as its counterpart.
                         Dependency = new ObjectDependantProperty();
 
-                        // CloneFrom does not copy SQLLabel, so the mirrored entry has no label
-                        // SQL.
                         Dependency.CloneFrom(Property);
                         Dependency.PropertyName = rt["DependingParamName"].ToString();
                         Dependency.DependantPropertyName = PropName;
