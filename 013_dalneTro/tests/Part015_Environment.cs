@@ -56,5 +56,23 @@ namespace dalneTro.Tests
                 dm.Close();
             }
         }
+
+        [Fact]
+        public void AButtonDisabledInTheToolbarsSettingsIsLeftOut()
+        {
+            var dm = new DataManager("ConfConnectionString", false);
+            try
+            {
+                dm.ExecuteSql("INSERT INTO Toolbars (ToolbarName, ButtonId, `Order`, Disabled) VALUES ('Part015.bar', 'on', 1, 0), ('Part015.bar', 'off', 2, 1)");
+                ConfToken token = GlobalVars.ConfToken;
+                var toolbar = new ModuleToolbar("Part015.bar", token.ConfConnString, token.ConfDBType, token.UserSecurity);
+                Assert.Equal(new[] { "on" }, toolbar.Keys);
+            }
+            finally
+            {
+                dm.ExecuteSql("DELETE FROM Toolbars WHERE ToolbarName='Part015.bar'");
+                dm.Close();
+            }
+        }
     }
 }

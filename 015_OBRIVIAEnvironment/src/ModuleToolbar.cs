@@ -81,10 +81,9 @@ namespace OBRIVIA.Environment
                         if (row.Table.Columns.Contains("ConnStringId"))
                             wToolButton.ConnStringId = row["ConnStringId"].ToString();
 
-                        // Overwrites the Disabled value read from the row just above. A button
-                        // disabled in configuration becomes enabled again unless the role check or
-                        // the SQL check disables it.
-                        wToolButton.Disabled = _checkToolbarButtonSqlDisable(wToolButton, aUserSecurityConfig, Defaults, Util.ConvertToBoolean(row["ProcessAdminOnly"]));
+                        // A button disabled in configuration stays disabled; the role check or the
+                        // SQL check may disable the others.
+                        wToolButton.Disabled = wToolButton.Disabled || _checkToolbarButtonSqlDisable(wToolButton, aUserSecurityConfig, Defaults, Util.ConvertToBoolean(row["ProcessAdminOnly"]));
 
                         Add(wToolButton);
                     }
