@@ -61,5 +61,14 @@ namespace dalneTro.Tests
             Assert.Equal(2, parameters);
             Assert.False(dm.IsStored("SELECT 1", ref error, ref name, ref parameters));
         }
+
+        [Fact]
+        public void SqlServerTakesOnlyAnInsertForAnInsert()
+        {
+            var dm = new DataManager("Server=x", eDBType.eDBType_SQLSERVER);
+            string error = "";
+            Assert.True(dm.IsInsert("INSERT INTO Users (Name) VALUES ('Ana')", ref error));
+            Assert.False(dm.IsInsert("BULK INSERT Users FROM 'users.csv'", ref error));
+        }
     }
 }

@@ -347,8 +347,8 @@ namespace OBRIVIA.Data
         }
 
         /// <summary>
-        /// Accepts exactly one batch holding exactly one statement whose ScriptDom type name
-        /// contains SQLType. For example, "SELECT 1; SELECT 2" fails with "Too many SQL
+        /// Accepts exactly one batch holding exactly one statement whose ScriptDom class name
+        /// is SQLType. For example, "SELECT 1; SELECT 2" fails with "Too many SQL
         /// statements".
         /// </summary>
         public bool CheckType(TSqlScript fragment, String SQLType, ref string lerror)
@@ -376,9 +376,9 @@ namespace OBRIVIA.Data
                     lerror = "Too many SQL statements";
                     return false;
                 }
-                // The match is a substring test on the full type name, so any statement class
-                // whose name contains SQLType passes.
-                if (!fragment.Batches[0].Statements[0].GetType().ToString().Contains(SQLType))
+                // The statement class name must equal SQLType, so BulkInsertStatement or
+                // SetIdentityInsertStatement is not taken for an InsertStatement.
+                if (!fragment.Batches[0].Statements[0].GetType().Name.Equals(SQLType))
                 {
                     lerror = "SQL Sentence is not " + SQLType;
                     return false;
