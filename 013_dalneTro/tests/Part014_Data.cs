@@ -70,5 +70,22 @@ namespace dalneTro.Tests
             Assert.True(dm.IsInsert("INSERT INTO Users (Name) VALUES ('Ana')", ref error));
             Assert.False(dm.IsInsert("BULK INSERT Users FROM 'users.csv'", ref error));
         }
+
+        [Fact]
+        public void ASecondBeginLeavesTheOpenTransactionInPlace()
+        {
+            var dm = new DataManager("ConfConnectionString");
+            try
+            {
+                dm.BeginTrans();
+                Assert.ThrowsAny<Exception>(() => dm.BeginTrans());
+                Assert.True(dm.InTrans);
+                dm.RollbackTrans();
+            }
+            finally
+            {
+                dm.Close();
+            }
+        }
     }
 }

@@ -608,7 +608,9 @@ public class DataManager : MarshalByRefObject, IDisposable
         }
         catch (Exception e)
         {
-            _InTrans = false;
+            // A transaction that is already open stays tracked, so it can still be committed or
+            // rolled back.
+            _InTrans = _Trans != null;
             throw new LocalizedException(e, "Error opening the transaction.", LocalizedException.SeverityTypes.Important);
         }
     }
