@@ -71,5 +71,25 @@ namespace dalneTro.Tests
                 Part024_OBRIVIAUI.Sql("DELETE FROM Security_MasterTables_Roles WHERE RoleId = 'admins' AND TableName = 'ContextVars'");
             }
         }
+
+        // A context variable's query gets the user's full name as a value, so a name with an
+        // apostrophe reads back as it is.
+        [Fact]
+        public void AContextVariableReadsAFullNameWithAnApostrophe()
+        {
+            try
+            {
+                Part024_OBRIVIAUI.Sql("INSERT INTO AspNetUsers (Id, UserName, NormalizedUserName, SecurityStamp, RoleId, CultureId, Name, SurName) VALUES ('Part021', 'Part021.User', 'PART021.USER', 'Part021', 'admins', 'en-gb', 'Tom', 'O''Brien')");
+                Part024_OBRIVIAUI.Sql("INSERT INTO ContextVars (VarName, VarSQL, ConnStringId) VALUES ('Part021.Greeting', 'SELECT CONCAT(''Hello '', ''{{currentUserFullName}}'')', 'ConfConnectionString')");
+
+                var security = new UserSecurityConfig(new UserConnectionCollection("ConfConnectionString", "DataConnectionString"), "Part021.User");
+                Assert.Equal("Hello Tom O'Brien", security.ParseDefaultVars("{{Part021.Greeting}}"));
+            }
+            finally
+            {
+                Part024_OBRIVIAUI.Sql("DELETE FROM ContextVars WHERE VarName = 'Part021.Greeting'");
+                Part024_OBRIVIAUI.Sql("DELETE FROM AspNetUsers WHERE Id = 'Part021'");
+            }
+        }
     }
 }

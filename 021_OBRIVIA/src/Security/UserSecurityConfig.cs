@@ -2074,15 +2074,24 @@ namespace OBRIVIA.Security
 
               lDm = new DataManager(ConnectionStrings[dr["ConnStringId"].ToString()].ConnString, ConnectionStrings[dr["ConnStringId"].ToString()].DBType);
 
+              List<DbParameter> lParams = new List<DbParameter>();
               for (int i = 0; i <= lRetVal.Count - 1; i++)
               {
-                lSql = lSql.Replace("{{" + lRetVal.Keys.ElementAt(i) + "}}", lRetVal.Values.ElementAt(i).ToString());
+                string lKey = "{{" + lRetVal.Keys.ElementAt(i) + "}}";
+                if (lSql.Contains(lKey))
+                {
+                  string lValue = lRetVal.Values.ElementAt(i).ToString();
+                  DbParameter lParam = lDm._connector.GetDbParameter(lDm.ParameterNamePrefix + "ContextVar" + i, DbType.String, lValue.Length);
+                  lParam.Value = lValue;
+                  lParams.Add(lParam);
+                  lSql = lSql.Replace("'" + lKey + "'", lParam.ParameterName).Replace(lKey, lParam.ParameterName);
+                }
               }
 
               object lvar;
               try
               {
-                lvar = lDm.GetValue(lSql);
+                lvar = lDm.GetValue(lSql, lParams);
               }
               catch (Exception exc)
               {
