@@ -300,6 +300,39 @@ namespace dalneTro.Tests
             }
         }
 
+        // A date cell keeps its time of day: 45000.5 is noon on 15 March 2023.
+        [Fact]
+        public void ADateCellWithATimeIsImportedAsThatDateAndTime()
+        {
+            AddProcess("Part023.ExcelDates", "OBRIVIA.SysImports", "ExcelToJSON");
+            string folder = Path.Combine(Path.GetTempPath(), "Part023_" + Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(folder, "import.xlsx");
+            Directory.CreateDirectory(folder);
+            WriteSheet(file, "Dates", new[] { new[] { "When" }, new[] { "45000.5" } });
+            using (var doc = SpreadsheetDocument.Open(file, true))
+            {
+                // The value becomes a number in the built-in date and time format 22.
+                doc.WorkbookPart.AddNewPart<WorkbookStylesPart>().Stylesheet = new Stylesheet(new CellFormats(new CellFormat(), new CellFormat { NumberFormatId = 22 }));
+                Cell cell = doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Cell>().Last();
+                cell.DataType = null;
+                cell.StyleIndex = 1;
+            }
+            try
+            {
+                var ret = Run("Part023.ExcelDates", ("Path", file), ("SuccessDeleteFile", true), ("ErrorDeleteFile", true));
+                Assert.True(ret.Success);
+                Assert.Equal("{\"Dates\": [{\"When\":\"" + new DateTime(2023, 3, 15, 12, 0, 0) + "\"}]}", ret.Data["Result"]);
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+                RemoveProcess("Part023.ExcelDates");
+            }
+        }
+
         private static void WriteSheet(string file, string sheetName, string[][] rows)
         {
             using var doc = SpreadsheetDocument.Create(file, SpreadsheetDocumentType.Workbook);

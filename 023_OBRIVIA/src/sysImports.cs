@@ -305,11 +305,10 @@ namespace OBRIVIA
                       case 186:
                       case 187:
                          // The OLE date is split into whole days and a fractional day. For
-                         // example, 45000.5 gives 45000 days plus 0.5, which is 12:00. The '.' to
-                         // ',' replacement assumes a culture that uses a comma as the decimal
-                         // separator.
-                         Decimal dec = Math.Truncate(Convert.ToDecimal(value.Replace(".",",")));
-                         Decimal dec1 = Convert.ToDecimal(value.Replace(".", ",")) - dec;
+                         // example, 45000.5 gives 45000 days plus 0.5, which is 12:00. The stored
+                         // value always uses a dot, so it is read in the invariant culture.
+                         Decimal dec = Math.Truncate(Convert.ToDecimal(value, System.Globalization.CultureInfo.InvariantCulture));
+                         Decimal dec1 = Convert.ToDecimal(value, System.Globalization.CultureInfo.InvariantCulture) - dec;
 
 
                          // A zero day part means the value is only a time, so only the time is
