@@ -179,6 +179,53 @@ namespace dalneTro.Tests
             }
         }
 
+        // A storage upload sends the file itself under its own type, an analysis its JSON as
+        // given, and a call without params an empty body.
+        [Fact]
+        public async Task AFormRecognizerCallSendsItsBodyAsGiven()
+        {
+            byte[] file = Encoding.ASCII.GetBytes("%PDF-1.4 part023");
+            var upload = await ReceivedCall(url => OBRIVIA.FormRecognizer.APIActions(url, new List<OBRIVIA.FormRecognizer.HeaderApi>(), new List<OBRIVIA.FormRecognizer.ParamApi> { new() { Name = "application/pdf", ValueBytes = file } }, "PUT"));
+            Assert.Equal("application/pdf", upload.ContentType);
+            Assert.Equal(file, upload.Body);
+            string source = "{\"source\": \"http://127.0.0.1/part023.pdf\"}";
+            var analyze = await ReceivedCall(url => OBRIVIA.FormRecognizer.APIActions(url, new List<OBRIVIA.FormRecognizer.HeaderApi>(), new List<OBRIVIA.FormRecognizer.ParamApi> { new() { Name = "application/json", Value = source } }, "POST"));
+            Assert.Equal(source, Encoding.UTF8.GetString(analyze.Body));
+            var list = await ReceivedCall(url => OBRIVIA.FormRecognizer.APIActions(url, new List<OBRIVIA.FormRecognizer.HeaderApi>(), new List<OBRIVIA.FormRecognizer.ParamApi>(), "GET"));
+            Assert.Equal(("application/json", 0), (list.ContentType, list.Body.Length));
+        }
+
+        // Makes the call against a listener on a free local port and returns what it received.
+        private async Task<(string ContentType, System.Collections.Specialized.NameValueCollection Query, byte[] Body)> ReceivedCall(Func<string, HttpResponseMessage> call)
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            OBRIVIA.ServiceProvider.Initialize(new ServiceCollection().AddHttpClient().BuildServiceProvider());
+            try
+            {
+                var sent = Task.Run(() => call(url));
+                var received = listener.GetContextAsync();
+                await Task.WhenAny(received, sent);
+                Assert.True(received.IsCompleted, sent.Exception?.ToString());
+                var request = (await received).Request;
+                var body = new MemoryStream();
+                request.InputStream.CopyTo(body);
+                var result = (request.ContentType, request.QueryString, body.ToArray());
+                (await received).Response.Close();
+                await sent;
+                return result;
+            }
+            finally
+            {
+                OBRIVIA.ServiceProvider.Initialize(_fixture.ServiceProvider);
+            }
+        }
+
         [Fact]
         public void ScheduledJobRunsItsProcessAndLogsTheOutcome()
         {

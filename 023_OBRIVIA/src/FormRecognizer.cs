@@ -27,8 +27,8 @@ namespace OBRIVIA
             public string Value { get; set; }
         }
         /// <summary>
-        /// Name/value pair for the JSON body built by APIActions. ValueBytes is used only when Name
-        /// is "application/pdf".
+        /// Name/value pair for the body built by APIActions. ValueBytes is used only when Name is
+        /// "application/pdf".
         /// </summary>
         public class ParamApi
         {
@@ -279,10 +279,13 @@ namespace OBRIVIA
                 oReq.Method = HttpMethod.Get;
                 oReq.Headers.TryAddWithoutValidation("Content-Type", "application/json");
             }
-            // The request body is always a JSON object mapping each param name to its value. With
-            // an empty list, as in GET, HEAD and DELETE calls, it is "{}". A byte array value is
-            // written by System.Text.Json as a base64 string inside that object.
+            // An "application/json" or "application/pdf" param is the request body itself, sent as
+            // is under that content type. Any other param becomes a property of a JSON object
+            // body. With an empty list, as in GET, HEAD and DELETE calls, the body is empty and
+            // typed application/json, the length and type those calls sign.
             Dictionary<string, Object> headerToCreate = new Dictionary<string, Object>();
+            byte[] body = null;
+            string bodyType = "application/json";
             foreach (HeaderApi head in Headers)
             {
                 // HttpRequestHeaders.Add validates names and values and throws on ones it rejects;
@@ -295,11 +298,12 @@ namespace OBRIVIA
                 {
                     if (param.Name == "application/json")
                     {
-                        headerToCreate.Add(param.Name, param.Value);
+                        body = Encoding.UTF8.GetBytes(param.Value);
                     }
                     else if (param.Name == "application/pdf")
                     {
-                        headerToCreate.Add(param.Name, param.ValueBytes);
+                        body = param.ValueBytes;
+                        bodyType = param.Name;
                     }
                     else
                     {
@@ -307,10 +311,8 @@ namespace OBRIVIA
                     }
                 }
             }
-            string jsonCreated = JsonSerializer.Serialize(headerToCreate);
-            // StringContent sets the content's own Content-Type to application/json for every
-            // method.
-            oReq.Content = new StringContent(jsonCreated, Encoding.UTF8, "application/json");
+            oReq.Content = new ByteArrayContent(body ?? (headerToCreate.Count == 0 ? new byte[0] : JsonSerializer.SerializeToUtf8Bytes(headerToCreate)));
+            oReq.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(bodyType);
             // Synchronous Send blocks the calling thread until the response headers and content
             // are available.
             return httpClient.Send(oReq);
