@@ -179,6 +179,18 @@ namespace dalneTro.Tests
             }
         }
 
+        // A Google call sends its payload as the body itself, and any other param on the query
+        // string.
+        [Fact]
+        public async Task AGoogleCallSendsItsPayloadAsTheBodyAndOtherParamsInTheQuery()
+        {
+            var read = await ReceivedCall(url => OBRIVIA.Google.APIActions(url, new List<OBRIVIA.Google.HeaderApi>(), new List<OBRIVIA.Google.ParamApi> { new() { Name = "personFields", Value = "names,emailAddresses" } }, "GET"));
+            Assert.Equal("names,emailAddresses", read.Query["personFields"]);
+            string contacts = "{\"contacts\":[{\"contactPerson\":{\"names\":[{\"givenName\":\"Ana\"}]}}]}";
+            var create = await ReceivedCall(url => OBRIVIA.Google.APIActions(url, new List<OBRIVIA.Google.HeaderApi> { new() { Name = "Content-Type", Value = "application/json" } }, new List<OBRIVIA.Google.ParamApi> { new() { Name = "application/json", Value = contacts } }, "POST"));
+            Assert.Equal(contacts, Encoding.UTF8.GetString(create.Body));
+        }
+
         // A storage upload sends the file itself under its own type, an analysis its JSON as
         // given, and a call without params an empty body.
         [Fact]

@@ -293,9 +293,8 @@ namespace OBRIVIA
                         headers.Add(headerApi);
 
                         ParamApi ApiDato;
-                        // The serialized request is handed over under the "application/json" name.
-                        // APIActions only keeps params with one of its recognized media-type
-                        // names.
+                        // The serialized request is handed over under the "application/json" name,
+                        // which APIActions sends as the body itself.
                         string Request = JsonSerializer.Serialize(ContactsRequest, jsonSettings);
                         ApiDato = new ParamApi
                         {
@@ -828,26 +827,27 @@ namespace OBRIVIA
                 message.Method = HttpMethod.Get;
             }
 
-            Dictionary<string, object> con = new Dictionary<string, object> {
-                };
+            string body = "";
 
             if (@params.ToString() != "0")
             {
                 foreach (var Param in @params)
                 {
-                    // Only params named by one of these media types are kept. Any other name, such
-                    // as personFields, does not reach the request.
+                    // A param named by one of these media types is the body itself. Any other
+                    // name, such as personFields, goes on the query string.
                     if (Param.Name == "application/json" || Param.Name == "application/atom+xml" || Param.Name== "multipart/mixed;boundary=batch_foobarbaz")
                     {
-                        con.Add(Param.Name, Param.Value);
+                        body = Param.Value;
+                    }
+                    else
+                    {
+                        message.RequestUri = new Uri(message.RequestUri.AbsoluteUri + (message.RequestUri.Query == "" ? "?" : "&") + Uri.EscapeDataString(Param.Name) + "=" + Uri.EscapeDataString(Param.Value));
                     }
 
                 }
             }
-            // The body is always a JSON object keyed by those param names, and a GET is sent with
-            // the body "{}" too.
-            var jsonString = JsonSerializer.Serialize(con);
-            message.Content= new StringContent(jsonString, Encoding.UTF8, "application/json"); 
+            // Without such a param, as in a GET, the body is empty.
+            message.Content= new StringContent(body, Encoding.UTF8, "application/json"); 
             foreach (var Header in headers)
             {
                 // A content header such as Content-Type is refused on the request and goes on its
