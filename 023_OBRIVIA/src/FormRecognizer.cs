@@ -644,7 +644,7 @@ namespace OBRIVIA
         public static bool CreateFileInAzureStorage(byte[] FileContents, string FileContentsLength, string FileName, string StorageName, string StorageKey, string ContainerName, ref HttpResponseMessage Response)
         {
 
-            System.DateTime DateToExpire = System.DateTime.Now.AddMonths(1);
+            System.DateTime DateToExpire = System.DateTime.UtcNow;
             List<HeaderApi> headers = new List<HeaderApi>();
             HeaderApi headerItem;
             List<ParamApi> ApiParams = new List<ParamApi>();
@@ -652,9 +652,9 @@ namespace OBRIVIA
             string fileNameWeb = FileName;
             var blobType = "BlockBlob";
             // This value is computed once because the same string has to go both into the
-            // x-ms-date header and into the signed header block. It is derived from a time one
-            // month ahead of local time.
-            var xmsdate = DateToExpire.GetDateTimeFormats()[125];
+            // x-ms-date header and into the signed header block. It is the current UTC time in
+            // RFC 1123 form, which the service checks against its own clock.
+            var xmsdate = DateToExpire.ToString("R");
             var versionUrl = "2020-02-10";
             // The signed resource escapes spaces in the name, while the request URL below passes
             // the raw name, which the Uri class escapes on its own.
@@ -696,12 +696,12 @@ namespace OBRIVIA
         /// </summary>
         public static bool DeleteFileInAzureStorage(string StorageName, string StorageKey, string ContainerName, string FileName, ref HttpResponseMessage Response)
         {
-            System.DateTime DateToExpire = System.DateTime.Now.AddMonths(1);
+            System.DateTime DateToExpire = System.DateTime.UtcNow;
             List<HeaderApi> headers = new List<HeaderApi>();
             HeaderApi headerItem;
             List<ParamApi> ApiParams = new List<ParamApi>();
             string fileNameWeb = FileName;
-            var xmsdate = DateToExpire.GetDateTimeFormats()[125];
+            var xmsdate = DateToExpire.ToString("R");
             var versionUrl = "2020-02-10";
             string UrlResource = $"/{StorageName}/{ContainerName}/{Regex.Replace(fileNameWeb, " ", "%20")}";
             // Header block in name order: date, delete-snapshots, version. The delete-snapshots
@@ -734,13 +734,13 @@ namespace OBRIVIA
         /// </summary>
         public static bool GetFilesOfAzureStorage(OBRIVIA.Objects.EntityObject Entity, ref OBRIVIA.Processing.ProcessManager.ProcessHelper Ret, string StorageName, string StorageKey, string ContainerName, ref HttpResponseMessage Response)
         {
-            System.DateTime DateToExpire = System.DateTime.Now.AddMonths(1);
+            System.DateTime DateToExpire = System.DateTime.UtcNow;
             List<HeaderApi> headers = new List<HeaderApi>();
             HeaderApi headerItem;
             List<ParamApi> ApiParams = new List<ParamApi>();
             try
             {
-                var xmsdate = DateToExpire.GetDateTimeFormats()[125];
+                var xmsdate = DateToExpire.ToString("R");
                 var versionUrl = "2020-02-10";
                 // The canonical resource for a container listing puts its query parameters on
                 // their own "name:value" lines after the path, sorted by name, so comp comes
@@ -781,13 +781,13 @@ namespace OBRIVIA
         /// </summary>
         public static bool GetContainersOfAzureStorage(OBRIVIA.Objects.EntityObject Entity, ref OBRIVIA.Processing.ProcessManager.ProcessHelper Ret, string StorageName, string StorageKey, ref HttpResponseMessage Response)
         {
-            System.DateTime DateToExpire = System.DateTime.Now.AddMonths(1);
+            System.DateTime DateToExpire = System.DateTime.UtcNow;
             List<HeaderApi> headers = new List<HeaderApi>();
             HeaderApi headerItem;
             List<ParamApi> ApiParams = new List<ParamApi>();
             try
             {
-                var xmsdate = DateToExpire.GetDateTimeFormats()[125];
+                var xmsdate = DateToExpire.ToString("R");
                 var versionUrl = "2020-02-10";
                 // Account-level listing: the resource path is the account followed by "/", then
                 // the comp parameter on its own line, matching the "/?comp=list" URL.
@@ -828,7 +828,7 @@ namespace OBRIVIA
         /// </summary>
         public static bool GetFileOfAzureStorage(OBRIVIA.Objects.EntityObject Entity, ref OBRIVIA.Processing.ProcessManager.ProcessHelper Ret, string StorageName, string StorageKey, string ContainerName, string BlobName, ref HttpResponseMessage Response, bool BlobData = false)
         {
-            System.DateTime DateToExpire = System.DateTime.Now.AddMonths(1);
+            System.DateTime DateToExpire = System.DateTime.UtcNow;
             List<HeaderApi> headers = new List<HeaderApi>();
             HeaderApi headerItem;
             List<ParamApi> ApiParams = new List<ParamApi>();
@@ -838,7 +838,7 @@ namespace OBRIVIA
             try
             {
                 var blobType = "BlockBlob";
-                var xmsdate = DateToExpire.GetDateTimeFormats()[125];
+                var xmsdate = DateToExpire.ToString("R");
                 var versionUrl = "2020-02-10";
                 string UrlResource = $"/{StorageName}/{ContainerName}/{Regex.Replace(BlobName, " ", "%20")}";
                 string HeaderResource = $"x-ms-blob-type:{blobType}" + System.Environment.NewLine + $"x-ms-date:{xmsdate}" + System.Environment.NewLine + $"x-ms-version:{versionUrl}";
