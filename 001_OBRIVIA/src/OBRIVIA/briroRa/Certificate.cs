@@ -140,7 +140,7 @@ namespace OBRIVIA.briroRa
                 X509Certificate2Enumerator en = store.Certificates.GetEnumerator();
                 while (en.MoveNext()) {
                     X509Certificate2 currentCert = en.Current;
-                    if (currentCert.IssuerName.Name == cert.IssuerName.Name && currentCert.SerialNumber == cert.SerialNumber) {
+                    if (currentCert.RawData.AsSpan().SequenceEqual(cert.RawData)) {
                         store.Close();
                         return true;
                     }
