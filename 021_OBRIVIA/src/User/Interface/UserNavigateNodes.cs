@@ -703,8 +703,9 @@ namespace OBRIVIA.User.Interface
                     {
                         foreach (DataColumn dc in Row.DataView.Table.Columns)
                         {
-                            // Column values are inserted as raw text, without quoting or escaping.
-                            SQl = Util.ReplaceStr(SQl, "{{" + dc.ColumnName + "}}", Row[dc.ColumnName].ToString());
+                            // Column values are inserted with single quotes doubled, so they stay
+                            // valid inside the quoted literal that holds the placeholder.
+                            SQl = Util.ReplaceStr(SQl, "{{" + dc.ColumnName + "}}", Row[dc.ColumnName].ToString().Replace("'", "''"));
                         }
                         SQl = aUserSecurityConfig.ParseDefaultVars(SQl);
                     }
