@@ -87,5 +87,22 @@ namespace dalneTro.Tests
                 dm.Close();
             }
         }
+
+        [Fact]
+        public void AnInstructionRunsOutsideATransaction()
+        {
+            var dm = new DataManager("ConfConnectionString");
+            string table = "part014_instruction_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                dm.ExecuteSQLInstruction("CREATE TABLE " + table + " (Id int)");
+                Assert.NotNull(dm.GetObjectSchema(table));
+            }
+            finally
+            {
+                dm.ExecuteSql("DROP TABLE IF EXISTS " + table);
+                dm.Close();
+            }
+        }
     }
 }

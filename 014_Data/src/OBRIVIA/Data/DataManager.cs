@@ -1011,6 +1011,10 @@ public class DataManager : MarshalByRefObject, IDisposable
             }
 
             DbCommand Command = doGetCommand(SqlSentence, @params );
+            if (!InTrans && Command.Connection.State == ConnectionState.Closed)
+            {
+                Command.Connection.Open();
+            }
             Command.ExecuteNonQuery();
         }
         catch
