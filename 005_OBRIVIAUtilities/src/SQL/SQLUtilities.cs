@@ -1393,8 +1393,8 @@ namespace OBRIVIA.Utilities.SQL
         {
             string TheTable;
             var TheStructs = new List<WhereStruct>();
-            if (Util.IsBlank(aTable))
-                return StringTable.Text10();
+            if (Util.IsBlank(aTable) && Util.IsBlank(GetFrom(aWhere)))
+                return aWhere;
 
             if (Util.IsBlank(aTable))
                 TheTable = GetFrom(aWhere);
