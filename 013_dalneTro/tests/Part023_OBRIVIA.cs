@@ -153,30 +153,9 @@ namespace dalneTro.Tests
         [Fact]
         public async Task AGoogleCallCarriesItsContentTypeOnItsContent()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-            port.Stop();
-            using var listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            OBRIVIA.ServiceProvider.Initialize(new ServiceCollection().AddHttpClient().BuildServiceProvider());
-            try
-            {
-                var headers = new List<OBRIVIA.Google.HeaderApi> { new() { Name = "Content-Type", Value = "application/x-www-form-urlencoded" }, new() { Name = "Authorization", Value = "Bearer t1" } };
-                var call = Task.Run(() => OBRIVIA.Google.APIActions(url, headers, new List<OBRIVIA.Google.ParamApi>(), "GET"));
-                var received = listener.GetContextAsync();
-                await Task.WhenAny(received, call);
-                Assert.True(received.IsCompleted, call.Exception?.ToString());
-                var request = (await received).Request;
-                Assert.Equal(("application/x-www-form-urlencoded", "Bearer t1"), (request.ContentType, request.Headers["Authorization"]));
-                (await received).Response.Close();
-                await call;
-            }
-            finally
-            {
-                OBRIVIA.ServiceProvider.Initialize(_fixture.ServiceProvider);
-            }
+            var headers = new List<OBRIVIA.Google.HeaderApi> { new() { Name = "Content-Type", Value = "application/x-www-form-urlencoded" }, new() { Name = "Authorization", Value = "Bearer t1" } };
+            var request = (await ReceivedCall(url => OBRIVIA.Google.APIActions(url, headers, new List<OBRIVIA.Google.ParamApi>(), "GET"))).Request;
+            Assert.Equal(("application/x-www-form-urlencoded", "Bearer t1"), (request.ContentType, request.Headers["Authorization"]));
         }
 
         // A Google call sends its payload as the body itself, and any other param on the query
@@ -185,7 +164,7 @@ namespace dalneTro.Tests
         public async Task AGoogleCallSendsItsPayloadAsTheBodyAndOtherParamsInTheQuery()
         {
             var read = await ReceivedCall(url => OBRIVIA.Google.APIActions(url, new List<OBRIVIA.Google.HeaderApi>(), new List<OBRIVIA.Google.ParamApi> { new() { Name = "personFields", Value = "names,emailAddresses" } }, "GET"));
-            Assert.Equal("names,emailAddresses", read.Query["personFields"]);
+            Assert.Equal("names,emailAddresses", read.Request.QueryString["personFields"]);
             string contacts = "{\"contacts\":[{\"contactPerson\":{\"names\":[{\"givenName\":\"Ana\"}]}}]}";
             var create = await ReceivedCall(url => OBRIVIA.Google.APIActions(url, new List<OBRIVIA.Google.HeaderApi> { new() { Name = "Content-Type", Value = "application/json" } }, new List<OBRIVIA.Google.ParamApi> { new() { Name = "application/json", Value = contacts } }, "POST"));
             Assert.Equal(contacts, Encoding.UTF8.GetString(create.Body));
@@ -198,17 +177,17 @@ namespace dalneTro.Tests
         {
             byte[] file = Encoding.ASCII.GetBytes("%PDF-1.4 part023");
             var upload = await ReceivedCall(url => OBRIVIA.FormRecognizer.APIActions(url, new List<OBRIVIA.FormRecognizer.HeaderApi>(), new List<OBRIVIA.FormRecognizer.ParamApi> { new() { Name = "application/pdf", ValueBytes = file } }, "PUT"));
-            Assert.Equal("application/pdf", upload.ContentType);
+            Assert.Equal("application/pdf", upload.Request.ContentType);
             Assert.Equal(file, upload.Body);
             string source = "{\"source\": \"http://127.0.0.1/part023.pdf\"}";
             var analyze = await ReceivedCall(url => OBRIVIA.FormRecognizer.APIActions(url, new List<OBRIVIA.FormRecognizer.HeaderApi>(), new List<OBRIVIA.FormRecognizer.ParamApi> { new() { Name = "application/json", Value = source } }, "POST"));
             Assert.Equal(source, Encoding.UTF8.GetString(analyze.Body));
             var list = await ReceivedCall(url => OBRIVIA.FormRecognizer.APIActions(url, new List<OBRIVIA.FormRecognizer.HeaderApi>(), new List<OBRIVIA.FormRecognizer.ParamApi>(), "GET"));
-            Assert.Equal(("application/json", 0), (list.ContentType, list.Body.Length));
+            Assert.Equal(("application/json", 0), (list.Request.ContentType, list.Body.Length));
         }
 
         // Makes the call against a listener on a free local port and returns what it received.
-        private async Task<(string ContentType, System.Collections.Specialized.NameValueCollection Query, byte[] Body)> ReceivedCall(Func<string, HttpResponseMessage> call)
+        private async Task<(HttpListenerRequest Request, byte[] Body)> ReceivedCall(Func<string, HttpResponseMessage> call)
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
@@ -227,7 +206,7 @@ namespace dalneTro.Tests
                 var request = (await received).Request;
                 var body = new MemoryStream();
                 request.InputStream.CopyTo(body);
-                var result = (request.ContentType, request.QueryString, body.ToArray());
+                var result = (request, body.ToArray());
                 (await received).Response.Close();
                 await sent;
                 return result;
