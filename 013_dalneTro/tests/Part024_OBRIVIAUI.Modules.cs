@@ -173,7 +173,7 @@ namespace dalneTro.Tests
                     var context = await listener.GetContextAsync();
                     if (context.Request.Url.AbsolutePath == "/Obrivia/index.json")
                     {
-                        var body = System.Text.Encoding.UTF8.GetBytes("{\"items\":[{\"items\":[{\"catalogEntry\":{\"id\":\"Obrivia\",\"version\":\"1.9.0\",\"iconUrl\":\"icon.png\"}},{\"catalogEntry\":{\"id\":\"Obrivia\",\"version\":\"1.10.0\",\"iconUrl\":\"icon.png\"}}]}]}");
+                        var body = System.Text.Encoding.UTF8.GetBytes("{\"items\":[{\"items\":[{\"catalogEntry\":{\"id\":\"Obrivia\",\"version\":\"1.9.0\",\"iconUrl\":\"icon.png\"}},{\"catalogEntry\":{\"id\":\"Obrivia\",\"version\":\"1.10.0\",\"iconUrl\":\"icon.png\"}},{\"catalogEntry\":{\"id\":\"Obrivia\",\"version\":\"2.0.0-beta.1\",\"iconUrl\":\"icon.png\"}}]}]}");
                         context.Response.OutputStream.Write(body);
                     }
                     else
@@ -188,8 +188,8 @@ namespace dalneTro.Tests
                 var versions = Result<Rss.RssVersionInfoHelper>(new RssController().GetVersionInfo(new RssControllerModel.GetVersionInfo { ModuleName = "Part024.Rss" }));
                 Assert.Equal(new[] { "Obrivia", "" }, versions.Products.Select(p => p.Id));
                 Assert.Equal("icon.png", versions.Products[0].IconUrl);
-                // The newest versions first.
-                Assert.Equal(new[] { "1.10.0", "1.9.0" }, Newtonsoft.Json.Linq.JArray.Parse(versions.Products[0].Versions.ToString()).Select(v => v["version"].ToString()));
+                // The newest versions first, a prerelease by its version number.
+                Assert.Equal(new[] { "2.0.0-beta.1", "1.10.0", "1.9.0" }, Newtonsoft.Json.Linq.JArray.Parse(versions.Products[0].Versions.ToString()).Select(v => v["version"].ToString()));
                 Assert.Null(versions.Products[1].Versions);
             });
             serving.Wait(5000);

@@ -215,7 +215,7 @@ public class Rss
 					var topVersionInfo = rootObject["items"]
 																 .SelectMany(item => item["items"])
 																 .Select(entry => entry["catalogEntry"])
-																 .OrderByDescending(entry => new Version(entry["version"].ToString()))
+																 .OrderByDescending(entry => NuGet.Versioning.NuGetVersion.Parse(entry["version"].ToString()))
 																 .Take(5);
 
 					return new ProductVersionInfo
