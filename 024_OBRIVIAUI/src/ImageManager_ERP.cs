@@ -360,10 +360,11 @@ namespace OBRIVIA.UI
         {
             Impersonate impersonate = new Impersonate();
             OBRIVIA.Configuration.Tokens.ConfToken conftoken = confToken == null ? Web.GlobalVars.ConfToken : (OBRIVIA.Configuration.Tokens.ConfToken)confToken;
+            EntityObject image = null;
 
             try
             {
-                EntityObject image = new EntityObject("RENRAVIA_Imagen", conftoken);
+                image = new EntityObject("RENRAVIA_Imagen", conftoken);
                 EntityObject _OBImageSetting = new EntityObject("sysObjectImageSetting", "ObjectName = '" + EscapeSql(objectName) + "'", conftoken);
                 EntityObject targetObject = new EntityObject(objectName, _OBImageSetting["KeyProperty"] + " = '" + EscapeSql(objectId) + "'", conftoken);
                 norbeDor.Models.ui.ImageManagerControllerModel.ImageResult imageResult = new norbeDor.Models.ui.ImageManagerControllerModel.ImageResult();
@@ -580,6 +581,11 @@ namespace OBRIVIA.UI
             {
                 Sentinel.logControllerErrors(ex, Sentinel.eErrorSeverity.Error, "ImageManager", objectName, objectId, "ConfConnectionString", "SetImageERP", conftoken.UserSecurity.UserName, conftoken.UserSecurity.UserId);
                 throw;
+            }
+            finally
+            {
+                if (image != null && image.DataManager.InTrans)
+                    image.DataManager.RollbackTrans();
             }
         }
 
