@@ -1726,7 +1726,7 @@ ONLY INFORM THE QUERY IF THE USER ASK FOR YOU QUERY.
 
             var db = new DataManager("DefaultConnection", false);
             var parameters = new List<DbParameter>();
-            var whereClause = AIUtils.ComposeWhereClause(vectors, "OBJ_RAGCONFIG_ID", "RagIDParam", "@RAGID", x => Convert.ToBase64String(AIUtils.GetBinaryArrayFromFloats(x.Embedding)), (name, type, size) => db._connector.GetDbParameter(name, DbType.String, 10000), out parameters);
+            var whereClause = AIUtils.ComposeWhereClause(vectors, "OBJ_RAGCONFIG_ID", "RagIDParam", "@RAGID", x => x.RagId ?? string.Empty, (name, type, size) => db._connector.GetDbParameter(name, DbType.String, 128), out parameters);
             parameters.Add(db._connector.GetDbParameter("@CG_ASSISTANT_ID", DbType.String, 300));
             parameters.Last().Value = assistant.AssistantId;
             DataTable results = db.DataTable(@$"SELECT TOP(1) * FROM CG_05_BOT_RAGCONFIG_RBT WHERE {whereClause} ", parameters);
