@@ -37,6 +37,9 @@ namespace Obrivia
             var tableGatherer = new TableColumnCollector();
             fragment.Accept(tableGatherer);
             var manager = new OBRIVIA.Data.DataManager(StringTable.GetString9());
+            // A column of a join belongs to one of the query's tables: it is refused only when
+            // every table lacks it.
+            var missingColumns = new List<string>();
             try
             {
                 foreach (var tupla in tableGatherer.GetTableReferences)
@@ -81,8 +84,8 @@ namespace Obrivia
                                 paramsCol[2].Value = col;
                                 if ((int)manager.GetValue(StringTable.CachedText694(), paramsCol) == 0)
                                 {
-                                    errorInfo = StringTable.CachedText695() + col;
-                                    return false;
+                                    missingColumns.Add(col);
+                                    continue;
                                 }
                                 OBRIVIA.Caching.MyCache.AddItem(SettingId + StringTable.GetString220() + tableName + StringTable.GetString220() + col, new TimeSpan(0, 30, 0), -1);
                             }
@@ -90,6 +93,13 @@ namespace Obrivia
                     }
                     tables.Add(tupla);
 
+                }
+
+                var missingColumn = missingColumns.GroupBy(c => c).FirstOrDefault(g => g.Count() == tableGatherer.GetTableReferences.Count);
+                if (missingColumn != null)
+                {
+                    errorInfo = StringTable.CachedText695() + missingColumn.Key;
+                    return false;
                 }
             }
             finally
