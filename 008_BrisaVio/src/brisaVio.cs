@@ -746,7 +746,8 @@ Si tienes algun problema con extraer el texto, genera una respuesta agregando el
             }
             catch (Exception ex)
             {
-                response = ex.Message;
+                this.ErrorMessageProvider.Invoke(ChatErrors.API, ex.Message);
+                response = null;
             }
 
             return response;

@@ -116,6 +116,14 @@ namespace dalneTro.Tests
             Assert.False(Mind(10).ProcessRAGDocument(new RAGDocument { Link = Path.Combine(folder, "table.xlsx") }, out var documents, out var error));
             Assert.Empty(documents);
             Assert.Contains("'xlsx'", error);
+
+            // An analysis that fails, here of an image without its data prefix, gives no result
+            // and reports its error.
+            var mind = Mind(10);
+            var reported = new List<string>();
+            mind.ErrorMessageProvider = (kind, text) => { reported.Add(text); return text; };
+            Assert.Null(mind.AnalyzeDocument(mind, "alpha", "{}").Result);
+            Assert.Single(reported);
         }
 
         [Fact]
