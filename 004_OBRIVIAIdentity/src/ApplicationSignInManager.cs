@@ -155,6 +155,7 @@ namespace OBRIVIA.Identity
                             }
                         }
                         loginResult.Succeeded = false;
+                        loginResult.ErrorCode = LoginErrorCode.IncorrectPassword;
                         break;
                     }
 
@@ -164,6 +165,7 @@ namespace OBRIVIA.Identity
                         if (!check)
                         {
                             loginResult.Succeeded = false;
+                            loginResult.ErrorCode = LoginErrorCode.IncorrectPassword;
                         }
                         else
                         {

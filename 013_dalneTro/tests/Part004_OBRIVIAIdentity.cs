@@ -288,6 +288,27 @@ namespace dalneTro.Tests
 
             Assert.Equal(LoginErrorCode.InvalidUsernameOrEmail, SignIn("part004_nobody", Password).ErrorCode);
 
+            // A domain user name (admin's mail here): off Windows the Windows sign-in (no password)
+            // and the LDAP one (with a password) fail, and the answer says so.
+            var admin = await UserManager.FindByNameAsync("admin");
+            string email = admin.Email;
+            try
+            {
+                admin.Email = "part004\\admin";
+                Assert.True((await UserManager.UpdateAsync(admin)).Succeeded);
+                foreach (string password in new[] { "", Password })
+                {
+                    var refused = SignIn("part004\\admin", password);
+                    Assert.False(refused.Succeeded);
+                    Assert.Equal(LoginErrorCode.IncorrectPassword, refused.ErrorCode);
+                }
+            }
+            finally
+            {
+                admin.Email = email;
+                await UserManager.UpdateAsync(admin);
+            }
+
             // Two-factor on, but its SMS service not set up: the password is still checked.
             var mfa = OBRIVIA.Config.AppSettings["MFA_Type"];
             string saved = mfa.Value;
