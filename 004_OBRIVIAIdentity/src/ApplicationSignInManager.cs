@@ -470,7 +470,7 @@ namespace OBRIVIA.Identity
                 string domain = user.Substring(0, user.IndexOf("\\"));
                 string username = user.Substring(user.IndexOf("\\") + 1);
 
-                DirectoryEntry dirEntry = new DirectoryEntry(domain, username, password);
+                DirectoryEntry dirEntry = new DirectoryEntry("LDAP://" + domain, username, password);
                 object nativeObject = dirEntry.NativeObject;
 
 
