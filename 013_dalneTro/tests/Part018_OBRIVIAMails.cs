@@ -45,15 +45,16 @@ namespace dalneTro.Tests
         }
 
         // Runs job with the signed-in user's mail account on 127.0.0.1 at the listener's port (for
-        // SMTP and IMAP alike, password login), and gives back what the server received.
-        private string WithMailServer(Func<StreamReader, StreamWriter, StringBuilder, Task> serve, Action job)
+        // SMTP and IMAP alike, password login, STARTTLS when asked), and gives back what the server
+        // received.
+        private string WithMailServer(Func<StreamReader, StreamWriter, StringBuilder, Task> serve, Action job, bool startTls = false)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             Sql("DELETE FROM Mails_Accounts WHERE MailAccountId='Part018'");
-            Sql("INSERT INTO Mails_Accounts (MailAccountId, Account, UserName, VisibleName, PopImapHost, SMTPHost, MailPassword, SMTPPort, PopImapPort, AuthTypeId) VALUES ('Part018', 'sender@example.test', 'sender', 'Sender', '127.0.0.1', '127.0.0.1', 'secret', @port, @port, 'basic')",
-                ("@port", port));
+            Sql("INSERT INTO Mails_Accounts (MailAccountId, Account, UserName, VisibleName, PopImapHost, SMTPHost, MailPassword, SMTPPort, PopImapPort, AuthTypeId, UseSTARTTLS) VALUES ('Part018', 'sender@example.test', 'sender', 'Sender', '127.0.0.1', '127.0.0.1', 'secret', @port, @port, 'basic', @startTls)",
+                ("@port", port), ("@startTls", startTls));
             ConfToken token = GlobalVars.ConfToken;
             EmailAccount previous = token.UserSecurity.EmailAccountSettings;
             try
@@ -87,7 +88,7 @@ namespace dalneTro.Tests
                 received.AppendLine(line);
                 string command = line.ToUpperInvariant();
                 if (command.StartsWith("EHLO"))
-                    writer.Write("250-127.0.0.1\r\n250 AUTH PLAIN LOGIN\r\n");
+                    writer.Write("250-127.0.0.1\r\n250-STARTTLS\r\n250 AUTH PLAIN LOGIN\r\n");
                 else if (command.StartsWith("AUTH"))
                     writer.WriteLine("235 Accepted");
                 else if (command == "DATA")
@@ -96,6 +97,12 @@ namespace dalneTro.Tests
                     while ((line = await reader.ReadLineAsync()) != null && line != ".")
                         received.AppendLine(line);
                     writer.WriteLine("250 Queued");
+                }
+                // The test has no certificate to offer, so the upgrade ends the conversation.
+                else if (command == "STARTTLS")
+                {
+                    writer.WriteLine("220 Ready to start TLS");
+                    return;
                 }
                 else if (command == "QUIT")
                 {
@@ -178,6 +185,16 @@ namespace dalneTro.Tests
                 Assert.Contains("RCPT TO:<second@example.test>", mail);
                 Assert.Contains("Subject: Order [7]", mail);
                 Assert.Contains("note.txt", mail);
+
+                // With STARTTLS the account's port is used as well; the upgrade stops there.
+                string tls = WithMailServer(Smtp, () =>
+                    ret = new ProcessManager("Part018.SendEmail", GlobalVars.ConfToken).runProcessChain(null, new[]
+                    {
+                        new KeyValuePairs("ObjectName", "sysUser"), new KeyValuePairs("ObjectId", "1"), new KeyValuePairs("To", "first@example.test"),
+                        new KeyValuePairs("Subject", "Order 7"), new KeyValuePairs("Mode", "imap"), new KeyValuePairs("Body", "<p>Shipped</p>"), new KeyValuePairs("Attachments", "[]")
+                    }), startTls: true);
+                Assert.Contains("STARTTLS", tls);
+                Assert.IsType<MailKit.Security.SslHandshakeException>(ret.LastException);
             }
             finally
             {

@@ -82,7 +82,7 @@ namespace OBRIVIA.Mails
             {
                 if (EmailAccount.UseSTARTTLS)
                 {
-                    smtp.Connect(EmailAccount.SMTPHost);
+                    smtp.Connect(EmailAccount.SMTPHost, EmailAccount.SMTPPort);
                     smtp.ServerCertificateValidate += Validate;
                     smtp.StartTLS();
                 }

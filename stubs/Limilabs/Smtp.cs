@@ -23,15 +23,23 @@ namespace Limilabs.Client.SMTP
 
         private readonly MailKit.Net.Smtp.SmtpClient _client = new MailKit.Net.Smtp.SmtpClient();
 
-        // Connect(host) only notes the host: MailKit opens the connection and upgrades it in one
-        // step, so the connection is made by StartTLS, or in plain text by the next call.
+        // Connect(host) and Connect(host, port) only note the host and port: MailKit opens the
+        // connection and upgrades it in one step, so the connection is made by StartTLS, or in
+        // plain text by the next call.
         private string _pendingHost;
+        private int _pendingPort;
 
         public event EventHandler<ServerCertificateValidateEventArgs> ServerCertificateValidate;
 
         public void Connect(string host)
         {
+            Connect(host, DefaultPort);
+        }
+
+        public void Connect(string host, int port)
+        {
             _pendingHost = host;
+            _pendingPort = port;
         }
 
         public void Connect(string host, int port, bool useSsl)
@@ -48,7 +56,7 @@ namespace Limilabs.Client.SMTP
             string host = _pendingHost;
             _pendingHost = null;
             HookCertificateCheck();
-            _client.Connect(host, DefaultPort, SecureSocketOptions.StartTls);
+            _client.Connect(host, _pendingPort, SecureSocketOptions.StartTls);
         }
 
         public void UseBestLogin(string user, string password)
@@ -91,7 +99,7 @@ namespace Limilabs.Client.SMTP
             string host = _pendingHost;
             _pendingHost = null;
             HookCertificateCheck();
-            _client.Connect(host, DefaultPort, SecureSocketOptions.None);
+            _client.Connect(host, _pendingPort, SecureSocketOptions.None);
         }
 
         // With handlers on ServerCertificateValidate they decide; without, MailKit's own check does.
