@@ -446,11 +446,11 @@ namespace OBRIVIA
                 string jsonParams = ("{\"nameSign\":\"" + JsonText(Descrip) + "\",\"document\":{\"name\":\"document.pdf\",\"mimeType\":\"application/pdf\",\"safeContent\":\"" + JsonText(Base64) + "\"}" + ",\"customer\":\"" + JsonText(Company) + "\",\"subject\":\"" + JsonText(Subject) + "\",\"message\":\"" + JsonText(Body) + "\",\"signers\":[" + apiParams + $$"""]}""");
 
                 RestClient oClient;
-                if (Type == $$"""Device""")
+                if (Type == $$"""Report""")
                 {
                     oClient = new RestClient(hostValue + $$"""/API/Account/""" + adminCode + $$"""/sendSign""");
                 }
-                else if (Type == $$"""Report""")
+                else if (Type == $$"""Device""")
                 {
                     oClient = new RestClient(hostValue + $$"""/API/Account/""" + adminCode + $$"""/sendSign/""" + DeviceName);
                 }
