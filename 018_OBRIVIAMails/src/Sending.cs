@@ -200,7 +200,7 @@ namespace OBRIVIA.Mails
             {
                 if (EmailAccount.UseSTARTTLS)
                 {
-                    smtp.Connect(EmailAccount.SMTPHost);
+                    smtp.Connect(EmailAccount.SMTPHost, EmailAccount.SMTPPort);
                     smtp.ServerCertificateValidate += Validate;
                     smtp.StartTLS();
                 }
@@ -317,7 +317,7 @@ namespace OBRIVIA.Mails
             {
                 if (EmailAccount.UseSTARTTLS)
                 {
-                    smtp.Connect(EmailAccount.SMTPHost);
+                    smtp.Connect(EmailAccount.SMTPHost, EmailAccount.SMTPPort);
                     smtp.ServerCertificateValidate += Validate;
                     smtp.StartTLS();
                 }
@@ -626,7 +626,7 @@ namespace OBRIVIA.Mails
             {
                 if (EmailAccount.UseSTARTTLS)
                 {
-                    smtp.Connect(EmailAccount.SMTPHost);
+                    smtp.Connect(EmailAccount.SMTPHost, EmailAccount.SMTPPort);
                     smtp.ServerCertificateValidate += Validate;
                     smtp.StartTLS();
                 }

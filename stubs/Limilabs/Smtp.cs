@@ -18,23 +18,15 @@ namespace Limilabs.Client.SMTP
 
     public class Smtp : IDisposable
     {
-        // Plain SMTP port, used when Connect is given a host alone.
-        private const int DefaultPort = 25;
-
         private readonly MailKit.Net.Smtp.SmtpClient _client = new MailKit.Net.Smtp.SmtpClient();
 
-        // Connect(host) and Connect(host, port) only note the host and port: MailKit opens the
-        // connection and upgrades it in one step, so the connection is made by StartTLS, or in
-        // plain text by the next call.
+        // Connect(host, port) only notes the host and port: MailKit opens the connection and
+        // upgrades it in one step, so the connection is made by StartTLS, or in plain text by the
+        // next call.
         private string _pendingHost;
         private int _pendingPort;
 
         public event EventHandler<ServerCertificateValidateEventArgs> ServerCertificateValidate;
-
-        public void Connect(string host)
-        {
-            Connect(host, DefaultPort);
-        }
 
         public void Connect(string host, int port)
         {
@@ -52,7 +44,7 @@ namespace Limilabs.Client.SMTP
         public void StartTLS()
         {
             if (_pendingHost == null)
-                throw new InvalidOperationException("StartTLS needs Connect(host) first.");
+                throw new InvalidOperationException("StartTLS needs Connect(host, port) first.");
             string host = _pendingHost;
             _pendingHost = null;
             HookCertificateCheck();
