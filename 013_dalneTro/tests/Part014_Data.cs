@@ -97,6 +97,9 @@ namespace dalneTro.Tests
             {
                 dm.ExecuteSQLInstruction("CREATE TABLE " + table + " (Id int)");
                 Assert.NotNull(dm.GetObjectSchema(table));
+                // The same table a second time fails, and the failure reaches the caller.
+                Assert.ThrowsAny<Exception>(() => dm.ExecuteSQLInstruction("CREATE TABLE " + table + " (Id int)"));
+                Assert.NotNull(dm.LastException);
             }
             finally
             {
@@ -104,5 +107,6 @@ namespace dalneTro.Tests
                 dm.Close();
             }
         }
+
     }
 }

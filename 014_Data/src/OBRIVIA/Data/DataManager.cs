@@ -999,7 +999,7 @@ public class DataManager : MarshalByRefObject, IDisposable
     }
 
     /// <summary>
-    /// All errors are discarded, and nothing reports failure to the caller.
+    /// A failure is stored in LastException and thrown to the caller.
     /// </summary>
     public void ExecuteSQLInstruction(string SqlSentence, List<DbParameter> @params )
     {
@@ -1017,9 +1017,10 @@ public class DataManager : MarshalByRefObject, IDisposable
             }
             Command.ExecuteNonQuery();
         }
-        catch
+        catch (Exception e)
         {
-
+            _LastException = doProcessError(e);
+            throw _LastException;
         }
     }
 
