@@ -108,5 +108,14 @@ namespace dalneTro.Tests
             }
         }
 
+        // A database placeholder is replaced even when a string literal comes later in the text.
+        [Fact]
+        public void ADatabasePlaceholderIsReplacedBeforeAStringLiteral()
+        {
+            var dm = new DataManager("Server=x", eDBType.eDBType_MYSQL);
+            string sql = "SELECT * FROM {~ConfConnectionString~}.Users WHERE Name = 'admin'";
+            dm.ProcessLinkedServers(ref sql);
+            Assert.Equal("SELECT * FROM [obrivia].Users WHERE Name = 'admin'", sql);
+        }
     }
 }

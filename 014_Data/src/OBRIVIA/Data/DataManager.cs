@@ -2263,10 +2263,9 @@ public class DataManager : MarshalByRefObject, IDisposable
         {
             if (SQLSentence.ToLower().Contains("{~")  )
             {
-                // This stricter pattern skips tokens that come right after N or a quote, or that
-                // are followed later by a quote or '*'. Tokens inside string literals, and in most
-                // text before one, are left unresolved.
-                var regEx2 = new Regex(@"(?![N'])({~([^{}]+)~})(?!.*\s*.*[*'])");
+                // This stricter pattern skips tokens inside string literals (an odd number of
+                // quotes follows them); a token before a literal is resolved.
+                var regEx2 = new Regex(@"(?![N'])({~([^{}]+)~})(?=(?:[^']*'[^']*')*[^']*$)");
 
                 IApplication app = (IApplication)ServiceProvider.GetService(typeof(IApplication));
                 object connectionStringName = null;
