@@ -2842,6 +2842,11 @@ public class DataManager : MarshalByRefObject, IDisposable
 
             Command = _connector.GetDbCommand(rCountsql, doGetConnection(true ));
 
+            if (_InTrans)
+            {
+                Command.Transaction = _Trans;
+            }
+
             if (Params != null)
             {
                 foreach (DbParameter aP in Params)
