@@ -2936,8 +2936,7 @@ public class DataManager : MarshalByRefObject, IDisposable
     }
 
     /// <summary>
-    /// Unlike the DataTable overload, these pre/post commands are not given the current
-    /// transaction. Inside a transaction on SQL Server the provider rejects them.
+    /// As in the DataTable overload, the pre/post commands run inside the current transaction.
     /// </summary>
     private DataSet doGetStoredResult(DbCommand aCommand, String TableNames)
     {
@@ -2957,6 +2956,7 @@ public class DataManager : MarshalByRefObject, IDisposable
                 foreach (string instruction in PreSQLInstructions)
                 {
                     var Command = _connector.GetDbCommand(instruction.ToString(), aCommand.Connection);
+                    Command.Transaction = aCommand.Transaction;
                     Command.ExecuteNonQuery();
                 }
             }
@@ -2985,6 +2985,7 @@ public class DataManager : MarshalByRefObject, IDisposable
                     foreach (string instruction in PostSQLInstructions)
                     {
                         var Command = _connector.GetDbCommand(instruction.ToString(), aCommand.Connection);
+                        Command.Transaction = aCommand.Transaction;
                         Command.ExecuteNonQuery();
                     }
                 }
