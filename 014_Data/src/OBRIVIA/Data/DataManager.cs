@@ -741,8 +741,8 @@ public class DataManager : MarshalByRefObject, IDisposable
     }
 
     /// <summary>
-    /// Only SQL Server supports ExecuteXmlReader. The finally disposes the connection outside
-    /// transactions unless KeepOpen, which also closes the returned reader's connection.
+    /// Only SQL Server supports ExecuteXmlReader. Outside transactions and without KeepOpen the
+    /// connection is disposed only when creating the reader fails.
     /// </summary>
     public XmlReader XmlReader(String SqlSentence)
     {
@@ -785,17 +785,14 @@ public class DataManager : MarshalByRefObject, IDisposable
             }
             catch (Exception e)
             {
-                throw new LocalizedException(e, "Error creating DataReader.", LocalizedException.SeverityTypes.Important);
-            }
-            finally
-            {
-                // The connection is released before the caller reads, so a usable reader needs
-                // KeepOpen or an open transaction.
+                // The connection is released only on failure; the returned reader reads through
+                // it, and the next command or Close releases it.
                 if (mCommand != null && !InTrans && !KeepOpen)
                 {
                     mCommand.Connection.Dispose();
                     mCommand.Dispose();
                 }
+                throw new LocalizedException(e, "Error creating DataReader.", LocalizedException.SeverityTypes.Important);
             }
         }
         catch (Exception e)
