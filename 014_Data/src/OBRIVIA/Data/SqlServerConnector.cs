@@ -474,6 +474,14 @@ namespace OBRIVIA.Data
             }
             catch (Exception e)
             {
+                // A failing statement stops the batch before its SET FMTONLY OFF, so a session
+                // that stays open is reset here.
+                if (sqlCmd != null && dm.KeepOpen)
+                {
+                    sqlCmd.Parameters.Clear();
+                    sqlCmd.CommandText = "SET FMTONLY OFF;";
+                    sqlCmd.ExecuteNonQuery();
+                }
                 throw new InvalidOperationException("SqlServerConnector.TestSql:" + e.Message, e);
             }
             finally
