@@ -327,6 +327,14 @@ namespace dalneTro.Tests
                 var missing = Run("Part023.ExcelToJSON", ("Path", file), ("SuccessDeleteFile", true), ("ErrorDeleteFile", true));
                 Assert.False(missing.Success);
                 Assert.StartsWith("Error import file", missing.LastException.Message);
+
+                // A header cell absent from the sheet leaves its column blank: each header and
+                // value stays in the column of its reference.
+                Directory.CreateDirectory(folder);
+                WriteSheet(file, "Gap", new[] { new[] { "Name", null, "Code" }, new[] { "first", "x", "1" } });
+                var gap = Run("Part023.ExcelToJSON", ("Path", file), ("SuccessDeleteFile", true), ("ErrorDeleteFile", true));
+                Assert.True(gap.Success);
+                Assert.Equal("{\"Gap\": [{\"Name\":\"first\",\"Column1\":\"x\",\"Code\":\"1\"}]}", gap.Data["Result"]);
             }
             finally
             {
@@ -383,6 +391,10 @@ namespace dalneTro.Tests
                 var row = new Row { RowIndex = (uint)(r + 1) };
                 for (int c = 0; c < rows[r].Length; c++)
                 {
+                    if (rows[r][c] == null)
+                    {
+                        continue;
+                    }
                     row.Append(new Cell { CellReference = (char)('A' + c) + (r + 1).ToString(), DataType = CellValues.String, CellValue = new CellValue(rows[r][c]) });
                 }
                 data.Append(row);

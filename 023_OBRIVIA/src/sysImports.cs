@@ -150,7 +150,9 @@ namespace OBRIVIA
                                     {
 
                                         // Headers that strip to the same name, or an empty header,
-                                        // follow DataTable's own rules for duplicates and blanks.
+                                        // follow DataTable's own rules for duplicates and blanks. An
+                                        // absent header cell leaves a blank header in its column.
+                                        while (dt.Columns.Count < CellReferenceToIndex(cell)) dt.Columns.Add();
                                         dt.Columns.Add(Regex.Replace(GetValue(doc, cell).Normalize(NormalizationForm.FormD), "[^A-Za-z0-9]", ""));
                                     }
                                 }
