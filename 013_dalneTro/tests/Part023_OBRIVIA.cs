@@ -186,6 +186,88 @@ namespace dalneTro.Tests
             Assert.Equal(("application/json", 0), (list.Request.ContentType, list.Body.Length));
         }
 
+        // The demo uploads the file under its own name, reads it with the layout model and
+        // removes the upload; the storage and recognizer calls are answered here as the services
+        // answer them.
+        [Fact]
+        public void AFormRecognizerDemoReadsTheUploadedFile()
+        {
+            AddProcess("Part023.FormRecognizer", "OBRIVIA.FormRecognizer", "HelpDemo");
+            string key = Convert.ToBase64String(Encoding.ASCII.GetBytes("part023"));
+            var settings = new Dictionary<string, string> { ["Azure_FormRecognizer_EndPoint"] = "https://recognizer.part023.test/", ["Azure_FormRecognizer_SubscriptionKey"] = "part023",
+                ["Azure_StorageName"] = "part023", ["Azure_StorageKey"] = key, ["Azure_ContainerName"] = "docs" };
+            byte[] pdf = Encoding.ASCII.GetBytes("%PDF-1.4 part023");
+            string files = "[{\"name\":\"Año ω\",\"extension\":\".pdf\",\"base64\":\"data:application/pdf;base64," + Convert.ToBase64String(pdf) + "\"}]";
+            string result = "{\"status\":\"succeeded\",\"analyzeResult\":{\"version\":\"2.1.0\"}}";
+            Answering Azure(HttpStatusCode upload, string status) => new Answering(request => request.Method.Method switch
+            {
+                "PUT" => new HttpResponseMessage(upload),
+                "POST" => new HttpResponseMessage(HttpStatusCode.Accepted) { Headers = { { "Operation-Location", "https://recognizer.part023.test/operations/1" } } },
+                "GET" => new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(status) },
+                _ => new HttpResponseMessage(HttpStatusCode.Accepted),
+            });
+            try
+            {
+                foreach (var setting in settings)
+                {
+                    OBRIVIA.Config.AppSettings[setting.Key].Value = setting.Value;
+                }
+                var azure = Azure(HttpStatusCode.Created, result);
+                var ret = RunAnswered(azure, "Part023.FormRecognizer", ("Files", files));
+                Assert.True(ret.Success, ret.LastException?.ToString());
+                // The name is escaped into the blob's URL, and the upload is signed over that URL.
+                HttpRequestMessage put = azure.Requests.Single(r => r.Method == HttpMethod.Put);
+                Assert.Equal("https://part023.blob.core.windows.net/docs/A%C3%B1o%20%CF%89.pdf", put.RequestUri.AbsoluteUri);
+                string signed = "x-ms-blob-type:BlockBlob" + Environment.NewLine + "x-ms-date:" + put.Headers.GetValues("x-ms-date").Single() + Environment.NewLine + "x-ms-version:2020-02-10";
+                Assert.Equal("SharedKey part023:" + OBRIVIA.FormRecognizer.GetSharedKey(key, "PUT", pdf.Length.ToString(), "application/pdf", signed, "/part023" + put.RequestUri.AbsolutePath), put.Headers.GetValues("Authorization").Single());
+                Assert.StartsWith("{\"source\": \"https://part023.blob.core.windows.net/docs/A%C3%B1o%20%CF%89.pdf?", azure.Requests.Single(r => r.Method == HttpMethod.Post).Content.ReadAsStringAsync().Result);
+                Assert.Equal(put.RequestUri, azure.Requests.Single(r => r.Method == HttpMethod.Delete).RequestUri);
+            }
+            finally
+            {
+                foreach (var setting in settings)
+                {
+                    OBRIVIA.Config.AppSettings[setting.Key].Value = "";
+                }
+                RemoveProcess("Part023.FormRecognizer");
+            }
+        }
+
+        // Answers the calls made through the GenericClient and keeps them.
+        private sealed class Answering : HttpMessageHandler
+        {
+            private readonly Func<HttpRequestMessage, HttpResponseMessage> _answer;
+            public readonly List<HttpRequestMessage> Requests = new();
+
+            public Answering(Func<HttpRequestMessage, HttpResponseMessage> answer) => _answer = answer;
+
+            protected override HttpResponseMessage Send(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                Requests.Add(request);
+                return _answer(request);
+            }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) => Task.FromResult(Send(request, cancellationToken));
+        }
+
+        // Runs the process with its outgoing calls answered by the given handler.
+        private ProcessManager.ProcessHelper RunAnswered(Answering answering, string name, params (string Key, object Value)[] values)
+        {
+            var factory = new Mock<IHttpClientFactory>();
+            factory.Setup(f => f.CreateClient(It.IsAny<string>())).Returns(() => new HttpClient(answering, false));
+            var provider = new Mock<IServiceProvider>();
+            provider.Setup(p => p.GetService(It.IsAny<Type>())).Returns((Type t) => t == typeof(IHttpClientFactory) ? factory.Object : _fixture.ServiceProvider.GetService(t));
+            OBRIVIA.ServiceProvider.Initialize(provider.Object);
+            try
+            {
+                return Run(name, values);
+            }
+            finally
+            {
+                OBRIVIA.ServiceProvider.Initialize(_fixture.ServiceProvider);
+            }
+        }
+
         // Makes the call against a listener on a free local port and returns what it received.
         private async Task<(HttpListenerRequest Request, byte[] Body)> ReceivedCall(Func<string, HttpResponseMessage> call)
         {

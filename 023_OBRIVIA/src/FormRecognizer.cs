@@ -104,12 +104,9 @@ namespace OBRIVIA
                             {
                                 numFile = numFile + 1;
                                 nameFileComplete = fileObj["name"].ToString() + fileObj["extension"].ToString();
-                                // On .NET, the ISO-8859-8 code page is only available once a
-                                // CodePagesEncodingProvider is registered; otherwise GetEncoding
-                                // throws and the outer catch returns false. Characters that code
-                                // page cannot represent are replaced before the bytes are read
-                                // back as UTF-8.
-                                byte[] tempBytes = Encoding.GetEncoding("ISO-8859-8").GetBytes(nameFileComplete);
+                                // The name's bytes are read back in the same encoding, UTF-8, so
+                                // every letter is kept; it is escaped where it goes into a URL.
+                                byte[] tempBytes = Encoding.UTF8.GetBytes(nameFileComplete);
                                 nameFileComplete = Encoding.UTF8.GetString(tempBytes);
                                 // Backslashes are turned into slashes before Path.GetFileName, so
                                 // any directory part is dropped on every platform. For example,
@@ -140,7 +137,7 @@ namespace OBRIVIA
                                 if (CreateFileInAzureStorage(fileBytes, contentLength, nameFileComplete, storageName, storageKey, containerName, ref Response))
                                 {
                                     var urlPattern = "https://{0}.blob.core.windows.net/{1}/{2}{3}";
-                                    SasUrl = string.Format(urlPattern, storageName, containerName, nameFileComplete, GetSASToken(storageKey, storageName, containerName, nameFileComplete));
+                                    SasUrl = string.Format(urlPattern, storageName, containerName, Uri.EscapeDataString(nameFileComplete), GetSASToken(storageKey, storageName, containerName, nameFileComplete));
                                     // A separate response object is used for the delete so that
                                     // Response still holds the analysis result when this method
                                     // returns.
@@ -649,15 +646,15 @@ namespace OBRIVIA
             HeaderApi headerItem;
             List<ParamApi> ApiParams = new List<ParamApi>();
             ParamApi oParam;
-            string fileNameWeb = FileName;
+            string fileNameWeb = Uri.EscapeDataString(FileName);
             var blobType = "BlockBlob";
             // This value is computed once because the same string has to go both into the
             // x-ms-date header and into the signed header block. It is the current UTC time in
             // RFC 1123 form, which the service checks against its own clock.
             var xmsdate = DateToExpire.ToString("R");
             var versionUrl = "2020-02-10";
-            // The signed resource escapes spaces in the name, while the request URL below passes
-            // the raw name, which the Uri class escapes on its own.
+            // The name is escaped once into fileNameWeb, and both the signed resource and the
+            // request URL below take that same escaped name.
             string UrlResource = $"/{StorageName}/{ContainerName}/{Regex.Replace(fileNameWeb, " ", "%20")}";
             // The x-ms- headers appear here in name order (blob-type, date, version) with the same
             // values sent below. Adding an x-ms- header means inserting it here in sorted
@@ -700,7 +697,7 @@ namespace OBRIVIA
             List<HeaderApi> headers = new List<HeaderApi>();
             HeaderApi headerItem;
             List<ParamApi> ApiParams = new List<ParamApi>();
-            string fileNameWeb = FileName;
+            string fileNameWeb = Uri.EscapeDataString(FileName);
             var xmsdate = DateToExpire.ToString("R");
             var versionUrl = "2020-02-10";
             string UrlResource = $"/{StorageName}/{ContainerName}/{Regex.Replace(fileNameWeb, " ", "%20")}";
