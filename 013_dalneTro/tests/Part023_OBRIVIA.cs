@@ -222,6 +222,11 @@ namespace dalneTro.Tests
                 Assert.Equal("SharedKey part023:" + OBRIVIA.FormRecognizer.GetSharedKey(key, "PUT", pdf.Length.ToString(), "application/pdf", signed, "/part023" + put.RequestUri.AbsolutePath), put.Headers.GetValues("Authorization").Single());
                 Assert.StartsWith("{\"source\": \"https://part023.blob.core.windows.net/docs/A%C3%B1o%20%CF%89.pdf?", azure.Requests.Single(r => r.Method == HttpMethod.Post).Content.ReadAsStringAsync().Result);
                 Assert.Equal(put.RequestUri, azure.Requests.Single(r => r.Method == HttpMethod.Delete).RequestUri);
+
+                // A refused upload fails the process with its error.
+                var refused = RunAnswered(Azure(HttpStatusCode.Forbidden, result), "Part023.FormRecognizer", ("Files", files));
+                Assert.False(refused.Success);
+                Assert.StartsWith("Error creating file", refused.LastException?.Message);
             }
             finally
             {

@@ -61,10 +61,8 @@ namespace OBRIVIA
             }
             try
             {
-                // The boolean result of GetJsonDocument is not inspected; only an exception
-                // escaping it sets Success to false.
-                GetJsonDocument(Files, ModelId, ref Response, Endpoint, SubscriptionKey, storageName, storageKey, containerName, apiVersion, ref Ret);
-                Ret.Success = true;
+                // GetJsonDocument answers false on a failure; an error it caught is in Ret.LastException.
+                Ret.Success = GetJsonDocument(Files, ModelId, ref Response, Endpoint, SubscriptionKey, storageName, storageKey, containerName, apiVersion, ref Ret);
             }
             catch (System.Exception ex)
             {
@@ -198,8 +196,9 @@ namespace OBRIVIA
                     throw new OBRIVIA.Exceptions.LocalizedException("Error getting azure configuration");
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Ret.LastException = ex;
                 return false;
             }
 
