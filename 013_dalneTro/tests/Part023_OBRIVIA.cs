@@ -227,6 +227,11 @@ namespace dalneTro.Tests
                 var refused = RunAnswered(Azure(HttpStatusCode.Forbidden, result), "Part023.FormRecognizer", ("Files", files));
                 Assert.False(refused.Success);
                 Assert.StartsWith("Error creating file", refused.LastException?.Message);
+
+                // An analysis still running after the polls fails the process and keeps the upload.
+                var running = Azure(HttpStatusCode.Created, "{\"status\":\"running\"}");
+                Assert.False(RunAnswered(running, "Part023.FormRecognizer", ("Files", files)).Success);
+                Assert.DoesNotContain(running.Requests, r => r.Method == HttpMethod.Delete);
             }
             finally
             {

@@ -360,20 +360,19 @@ namespace OBRIVIA
             {
                 Response = APIActions(urlHeaders, headers, emptyList);
                 // The body goes through System.Text.Json and then Newtonsoft. A body without a
-                // "status" field makes GetValue return null, and the ToString call on the next
-                // line throws.
+                // "status" field counts as not succeeded.
                 JObject objJson = JObject.Parse(JsonSerializer.Deserialize<Object>(Response.Content.ReadAsStringAsync().Result).ToString());
                 // Polls at most 10 more times, 3 seconds apart, so it waits about 30 seconds plus
-                // request time. The method returns true once the loop ends, whatever the last
-                // status was. The caller has to read the status from Response.
-                while (objJson.GetValue("status").ToString() != "succeeded" && i < 10)
+                // request time. The method returns true only if the last status is succeeded;
+                // Response holds that last poll.
+                while (objJson.GetValue("status")?.ToString() != "succeeded" && i < 10)
                 {
                     i = i + 1;
                     System.Threading.Thread.Sleep(3000);
                     Response = APIActions(urlHeaders, headers, emptyList);
                     objJson = JObject.Parse(JsonSerializer.Deserialize<Object>(Response.Content.ReadAsStringAsync().Result).ToString());
                 }
-                return true;
+                return objJson.GetValue("status")?.ToString() == "succeeded";
             }
             else
             {
