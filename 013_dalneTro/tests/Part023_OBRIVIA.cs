@@ -215,6 +215,8 @@ namespace dalneTro.Tests
                 var azure = Azure(HttpStatusCode.Created, result);
                 var ret = RunAnswered(azure, "Part023.FormRecognizer", ("Files", files));
                 Assert.True(ret.Success, ret.LastException?.ToString());
+                // The page shows the analysis the recognizer answered.
+                Assert.Equal("$('#formRecognizer-response').text(" + System.Text.Json.JsonSerializer.Serialize(result) + ");", ret.JSCode);
                 // The name is escaped into the blob's URL, and the upload is signed over that URL.
                 HttpRequestMessage put = azure.Requests.Single(r => r.Method == HttpMethod.Put);
                 Assert.Equal("https://part023.blob.core.windows.net/docs/A%C3%B1o%20%CF%89.pdf", put.RequestUri.AbsoluteUri);

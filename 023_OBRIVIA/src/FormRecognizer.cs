@@ -216,9 +216,9 @@ namespace OBRIVIA
                 {
                     if (!OBRIVIA.Utilities.General.Util.IsBlank(Response))
                     {
-                        // The serialized Content object is embedded as a JavaScript argument for
-                        // the element with id "formRecognizer-response".
-                        Ret.JSCode = "$('#formRecognizer-response').text(" + JsonSerializer.Serialize(Response.Content) + ");";
+                        // The response body, serialized as a string, is embedded as a JavaScript
+                        // argument for the element with id "formRecognizer-response".
+                        Ret.JSCode = "$('#formRecognizer-response').text(" + JsonSerializer.Serialize(Response.Content.ReadAsStringAsync().Result) + ");";
                     }
                 }
                 else
