@@ -236,7 +236,7 @@ namespace OBRIVIA
                     };
                     param.Add(ApiDato);
                     response = APIActions("https://people.googleapis.com/v1/people/me/connections", headers, param, "GET");
-                    Ret.JSCode = "$('#googleContacts-response').text(" + JsonSerializer.Serialize(response.Content) + ");";
+                    Ret.JSCode = "$('#googleContacts-response').text(" + JsonSerializer.Serialize(response.Content.ReadAsStringAsync().Result) + ");";
 
                 }
                 else
@@ -489,7 +489,7 @@ namespace OBRIVIA
                     };
                     headers.Add(headerApi);
                     response = APIActions(string.Format("https://www.googleapis.com/calendar/v3/calendars/{0}/events", calendarId), headers, param, "GET");
-                    Ret.JSCode = "$('#googleCalendar-response').text(" + JsonSerializer.Serialize(response.Content) + ");";
+                    Ret.JSCode = "$('#googleCalendar-response').text(" + JsonSerializer.Serialize(response.Content.ReadAsStringAsync().Result) + ");";
                 }
                 else
                 {
