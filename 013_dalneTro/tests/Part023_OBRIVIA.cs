@@ -170,6 +170,22 @@ namespace dalneTro.Tests
             Assert.Equal(contacts, Encoding.UTF8.GetString(create.Body));
         }
 
+        // A contact's section is well-formed XML that reads back the values as given: its
+        // attributes are quoted and its values escaped.
+        [Fact]
+        public void AGoogleContactSectionReadsBackItsValues()
+        {
+            System.Xml.Linq.XNamespace gd = "http://schemas.google.com/g/2005";
+            System.Xml.Linq.XElement Section(object values, string section, List<string> properties, List<string> labels) =>
+                System.Xml.Linq.XElement.Parse("<entry xmlns:gd='http://schemas.google.com/g/2005'>" + OBRIVIA.Google.GetSectionContactXML(values, section, properties, labels) + "</entry>").Element(gd + section);
+            var email = Section(new { rel = "http://schemas.google.com/g/2005#work", address = "ana@example.test" }, "email", new() { "rel", "address" }, new());
+            Assert.Equal(("http://schemas.google.com/g/2005#work", "ana@example.test"), ((string)email.Attribute("rel"), (string)email.Attribute("address")));
+            var name = Section(new { givenName = "Ana", familyName = "O'Neil & \"Sons\"" }, "name", new(), new() { "givenName", "familyName" });
+            Assert.Equal(("Ana", "O'Neil & \"Sons\""), ((string)name.Element(gd + "givenName"), (string)name.Element(gd + "familyName")));
+            var phone = Section(new { rel = "http://schemas.google.com/g/2005#mobile", text = "+34 600 000 000" }, "phoneNumber", new() { "rel" }, new());
+            Assert.Equal(("http://schemas.google.com/g/2005#mobile", "+34 600 000 000"), ((string)phone.Attribute("rel"), phone.Value));
+        }
+
         // A storage upload sends the file itself under its own type, an analysis its JSON as
         // given, and a call without params an empty body.
         [Fact]

@@ -772,7 +772,7 @@ namespace OBRIVIA
         // Fdoc - Method: GetFormatXML
         public static string GetFormatXML(string content)
         {
-            return content.Replace("\"", "'");
+            return System.Security.SecurityElement.Escape(content);
         }
         // Fdoc - Method: GetSectionContactXML
         public static string GetSectionContactXML(object contactSection, string section, List<string> properties, List<string> labels)
@@ -784,7 +784,7 @@ namespace OBRIVIA
                 JObject jobj = JObject.Parse(JsonSerializer.Deserialize<object>(JsonSerializer.Serialize(contactSection)).ToString());
                 foreach (var valor in properties)
                 {
-                    aditional = aditional + " " + valor + "=" + GetFormatXML(jobj[valor].ToString());
+                    aditional = aditional + " " + valor + "='" + GetFormatXML(jobj[valor].ToString()) + "'";
 
                 }
 
