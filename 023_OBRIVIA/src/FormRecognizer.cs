@@ -426,15 +426,15 @@ namespace OBRIVIA
                 {
                     Response = APIActions(urlHeaders, headers, emptyList);
                     JObject objJson = JObject.Parse(JsonSerializer.Deserialize<Object>(Response.Content.ReadAsStringAsync().Result).ToString());
-                    while (objJson.GetValue("status").ToString() != "succeeded" && i < 10)
+                    while (objJson.GetValue("status")?.ToString() != "succeeded" && i < 10)
                     {
                         i = i + 1;
                         System.Threading.Thread.Sleep(3000);
                         Response = APIActions(urlHeaders, headers, emptyList);
                         objJson = JObject.Parse(JsonSerializer.Deserialize<Object>(Response.Content.ReadAsStringAsync().Result).ToString());
                     }
-                    Ret.Success = true;
-                    return true;
+                    Ret.Success = objJson.GetValue("status")?.ToString() == "succeeded";
+                    return Ret.Success;
                 }
                 else
                 {
@@ -495,14 +495,14 @@ namespace OBRIVIA
             {
                 Response = APIActions(urlHeaders, headers, emptyList);
                 JObject objJson = JObject.Parse(JsonSerializer.Deserialize<Object>(Response.Content.ReadAsStringAsync().Result).ToString());
-                while (objJson.GetValue("status").ToString() != "succeeded" && i < 10)
+                while (objJson.GetValue("status")?.ToString() != "succeeded" && i < 10)
                 {
                     i = i + 1;
                     System.Threading.Thread.Sleep(3000);
                     Response = APIActions(urlHeaders, headers, emptyList);
                     objJson = JObject.Parse(JsonSerializer.Deserialize<Object>(Response.Content.ReadAsStringAsync().Result).ToString());
                 }
-                return true;
+                return objJson.GetValue("status")?.ToString() == "succeeded";
             }
             else
             {
@@ -565,7 +565,7 @@ namespace OBRIVIA
                     Response = APIActions(urlHeaders, headers, emptyList);
                     var serialized = JsonSerializer.Deserialize<Object>(Response.Content.ReadAsStringAsync().Result);
                     // Training completion is judged by an HTTP 200 on the Location URL, not by a
-                    // status field. As with analysis, the method returns true after at most 10
+                    // status field. Unlike analysis, the method returns true after at most 10
                     // retries even if 200 never came.
                     while ((Convert.ToInt32(Response.StatusCode) != (int)System.Net.HttpStatusCode.OK) && (i < 10))
                     {
